@@ -1,0 +1,15 @@
+using UnityEngine;
+
+namespace Telnenex.SailCraft.Game.UI {
+    /// <summary>
+    /// One background entry in the emblem editor's grid; its sprite name is read back when the
+    /// entry is centred.
+    /// </summary>
+    public class UISetGuildSymbolBackgroundItemControl : MonoBehaviour {
+        public UISprite spriteBackground;
+
+        public void SetSpriteName(string spriteName) {
+            spriteBackground.spriteName = spriteName;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+namespace Telnenex.SailCraft.Skill.Indicator{
+
+	/// <summary>
+	/// Uses the default indicator, effect and positioning.
+	/// </summary>
+	public class DefenceSystemEffect : IndicatorEffect
+	{
+		public DefenceSystemEffect():base()
+		{
+		}
+	}
+}

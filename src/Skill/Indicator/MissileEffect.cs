@@ -1,0 +1,21 @@
+using UnityEngine;
+using Telnenex.SailCraft.Utils;
+using Telnenex.SailCraft.Game.Db;
+using Telnenex.SailCraft.Game.Common;
+using Telnenex.SailCraft.Structs;
+using Telnenex.SailCraft.Game.Logic;
+using Telnenex.SailCraft.Battle.Logic;
+
+namespace Telnenex.SailCraft.Skill.Indicator
+{
+    /// <summary>
+    /// Uses the base effect's behaviour unchanged.
+    /// </summary>
+    public class MissileEffect : IndicatorEffect
+    {
+        public MissileEffect()
+            : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using UnityEngine;
+using Telnenex.SailCraft.Utils;
+using Telnenex.SailCraft.Game.Db;
+using Telnenex.SailCraft.Game.Common;
+using Telnenex.SailCraft.Structs;
+using Telnenex.SailCraft.Game.Logic;
+using Telnenex.SailCraft.Battle.Logic;
+
+namespace Telnenex.SailCraft.Skill.Indicator
+{
+    /// <summary>
+    /// Uses the base effect's behaviour unchanged; also serves AdvMortar.
+    /// </summary>
+    public class MortarEffect : IndicatorEffect
+    {
+        public MortarEffect()
+            : base()
+        {
+        }
+
+    }
+}

@@ -1,10 +1,7 @@
-using Logger;
 
 using Telnenex.SailCraft.Bridge;
 using Telnenex.SailCraft.Game.Common;
-using Telnenex.SailCraft.Game.MyPlayer;
 using Telnenex.SailCraft.AssetBundle;
-using Telnenex.SailCraft.Game.Data;
 using Telnenex.SailCraft.CGI;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Telnenex.SailCraft.Game;
 using Telnenex.SailCraft.Game.ShipModels;
-using Telnenex.SailCraft.TimeCs.Timer;
 using Telnenex.SailCraft.Game.UI;
 
 public class UIBattleShipTypeAndNumCtrl : MonoBehaviour

@@ -1,4 +1,3 @@
-using Telnenex.Common;
 using Telnenex.SailCraft.Common;
 using System;
 using System.Collections;

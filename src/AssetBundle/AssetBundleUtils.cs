@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Telnenex.Common;
 using Telnenex.SailCraft.Common;
 using System;
 using System.Collections;

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Telnenex.SailCraft.Platform;
 using Telnenex.SailCraft.Utils;
 
 namespace Telnenex.SailCraft.AssetBundle

@@ -8,7 +8,6 @@ using System.IO;
 using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Game.GameState;
 using Telnenex.SailCraft.Utils;
-using Telnenex.SailCraft.Login;
 using Telnenex.SailCraft.Game.UI;
 
 

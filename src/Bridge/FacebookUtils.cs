@@ -1,6 +1,5 @@
 namespace Telnenex.SailCraft.Bridge
 {
-    using Everyplay;
     using Facebook.Unity;
     using Telnenex.SailCraft.Game.Common;
     using Telnenex.SailCraft.UICommon;

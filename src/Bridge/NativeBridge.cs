@@ -1,21 +1,10 @@
 using System.Collections;
-using AliyunOss;
 using UnityEngine;
-using UnityEngine.UI;
-using Telnenex.SailCraft.Controller;
 using Telnenex.SailCraft.Game.UI;
-using Telnenex.SailCraft.IO.Odin;
-using Telnenex.SailCraft.Protocol;
 using Telnenex.SailCraft.Game;
 using Telnenex.SailCraft;
-using Telnenex.SailCraft.Login;
 using Telnenex.SailCraft.Utils;
-using Telnenex.SailCraft.Cache;
-using Telnenex.SailCraft.Promotion;
-using Telnenex.SailCraft.Game.CommonBuildings;
-using Telnenex.SailCraft.Resource;
 using Telnenex.SailCraft.Structs;
-using Telnenex.SailCraft.Platform;
 
 namespace Telnenex.SailCraft.Bridge
 {

@@ -292,7 +292,7 @@ namespace Telnenex.SailCraft.Bridge
                         {
                             SettingsData.Instance.HasFirstBindThirdPartyAccount = true;
                             Instance.OnEventFirstBindThirdPartyAccountSuccess(stop.ElapsedMilliseconds);
-                            TelnenexAnalysticsEventSender.Instance.SendTuitionStepReportEvent((int)TuitionStep.BindThirdPartyAccount);
+                            TelnenexAnalysticsEventSender.Instance.SendTuitionStepReportEvent((int)Game.Tuition.TuitionMgr.TuitionStep.BindThirdPartyAccount);
                         }
 
                         if (onSuccess != null)
@@ -319,7 +319,7 @@ namespace Telnenex.SailCraft.Bridge
             );
         }
 
-        public void ReplaceDeviceToken(Action onSuccess, Action onFailed)
+        public void ReplaceDeviceToken(Action onSuccess, Action onFailed = null)
         {
             LogInfo("ReplaceDeviceToken");
             UQPay.Instance.ReplaceDeviceToken(onSuccess, onFailed);
@@ -414,7 +414,7 @@ namespace Telnenex.SailCraft.Bridge
             mOnQueryPriceSuccess = onSuccess;
             mOnQueryPriceFailed = onFailed;
 
-            if (LocalConfiguration.Instance.LoginType == LocalConfiguration.EnumLoginType.ByUQUserId)
+            if (LocalConfiguration.Instance.LoginType == LocalConfiguration.EnumLoginType.BySDK)
             {
                 UQPay.Instance.QueryProductsPrice(OnQueryPriceFailed, OnQueryPriceSuccess, ShopData.Instance.ProductIds.ToArray());
             }
@@ -766,7 +766,7 @@ namespace Telnenex.SailCraft.Bridge
         /// <param name="bundleName">AssetBundle的名字</param>
         /// <param name="description">描述，如新用户检测或回归用户更新检测等如何拉取资源checklist，</param>
         /// <param name="costTimeInMilliseconds">耗时--->精确到毫秒</param>
-        public void OnEventFirstAssetBundleDownloadSuccess(string bundleName, string description, long costTimeInMilliseconds, int assetBundleIndexInDownloadList, int downloadTimes)
+        public void OnEventFirstAssetBundleDownloadSuccess(string bundleName, string description, long costTimeInMilliseconds, int assetBundleIndexInDownloadList = 0, int downloadTimes = 0)
         {
 #if SDKBRIDGE_EVENT_SENDER
             SDKBridgeEventSenderUtils.OnFirstAssetbundleDownload("success", bundleName, description, costTimeInMilliseconds, assetBundleIndexInDownloadList, downloadTimes);
@@ -1858,7 +1858,7 @@ namespace Telnenex.SailCraft.Bridge
         /// <summary>
         /// 加载Assetbundle成功后---事件统计用
         /// </summary>
-        public void OnEventAssetBundleDownloadSuccess(string bundleName, string description, long costTimeInMilliseconds, int assetBundleIndexInDownloadList, int downloadTimes)
+        public void OnEventAssetBundleDownloadSuccess(string bundleName, string description, long costTimeInMilliseconds, int assetBundleIndexInDownloadList = 0, int downloadTimes = 0)
         {
 #if SDKBRIDGE_EVENT_SENDER
             SDKBridgeEventSenderUtils.OnAssetbundleDownload("success", bundleName, description, costTimeInMilliseconds, assetBundleIndexInDownloadList, downloadTimes);

@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using System;
 using UnityEngine;
-using Logger;
 
 using Telnenex.SailCraft.AssetBundle;
 using Telnenex.SailCraft.Localization;
 using Telnenex.SailCraft.Game.Common;
-using StringColor = Telnenex.SailCraft.Game.Data.StringColor;
 using Telnenex.SailCraft.Utils;
 
 using Telnenex.SailCraft.Game.ShipModels;

@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
-using Logger;
 using Telnenex.SailCraft.AssetBundle;
-using StringColor = Telnenex.SailCraft.Game.Data.StringColor;
 using Telnenex.SailCraft.Localization;
 
 namespace Telnenex.SailCraft.Bridge

@@ -7,7 +7,7 @@ namespace Telnenex.SailCraft.Common {
         /// 销毁所有子对象 (transform)
         /// </summary>
         /// <param name="transform"></param>
-        public static void DestroyChildren(Transform transform) {
+        public static void DestroyChildren(this Transform transform) {
             if (transform) {
                 // This relies on NGUITools.Destroy detaching the child at once. With a deferred
                 // destroy, childCount would not drop and the loop would never end.
@@ -63,7 +63,7 @@ namespace Telnenex.SailCraft.Common {
         /// </summary>
         /// <param name="go"></param>
         /// <param name="tag"></param>
-        public static void SetTag(GameObject go, string tag) {
+        public static void SetTag(this GameObject go, string tag) {
             // The tag must exist in the Tag Manager, or Unity throws. Inactive children are
             // covered because the walk goes through transforms.
             go.tag = tag;

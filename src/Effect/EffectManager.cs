@@ -3,7 +3,6 @@ using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.UI;
 using Telnenex.SailCraft.Game.UI.Utils;
 using Telnenex.SailCraft.Sound;
-using Telnenex.SailCraft.VO;
 using UnityEngine;
 
 namespace Telnenex.SailCraft.Effect

@@ -7,6 +7,7 @@ using UnityEngine;
 
 namespace Telnenex.SailCraft.Effect
 {
+	using Camera = UnityEngine.Camera;
 	[ExecuteInEditMode]
     public class ParticleControl : MonoBehaviour
 	{

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 
 namespace Telnenex.SailCraft.Effect
 {
+	using Camera = UnityEngine.Camera;
 	[RequireComponent (typeof(Camera))]
 	public class PostEffect_Outline : MonoBehaviour
 	{

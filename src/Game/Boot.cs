@@ -16,21 +16,15 @@ using Telnenex.SailCraft.Utils;
 using Telnenex.SailCraft.AssetBundle;
 using Telnenex.SailCraft.Skill;
 using Telnenex.SailCraft.CGI;
-using Telnenex.SailCraft.Module;
-using Telnenex.SailCraft.Module.RankActivity;
 using Telnenex.SailCraft.Bridge;
 using Telnenex.SailCraft.Game.SeaSurface;
 using Telnenex.SailCraft.Sound;
 using Telnenex.SailCraft.Game.Tuition;
 using Telnenex.SailCraft.Structs;
-using Telnenex.SailCraft.Module.CountdownGift;
-using Telnenex.SailCraft.Game.Role;
 using BrainTechLLC.ThreadSafeObjects;
 using UnityEngine.Networking;
 using ThirdParty;
-using Jarjar;
 using Telnenex.SailCraft.Localization;
-using LoggerFactoryNS;
 using MELVITIA.Neton;
 
 
@@ -355,7 +349,7 @@ namespace Telnenex.SailCraft.Game
 
         private void LoginSDK()
         {
-            if (LocalConfiguration.Instance.LoginType == LocalConfiguration.LoginMethod.Normal)
+            if (LocalConfiguration.Instance.LoginType == LocalConfiguration.EnumLoginType.BySDK)
             {
                 SDKBridge.Instance.Init(
                     () =>
@@ -1419,7 +1413,7 @@ namespace Telnenex.SailCraft.Game
                 yield return loginSucceeded;
             }
 
-            if (LocalConfiguration.Instance.LoginType == LocalConfiguration.LoginMethod.Normal)
+            if (LocalConfiguration.Instance.LoginType == LocalConfiguration.EnumLoginType.BySDK)
             {
                 // Third-party binding runs after the game-server login and blocks
                 // StartLoadResources until it settles.

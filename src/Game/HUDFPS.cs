@@ -1,7 +1,6 @@
 using System;
 using Telnenex.SailCraft.Localization;
 using Telnenex.SailCraft.Utils;
-using Logger;
 using UnityEngine;
 
 namespace Telnenex.SailCraft.Game

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Telnenex.SailCraft.AssetBundle;
-using Logger;
 using UnityEngine;
 
 namespace Telnenex.SailCraft.Game

@@ -6,7 +6,6 @@ using Telnenex.SailCraft.Game.Common;
 using MELVITIA.Neton;
 using Telnenex.SailCraft.Utils;
 using Telnenex.SailCraft.AssetBundle;
-using Logger;
 
 
 namespace Telnenex.SailCraft.Game

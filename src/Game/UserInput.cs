@@ -211,7 +211,7 @@ namespace Telnenex.SailCraft.Game
             {
                 // Sorting by descending depth makes the topmost camera that has a hit decide the
                 // result.
-                List<Camera> sortedCamera = new List<Camera>(Camera.allCameras);
+                List<UnityEngine.Camera> sortedCamera = new List<UnityEngine.Camera>(UnityEngine.Camera.allCameras);
                 sortedCamera.Sort((x, y) =>
                 {
                     // A null camera is only logged; the depth comparison that follows still

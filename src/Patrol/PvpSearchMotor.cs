@@ -3,6 +3,7 @@ using DG.Tweening;
 
 namespace Telnenex.SailCraft.Patrol
 {
+    using Camera = UnityEngine.Camera;
     /// <summary>
     /// Circles the search camera around a centre point and shakes it when a cannonball lands.
     /// </summary>

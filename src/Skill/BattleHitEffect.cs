@@ -5,6 +5,7 @@ using UnityEngine;
 
 namespace Telnenex.SailCraft.Skill
 {
+    using Camera = UnityEngine.Camera;
     /// <summary>
     /// 战斗中和攻击命中相关的特效
     /// </summary>

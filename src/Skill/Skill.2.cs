@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Telnenex.SailCraft.Game.CastingSkill;
 using Telnenex.SailCraft.Structs;
 using Telnenex.SailCraft.Game.Db;
 using Telnenex.SailCraft.Utils;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using PR;
 using MELVITIA.Neton;
 using Telnenex.SailCraft.UICommon;
 using Telnenex.SailCraft.Localization;

@@ -1,18 +1,12 @@
 using Telnenex.SailCraft.Game.Db;
 using Telnenex.SailCraft.Structs;
 using Telnenex.SailCraft.Utils;
-using Telnenex.SailCraft.Entity;
 using UnityEngine;
-using PR;
 using MELVITIA.Neton;
 using Telnenex.SailCraft.UICommon;
 using Telnenex.SailCraft.Common;
-using Telnenex.SailCraft.UI;
-using Telnenex.SailCraft.Entity.BuffProxy;
 using System.Collections;
-using Telnenex.SailCraft.Game.Db.Entity;
 using Telnenex.SailCraft.Localization;
-using Telnenex.SailCraft.Game.UI.VIPMall;
 
 namespace Telnenex.SailCraft.Skill
 {

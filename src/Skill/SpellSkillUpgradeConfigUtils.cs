@@ -4,8 +4,6 @@ using Telnenex.SailCraft.AssetBundle;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Telnenex.SailCraft.Entity.BuffProxy;
-using Telnenex.SailCraft.Utils.DotAnimation;
 
 namespace Telnenex.SailCraft.Skill
 {

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 
 namespace Telnenex.SailCraft.Sound
 {
+    using Camera = UnityEngine.Camera;
     /// <summary>
     /// Singleton audio hub that survives scene loads. One AudioSource plays background music and a
     /// fixed pool of channels plays effects. Music changes run through a per-frame fade state

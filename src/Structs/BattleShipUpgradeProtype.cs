@@ -1,5 +1,4 @@
 using System.Collections;
-using Telnenex.SailCraft.Game.Data;
 using Telnenex.SailCraft.Game.Db;
 using Telnenex.SailCraft.Utils;
 

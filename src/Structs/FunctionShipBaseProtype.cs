@@ -43,7 +43,7 @@ namespace Telnenex.SailCraft.Structs
 
         /// <summary>
         /// Finds the next level by looking up the same concrete type at Level + 1. Types not listed
-        /// here, such as WarShip or ExploreShip, return null.
+        /// here, such as BattleShip or ExplorationShip, return null.
         /// </summary>
         public override ShipBaseProtype GetNextLevelProtype()
         {

@@ -2,7 +2,6 @@ using System.Collections;
 using Telnenex.SailCraft.Utils;
 using Telnenex.SailCraft.Game.Chest;
 using Telnenex.SailCraft.Game.Db;
-using Telnenex.SailCraft.Constants;
 
 namespace Telnenex.SailCraft.Structs
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using UnityEngine;
 using System;
 using Telnenex.SailCraft.Utils;
-using Telnenex.SailCraft.CommonGame;
 
 namespace Telnenex.SailCraft.Structs
 {

@@ -1,6 +1,5 @@
 using System.Collections;
 using System;
-using Telnenex.SailCraft.Game.Data;
 using Telnenex.SailCraft.Game.Db;
 using Telnenex.SailCraft.Utils;
 using UnityEngine;
@@ -28,12 +27,16 @@ namespace Telnenex.SailCraft.Structs
         EnergyShip = 3,
         LabShip = 4,
         MerchantShip = 5,
-        WarShip = 6,
-        ExploreShip = 7,
+        BattleShip = 6,
+        ExplorationShip = 7,
+        MineralShip = 8,
+        SupplyShip = 9,
+        Ship = 0,
     }
 
     public enum EnumBattleShipRace
     {
+        None = 0,
         Human = 1,
         Dwarf,
         Elf,

@@ -4,6 +4,7 @@ using UnityEngine;
 using System;
 using Telnenex.SailCraft;
 using Telnenex.SailCraft.Utils;
+using Utils = Telnenex.SailCraft.Utils;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.UI;
 using Telnenex.SailCraft.UICommon;
@@ -12,9 +13,7 @@ using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Game.Rank;
 using Telnenex.SailCraft.Game.Battle;
 using Telnenex.SailCraft.Structs;
-using Telnenex.SailCraft.ThirdParty;
 using Telnenex.SailCraft.UQPayUtils;
-using PR;
 #if FACEBOOK
 using Facebook.Unity;
 #endif

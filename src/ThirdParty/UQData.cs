@@ -3,6 +3,7 @@ using UnityEngine;
 using System;
 using Telnenex.SailCraft;
 using Telnenex.SailCraft.Utils;
+using Utils = Telnenex.SailCraft.Utils;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.UI;
 using Telnenex.SailCraft.UICommon;
@@ -12,7 +13,6 @@ using Telnenex.SailCraft.Game.Rank;
 using Telnenex.SailCraft.Game.Battle;
 using Telnenex.SailCraft.Structs;
 using Telnenex.SailCraft.UQPayUtils;
-using PR;
 
 namespace ThirdParty
 {

@@ -2,6 +2,7 @@ using UnityEngine;
 
 namespace Telnenex.SailCraft.UICommon
 {
+    using Camera = UnityEngine.Camera;
     [RequireComponent(typeof(UICamera))]
     public class BaseAspect : MonoBehaviour
     {

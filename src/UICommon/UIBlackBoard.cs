@@ -36,7 +36,7 @@ namespace Telnenex.SailCraft.UICommon
             return mLedList;
         }
 
-        public UILed ShowFadeAnimationHintTextWithoutOverLap(string text, Vector3 positionInUI, Color color, bool displayBg = true, int fontSize = 50, UILabel.Effect effect = UILabel.Effect.Shadow, float fadeAndMoveToDstDuration = 0.5f, float keepingDuration = 3f, float fadeOutDuration = 1f, float moveHeight = 300f, bool autoOffsetY = true)
+        public UILed ShowFadeAnimationHintTextWithoutOverLap(string text, Vector3 positionInUI, Color? color = null, bool displayBg = true, int fontSize = 50, UILabel.Effect effect = UILabel.Effect.Shadow, float fadeAndMoveToDstDuration = 0.5f, float keepingDuration = 3f, float fadeOutDuration = 1f, float moveHeight = 300f, bool autoOffsetY = true)
         {
             // The layer is reapplied on every call, so the board sits on the top UI layer before
             // each label spawns under it.
@@ -70,7 +70,7 @@ namespace Telnenex.SailCraft.UICommon
             }
             UI_Label.parent = transform;
             UILed uiLed = UI_Label.GetComponent<UILed>();
-            uiLed.SetContent(text, color, positionInUI, fontSize, effect, displayBg);
+            uiLed.SetContent(text, color ?? ColorUtils.red, positionInUI, fontSize, effect, displayBg);
             // The tween array order is fixed: fade-in duration, hold duration, fade-out duration,
             // then move height.
             uiLed.SetTweenType(UILed.EnumTweenType.eTweenFadeAndMoveWithoutOverLap, new float[]{fadeAndMoveToDstDuration, keepingDuration, fadeOutDuration, moveHeight});

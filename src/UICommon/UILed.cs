@@ -6,7 +6,6 @@ using Telnenex.SailCraft.Utils;
 using DG.Tweening;
 using Telnenex.SailCraft.Game.Other;
 
-using CustomDataStructure;
 
 namespace Telnenex.SailCraft.UICommon
 {
@@ -79,7 +78,7 @@ namespace Telnenex.SailCraft.UICommon
         }
 
         public void SetContent(string text, Color color, Vector3 pos,
-                               int fontSize, UILabel.Effect effect, bool displayBg)
+                               int fontSize, UILabel.Effect effect, bool displayBg = false)
         {
             // Reset first so a gradient or outline from an earlier SetLabelStyle does not carry
             // over to a pooled label.

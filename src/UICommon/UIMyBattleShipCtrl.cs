@@ -8,7 +8,6 @@ using Telnenex.SailCraft.Game.UI.Dialog;
 using Telnenex.SailCraft.AssetBundle;
 using Telnenex.SailCraft.Structs;
 using Telnenex.SailCraft.Localization;
-using Telnenex.SailCraft.Protocol.Packet;
 
 namespace Telnenex.SailCraft.UICommon
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Telnenex.SailCraft.Common;
-using Telnenex.SailCraft.Game.Authoring;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.ConfigData;
 using Telnenex.SailCraft.Game.League;

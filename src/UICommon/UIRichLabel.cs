@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using CustomDataStructure;
 using Telnenex.SailCraft.Common;
-using Telnenex.SailCraft.Net;
 
 namespace Telnenex.SailCraft.UICommon
 {

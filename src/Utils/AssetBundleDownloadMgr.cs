@@ -1,5 +1,4 @@
 using System;
-using Logger;
 using BrainTechLLC.ThreadSafeObjects;
 using System.Threading;
 using UnityEngine;

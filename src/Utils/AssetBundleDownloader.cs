@@ -5,7 +5,6 @@ using System.Net;
 using System.Security;
 using System.Security.Cryptography;
 using UnityEngine;
-using Logger;
 
 namespace Telnenex.SailCraft.Utils {
     /// <summary>

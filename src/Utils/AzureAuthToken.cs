@@ -5,7 +5,6 @@ using System.Text;
 using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
-using Logger;
 
 namespace Telnenex.SailCraft.Utils {
     /// <summary>

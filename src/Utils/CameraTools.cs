@@ -2,6 +2,7 @@ using UnityEngine;
 
 namespace Telnenex.SailCraft.Utils
 {
+	using Camera = UnityEngine.Camera;
 	/// <summary>
 	/// Static helpers that place a camera so that given world points fit its view, and that
 	/// intersect view rays with planes.

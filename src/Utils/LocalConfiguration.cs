@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using System.Collections;
-using Utils;
 namespace Telnenex.SailCraft.Utils
 {
 	/// <summary>
@@ -150,10 +149,10 @@ namespace Telnenex.SailCraft.Utils
 			// If the text is not a JSON object, the cast gives null. What happens next depends on
 			// how LoadHashtable treats a null table.
 			Hashtable jsonConfig = UtilsJson.JsonDecode(textAsset.text) as Hashtable;
-			Hashtable clientConfigration = Utils.Utils.LoadHashtable (jsonConfig, "client_conf");
+			Hashtable clientConfigration = Utils.LoadHashtable (jsonConfig, "client_conf");
 			DecodeClientConfiguration (clientConfigration);
 
-            Hashtable serverConfiguration = Utils.Utils.LoadHashtable(jsonConfig, "server_conf");
+            Hashtable serverConfiguration = Utils.LoadHashtable(jsonConfig, "server_conf");
             DecodeServerConfiguration(serverConfiguration);
 		}
 		/// <summary>
@@ -162,7 +161,7 @@ namespace Telnenex.SailCraft.Utils
 		/// <param name="clientConfigration">Client configration.</param>
 		private void DecodeClientConfiguration (Hashtable clientConfigration)
 		{
-			String loginType = Utils.Utils.LoadString (clientConfigration, "login_type");
+			String loginType = Utils.LoadString (clientConfigration, "login_type");
             // Only the exact, case-sensitive "sdk" selects SDK login. Any other value, including a
             // missing key, falls back to device id login.
             if (loginType == LOGIN_TYPE_SDK)
@@ -174,10 +173,10 @@ namespace Telnenex.SailCraft.Utils
                 LoginType = EnumLoginType.ByDeviceId;
             }
 
-			Hashtable iosConf = Utils.Utils.LoadHashtable (clientConfigration, "ios");
+			Hashtable iosConf = Utils.LoadHashtable (clientConfigration, "ios");
 			iosClientConfig = ClientConfig.Decode (iosConf);
 			
-			Hashtable androidConf = Utils.Utils.LoadHashtable (clientConfigration, "android");
+			Hashtable androidConf = Utils.LoadHashtable (clientConfigration, "android");
 			androidClientConfig = ClientConfig.Decode (androidConf);
 		}
 		/// <summary>
@@ -186,7 +185,7 @@ namespace Telnenex.SailCraft.Utils
 		/// <param name="serverConfiguration">Server configuration.</param>
 		private void DecodeServerConfiguration (Hashtable serverConfiguration)
 		{
-			String env = Utils.Utils.LoadString (serverConfiguration, "env");
+			String env = Utils.LoadString (serverConfiguration, "env");
             // Only "release" and "stage" are matched. "dev", any unknown value and a missing key
             // all select Development.
             switch (env)
@@ -202,17 +201,17 @@ namespace Telnenex.SailCraft.Utils
                     ServerEnvironment = EnumServerEnviroment.Development;
                     break;
             }
-            Hashtable serverEnvTable = Utils.Utils.LoadHashtable(serverConfiguration, "env_config");
+            Hashtable serverEnvTable = Utils.LoadHashtable(serverConfiguration, "env_config");
             
             // All three environments are decoded whichever one is active, so each has its own
             // block under "env_config", keyed "dev", "stage" and "release".
-            Hashtable dev = Utils.Utils.LoadHashtable(serverEnvTable, SERVER_ENVIRONMENT_DEVELOPMENT);
+            Hashtable dev = Utils.LoadHashtable(serverEnvTable, SERVER_ENVIRONMENT_DEVELOPMENT);
 			developmentServerConfig = ServerConfig.Decode (dev);
 					
-            Hashtable stage = Utils.Utils.LoadHashtable(serverEnvTable, SERVER_ENVIRONMENT_STAGE);
+            Hashtable stage = Utils.LoadHashtable(serverEnvTable, SERVER_ENVIRONMENT_STAGE);
 			stageServerConfig = ServerConfig.Decode (stage);
 					
-            Hashtable release = Utils.Utils.LoadHashtable(serverEnvTable, SERVER_ENVIRONMENT_RELEASE);
+            Hashtable release = Utils.LoadHashtable(serverEnvTable, SERVER_ENVIRONMENT_RELEASE);
 			releaseServerConfig = ServerConfig.Decode (release);
 
 		}
@@ -397,15 +396,15 @@ namespace Telnenex.SailCraft.Utils
 			public static ClientConfig Decode (Hashtable tb)
 			{
 				return new ClientConfig {
-					currencyType = Utils.Utils.LoadString(tb, "currency_type"),
-					shortBundleVersion = Utils.Utils.LoadString(tb, "short_bundle_version"),
-	                upaySDKEnviroment = Utils.Utils.LoadString(tb, "upay_sdk_environment"),
-					versionCode = Utils.Utils.LoadInt(tb, "version_code"),
-					bundleVersion = Utils.Utils.LoadString(tb, "bundle_version"),
-					bundleIdentifier = Utils.Utils.LoadString(tb, "bundle_identifier"),
-					buildVersion = Utils.Utils.LoadInt(tb, "build_version"),
-					protocolTypeVersion = Utils.Utils.LoadInt(tb, "protocol_type_version"),
-					sdkLogEnabled = Utils.Utils.LoadBool(tb, "log"),
+					currencyType = Utils.LoadString(tb, "currency_type"),
+					shortBundleVersion = Utils.LoadString(tb, "short_bundle_version"),
+	                upaySDKEnviroment = Utils.LoadString(tb, "upay_sdk_environment"),
+					versionCode = Utils.LoadInt(tb, "version_code"),
+					bundleVersion = Utils.LoadString(tb, "bundle_version"),
+					bundleIdentifier = Utils.LoadString(tb, "bundle_identifier"),
+					buildVersion = Utils.LoadInt(tb, "build_version"),
+					protocolTypeVersion = Utils.LoadInt(tb, "protocol_type_version"),
+					sdkLogEnabled = Utils.LoadBool(tb, "log"),
 				};
 			}
 
@@ -449,12 +448,12 @@ namespace Telnenex.SailCraft.Utils
 			public static ServerConfig Decode (Hashtable tb)
 			{
 				return new ServerConfig {
-					assetBundleCheckUpdateHost = Utils.Utils.LoadString(tb, "asset_bundle_check_update_host"),
-					assetBundleCheckUpdatePort = Utils.Utils.LoadInt(tb, "asset_bundle_check_update_port"),
-					gateWayIP = Utils.Utils.LoadString(tb, "gateway_ip"),
-					gateWayPort = Utils.Utils.LoadInt(tb, "gateway_port"),
-					cgiHost = Utils.Utils.LoadString(tb, "cgi_host"),
-					cgiPort = Utils.Utils.LoadInt(tb, "cgi_port"),
+					assetBundleCheckUpdateHost = Utils.LoadString(tb, "asset_bundle_check_update_host"),
+					assetBundleCheckUpdatePort = Utils.LoadInt(tb, "asset_bundle_check_update_port"),
+					gateWayIP = Utils.LoadString(tb, "gateway_ip"),
+					gateWayPort = Utils.LoadInt(tb, "gateway_port"),
+					cgiHost = Utils.LoadString(tb, "cgi_host"),
+					cgiPort = Utils.LoadInt(tb, "cgi_port"),
 				};
 			}
 			/// <summary>

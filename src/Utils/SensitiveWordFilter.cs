@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System;
 using Telnenex.SailCraft.AssetBundle;
-using Telnenex.SailCraft.Cache;
 namespace Telnenex.SailCraft.Utils
 {
 		/// <summary>

@@ -2,7 +2,6 @@ using UnityEngine;
 using Telnenex.SailCraft.Structs;
 using System.Collections.Generic;
 
-using Telnenex.SailCraft.Game.Battle.UI.BattleActionFX;
 
 namespace Telnenex.SailCraft.Game.Battle{
 	/// <summary>

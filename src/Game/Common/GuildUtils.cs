@@ -9,7 +9,6 @@ using Telnenex.SailCraft.Utils;
 using Telnenex.SailCraft.Game.GuildChat;
 using Telnenex.SailCraft.Bridge;
 using Telnenex.SailCraft.UICommon;
-using Telnenex.SailCraft.Game.GuildInvitationFriend;
 using MELVITIA.Neton;
 
 

@@ -2,14 +2,10 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Telnenex.SailCraft.Game.UI;
-using Telnenex.SailCraft.Play.Game;
 using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Game.Logic;
 using Telnenex.SailCraft.UICommon;
-using Telnenex.SailCraft.UIMessageBox;
 using Telnenex.SailCraft.Localization;
-using Telnenex.SailCraft.Controllers;
-using Logger;
 
 
 

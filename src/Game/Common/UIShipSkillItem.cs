@@ -1,9 +1,6 @@
 using Telnenex.SailCraft.Utils;
-using Telnenex.SailCraft.View;
 using UnityEngine;
-using Telnenex.SailCraft.Service;
 using Telnenex.SailCraft.Localization;
-using Telnenex.SailCraft.Protocol.Ship;
 using Telnenex.SailCraft.AssetBundle;
 using Telnenex.SailCraft.Structs;
 

@@ -5,16 +5,13 @@ using System.Text;
 using UnityEngine;
 using Telnenex.SailCraft.Structs;
 using Telnenex.SailCraft.Utils;
-using Telnenex.SailCraft.Default_Res;
 using Telnenex.SailCraft.Game.ConfigData;
 using Telnenex.SailCraft.AssetBundle;
 using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Localization;
-using Telnenex.SailCraft.Events;
 using System.Collections.Generic;
 using System.Collections;
 using System;
-using Telnenex.SailCraft.Game.Player;
 
 namespace Telnenex.SailCraft.Game.Db{
 	public class DataBase {

@@ -5,13 +5,10 @@ using Telnenex.SailCraft.Game.Logic;
 using Telnenex.SailCraft.Game.UI;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Common;
-using Telnenex.SailCraft.Network;
 using Telnenex.SailCraft.Game.Battle;
 using DG.Tweening;
-using Telnenex.SailCraft.Models;
 using Telnenex.SailCraft.Utils;
 using Telnenex.SailCraft.Sound;
-using Telnenex.SailCraft.MonoBehaviours;
 
 namespace Telnenex.SailCraft.Game.GameState
 {

@@ -37,7 +37,7 @@ namespace Telnenex.SailCraft.Game.GameState
             {
                 UIMgr.Instance.PopAllAndOpen("UIBattleHud");
 
-                if (UIBlackTransition.Instance.State != UIBlackTransition.TransitionState.TransitionStateNone)
+                if (UIBlackTransition.Instance.State != UIBlackTransition.TransitionState.Disable)
                 {
                     UIBlackTransition.Instance.Hide(true, 0.3f);
                 }

@@ -5,10 +5,7 @@ using Telnenex.SailCraft.Game.Common;
 using DG.Tweening;
 using Telnenex.SailCraft.Game.ShipModels;
 using UnityEngine.SceneManagement;
-using Telnenex.SailCraft.Game.Lobby;
 using Telnenex.SailCraft.Common;
-using Telnenex.SailCraft.Common.Message;
-using Telnenex.SailCraft.Logger;
 using Telnenex.SailCraft.Sound;
 
 namespace Telnenex.SailCraft.Game.GameState

@@ -1,9 +1,9 @@
 using UnityEngine;
 using System.Collections;
 using Telnenex.SailCraft.Localization;
-using Utils = Telnenex.SailCraft.Utils.Utils;
 namespace Telnenex.SailCraft.Game.GuildChat 
 {
+	using Utils = Telnenex.SailCraft.Utils.Utils;
 	/// <summary>
 	/// Guild membership notice; notifyContent is the localized text shown in chat, formatted with
 	/// the member and the acting officer.

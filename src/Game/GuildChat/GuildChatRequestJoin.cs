@@ -1,9 +1,9 @@
 using UnityEngine;
 using System.Collections;
 using Telnenex.SailCraft.Localization;
-using Utils = Telnenex.SailCraft.Utils.Utils;
 namespace Telnenex.SailCraft.Game.GuildChat 
 {
+	using Utils = Telnenex.SailCraft.Utils.Utils;
 	/// <summary>
 	/// Join request shown in guild chat; messageId identifies the request.
 	/// </summary>

@@ -1,16 +1,12 @@
 using UnityEngine;
 using System.Collections;
-using Logger;
 using MELVITIA.Neton;
 using Telnenex.SailCraft.Game.UI;
 using Telnenex.SailCraft.Game.ShipModels;
-using Telnenex.SailCraft.Struct;
-using Telnenex.SailCraft.Game.ChatModels;
 using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Localization;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.AssetBundle;
-using Telnenex.SailCraft.Game.BattleShipTabContent;
 using Telnenex.SailCraft.Game.Ships;
 using Telnenex.SailCraft.Utils;
 using Telnenex.SailCraft.Structs;
@@ -62,7 +58,7 @@ namespace Telnenex.SailCraft.Game.GuildChat
             // is allowed again; OnDisable also removes it, so recycled list entries do not keep
             // stale timers.
             TimeMgr.Instance.AddTimer(RefreshLeftDonationTime);
-            SetDataType((int)GuildChatBase.Type.ChatTypeDonation);
+            SetDataType((int)GuildChatType.Donation);
             // Refresh runs again whenever the player's donation ship data changes, so card counts
             // stay current after a donation.
             RegisterDonationShipDataUpdate();

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using Telnenex.SailCraft.Constants;
 using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Game.Ships;
 using Telnenex.SailCraft.Skill;

@@ -1,5 +1,4 @@
 using Telnenex.SailCraft.Game.Logic;
-using Telnenex.SailCraft.GUI;
 
 namespace Telnenex.SailCraft.Game.Logic
 {

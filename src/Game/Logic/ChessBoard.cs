@@ -268,7 +268,7 @@ namespace Telnenex.SailCraft.Game.Logic
                     gridUnit.row = row;
                     gridUnit.col = col;
                     gridUnit.owner = mBattleFormation.Owner;
-                    gridUnit.status = global::EGridStatus.ENone;
+                    gridUnit.status = EGridStatus.ENone;
                     gridUnit.chessboardCell = cell;
 
                     // Dictionary.Add throws on a duplicate name, so two cells can never share one
@@ -309,7 +309,7 @@ namespace Telnenex.SailCraft.Game.Logic
             }
         }
 
-        public void PlaceShip(ShipView shipView, ShipFormationItem formation, bool visible)
+        public void PlaceShip(ShipView shipView, ShipFormationItem formation, bool visible = true)
         {
             if (!shipView.ShipGameObjectVisible)
             {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Telnenex.SailCraft.Score;
 using MELVITIA.Neton;
 using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Game.Camera;

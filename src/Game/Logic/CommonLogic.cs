@@ -1,10 +1,8 @@
 using Telnenex.SailCraft.Common;
-using Telnenex.SailCraft.Config;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.Db;
 using Telnenex.SailCraft.Game.UI;
 using Telnenex.SailCraft.Structs;
-using AssetManager = Telnenex.SailCraft.ExeShell.AssetManager;
 
 namespace Telnenex.SailCraft.Game.Logic
 {

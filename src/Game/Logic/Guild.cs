@@ -8,7 +8,6 @@ using Telnenex.SailCraft.Game.UI;
 using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Game.Db;
 using Telnenex.SailCraft.Structs;
-using Telnenex.SailCraft.Config;
 using Telnenex.SailCraft.Game.GuildChat;
 
 

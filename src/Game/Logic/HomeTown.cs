@@ -12,6 +12,7 @@ using Telnenex.SailCraft.Structs;
 
 namespace Telnenex.SailCraft.Game.Logic
 {
+    using Camera = UnityEngine.Camera;
     /// <summary>
     /// 母星
     /// </summary>

@@ -4,7 +4,6 @@ namespace Telnenex.SailCraft.Game.Logic {
     using System.Collections.Generic;
 
     using Telnenex.SailCraft.Common;
-    using Event = Telnenex.SailCraft.Game.Common.Event;
     using Telnenex.SailCraft.Game.Common;
     using ShipModels;
     using UI.Dialog;
@@ -371,7 +370,7 @@ namespace Telnenex.SailCraft.Game.Logic {
                         this.RemoveGuildDonationMessage(chatBase.uin);
                     }else if (chatDonation.mDonationStatus == GuildChatDonation.DonationStatus.UpdateDonation) {
                         this.UpdateGuildChatDonationData(chatBase);
-                    }else if (chatDonation.mDonationStatus == GuildChatDonation.DonationStatus.Donation) {
+                    }else if (chatDonation.mDonationStatus == GuildChatDonation.DonationStatus.RequestDonation) {
                         //特俗处理多次捐赠得需求
                         this.RemoveGuildDonationMessage(chatDonation.uin);
                         this.GuildChatItemList.Add(chatBase);

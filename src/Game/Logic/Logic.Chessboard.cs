@@ -1,10 +1,8 @@
 namespace Telnenex.SailCraft.Game.Logic {
     using GameState;
     using Common;
-    using ChessboardObject;
 
     using Telnenex.SailCraft.Common;
-    using Event = Telnenex.SailCraft.Game.Common.Event;
     using Telnenex.SailCraft.Game.Common;
     using ShipModels;
     using UI.Dialog;
@@ -14,7 +12,6 @@ namespace Telnenex.SailCraft.Game.Logic {
 
     using MELVITIA.Neton;
     using Ships;
-    using ShipAccessory;
 
     using DG.Tweening;
 

@@ -3,7 +3,6 @@ namespace Telnenex.SailCraft.Game.Logic
     using DG.Tweening;
     using Telnenex.SailCraft.AssetBundle;
     using Telnenex.SailCraft.Common;
-    using Telnenex.SailCraft.Event;
     using Telnenex.SailCraft.Game.Base;
     using Telnenex.SailCraft.Game.Battle;
     using Telnenex.SailCraft.Game.Camera;
@@ -14,7 +13,6 @@ namespace Telnenex.SailCraft.Game.Logic
     using Telnenex.SailCraft.Game.Ships;
     using Telnenex.SailCraft.Game.UI;
     using Telnenex.SailCraft.Game.View;
-    using Telnenex.SailCraft.Protocol;
     using Telnenex.SailCraft.Skill;
     using Telnenex.SailCraft.Skill.Indicator;
     using Telnenex.SailCraft.Structs;
@@ -2007,7 +2005,7 @@ namespace Telnenex.SailCraft.Game.Logic
         /// effects, so it runs after the cell pass. Otherwise the burning effects placed for hit
         /// cells would stay on cells that are meant to be hidden.
         /// </summary>
-        public void RefreshPlayerBattleStatus(int uin, bool applyBuffAndFieldFX)
+        public void RefreshPlayerBattleStatus(int uin, bool applyBuffAndFieldFX = true)
         {
             PlayerModel player = Telnenex.SailCraft.Game.Battle.BattleProcess.Instance.GetPlayer(uin);
             if (player != null)

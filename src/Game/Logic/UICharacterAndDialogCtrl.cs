@@ -1,9 +1,8 @@
 using DG.Tweening;
-using Telnenex.SailCraft.Backgrounds;
 using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Game.Common;
-using Telnenex.SailCraft.Game.EnemyShipDrivers;
 using Telnenex.SailCraft.Sound;
+using Telnenex.SailCraft.Game.UI;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System.Collections;
 using Telnenex.SailCraft.Utils;
-using Telnenex.SailCraft.Utility;
 using Telnenex.SailCraft.Localization;
 using Telnenex.SailCraft.Game.Logic;
 

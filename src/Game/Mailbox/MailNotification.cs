@@ -1,6 +1,5 @@
 using System.Collections;
 using Telnenex.SailCraft.Structs;
-using Telnenex.SailCraft.Utility;
 using Telnenex.SailCraft.Localization;
 
 namespace  Telnenex.SailCraft.Game.Mailbox 

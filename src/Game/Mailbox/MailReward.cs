@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Telnenex.SailCraft.Structs;
-using Telnenex.SailCraft.Utility;
 using Telnenex.SailCraft.Localization;
 using Telnenex.SailCraft.Game.UI;
 using Telnenex.SailCraft.Utils;

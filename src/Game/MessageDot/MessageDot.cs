@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using Telnenex.SailCraft.Network;
 using Telnenex.SailCraft.Notification;
 using Telnenex.SailCraft.Game.Shop;
 using Telnenex.SailCraft.Utils;

@@ -1,4 +1,3 @@
-using Telnenex.SailCraft.Network;
 using MELVITIA.Neton;
 using Telnenex.SailCraft.Notification;
 using Telnenex.SailCraft.Game.Shop;

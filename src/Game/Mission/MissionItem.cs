@@ -1,13 +1,10 @@
 using UnityEngine;
 using System.Collections;
-using Telnenex.SailCraft.Network;
 using System;
 using Telnenex.SailCraft.Structs;
-using Telnenex.SailCraft.Game.Database;
 using Telnenex.SailCraft.Game.Common;
 using System.Collections.Generic;
 using Telnenex.SailCraft.Localization;
-using Telnenex.SailCraft.ClientToClient;
 using Telnenex.SailCraft.Game.Db;
 using Telnenex.SailCraft.Utils;
 

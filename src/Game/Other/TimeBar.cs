@@ -8,7 +8,6 @@ namespace Telnenex.SailCraft.Game.Other
     using Base;
     using UnityEngine;
     using Logic;
-    using RVO;
 
     /// <summary>
     /// 舰船进度条类

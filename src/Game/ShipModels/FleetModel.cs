@@ -8,6 +8,7 @@ using Telnenex.SailCraft.Game.Logic;
 using Telnenex.SailCraft.Game.UI;
 using Telnenex.SailCraft.Structs;
 using Telnenex.SailCraft.Utils;
+using Utils = Telnenex.SailCraft.Utils;
 using MELVITIA.Neton;
 
 public class FleetModel {

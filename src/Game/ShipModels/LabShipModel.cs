@@ -4,8 +4,6 @@ using Telnenex.SailCraft.Game.Common;
 using System.Collections.Generic;
 using Telnenex.SailCraft.Utils;
 using MELVITIA.Neton;
-using PR;
-using Logger;
 using Telnenex.SailCraft.Game.Db;
 using Telnenex.SailCraft.Structs;
 using Telnenex.SailCraft.Game.UI;
@@ -13,9 +11,7 @@ using Telnenex.SailCraft.Localization;
 using Telnenex.SailCraft.UICommon;
 using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Bridge;
-using Telnenex.SailCraft.Game.Constants;
 using UnityEngine;
-using Telnenex.SailCraft.Serialization;
 
 
 namespace Telnenex.SailCraft.Game.ShipModels

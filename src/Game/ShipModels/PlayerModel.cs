@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Telnenex.SailCraft.Game.GuildChat;
 using Telnenex.SailCraft.Game.League;
 using Telnenex.SailCraft.Game.Logic;
-using Telnenex.SailCraft.Game.Logic.Fleets;
 using Telnenex.SailCraft.Game.MessageDot;
 using Telnenex.SailCraft.Game.Social;
 using Telnenex.SailCraft.Game.Common;

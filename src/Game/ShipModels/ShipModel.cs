@@ -2,13 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Telnenex.SailCraft.Game.Db;
-using Telnenex.SailCraft.Game.UI.floatInfo;
 using Telnenex.SailCraft.Game.UI.Utils;
 using Telnenex.SailCraft.Structs;
 using Telnenex.SailCraft.Utils;
 using Telnenex.SailCraft.Game.Common;
-using Telnenex.SailCraft.Game.notification;
-using Telnenex.SailCraft.Game.Replay;
 
 namespace Telnenex.SailCraft.Game.ShipModels
 {

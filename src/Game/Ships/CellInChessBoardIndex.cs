@@ -2,10 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Telnenex.SailCraft.Structs;
-using Telnenex.SailCraft.Data;
 using Telnenex.SailCraft.Utils;
-using Telnenex.SailCraft.Config;
-using Telnenex.SailCraft.Game.Artwork;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.Logic;
 

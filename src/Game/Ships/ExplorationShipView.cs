@@ -5,24 +5,14 @@ using UnityEngine;
 using Telnenex.SailCraft.Sound;
 using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Utils;
-using PRUnityCore;
 using Telnenex.SailCraft.Structs;
 using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Game.Common;
-using Telnenex.SailCraft.Game.UI.floatInfo;
-using Telnenex.SailCraft.Game.Replay;
-using Telnenex.SailCraft.Game.notification;
 using Telnenex.SailCraft.Game.UI;
-using Telnenex.SailCraft.Animation;
 using Telnenex.SailCraft.Game.UI.Dialog;
-using Telnenex.SailCraft.Game.UI.guide.newbie;
 using Telnenex.SailCraft.Game.UI.Utils;
 using Telnenex.SailCraft.Game.Logic;
-using Telnenex.SailCraft.Game.Map;
 using Telnenex.SailCraft.Game.Chest;
-using Telnenex.SailCraft.Game.Component.Ship;
-using Telnenex.SailCraft.Statistics;
-using Telnenex.SailCraft.Game.UI.guide;
 
 namespace Telnenex.SailCraft.Game.Ships
 {
@@ -409,7 +399,7 @@ namespace Telnenex.SailCraft.Game.Ships
             
             if(mLockStatus)
             {
-                if(ExplorationShipModel.HireCost.IsEnoughCost() == EnumFaildType.None)
+                if(CostStruct.IsEnoughCost(ExplorationShipModel.HireCost) == EnumFaildType.None)
                 {
                     ShowShipStatus(UIShipStatusIcon.EnumShipStatus.WaitForUnlock);        
                 }
@@ -420,7 +410,7 @@ namespace Telnenex.SailCraft.Game.Ships
             }
             else if(mWorkingStatus == ExplorationShipWorkingStatus.Idle)
             {
-                if(ExplorationShipModel.Protype.ExplorationCost.IsEnoughCost() == EnumFaildType.None)
+                if(CostStruct.IsEnoughCost(ExplorationShipModel.Protype.ExplorationCost) == EnumFaildType.None)
                 {
                     ShowShipStatus(UIShipStatusIcon.EnumShipStatus.EnoughMineral);
                 }

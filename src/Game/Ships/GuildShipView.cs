@@ -2,7 +2,6 @@ using UnityEngine;
 using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.Logic;
-using Telnenex.SailCraft.Game.Logic.ChatModule;
 using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Game.UI;
 using Telnenex.SailCraft.Game.UI.Dialog;

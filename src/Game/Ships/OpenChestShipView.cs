@@ -8,9 +8,7 @@ using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.Db;
 using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Game.UI.Utils;
-using Telnenex.SailCraft.Model.Vo.Structs;
 using Telnenex.SailCraft.Localization;
-using Telnenex.SailCraft.UI;
 
 namespace Telnenex.SailCraft.Game.Ships
 {

@@ -5,7 +5,7 @@ using System;
 using Telnenex.SailCraft.Structs;
 using Telnenex.SailCraft.Utils;
 using Telnenex.SailCraft.Game.Db;
-using Telnenex.SailCraft.Game.Logic.BattleFormation;
+using static Telnenex.SailCraft.Game.Logic.BattleFormation;
 
 namespace Telnenex.SailCraft.Game.Ships
 {

@@ -12,7 +12,7 @@ namespace Telnenex.SailCraft.Game.Ships {
 	using Telnenex.SailCraft.Structs;
 	using Telnenex.SailCraft.UICommon;
 	using Telnenex.SailCraft.Utils;
-	using Telnenex.Utils;
+	using Utils = Telnenex.SailCraft.Utils;
 	using System.Collections;
 	using System.Collections.Generic;
 	using UnityEngine;
@@ -785,7 +785,7 @@ namespace Telnenex.SailCraft.Game.Ships {
                 return;
             }
             // Only marking-triggered passive skills show effects on the board.
-            if (Skill.Skill.GetSkillTriggerType(passiveSkillId) != SkillTriggerType.SkillTrigger_Marking) {
+            if (Skill.GetSkillTriggerType(passiveSkillId) != SkillTriggerType.SkillTrigger_Marking) {
                 return;
             }
 
@@ -895,7 +895,7 @@ namespace Telnenex.SailCraft.Game.Ships {
             }
             HashSet<CellInChessBoardIndex> cellInChessBoardSet = new HashSet<CellInChessBoardIndex>();
             List<CellInChessBoardIndex> cellsList = new List<CellInChessBoardIndex>();
-            if (Skill.Skill.IsTorpedoFence(skillProtype._id)) { //特殊的技能字段判断
+            if (Skill.IsTorpedoFence(skillProtype._id)) { //特殊的技能字段判断
                 // This skill always uses the board's last column at the anchor's row, extending up
                 // and down by the height; for height 4 dRow is 1, giving rows row-1 to row+1 plus
                 // row+2.
@@ -937,10 +937,10 @@ namespace Telnenex.SailCraft.Game.Ships {
                         int dRow2 = row + i;
                         ChessboardCell d = mBelongedToChessboard.GetCell(dCol, dRow2);
                         if (d != null && d.takenStatus != ChessboardCellTakenStatus.Filled) {
-                            CellInChessBoardIndex cell = d.cellInChessBoardIndex;
-                            if (!cellInChessBoardSet.Contains(cell)) {
-                                cellInChessBoardSet.Add(cell);
-                                cellsList.Add(cell);
+                            CellInChessBoardIndex cell1 = d.cellInChessBoardIndex;
+                            if (!cellInChessBoardSet.Contains(cell1)) {
+                                cellInChessBoardSet.Add(cell1);
+                                cellsList.Add(cell1);
                             }
                         }
 

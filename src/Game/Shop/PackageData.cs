@@ -124,7 +124,7 @@ namespace Telnenex.SailCraft.Game.Shop
 		/// A new call replaces the stored callbacks, so only the latest caller is notified when
 		/// several requests overlap.
 		/// </summary>
-		public void RequestGiftPackageData( System.Action onSuccess, System.Action onFailed )
+		public void RequestGiftPackageData( System.Action onSuccess, System.Action onFailed = null )
 		{
 			mOnRequestGiftPackageDataSuccess = onSuccess;
 			mOnRequestGiftPackageDataFailed = onFailed;
@@ -184,7 +184,7 @@ namespace Telnenex.SailCraft.Game.Shop
 		/// The payload key is picked by the runtime type of the pack; the response handler reads
 		/// the same key back from the request to decide which gift was claimed.
 		/// </summary>
-		public void RequestReceiveGift( GiftPack giftPack, System.Action<string, ChestResult, GiftPack> onSuccess, System.Action onFailed )
+		public void RequestReceiveGift( GiftPack giftPack, System.Action<string, ChestResult, GiftPack> onSuccess, System.Action onFailed = null )
 		{	
 			mOnReceiveGiftSuccess = onSuccess;
 			mOnReceiveGiftFailed = onFailed;
@@ -292,7 +292,7 @@ namespace Telnenex.SailCraft.Game.Shop
 			}
 		}
 		
-		public void RequestBuyGiftPackage( GiftPack pack, System.Action<string> onSuccess, System.Action onFailed, System.Action onCancel )
+		public void RequestBuyGiftPackage( GiftPack pack, System.Action<string> onSuccess, System.Action onFailed = null, System.Action onCancel = null )
 		{
 			mOnRequestBuyGiftsPackageSuccess = onSuccess;
 			mOnRequestBuyGiftsPackageCanceled = onCancel;

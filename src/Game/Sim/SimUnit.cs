@@ -1,6 +1,5 @@
 using System;
 using Telnenex.SailCraft.Common;
-using Telnenex.SailCraft.Game.Hero;
 
 namespace Telnenex.SailCraft.Game.Sim
 {

@@ -4,7 +4,6 @@ using Telnenex.SailCraft.Utils;
 using Telnenex.SailCraft.Game.Logic;
 using MELVITIA.Neton;
 using Telnenex.SailCraft.Common;
-using Telnenex.SailCraft.Game.Chat;
 using UnityEngine;
 
 namespace Telnenex.SailCraft.Game.Social
@@ -14,6 +13,11 @@ namespace Telnenex.SailCraft.Game.Social
     /// </summary>
     public class Friend  
     {
+        public enum OnlineType
+        {
+            Online = 1,
+        }
+
         public int uin;
         public string name;
         public int online;

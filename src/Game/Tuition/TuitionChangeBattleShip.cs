@@ -1,21 +1,14 @@
 using DG.Tweening;
-using Telnenex.SailCraft.Assets.Res;
 using Telnenex.SailCraft.Bridge;
-using Telnenex.SailCraft.Config;
 using Telnenex.SailCraft.Game.Battle;
-using Telnenex.SailCraft.Game.BattleShip;
 using Telnenex.SailCraft.Game.Common;
-using Telnenex.SailCraft.Game.DataMgr;
 using Telnenex.SailCraft.Game.GameState;
 using Telnenex.SailCraft.Game.League;
+using Telnenex.SailCraft.Game.Logic;
 using Telnenex.SailCraft.Game.UI;
-using Telnenex.SailCraft.Game.Weapon;
 using Telnenex.SailCraft.Localization;
-using Telnenex.SailCraft.Message;
 using Telnenex.SailCraft.Sound;
-using Telnenex.SailCraft.UI;
 using Telnenex.SailCraft.UICommon;
-using Telnenex.SailCraft.Util;
 using MELVITIA.Neton;
 using UnityEngine;
 

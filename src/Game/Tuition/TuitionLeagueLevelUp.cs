@@ -1,12 +1,10 @@
 using UnityEngine;
 using MELVITIA.Neton;
 using Telnenex.SailCraft.Bridge;
-using Telnenex.SailCraft.Message;
 using Telnenex.SailCraft.Game.League;
 using Telnenex.SailCraft.Sound;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.UI;
-using Telnenex.SailCraft.UI;
 
 namespace Telnenex.SailCraft.Game.Tuition
 {

@@ -1,12 +1,9 @@
 using Telnenex.SailCraft.Game.Battle;
 using Telnenex.SailCraft.Game.Common;
-using Telnenex.SailCraft.Game.CreateLeague;
 using Telnenex.SailCraft.Game.GameState;
 using Telnenex.SailCraft.Game.League;
 using Telnenex.SailCraft.Game.MainQuest;
-using Telnenex.SailCraft.Game.PvP;
 using Telnenex.SailCraft.Game.UI;
-using Telnenex.SailCraft.Util;
 using MELVITIA.Neton;
 using System.Collections;
 using System.Collections.Generic;
@@ -25,6 +22,27 @@ namespace Telnenex.SailCraft.Game.Tuition
         private static TuitionMgr mInstance;
 
         #endregion
+
+        /// <summary>
+        /// Step numbers of the first-login report (SendTuitionStepReportEvent), in the order of the
+        /// SDKBridgeEventName FIRST_ events; 35-38 are TuitionType, 47 the first hometown entry.
+        /// </summary>
+        public enum TuitionStep
+        {
+            SystemCheckResorceUpdateAfterLoginSuccess = 30,
+            SystemResourceUpdateCompleteAfterLoginSuccess = 31,
+            PlayerClickGuestLoginBtnOnLoginPage = 32,
+            GuestLoginRequestServerOnLoginPage = 33,
+            GuestLoginRequestServerConnectSuccessOnLoginPage = 34,
+            BindThirdPartyAccount = 39,
+            GuestLoginRequestServerQueryLocalAccountInfoSuccessOnLoginPage = 40,
+            SystemLoadingCommonResourcesAfterLoginSuccess = 41,
+            SystemLoadSeaSurfaceInHometownAfterLoginSuccess = 42,
+            SystemLoadHomeFriendShipsAfterLoginSuccess = 43,
+            SystemLoadFormationShipsAfterLoginSuccess = 44,
+            SystemLoadHometownMainUiAfterLoginSuccess = 45,
+            SystemPrepareHometownDueToLoginSuccess = 46,
+        }
 
 
         public static TuitionMgr Instance

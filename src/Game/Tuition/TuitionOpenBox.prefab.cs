@@ -8,7 +8,6 @@ using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Sound;
 using Telnenex.SailCraft.Bridge;
 using Telnenex.SailCraft.Game.Ships;
-using Assets.Scripts.Common.Utils;
 using Telnenex.SailCraft.Game.Logic;
 using Telnenex.SailCraft.Localization;
 

@@ -3,7 +3,6 @@ using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Game.Battle;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.Logic;
-using Telnenex.SailCraft.Game.Logic.States;
 using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Game.UI;
 using Telnenex.SailCraft.Game.View;
@@ -64,11 +63,11 @@ namespace Telnenex.SailCraft.Game.Tuition
             mCurrentTuitionStep = TUITION_STEP_GRIL_INTRODUCE;
             LoggerSingleton<AppLogger>.Info("ShowGirlIntroduceHint in TuitionSecondBattle, mCurrentTuitionStep: {0}", mCurrentTuitionStep);
             UICharacterAndDialogCtrl.Instance.ShowCharacterAndDialog(
-              mEnumMoveType: UICharacterAndDialogCtrl.EnumMoveType.FromLeftToRight,
-                mAnimationName: "idle",
-                mInfo: MyLocalization.GetString("text_tuition_second_battle_girl_introduce_hint"),
-                mShowBackGround: false,
-                mCallBack: () =>
+              moveType: UICharacterAndDialogCtrl.EnumMoveType.FromLeftToRight,
+                animationName: "idle",
+                content: MyLocalization.GetString("text_tuition_second_battle_girl_introduce_hint"),
+                textFontSizeMax: false,
+                callBack: () =>
                 {
                     // The behaviour step is sent to both the SDK bridge and analytics. The two
                     // reports must keep the same value.
@@ -88,11 +87,11 @@ namespace Telnenex.SailCraft.Game.Tuition
             mCurrentTuitionStep = TUITION_STEP_SHOW_BATTLE_BUTTON;
             LoggerSingleton<AppLogger>.Info("ShowBattleButtonHint in TuitionSecondBattle, mCurrentTuitionStep: {0}", mCurrentTuitionStep);
             UIGuideMask.Instance.SetTarget(
-                mRoot: UITownHud.Instance.spritePVP.gameObject,
-                mRelativePivot: UIGuideMask.FingerRelativePivot.BottomRight,
-                mOffset: Vector3.zero,
-                mEndingAlpha: 0f,
-                mUseDownTween: true
+                target: UITownHud.Instance.spritePVP.gameObject,
+                relativePivot: UIGuideMask.FingerRelativePivot.BottomRight,
+                offset: Vector3.zero,
+                blackMaskAlpha: 0f,
+                forceTouch: true
             );
             // The tap is handled on the mask's clone of the button, not on the HUD button itself.
             // Clearing its onClick leaves only the tuition handler, so a tap cannot also start the
@@ -736,11 +735,11 @@ namespace Telnenex.SailCraft.Game.Tuition
             ChessBoard chessboard = Playground.Instance.GetChessboard(BattleProcess.Instance.RivalPlayer.Uin);
             Transform cellRoot = chessboard.GetCellTransform(col, row);
             UIGuideMask.Instance.SetTarget(
-                mRoot: cellRoot.gameObject,
-                mRelativePivot: UIGuideMask.FingerRelativePivot.BottomRight,
-                mOffset: Vector3.zero,
-                mEndingAlpha: 0f,
-                mUseDownTween: true
+                target: cellRoot.gameObject,
+                relativePivot: UIGuideMask.FingerRelativePivot.BottomRight,
+                offset: Vector3.zero,
+                blackMaskAlpha: 0f,
+                forceTouch: true
             );
             // The mask shows a clone of the cell. Its GridUnit gets position, owner and status
             // copied from the real cell, so the zoom animation can switch state as a real cell

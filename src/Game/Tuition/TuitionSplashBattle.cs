@@ -551,7 +551,7 @@ namespace Telnenex.SailCraft.Game.Tuition
             castingParams.skillId = 104001;
             castingParams.skillReleaseByShipId = 100103;
             castingParams.battleOperationCount = TuitionBattleDataMgr.Instance.PlayersBattleOperationCount;
-            castingParams.type = (byte)CastingParams.CastType.Attack;
+            castingParams.type = CastingParams.TypeNormalPush;
             {
                 // The skill is centred on 0,3 with its bottom-left corner at 0,2. These
                 // coordinates must match desGrid below.
@@ -611,7 +611,7 @@ namespace Telnenex.SailCraft.Game.Tuition
             castingParams.skillId = 1;             // Default Skill
             castingParams.skillReleaseByShipId = 0;
             castingParams.battleOperationCount = TuitionBattleDataMgr.Instance.PlayersBattleOperationCount;
-            castingParams.type = (byte)CastingParams.CastType.Attack;
+            castingParams.type = CastingParams.TypeNormalPush;
             {
                 castingParams.skillCastCenterColIndex = 3;
                 castingParams.skillCastCenterRowIndex = 3;
@@ -955,7 +955,7 @@ namespace Telnenex.SailCraft.Game.Tuition
             castingParams.skillId = 108001;
             castingParams.skillReleaseByShipId = 100101;
             castingParams.battleOperationCount = TuitionBattleDataMgr.Instance.PlayersBattleOperationCount;
-            castingParams.type = (byte)CastingParams.CastType.Attack;
+            castingParams.type = CastingParams.TypeNormalPush;
 
             {
                 castingParams.skillCastCenterColIndex = 1;
@@ -996,7 +996,7 @@ namespace Telnenex.SailCraft.Game.Tuition
             castingParams.skillId = 1;             // Default Skill
             castingParams.skillReleaseByShipId = 0;
             castingParams.battleOperationCount = TuitionBattleDataMgr.Instance.PlayersBattleOperationCount;
-            castingParams.type = (byte)CastingParams.CastType.Attack;
+            castingParams.type = CastingParams.TypeNormalPush;
             {
                 castingParams.skillCastCenterColIndex = 4;
                 castingParams.skillCastCenterRowIndex = 1;
@@ -1034,7 +1034,7 @@ namespace Telnenex.SailCraft.Game.Tuition
             castingParams.skillId = 1;             // Default Skill
             castingParams.skillReleaseByShipId = 0;
             castingParams.battleOperationCount = TuitionBattleDataMgr.Instance.PlayersBattleOperationCount;
-            castingParams.type = (byte)CastingParams.CastType.Attack;
+            castingParams.type = CastingParams.TypeNormalPush;
             {
                 castingParams.skillCastCenterColIndex = 4;
                 castingParams.skillCastCenterRowIndex = 2;
@@ -1072,7 +1072,7 @@ namespace Telnenex.SailCraft.Game.Tuition
             castingParams.skillId = 1;             // Default Skill
             castingParams.skillReleaseByShipId = 0;
             castingParams.battleOperationCount = TuitionBattleDataMgr.Instance.PlayersBattleOperationCount;
-            castingParams.type = (byte)CastingParams.CastType.Attack;
+            castingParams.type = CastingParams.TypeNormalPush;
             {
                 castingParams.skillCastCenterColIndex = 4;
                 castingParams.skillCastCenterRowIndex = 3;
@@ -1113,7 +1113,7 @@ namespace Telnenex.SailCraft.Game.Tuition
             castingParams.skillId = 1;             // Default Skill
             castingParams.skillReleaseByShipId = 0;
             castingParams.battleOperationCount = TuitionBattleDataMgr.Instance.PlayersBattleOperationCount;
-            castingParams.type = (byte)CastingParams.CastType.Attack;
+            castingParams.type = CastingParams.TypeNormalPush;
             {
                 castingParams.skillCastCenterColIndex = 2;
                 castingParams.skillCastCenterRowIndex = 2;
@@ -1880,7 +1880,7 @@ namespace Telnenex.SailCraft.Game.Tuition
 
             resultParams.battleFinished = true;
             // The result is always a win for the local player, whatever the counts above show.
-            resultParams.battleResult = (int)CastingParams.BattleResultType.Win;
+            resultParams.battleResult = 1;
 
             resultParams.casterPlayerUin = BattleProcess.Instance.LocalPlayer.Uin;
             resultParams.targetPlayerUin = BattleProcess.Instance.RivalPlayer.Uin;
@@ -1888,7 +1888,7 @@ namespace Telnenex.SailCraft.Game.Tuition
             resultParams.skillId = 1;             // Default Skill
             resultParams.skillReleaseByShipId = 0;
             resultParams.battleOperationCount = TuitionBattleDataMgr.Instance.PlayersBattleOperationCount;
-            resultParams.type = (byte)CastingParams.CastType.Attack;
+            resultParams.type = CastingParams.TypeNormalPush;
 
             resultParams.battleId = TuitionBattleDataMgr.Instance.CurrentBattleId;
 

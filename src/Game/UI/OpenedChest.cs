@@ -4,7 +4,6 @@ using Telnenex.SailCraft.Game.Chest;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.Ships;
 using Telnenex.SailCraft.Structs;
-using PigeonCoopToolkit.Managers;
 using System;
 using System.Collections;
 using System.Collections.Generic;

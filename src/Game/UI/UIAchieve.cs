@@ -13,10 +13,10 @@ using Telnenex.SailCraft.Game.UI.Dialog;
 using Telnenex.SailCraft.Notification;
 using Facebook.Unity;
 
-using Localization = Telnenex.SailCraft.Localization.MyLocalization;
 
 namespace Telnenex.SailCraft.Game.UI
 {
+    using Localization = Telnenex.SailCraft.Localization.MyLocalization;
     /// <summary>
     /// 成就系统UI，控制成就系统的UI元素、事件与运行逻辑
     /// </summary>

@@ -1,17 +1,14 @@
-using FireCpp;
 using Telnenex.SailCraft.Common;
-using Telnenex.SailCraft.Data;
 using Telnenex.SailCraft.Effect;
 using Telnenex.SailCraft.Game.Achieve;
 using Telnenex.SailCraft.Game.Common;
-using Telnenex.SailCraft.Game.Retention;
 using Telnenex.SailCraft.Structs;
 using Telnenex.SailCraft.UICommon;
 
-using Localization = Telnenex.SailCraft.Localization.MyLocalization;
 
 namespace Telnenex.SailCraft.Game.UI
 {
+    using Localization = Telnenex.SailCraft.Localization.MyLocalization;
     /// <summary>
     /// AchievementItem Prefab相关UI 元素、事件与逻辑
     /// </summary>

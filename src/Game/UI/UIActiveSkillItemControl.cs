@@ -4,9 +4,7 @@ using Telnenex.SailCraft.Game.Db;
 using Telnenex.SailCraft.UICommon;
 using Telnenex.SailCraft.Localization;
 using Telnenex.SailCraft.Common;
-using Telnenex.SailCraft.Audio;
 using Telnenex.SailCraft.Structs;
-using Frameworks.AssetsBundle;
 using Telnenex.SailCraft.AssetBundle;
 
 namespace Telnenex.SailCraft.Game.UI
@@ -205,7 +203,7 @@ namespace Telnenex.SailCraft.Game.UI
         /// </summary>
         public void RefreshData()
         {
-            AssetBundleInfo skillIconAssetBundle = AssetBundleMgr.Instance.GetAssetBundle("skillicons.assetbundle");
+            UnityEngine.AssetBundle skillIconAssetBundle = AssetBundleMgr.Instance.GetAssetBundle("skillicons.assetbundle");
             GameObject goOb = skillIconAssetBundle.LoadAsset<GameObject>("SkillIconAtlas");
             textureSkillIcon.atlas = goOb.GetComponent<UIAtlas>();
             textureSkillIcon.spriteName = mSkillProtype._icon;

@@ -1,13 +1,10 @@
 using UnityEngine;
-using Frameworks;
 using Telnenex.SailCraft.Game.Battle;
 using Telnenex.SailCraft.Game.Db;
-using Telnenex.SailCraft.Audio;
 using Telnenex.SailCraft.Game.Logic;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.AssetBundle;
 using Telnenex.SailCraft.Structs;
-using Frameworks.AssetsBundle;
 
 namespace Telnenex.SailCraft.Game.UI
 {
@@ -50,7 +47,7 @@ namespace Telnenex.SailCraft.Game.UI
 
         public void Refresh()
         {
-            AssetBundleInfo skillIconAssetBundle = AssetBundleMgr.Instance.GetAssetBundle("skillicons.assetbundle");
+            UnityEngine.AssetBundle skillIconAssetBundle = AssetBundleMgr.Instance.GetAssetBundle("skillicons.assetbundle");
             GameObject goOb = skillIconAssetBundle.LoadAsset<GameObject>("SkillIconAtlas");
             textureSkillIcon.atlas = goOb.GetComponent<UIAtlas>();
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Telnenex.SailCraft.Game.CsProtoNet;
 using Telnenex.SailCraft.Localization;
 using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Game.Common;

@@ -1,10 +1,8 @@
 using UnityEngine;
-using Telnenex.SailCraft.Game.CsProtoNet;
 using Telnenex.SailCraft.Localization;
 using Telnenex.SailCraft.Game.Logic;
 using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Game.Common;
-using Frameworks;
 using Telnenex.SailCraft.Game.Social;
 
 

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using DG.Tweening;
 using Telnenex.SailCraft.AssetBundle;
 using Telnenex.SailCraft.Common;
-using Telnenex.SailCraft.Config;
-using Telnenex.SailCraft.Game.Anim;
 using Telnenex.SailCraft.Sound;
 using Telnenex.SailCraft.Game.Battle;
 using Telnenex.SailCraft.Game.Camera;
@@ -542,7 +540,7 @@ namespace Telnenex.SailCraft.Game.UI
             }
             else
             {
-                if (BattleProcess.Instance.BattleFlag == BattleFlag.eFlag_none)
+                if (BattleProcess.Instance.BattleFlag == BattleProcess.EnumBattleFlag.StartNewBattle)
                 {
                     MainCamera.SpringZoomEndCabllback callback = () =>
                     {
@@ -1026,7 +1024,7 @@ namespace Telnenex.SailCraft.Game.UI
                     Hashtable payload = timeoutMsg.GetPayloadHashtable();
                     // If the failed request carried an older operation count than the local one, a
                     // newer result has already arrived and the failure can be ignored.
-                    int batteOperationCountFromMsg = Utils.Utils.LoadInt(payload, "battle_operation_count");
+                    int batteOperationCountFromMsg = Telnenex.SailCraft.Utils.Utils.LoadInt(payload, "battle_operation_count");
                     if (batteOperationCountFromMsg < BattleProcess.Instance.GetBattleOperationCount())
                     {
                         LoggerSingleton<AppLogger>.Debug("[UIBattleHud] Has sync the latest round data from server, just skip it.");
@@ -1053,7 +1051,7 @@ namespace Telnenex.SailCraft.Game.UI
             if (timeoutMsg != null)
             {
                 Hashtable payload = timeoutMsg.GetPayloadHashtable();
-                int batteOperationCountFromMsg = Utils.Utils.LoadInt(payload, "battle_operation_count");
+                int batteOperationCountFromMsg = Telnenex.SailCraft.Utils.Utils.LoadInt(payload, "battle_operation_count");
                 // The same staleness test is applied before offering a retry, so the player is not
                 // asked to resend a request that no longer matters.
                 if (batteOperationCountFromMsg < BattleProcess.Instance.GetBattleOperationCount())

@@ -232,7 +232,7 @@ namespace Telnenex.SailCraft.Game.UI
         /// </summary>
         protected override void OnBackPressed()
         {
-            if (cycle != UIDialog.UICycle.Openned)
+            if (cycle != UICycle.Openned)
             {
                 return;
             }

@@ -561,11 +561,11 @@ namespace Telnenex.SailCraft.Game.UI
 
             // Each call compares the two sides' values for one stat and styles the two labels to
             // match.
-            Utils.Utils.SetLabelSizeAndColor(mLocalPlayerTurnData.fleetHp, mRivalPlayerTurnData.fleetHp, labelMyFleetHp, labelRivalFleetHp);
-            Utils.Utils.SetLabelSizeAndColor(mLocalPlayerTurnData.battleShipsNum, mRivalPlayerTurnData.battleShipsNum, labelMyBattleShipNum, labelRivalBattleShipNum);
-            Utils.Utils.SetLabelSizeAndColor(mLocalPlayer.CurrentBattleFormation.FleetArea, mRivalPlayer.CurrentBattleFormation.FleetArea, labelMySeaArea, labelRivalSeaArea);
-            Utils.Utils.SetLabelSizeAndColor(mLocalPlayerTurnData.hitRate, mRivalPlayerTurnData.hitRate, labelMyHitRate, labelRivalHitRate);
-            Utils.Utils.SetLabelSizeAndColor(mLocalPlayerTurnData.maxComboInAllRound, mRivalPlayerTurnData.maxComboInAllRound, labelMyHighestBatter, labelRivalHighestBatter);
+            Telnenex.SailCraft.Utils.Utils.SetLabelSizeAndColor(mLocalPlayerTurnData.fleetHp, mRivalPlayerTurnData.fleetHp, labelMyFleetHp, labelRivalFleetHp);
+            Telnenex.SailCraft.Utils.Utils.SetLabelSizeAndColor(mLocalPlayerTurnData.battleShipsNum, mRivalPlayerTurnData.battleShipsNum, labelMyBattleShipNum, labelRivalBattleShipNum);
+            Telnenex.SailCraft.Utils.Utils.SetLabelSizeAndColor(mLocalPlayer.CurrentBattleFormation.FleetArea, mRivalPlayer.CurrentBattleFormation.FleetArea, labelMySeaArea, labelRivalSeaArea);
+            Telnenex.SailCraft.Utils.Utils.SetLabelSizeAndColor(mLocalPlayerTurnData.hitRate, mRivalPlayerTurnData.hitRate, labelMyHitRate, labelRivalHitRate);
+            Telnenex.SailCraft.Utils.Utils.SetLabelSizeAndColor(mLocalPlayerTurnData.maxComboInAllRound, mRivalPlayerTurnData.maxComboInAllRound, labelMyHighestBatter, labelRivalHighestBatter);
 
             if (string.IsNullOrEmpty(mRivalPlayer.MyGuild.GuildId))
             {

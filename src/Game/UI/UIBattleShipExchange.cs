@@ -8,7 +8,6 @@ using Telnenex.SailCraft.Game.UI;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.ShipModels;
 using System.Collections.Generic;
-using Telnenex.SailCraft.Game.Buildings;
 using Telnenex.SailCraft.Localization;
 using Telnenex.SailCraft.Game.Ships;
 using Telnenex.SailCraft.Game;

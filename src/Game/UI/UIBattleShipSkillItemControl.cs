@@ -7,11 +7,8 @@ using DG.Tweening;
 using System.Collections.Generic;
 using Telnenex.SailCraft.AssetBundle;
 using Telnenex.SailCraft.Game.Common;
-using Telnenex.SailCraft.Game.UI.Common;
 using Telnenex.SailCraft.Game.UI.Dialog;
-using Telnenex.SailCraft.Game.UI.Skill;
 using Telnenex.SailCraft.Game.Battle;
-using Telnenex.SailCraft.ShopSystem;
 
 namespace Telnenex.SailCraft.Game.UI
 {

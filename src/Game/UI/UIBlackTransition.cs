@@ -103,7 +103,7 @@ namespace Telnenex.SailCraft.Game.UI
             mTransitionState = TransitionState.Disable;
         }
 
-        public void Hide(bool forceTouch, float duration,DG.Tweening.TweenCallback onComplete)
+        public void Hide(bool forceTouch, float duration,DG.Tweening.TweenCallback onComplete = null)
         {
             mTransitionState = TransitionState.FadingOut;
             #region DoWithTweener

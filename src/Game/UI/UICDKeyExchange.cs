@@ -1,9 +1,7 @@
 using Telnenex.SailCraft.Common;
-using Telnenex.SailCraft.Data;
 using Telnenex.SailCraft.Game.Logic;
 using Telnenex.SailCraft.Game.UI.Dialog;
 using Telnenex.SailCraft.Localization;
-using Telnenex.SailCraft.Proto;
 
 namespace Telnenex.SailCraft.Game.UI
 {

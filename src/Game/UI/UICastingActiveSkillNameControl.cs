@@ -1,4 +1,3 @@
-using Telnenex.SailCraft.Proto;
 using DG.Tweening;
 using UnityEngine;
 

@@ -269,7 +269,7 @@ namespace Telnenex.SailCraft.Game.UI {
 			Hashtable userInfoChanged = data["user_info_changed"] as Hashtable;
 			// The server returns the next rename price, which is stored for the next time the
 			// dialog opens.
-			int change_name_price = Utils.Utils.LoadInt(userInfoChanged, "change_name_price");
+			int change_name_price = Telnenex.SailCraft.Utils.Utils.LoadInt(userInfoChanged, "change_name_price");
 			LocalPlayer.ChangeNamePrice = change_name_price;
 			Close();
 			UIPersonalFile.Instance.StopButtonChangeNamePlayDoTween();

@@ -8,7 +8,6 @@ using Telnenex.SailCraft.Structs;
 using Telnenex.SailCraft.AssetBundle;
 using Telnenex.SailCraft.Game.Ships;
 using Telnenex.SailCraft.Game.ShipModels;
-using Telnenex.SailCraft.Effect.Components;
 using Telnenex.SailCraft.Game.UI.Dialog;
 
 namespace Telnenex.SailCraft.Game.UI

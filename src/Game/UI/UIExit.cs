@@ -2,8 +2,6 @@ using UnityEngine;
 using Telnenex.SailCraft.Localization;
 using Telnenex.SailCraft.Utils;
 using Telnenex.SailCraft.Common;
-using Telnenex.SailCraft.Network;
-using Telnenex.SailCraft.Network.NetEvent;
 using Telnenex.SailCraft.Bridge;
 
 namespace Telnenex.SailCraft.Game.UI
@@ -57,7 +55,7 @@ namespace Telnenex.SailCraft.Game.UI
                     return;
                 }
                 #endif
-                if (LocalConfiguration.Instance.LoginType != LocalConfiguration.LoginTypes.Manual)
+                if (LocalConfiguration.Instance.LoginType != LocalConfiguration.EnumLoginType.BySDK)
                 {
                     quitGame();
                 }

@@ -8,7 +8,6 @@ using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.Logic;
 using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Game.UI.Dialog;
-using Telnenex.SailCraft.Game.Rpc;
 using Telnenex.SailCraft.Localization;
 using Telnenex.SailCraft.UICommon;
 

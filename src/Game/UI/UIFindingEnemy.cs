@@ -16,6 +16,7 @@ using UnityEngine;
 
 namespace Telnenex.SailCraft.Game.UI
 {
+	using Camera = UnityEngine.Camera;
 	/// <summary>
 	/// Finding PVP Enemy UI. No battle pve.
 	/// </summary>
@@ -587,8 +588,8 @@ namespace Telnenex.SailCraft.Game.UI
 		public void HandleMatchRivalFailedWithBattleGoesOn(NetonMsg responseMsg)
 		{
 			Hashtable payloadHashtable = responseMsg.GetPayloadHashtable();
-			Hashtable dataHashtable = Utils.Utils.LoadHashtable(payloadHashtable, "data");
-			string goesOnBattleId = Utils.Utils.LoadString(dataHashtable, "battle_id");
+			Hashtable dataHashtable = Telnenex.SailCraft.Utils.Utils.LoadHashtable(payloadHashtable, "data");
+			string goesOnBattleId = Telnenex.SailCraft.Utils.Utils.LoadString(dataHashtable, "battle_id");
 
 			UIMessageBox.Instance.ShowOnlyOK(Localization.MyLocalization.GetString("text_has_battle_goes_on_hint_title"),
 				Localization.MyLocalization.GetString("text_has_battle_goes_on_hint"), UIMessageBox.Btn_Sure,

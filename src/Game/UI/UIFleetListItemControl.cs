@@ -1,16 +1,13 @@
-using Telnenex.SailCraft.Core;
 using Telnenex.SailCraft.Game;
 using Telnenex.SailCraft.Game.UI;
 using Telnenex.SailCraft.AssetBundle;
 using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Game.Ships;
 using Telnenex.SailCraft.Game.Db;
-using Telnenex.SailCraft.Game.KService;
 
 using UnityEngine;
 
 using DG.Tweening;
-using Telnenex.SailCraft.Version;
 using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Game.Logic;
 

@@ -1,6 +1,4 @@
-using Telnenex.SailCraft.Core;
 using Telnenex.SailCraft.Game;
-using Telnenex.SailCraft.Version;
 using Telnenex.SailCraft.AssetBundle;
 using Telnenex.SailCraft.Structs;
 using Telnenex.SailCraft.Game.ShipModels;

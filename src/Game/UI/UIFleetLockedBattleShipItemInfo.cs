@@ -1,4 +1,3 @@
-using Telnenex.SailCraft.Core;
 using Telnenex.SailCraft.Game;
 using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Game.UI;

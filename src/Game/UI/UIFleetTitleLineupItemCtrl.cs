@@ -1,12 +1,9 @@
-using Telnenex.SailCraft.Core;
 using UnityEngine;
 using Telnenex.SailCraft.Game.Logic;
 using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Game.Ships;
-using Telnenex.SailCraft.Game.KService;
 
 using DG.Tweening;
-using Telnenex.SailCraft.Constants;
 using Telnenex.SailCraft.Game.UI;
 
 namespace Telnenex.SailCraft.Game.UI

@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 
-using Telnenex.SailCraft.Core;
 using UnityEngine;
 using Telnenex.SailCraft.Game.Logic;
 using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Game.Ships;
-using Telnenex.SailCraft.Game.KService;
 
 using DG.Tweening;
-using Telnenex.SailCraft.Constants;
 using Telnenex.SailCraft.Game.UI;
 
 namespace Telnenex.SailCraft.Game.UI

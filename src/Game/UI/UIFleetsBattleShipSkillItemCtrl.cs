@@ -1,17 +1,15 @@
 using UnityEngine;
 
-using Telnenex.SailCraft.Core;
 using Telnenex.SailCraft.Game;
 using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Game.UI;
-using Telnenex.SailCraft.Version;
 using Telnenex.SailCraft.Game.Db;
 using Telnenex.SailCraft.Game.Ships;
-using Telnenex.SailCraft.Constants;
 using Telnenex.SailCraft.AssetBundle;
 using Telnenex.SailCraft.Game.Battle;
 using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Game.Common;
+using Telnenex.SailCraft.Structs;
 
 
 namespace Telnenex.SailCraft.Game.UI 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Telnenex.SailCraft.Camera;
-using Telnenex.SailCraft.Core;
 using UnityEngine;
 
 namespace Telnenex.SailCraft.Game.UI

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Telnenex.SailCraft.Camera;
-using Telnenex.SailCraft.Core;
 using UnityEngine;
 
 namespace Telnenex.SailCraft.Game.UI

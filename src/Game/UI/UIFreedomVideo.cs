@@ -3,7 +3,6 @@ using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Game.Tuition;
 using UnityEngine;
 
-using Telnenex.SailCraft.Core;
 using Telnenex.SailCraft.Game;
 
 

@@ -8,7 +8,6 @@ using Telnenex.SailCraft.Localization;
 using Telnenex.SailCraft.Notification;
 using Telnenex.SailCraft.Structs;
 using Telnenex.SailCraft.UICommon;
-using Logger;
 using MELVITIA.Neton;
 using System;
 using System.Collections;
@@ -464,7 +463,7 @@ namespace Telnenex.SailCraft.Game.UI
 		private void OnFriendDelResponse(NetonTalk talk)
 		{
 			int responseStatus = UIUtils.CheckResponseSucc(talk);
-			if (responseStatus != (int)UIUtils.NetonResponseResult.SUCCESS)
+			if (responseStatus != (int)NetonServerStatusCode.SUCCESS)
 			{
 				return;
 			}
@@ -472,7 +471,7 @@ namespace Telnenex.SailCraft.Game.UI
 
 			NetonMsg msg = talk.GetResponseMsg();
 			Hashtable requestData = talk.GetRequestMsg().GetPayloadHashtable();
-			var deletedFriendUin = Utils.Utils.LoadInt(requestData, "fuin");
+			var deletedFriendUin = Telnenex.SailCraft.Utils.Utils.LoadInt(requestData, "fuin");
             removeFriendIndex = LocalPlayer.MyFriend.Friends.IndexOf(LocalPlayer.MyFriend.GetFriend(deletedFriendUin));
 			LocalPlayer.MyFriend.Remove(deletedFriendUin);
 			SDKBridge.Instance.OnEventFriendDelete(deletedFriendUin);
@@ -616,22 +615,22 @@ namespace Telnenex.SailCraft.Game.UI
 		{
 			NetonMsg msg = talk.GetResponseMsg();
 			Hashtable respData = msg.GetPayloadHashtable();
-			if (Utils.Utils.LoadInt(respData, "ret") == (int)FriendStatusType.FriendNoExist)
+			if (Telnenex.SailCraft.Utils.Utils.LoadInt(respData, "ret") == (int)FriendStatusType.FriendNoExist)
 			{
 			    string message = MyLocalization.GetString("text_nogameplayer_des");
                 UIMessageBox.Instance.Show(UIMessageBox.Title_Alert, message, UIMessageBox.Btn_Sure);
 			}
-            else if (Utils.Utils.LoadInt(respData, "ret") == (int)FriendStatusType.RequestExist)
+            else if (Telnenex.SailCraft.Utils.Utils.LoadInt(respData, "ret") == (int)FriendStatusType.RequestExist)
 		    {
 		        string message = MyLocalization.GetString("text_youhavesendalready_des");
 		        UIMessageBox.Instance.Show(UIMessageBox.Title_Alert, message, UIMessageBox.Btn_Sure);
             }
-            else if (Utils.Utils.LoadInt(respData, "ret") == (int)FriendStatusType.FriendOthersLimit)
+            else if (Telnenex.SailCraft.Utils.Utils.LoadInt(respData, "ret") == (int)FriendStatusType.FriendOthersLimit)
 		    {
                 string message = MyLocalization.GetString("text_addfriends_ohterfriends_limit");
 		        UIBlackBoard.Instance.ShowFadeAnimationHintTextWithoutOverLap(message, Vector3.zero, ColorUtils.red, true, 50, UILabel.Effect.Shadow, 0.5f, 3.0f, 1.0f);
             }
-            else if (Utils.Utils.LoadInt(respData, "ret") == (int)FriendStatusType.SelfFriendsLimit)
+            else if (Telnenex.SailCraft.Utils.Utils.LoadInt(respData, "ret") == (int)FriendStatusType.SelfFriendsLimit)
 		    {
                 string message = MyLocalization.GetString("text_friendnum_des");
 		        UIBlackBoard.Instance.ShowFadeAnimationHintTextWithoutOverLap(message, Vector3.zero, ColorUtils.red, true, 50, UILabel.Effect.Shadow, 0.5f, 3.0f, 1.0f);
@@ -643,7 +642,7 @@ namespace Telnenex.SailCraft.Game.UI
 				{
 					if( data.Contains("flag") )
 					{
-						if( Utils.Utils.LoadInt( data, "flag" ) == (int)FriendStatusType.Succeed  )
+						if( Telnenex.SailCraft.Utils.Utils.LoadInt( data, "flag" ) == (int)FriendStatusType.Succeed  )
 						{
                             string message = MyLocalization.GetString("text_requestbesent");
                             string title = MyLocalization.GetString("text_reminder");
@@ -652,10 +651,10 @@ namespace Telnenex.SailCraft.Game.UI
                             // The target uin is read back from the request payload so the SDK
                             // event gets the same ID that was sent.
                             Hashtable request = talk.GetRequestMsg().GetPayloadHashtable();
-                            int friendUin = Utils.Utils.LoadInt(request, "bob");
+                            int friendUin = Telnenex.SailCraft.Utils.Utils.LoadInt(request, "bob");
                             SDKBridge.Instance.OnEventFriendApply(friendUin);
                         }
-                        else if( Utils.Utils.LoadInt( data, "flag" ) == ApplyFlagPlayerNotFound )
+                        else if( Telnenex.SailCraft.Utils.Utils.LoadInt( data, "flag" ) == ApplyFlagPlayerNotFound )
                         {
                             string message = MyLocalization.GetString("text_nogameplayer_des");
 						    UIMessageBox.Instance.Show(UIMessageBox.Title_Alert, message, UIMessageBox.Btn_Sure);
@@ -704,7 +703,7 @@ namespace Telnenex.SailCraft.Game.UI
 		private void OnCancelFriendBattleResponse(NetonTalk talk)
 		{
 			int responseStatus = UIUtils.CheckResponseSucc(talk);
-			if (responseStatus == (int)UIUtils.NetonResponseResult.SUCCESS)
+			if (responseStatus == (int)NetonServerStatusCode.SUCCESS)
 			{
 				// {"msg_type":"duel","seq":173,"data":{},"ret":0,"setseq":564821335,"type":"cancel_battle","sign":1316}
 				DismissWaitFriendBattleMessageBox();
@@ -739,15 +738,15 @@ namespace Telnenex.SailCraft.Game.UI
 		private void OnRequestFriendBattleResponse(NetonTalk talk)
 		{
 			int responseStatus = UIUtils.CheckResponseSucc(talk);
-			if (responseStatus == (int)UIUtils.NetonResponseResult.SUCCESS)
+			if (responseStatus == (int)NetonServerStatusCode.SUCCESS)
 			{
 				ShowWaitFriendToBattleMessageBox();
 			}
-			else if (responseStatus == (int)UIUtils.NetonResponseResult.BUSYING_STATE)
+			else if (responseStatus == (int)NetonServerStatusCode.RIVAL_IN_BATTLE)
 			{
                 UIBlackBoard.Instance.ShowFadeAnimationHintTextWithoutOverLap(MyLocalization.GetString("text_friendisbattle_des"), Vector3.zero, ColorUtils.red, true, 50, UILabel.Effect.Shadow, 0.5f, 3.0f, 1.0f);
 			}
-			else if (responseStatus == (int)UIUtils.NetonResponseResult.LOSE_CONNECTION)
+			else if (responseStatus == (int)NetonServerStatusCode.OPPONENT_IS_OFFLINE)
 			{
                 UIBlackBoard.Instance.ShowFadeAnimationHintTextWithoutOverLap(MyLocalization.GetString("text_friendoutlinedonotbattle_des"), Vector3.zero, ColorUtils.red, true, 50, UILabel.Effect.Shadow, 0.5f, 3.0f, 1.0f);
 			}

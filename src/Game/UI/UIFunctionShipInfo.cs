@@ -4,13 +4,10 @@ using Telnenex.SailCraft.Structs;
 using Telnenex.SailCraft.Game;
 using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Localization;
-using Telnenex.SailCraft.Game.Network;
-using Telnenex.SailCraft.Remote;
 using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Game.Ships;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.UICommon;
-using Telnenex.SailCraft.Game.MapElements;
 using Telnenex.SailCraft.Game.Camera;
 
 namespace Telnenex.SailCraft.Game.UI
@@ -188,7 +185,7 @@ namespace Telnenex.SailCraft.Game.UI
 
                 shipDescript.text = MyLocalization.GetString(motherShipModel.Protype.Desc);
                 shipNameAndLevel.text = motherShipModel.GetShipTitleText();
-                UI.Ships.ShipUtils.SetBattleShipTitleTextGradientColor(shipNameAndLevel, EnumShipQuality.None);
+                Ships.ShipUtils.SetBattleShipTitleTextGradientColor(shipNameAndLevel, EnumShipQuality.None);
 
                 if (motherShipModel.Level < motherShipModel.TopLevel())
                 {
@@ -244,7 +241,7 @@ namespace Telnenex.SailCraft.Game.UI
 
                 shipDescript.text = MyLocalization.GetString(merchantShipModel.Protype.Desc);
                 shipNameAndLevel.text = merchantShipModel.GetShipTitleText();
-                UI.Ships.ShipUtils.SetBattleShipTitleTextGradientColor(shipNameAndLevel, EnumShipQuality.None);
+                Ships.ShipUtils.SetBattleShipTitleTextGradientColor(shipNameAndLevel, EnumShipQuality.None);
 
                 if (merchantShipModel.Level < merchantShipModel.TopLevel())
                 {
@@ -298,7 +295,7 @@ namespace Telnenex.SailCraft.Game.UI
 
                 shipDescript.text = MyLocalization.GetString(guildShipModel.Protype.Desc);
                 shipNameAndLevel.text = guildShipModel.GetShipTitleText();
-                UI.Ships.ShipUtils.SetBattleShipTitleTextGradientColor(shipNameAndLevel, EnumShipQuality.None);
+                Ships.ShipUtils.SetBattleShipTitleTextGradientColor(shipNameAndLevel, EnumShipQuality.None);
 
                 if (guildShipModel.Level < guildShipModel.TopLevel())
                 {
@@ -335,7 +332,7 @@ namespace Telnenex.SailCraft.Game.UI
 
                 shipDescript.text = MyLocalization.GetString(energyShipModel.Protype.Desc);
                 shipNameAndLevel.text = energyShipModel.GetShipTitleText();
-                UI.Ships.ShipUtils.SetBattleShipTitleTextGradientColor(shipNameAndLevel, EnumShipQuality.None);
+                Ships.ShipUtils.SetBattleShipTitleTextGradientColor(shipNameAndLevel, EnumShipQuality.None);
 
                 if (energyShipModel.Level < energyShipModel.TopLevel())
                 {
@@ -385,7 +382,7 @@ namespace Telnenex.SailCraft.Game.UI
                 LabShipModel labShipModel = (LabShipModel)functionShipModel;
 
                 shipNameAndLevel.text = labShipModel.GetShipTitleText();
-                UI.Ships.ShipUtils.SetBattleShipTitleTextGradientColor(shipNameAndLevel, EnumShipQuality.None);
+                Ships.ShipUtils.SetBattleShipTitleTextGradientColor(shipNameAndLevel, EnumShipQuality.None);
 
                 shipDescript.text = MyLocalization.GetString(labShipModel.Protype.Desc);
                 if (labShipModel.Level < labShipModel.TopLevel())
@@ -570,7 +567,7 @@ namespace Telnenex.SailCraft.Game.UI
                 {
                     // Gold is checked again here, because it may have changed since the cost label
                     // was colored.
-                    if (ShareData.Instance.LocalPlayer.Gold >= mFunctionShipModel.BaseProtype.GetNextLevelProtype().Cost.Gold)
+                    if (ShareData.Instance.LocalPlayer.Gold >= (mFunctionShipModel.BaseProtype.GetNextLevelProtype() as FunctionShipBaseProtype).Cost.Gold)
                     {
                         mFunctionShipModel.UpgradeShip((enumType) =>
                         {
@@ -594,7 +591,7 @@ namespace Telnenex.SailCraft.Game.UI
                         // held requests 1800.
                         UIGemExchangeToResource.Show(new CostStruct()
                         {
-                            Gold = mFunctionShipModel.BaseProtype.GetNextLevelProtype().Cost.Gold-ShareData.Instance.LocalPlayer.Gold
+                            Gold = (mFunctionShipModel.BaseProtype.GetNextLevelProtype() as FunctionShipBaseProtype).Cost.Gold-ShareData.Instance.LocalPlayer.Gold
                         }, () =>
                         {
                             mFunctionShipModel.UpgradeShip((enumType) =>
@@ -618,7 +615,7 @@ namespace Telnenex.SailCraft.Game.UI
                     // The upgrade is not allowed, so the lock is released here and the required
                     // player level is shown.
                     mIsClickUpgrade = false;
-                    UIBlackBoard.Instance.ShowFadeAnimationHintTextWithoutOverLap(string.Format(MyLocalization.GetString("text_shippopup_attentiondesc_playerlevel"), mFunctionShipModel.BaseProtype.GetNextLevelProtype().RequirePlayerlevel.ToString()), Vector3.zero, ColorUtils.red);
+                    UIBlackBoard.Instance.ShowFadeAnimationHintTextWithoutOverLap(string.Format(MyLocalization.GetString("text_shippopup_attentiondesc_playerlevel"), (mFunctionShipModel.BaseProtype.GetNextLevelProtype() as FunctionShipBaseProtype).RequirePlayerlevel.ToString()), Vector3.zero, ColorUtils.red);
                 }
             });
 

@@ -1,10 +1,7 @@
 using Telnenex.SailCraft.Common;
-using Telnenex.SailCraft.Configs;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Localization;
-using Telnenex.SailCraft.Models;
 using Telnenex.SailCraft.Structs;
-using Telnenex.SailCraft.Toast;
 using UnityEngine;
 
 namespace Telnenex.SailCraft.Game.UI {
@@ -164,7 +161,7 @@ namespace Telnenex.SailCraft.Game.UI {
         public static void Show(
 			CostStruct costStruct,
 			VoidDelegate onExchangeCallback, 
-			VoidDelegate gemNotEnoughGotoShopCallback, 
+			VoidDelegate gemNotEnoughGotoShopCallback = null, 
 			VoidDelegate onCancelCallback = null)
         {
             // Single shared instance, loaded lazily from Resources and parented under the UI root;

@@ -349,7 +349,7 @@ namespace Telnenex.SailCraft.Game.UI
         {
             // Only a pack in the not-paid purchase state starts a new purchase; in any other state
             // a hint tells the player to wait, which stops duplicate store transactions.
-            if (Telnenex.SailCraft.Game.Shop.PackageData.Instance.FirstIAPGift.PurchaseStatus == Telnenex.SailCraft.Game.Shop.PackageData.PKG_PURCHASE_STATUS_NOT_PAYED) {
+            if (Telnenex.SailCraft.Game.Shop.PackageData.Instance.FirstIAPGift.PurchaseStatus == Telnenex.SailCraft.Game.Shop.PurchaseStatus.PendingPayment) {
                 Telnenex.SailCraft.Game.Shop.PackageData.Instance.RequestBuyGiftPackage(
                     Telnenex.SailCraft.Game.Shop.PackageData.Instance.FirstIAPGift, OnPayForGiftsPackageSuccess, OnPayForGiftsPackageFailed);
             } else {
@@ -366,7 +366,7 @@ namespace Telnenex.SailCraft.Game.UI
             // costs in-game currency and is claimed directly through RequestReceiveGift.
             if (Telnenex.SailCraft.Game.Shop.PackageData.Instance.OnSaleGift.Cost.RealDollar > float.Epsilon) {
 
-                if (Telnenex.SailCraft.Game.Shop.PackageData.Instance.OnSaleGift.PurchaseStatus == Telnenex.SailCraft.Game.Shop.PackageData.PKG_PURCHASE_STATUS_NOT_PAYED) {
+                if (Telnenex.SailCraft.Game.Shop.PackageData.Instance.OnSaleGift.PurchaseStatus == Telnenex.SailCraft.Game.Shop.PurchaseStatus.PendingPayment) {
                     // Unlike the first-purchase path, no failure callback is passed here, so a
                     // failed sale purchase shows no message box from this dialog.
                     Telnenex.SailCraft.Game.Shop.PackageData.Instance.RequestBuyGiftPackage(

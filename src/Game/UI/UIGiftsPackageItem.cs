@@ -5,7 +5,6 @@ using Telnenex.SailCraft.Game.Shop;
 using Telnenex.SailCraft.Game.UI.Dialog;
 using Telnenex.SailCraft.Localization;
 using Telnenex.SailCraft.Structs;
-using Logger;
 using UnityEngine;
 using Telnenex.SailCraft.Game.UI.Utils;
 using Telnenex.SailCraft.Common;

@@ -5,6 +5,7 @@ using Telnenex.SailCraft.Game.UI;
 
 namespace Telnenex.SailCraft.Game.UI
 {
+	using Camera = UnityEngine.Camera;
 	/// <summary>
 	/// Tutorial overlay that clones a target object above everything else and points an animated
 	/// finger and arrow at it; the original target is hidden while its clone is shown.
@@ -219,7 +220,7 @@ namespace Telnenex.SailCraft.Game.UI
 		/// still set up. When forceTouch is false, the blocking collider is off and taps reach the
 		/// underlying UI.
 		/// </summary>
-		public void SetTarget(GameObject target, FingerRelativePivot relativePivot, Vector3 offset, float blackMaskAlpha = 0.0f,bool forceTouch = true, params GameObject[] otherHightLightObjects) {
+		public void SetTarget(GameObject target, FingerRelativePivot relativePivot, Vector3 offset = default(Vector3), float blackMaskAlpha = 0.0f,bool forceTouch = true, params GameObject[] otherHightLightObjects) {
 			// Alpha is kept at 0.004 or more. For example, the default 0 becomes 0.004, which
 			// leaves the mask nearly invisible but not fully transparent.
 			blackMaskAlpha = Mathf.Clamp(blackMaskAlpha, 0.004f, 1.0f);

@@ -2,7 +2,6 @@ using System.Collections;
 using UnityEngine;
 using System.Collections.Generic;
 using BrainTechLLC.ThreadSafeObjects;
-using Telnenex.SailCraft.Protocol.Cmd.GuildCmds;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.GuildChat;
 using Telnenex.SailCraft.Utils;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Telnenex.SailCraft.Localization;
 using Telnenex.SailCraft.Game.Common;
-using Telnenex.SailCraft.Game.Helper;
 using Telnenex.SailCraft.Game.Logic;
 using Telnenex.SailCraft.Common;
 

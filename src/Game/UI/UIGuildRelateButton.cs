@@ -1,13 +1,10 @@
 using UnityEngine;
 using MELVITIA.Neton;
-using Logger;
 using System;
 using Telnenex.SailCraft.Localization;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.Logic;
 using Telnenex.SailCraft.Common;
-using Telnenex.SailCraft.Game.Helper;
-using Telnenex.SailCraft.Game.Guild;
 
 namespace Telnenex.SailCraft.Game.UI
 {

@@ -8,7 +8,6 @@ using Telnenex.SailCraft.Localization;
 using Telnenex.SailCraft.Structs;
 using Telnenex.SailCraft.UICommon;
 using System.Collections;
-using TableConfig;
 using UnityEngine;
 
 namespace Telnenex.SailCraft.Game.UI

@@ -3,7 +3,6 @@ using Telnenex.SailCraft.Game.Mailbox;
 using Telnenex.SailCraft.Game.UI;
 using Telnenex.SailCraft.Localization;
 using Telnenex.SailCraft.UICommon;
-using Telnenex.SailCraft.UICommon.GroovycalUI;
 using MELVITIA.Neton;
 using Telnenex.SailCraft.Utils;
 using System;

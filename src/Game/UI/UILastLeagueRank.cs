@@ -5,20 +5,11 @@ using DG.Tweening;
 using Telnenex.SailCraft.Localization;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.Chest;
-using Telnenex.SailCraft.Game.Proto;
 using Telnenex.SailCraft.Game.Rank;
 using Telnenex.SailCraft.Game.League;
 using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Game.Battle;
-using Telnenex.SailCraft.Game.Battle.BattleProto;
-using Telnenex.SailCraft.Root;
-using Telnenex.SailCraft.Game.Common.Exceptions;
-using Telnenex.Common;
-using Telnenex.SailCraft.Game.Activity;
 using Telnenex.SailCraft.Utils;
-using Telnenex.SailCraft.Game.Pve.Level;
-using Telnenex.SailCraft.Game.Guild;
-using Telnenex.SailCraft.Root.SceneManagement;
 using Telnenex.SailCraft.Game.UI.Dialog;
 namespace Telnenex.SailCraft.Game.UI
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using Telnenex.SailCraft.Game.Chest;
 using Telnenex.SailCraft.Game.League;
 using Facebook.Unity;
-using TelneNex.AndroidPlugin;
 namespace Telnenex.SailCraft.Game.UI
 {
 	public class UILeagueChestCtrl : MonoBehaviour {

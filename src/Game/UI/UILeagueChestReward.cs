@@ -8,10 +8,8 @@ using DG.Tweening;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.League;
 using Telnenex.SailCraft.Game.ShipModels;
-using Telnenex.SailCraft.Game.Chest.Opening;
 using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Sound;
-using NGUIExtensions;
 
 namespace Telnenex.SailCraft.Game.UI
 {
@@ -694,13 +692,13 @@ namespace Telnenex.SailCraft.Game.UI
                 return;
             }
             Hashtable responseMsg = talk.GetResponseMsg().GetPayloadHashtable();
-            Hashtable chestResultHash = Utils.Utils.LoadHashtable(responseMsg, "data");
-            Hashtable tmpHash = Utils.Utils.LoadHashtable(chestResultHash, "chest_result");
+            Hashtable chestResultHash = Telnenex.SailCraft.Utils.Utils.LoadHashtable(responseMsg, "data");
+            Hashtable tmpHash = Telnenex.SailCraft.Utils.Utils.LoadHashtable(chestResultHash, "chest_result");
             mChestResult = new ChestResult();
             mChestResult.Load(tmpHash);
             // 加载战船信息
             System.Collections.ArrayList shipArrayList =
-                Utils.Utils.LoadArrayList(tmpHash, "ship_battle");
+                Telnenex.SailCraft.Utils.Utils.LoadArrayList(tmpHash, "ship_battle");
             ShareData.Instance.LocalPlayer.FleetModel.UpdateBattleShips(shipArrayList);
 
             if (null != mCallbackLeaguePromotionReward)
@@ -757,13 +755,13 @@ namespace Telnenex.SailCraft.Game.UI
                 return;
             }
             Hashtable responseMsg = talk.GetResponseMsg().GetPayloadHashtable();
-            Hashtable chestResultHash = Utils.Utils.LoadHashtable(responseMsg, "data");
-            Hashtable tmpHash = Utils.Utils.LoadHashtable(chestResultHash, "chest_result");
+            Hashtable chestResultHash = Telnenex.SailCraft.Utils.Utils.LoadHashtable(responseMsg, "data");
+            Hashtable tmpHash = Telnenex.SailCraft.Utils.Utils.LoadHashtable(chestResultHash, "chest_result");
             mChestResult = new ChestResult();
             mChestResult.Load(tmpHash);
             // 加载战船信息
             System.Collections.ArrayList shipArrayList =
-                Utils.Utils.LoadArrayList(tmpHash, "ship_battle");
+                Telnenex.SailCraft.Utils.Utils.LoadArrayList(tmpHash, "ship_battle");
             ShareData.Instance.LocalPlayer.FleetModel.UpdateBattleShips(shipArrayList);
             if (null != mLeagueSettlementReward)
             {

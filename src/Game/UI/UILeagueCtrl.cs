@@ -7,10 +7,10 @@ using Telnenex.SailCraft.Game.UI.Dialog;
 using Telnenex.SailCraft.Game.Db;
 using Telnenex.SailCraft.Game.UI;
 using Telnenex.SailCraft.Game.League;
-using Telnenex.SailCraft.js;
 using Telnenex.SailCraft.Localization;
 using Telnenex.SailCraft.UICommon;
 using Telnenex.SailCraft.Structs;
+using Telnenex.SailCraft.Game.ShipModels;
 
 namespace Telnenex.SailCraft.Game.UI
 {

@@ -4,7 +4,6 @@ using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Game.Ships;
 using Telnenex.SailCraft.Localization;
 using Telnenex.SailCraft.Game.UI.Dialog;
-using Telnenex.SailCraft.Serialize;
 namespace Telnenex.SailCraft.Game.UI
 {
     /// <summary>

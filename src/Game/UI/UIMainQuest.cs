@@ -14,8 +14,6 @@ using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Game.Db;
 using Telnenex.SailCraft.UICommon;
 using Telnenex.SailCraft.Game.Logic;
-using Telnenex.SailCraft.Game.Fleet;
-using Telnenex.SailCraft.Game.Player;
 using Telnenex.SailCraft.Game.Chest;
 using Telnenex.SailCraft.Game.UI;
 using Telnenex.SailCraft.Game.UI.Dialog;
@@ -246,7 +244,7 @@ namespace Telnenex.SailCraft.Game.UI
                 Hashtable requestPayload = requestMsg.GetPayloadHashtable();
                 // The quest id is taken from the original request, because CurrentQuest is
                 // replaced with the server's next quest below.
-                int mainQuestId = Utils.Utils.LoadInt(requestPayload, "main_mission_id");
+                int mainQuestId = Telnenex.SailCraft.Utils.Utils.LoadInt(requestPayload, "main_mission_id");
                 var mainQuestProtype = DataBase.Instance.GetMainQuestItemProtype(mainQuestId);
 
                 NetonMsg responseMsg = talk.GetResponseMsg();

@@ -1,7 +1,5 @@
 using UnityEngine;
 using Telnenex.SailCraft.Common;
-using Telnenex.SailCraft.Game.DataModel;
-using Telnenex.SailCraft.Game.Managers;
 using Telnenex.SailCraft.Localization;
 namespace Telnenex.SailCraft.Game.UI
 {
@@ -313,7 +311,7 @@ namespace Telnenex.SailCraft.Game.UI
 		}
 		
 		public void ShowOnlyOK(string title,string content,string labelButtonCenterText,
-		                       UIPopupBoxBase.VoidDelegate onButtonCenterClickCallback,
+		                       UIPopupBoxBase.VoidDelegate onButtonCenterClickCallback = null,
                                UIPopupBoxBase.VoidDelegate onPopupBoxClosed = null)
 		{
 			labelTitle.text=title;
@@ -344,7 +342,7 @@ namespace Telnenex.SailCraft.Game.UI
 			TweenOnOpen();
 		}
 		
-		public void Show(string title,string content,string labelButtonCenterText,UIPopupBoxBase.VoidDelegate onButtonCenterClickCallback,UIPopupBoxBase.VoidDelegate onButtonCloseClickCallback,
+		public void Show(string title,string content,string labelButtonCenterText,UIPopupBoxBase.VoidDelegate onButtonCenterClickCallback = null,UIPopupBoxBase.VoidDelegate onButtonCloseClickCallback = null,
                         UIPopupBoxBase.VoidDelegate onPopupBoxClosed = null)
 		{
 			labelTitle.text=title;

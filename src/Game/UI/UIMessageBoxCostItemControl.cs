@@ -1,8 +1,5 @@
 using UnityEngine;
 using Telnenex.SailCraft.Common;
-using Telnenex.SailCraft.Game.DataModel;
-using Telnenex.SailCraft.Social.DataModel;
-using Telnenex.SailCraft.Game.Managers;
 using Telnenex.SailCraft.Localization;
 namespace Telnenex.SailCraft.Game.UI
 {

@@ -12,13 +12,11 @@ using Telnenex.SailCraft.Game;
 using Telnenex.SailCraft.Game.Tuition;
 using Telnenex.SailCraft.Game.SeaSurface;
 using Telnenex.SailCraft.Notification;
-using Telnenex.SailCraft.Notification.Struct;
-using Telnenex.SailCraft.Net;
-using Telnenex.SailCraft.Animation;
 using Telnenex.SailCraft.Utils;
 using Telnenex.SailCraft.Game.UI.Dialog;
 namespace Telnenex.SailCraft.Game.UI
 {
+	using Camera = UnityEngine.Camera;
 	public class UIMgr : MonoBehaviour
 	{
 		public const string UI_MENU_PATH = "UIPrefabs/menu/";

@@ -5,7 +5,6 @@ using DG.Tweening;
 using Telnenex.SailCraft;
 using Telnenex.SailCraft.Bridge;
 using Telnenex.SailCraft.Common;
-using Telnenex.SailCraft.Defines;
 using Telnenex.SailCraft.Effect;
 using Telnenex.SailCraft.Game.Chest;
 using Telnenex.SailCraft.Game.Common;

@@ -148,7 +148,7 @@ namespace Telnenex.SailCraft.Game.UI
 		/// The talk is always queued, even when a popup is already open. This way a single Resend
 		/// or Close click covers every timeout gathered while the popup was up.
 		/// </summary>
-		public static void ShowMsgTimeout(NetonTalk timeoutTalk, Action<NetonTalk> onButtonResendClickCallback, Action<NetonTalk> onButtonCloseClickCallback)
+		public static void ShowMsgTimeout(NetonTalk timeoutTalk, Action<NetonTalk> onButtonResendClickCallback = null, Action<NetonTalk> onButtonCloseClickCallback = null)
 		{
 			NetonTalkTimeoutActionPair talk = new NetonTalkTimeoutActionPair(timeoutTalk, onButtonResendClickCallback, onButtonCloseClickCallback);
 			Neton.Instance.EnqueueTalkToTimedoutQueue(talk);
@@ -188,7 +188,7 @@ namespace Telnenex.SailCraft.Game.UI
 		/// A disconnect replaces a timeout popup. A second disconnect while one is already showing
 		/// is ignored.
 		/// </summary>
-		public static void ShowNetworkDisconnect(UIPopupBoxBase.VoidDelegate onButtonReconnectClickCallback, UIPopupBoxBase.VoidDelegate onButtonCloseClickCallback, bool showOnlyOK = false)
+		public static void ShowNetworkDisconnect(UIPopupBoxBase.VoidDelegate onButtonReconnectClickCallback = null, UIPopupBoxBase.VoidDelegate onButtonCloseClickCallback = null, bool showOnlyOK = false)
 		{
 			if (UINetworkError.mViewMode == UINetworkError.ViewMode.None || UINetworkError.mViewMode == UINetworkError.ViewMode.MessageTimeout)
 			{

@@ -223,8 +223,8 @@ namespace Telnenex.SailCraft.Game.UI
 				UIDialogManager.Instance.CloseAllDialog();
 				NetonMsg responseMsg = talk.GetResponseMsg();
 				Hashtable payloadHashtable = responseMsg.GetPayloadHashtable();
-				Hashtable data = Utils.Utils.LoadHashtable(payloadHashtable, "data");
-				string goesOnBattleId = Utils.Utils.LoadString(data, "battle_id");
+				Hashtable data = Telnenex.SailCraft.Utils.Utils.LoadHashtable(payloadHashtable, "data");
+				string goesOnBattleId = Telnenex.SailCraft.Utils.Utils.LoadString(data, "battle_id");
 				UIMessageBox.Instance.ShowOnlyOK(MyLocalization.GetString("text_has_battle_goes_on_hint_title", true), MyLocalization.GetString("text_has_battle_goes_on_hint", true), UIMessageBox.Btn_Sure, delegate
 				{
 					Hashtable hashtable = NetonUtils.CreatePayloadWithCommonParams();

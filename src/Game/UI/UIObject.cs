@@ -5,6 +5,7 @@ using UnityEngine;
 
 namespace Telnenex.SailCraft.Game.UI
 {
+    using Camera = UnityEngine.Camera;
     [RequireComponent(typeof(UIPanel))]
     public abstract class UIObject : MonoBehaviour
     {

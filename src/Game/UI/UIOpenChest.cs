@@ -14,14 +14,13 @@ using Telnenex.SailCraft.Game.SeaSurface;
 using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Game.UI.Utils;
 using Telnenex.SailCraft.Game.Chest;
-using Telnenex.SailCraft.Game.Tips;
 using Telnenex.SailCraft.AssetBundle;
 using Telnenex.SailCraft.Game.UI.Dialog;
-using Telnenex.SailCraft.Game.Reward;
 using Telnenex.SailCraft.Game.Shop;
 
 namespace Telnenex.SailCraft.Game.UI
 {
+    using Camera = UnityEngine.Camera;
     /// <summary>
     /// 打开宝箱面板
     /// </summary>

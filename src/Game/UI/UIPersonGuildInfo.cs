@@ -3,11 +3,9 @@ using System.Collections;
 using Telnenex.SailCraft.UICommon;
 using Telnenex.SailCraft.Game.Common;
 using MELVITIA.Neton;
-using Telnenex.SailCraft.Logger;
 using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Game.UI.Dialog;
 using Telnenex.SailCraft.Game.Logic;
-using Telnenex.SailCraft.Game.Logic.ChatModule;
 using Telnenex.SailCraft.Localization;
 
 namespace Telnenex.SailCraft.Game.UI

@@ -5,7 +5,6 @@ using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Game.UI.Dialog;
 using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Game.Common;
-using PR;
 using Telnenex.SailCraft.Localization;
 using MELVITIA.Neton;
 using Telnenex.SailCraft.Utils;
@@ -466,26 +465,26 @@ namespace Telnenex.SailCraft.Game.UI
 			Hashtable payload = netonMsg.GetPayloadHashtable();
 			// Negative "ret" codes are server errors, each mapped to its own message. -507 names
 			// the viewed player because it is that player's list that is full, not the local one.
-			if (Utils.Utils.LoadInt(payload, "ret") == -501) 
+			if (Telnenex.SailCraft.Utils.Utils.LoadInt(payload, "ret") == -501) 
 			{
                 string content=MyLocalization .GetString ("text_nogameplayer_des",true);
 				UIMessageBox.Instance.Show (UIMessageBox.Title_Alert, content, UIMessageBox.Btn_Sure);
             }
-            else if (Utils.Utils.LoadInt(payload, "ret") == -503)
+            else if (Telnenex.SailCraft.Utils.Utils.LoadInt(payload, "ret") == -503)
             {
                 string content = MyLocalization.GetString("text_youarefriend_des",true);
 				UIMessageBox.Instance.Show (UIMessageBox.Title_Alert, content, UIMessageBox.Btn_Sure);
             }
-            else if (Utils.Utils.LoadInt(payload, "ret") == -505)
+            else if (Telnenex.SailCraft.Utils.Utils.LoadInt(payload, "ret") == -505)
             {
                 string content = MyLocalization.GetString("text_youhavesendalready_des",true);
 				UIMessageBox.Instance.Show (UIMessageBox.Title_Alert, content, UIMessageBox.Btn_Sure);
             }
-            else if (Utils.Utils.LoadInt(payload, "ret") == -507)
+            else if (Telnenex.SailCraft.Utils.Utils.LoadInt(payload, "ret") == -507)
             {
                 UIBlackBoard.Instance.ShowFadeAnimationHintTextWithoutOverLap(string.Format(MyLocalization.GetString("text_friendapply_otherfriends_limit",true),ViewedPlayer .Name));
             }
-            else if(Utils.Utils.LoadInt(payload, "ret") == -506)
+            else if(Telnenex.SailCraft.Utils.Utils.LoadInt(payload, "ret") == -506)
             {
                 UIBlackBoard.Instance.ShowFadeAnimationHintTextWithoutOverLap(MyLocalization.GetString("text_friendnum_des",true));
             }
@@ -500,14 +499,14 @@ namespace Telnenex.SailCraft.Game.UI
 					
 					if (data.Contains ("flag"))
 					{
-						if (Utils.Utils.LoadInt (data, "flag")==0)
+						if (Telnenex.SailCraft.Utils.Utils.LoadInt (data, "flag")==0)
 						{
 						
 							string informmessage = MyLocalization .GetString ("text_requestbesent",true);
 							string tocktitle= MyLocalization .GetString ("text_reminder",true);
 							UIMessageBox.Instance.Show (tocktitle, informmessage, UIMessageBox.Btn_Sure);
 						}
-						else if (Utils.Utils.LoadInt (data, "flag")== -1) //未找到玩家
+						else if (Telnenex.SailCraft.Utils.Utils.LoadInt (data, "flag")== -1) //未找到玩家
 						{
 							string informmessage =MyLocalization .GetString ("text_nogameplayer_des",true);
 							UIMessageBox.Instance.Show (UIMessageBox.Title_Alert, informmessage, UIMessageBox.Btn_Sure);

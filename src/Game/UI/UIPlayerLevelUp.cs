@@ -10,13 +10,11 @@ using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Game.Ships;
 using Telnenex.SailCraft.Game.UI;
 using Telnenex.SailCraft.Game.UI.Dialog;
-using Telnenex.SailCraft.Game.UI.Tutorial;
 using Telnenex.SailCraft.Localization;
 using Telnenex.SailCraft.Skill;
 using Telnenex.SailCraft.Sound;
 using Telnenex.SailCraft.Structs;
 using System.Collections.Generic;
-using TutorialEditorLib;
 using UnityEngine;
 
 namespace Telnenex.SailCraft.Game.UI

@@ -467,25 +467,25 @@ namespace Telnenex.SailCraft.Game.UI {
             Hashtable payload = msg.GetPayloadHashtable();
             // Each known error code shows its own message and stops. A request counts as sent only
             // if data.flag is present and equal to 0.
-            if(Utils.Utils.LoadInt(payload, "ret") == -505) {
+            if(Telnenex.SailCraft.Utils.Utils.LoadInt(payload, "ret") == -505) {
                 string str = MyLocalization.GetString("text_youhavesendalready_des");
                 UIMessageBox.Instance.Show(UIMessageBox.Title_Alert, str, UIMessageBox.Btn_Sure);
                 return;
             }
-            if(Utils.Utils.LoadInt(payload, "ret") == -507) {
+            if(Telnenex.SailCraft.Utils.Utils.LoadInt(payload, "ret") == -507) {
                 UIBlackBoard.Instance.ShowFadeAnimationHintTextWithoutOverLap(string.Format(MyLocalization.GetString("text_friendapply_otherfriends_limit"), mPlayerName), Vector3.zero, ColorUtils.red);
                 return;
             }
-            if(Utils.Utils.LoadInt(payload, "ret") == -506) {
+            if(Telnenex.SailCraft.Utils.Utils.LoadInt(payload, "ret") == -506) {
                 UIBlackBoard.Instance.ShowFadeAnimationHintTextWithoutOverLap(MyLocalization.GetString("text_friendnum_des"), Vector3.zero, ColorUtils.red);
                 return;
             }
-            if(Utils.Utils.LoadInt(payload, "ret") == -503) {
+            if(Telnenex.SailCraft.Utils.Utils.LoadInt(payload, "ret") == -503) {
                 UIBlackBoard.Instance.ShowFadeAnimationHintTextWithoutOverLap(MyLocalization.GetString("text_youarefriend_des"), Vector3.zero, ColorUtils.red);
                 return;
             }
             Hashtable hashtable2 = payload["data"] as Hashtable;
-            if(hashtable2 != null && hashtable2.Contains("flag") && Utils.Utils.LoadInt(hashtable2, "flag") == 0) {
+            if(hashtable2 != null && hashtable2.Contains("flag") && Telnenex.SailCraft.Utils.Utils.LoadInt(hashtable2, "flag") == 0) {
                 string str = MyLocalization.GetString("text_requestbesent");
                 UIMessageBox.Instance.Show(UIMessageBox.Title_Alert, str, UIMessageBox.Btn_Sure);
             }
@@ -591,7 +591,7 @@ namespace Telnenex.SailCraft.Game.UI {
             mInstance.TweenOnOpen();
         }
 
-        public static void PopMenuHaveTitle(int uin, string playerName, PopMenuPersonalButton showButton, Vector3 worldPosition, Vector3 offsetInScreen, RelativePivot pivot = RelativePivot.Left) {
+        public static void PopMenuHaveTitle(int uin, string playerName, PopMenuPersonalButton showButton, Vector3 worldPosition, Vector3 offsetInScreen = default(Vector3), RelativePivot pivot = RelativePivot.Left) {
             UIPopMenu_Personal mInstance = UIPopMenu_Personal.Instance;
             mInstance.mUin = uin;
             mInstance.mPlayerName = playerName;

@@ -4,6 +4,8 @@ using UnityEngine;
 
 namespace Telnenex.SailCraft.Game.UI
 {
+    using Camera = UnityEngine.Camera;
+    using Common = Telnenex.SailCraft.Common;
     public class UIPopMessage : MonoBehaviour
     {
         private static UIPopMessage mInstance;

@@ -171,7 +171,7 @@ namespace Telnenex.SailCraft.Game.UI
 			this.spriteTopArrow.spriteName = SPRITE_NAME_RIVAL_SKILL_ARROW;
 			this.labelSkillName.text = skillName;
 
-			AssetBundleData abd = AssetBundleMgr.Instance.GetAssetBundle (SKILL_ICONS_ASSETBUNDLE_NAME);
+			UnityEngine.AssetBundle abd = AssetBundleMgr.Instance.GetAssetBundle (SKILL_ICONS_ASSETBUNDLE_NAME);
 			this.spriteSkillIcon.atlas = abd.LoadAsset<GameObject> ("SkillIconAtlas").GetComponent<UIAtlas>();
 			this.spriteSkillIcon.spriteName = skillIconSpriteName;
 
@@ -294,7 +294,7 @@ namespace Telnenex.SailCraft.Game.UI
 			this.spriteBottomArrow.spriteName = SPRITE_NAME_LOCAL_SKILL_ARROW;
 			this.labelSkillName.text = skillName;
 
-			AssetBundleData abd = AssetBundleMgr.Instance.GetAssetBundle (SKILL_ICONS_ASSETBUNDLE_NAME);
+			UnityEngine.AssetBundle abd = AssetBundleMgr.Instance.GetAssetBundle (SKILL_ICONS_ASSETBUNDLE_NAME);
 			this.spriteSkillIcon.atlas = abd.LoadAsset<GameObject> ("SkillIconAtlas").GetComponent<UIAtlas>();
 			this.spriteSkillIcon.spriteName = skillIconSpriteName;
 
@@ -347,7 +347,7 @@ namespace Telnenex.SailCraft.Game.UI
 			mInstance.ShowRivalActiveSkillPopup(skillName, skillIconSpriteName, pointTo, offsetInScreen);
 		}
 
-		public static void ShowLocalActiveSkill(string skillName, string skillIconSpriteName, ShipComponent shipComponent, Vector3 offsetInScreen, bool follow)
+		public static void ShowLocalActiveSkill(string skillName, string skillIconSpriteName, ShipComponent shipComponent, Vector3 offsetInScreen, bool follow = true)
 		{
 			if (mInstance == null)
 			{
@@ -363,7 +363,7 @@ namespace Telnenex.SailCraft.Game.UI
 			mInstance.ShowLocalActiveSkillPopup(skillName, skillIconSpriteName, shipComponent, offsetInScreen, follow);
 		}
 
-		public static void ShowLocalActiveSkill(string skillName, string skillIconSpriteName, SetInstallationComponent setInstallationComponent, Vector3 offsetInScreen, bool follow)
+		public static void ShowLocalActiveSkill(string skillName, string skillIconSpriteName, SetInstallationComponent setInstallationComponent, Vector3 offsetInScreen, bool follow = true)
 		{
 			if (mInstance == null)
 			{

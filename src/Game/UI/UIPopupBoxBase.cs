@@ -1,6 +1,5 @@
 using UnityEngine;
 using DG.Tweening;
-using Telnenex.SailCraft.Game.Levels;
 using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Utils;
 

@@ -3,7 +3,6 @@ namespace Telnenex.SailCraft.Game.UI
     using Telnenex.SailCraft;
     using Telnenex.SailCraft.Bridge;
     using Telnenex.SailCraft.Common;
-    using Telnenex.SailCraft.Common.Ini;
     using Telnenex.SailCraft.Game;
     using Telnenex.SailCraft.Game.Common;
     using Telnenex.SailCraft.Game.Logic;
@@ -11,7 +10,6 @@ namespace Telnenex.SailCraft.Game.UI
     using Telnenex.SailCraft.Game.ShipModels;
     using Telnenex.SailCraft.Game.UI.Dialog;
     using Telnenex.SailCraft.Localization;
-    using Telnenex.SailCraft.Net;
     using Telnenex.SailCraft.Structs;
     using Telnenex.SailCraft.Utils;
     using System;

@@ -2,7 +2,6 @@ namespace Telnenex.SailCraft.Game.UI
 {
     using DG.Tweening;
     using Telnenex.SailCraft.Common;
-    using Telnenex.SailCraft.Common.Ini;
     using Telnenex.SailCraft.Game.Common;
     using Telnenex.SailCraft.Localization;
     using Telnenex.SailCraft.Game.ShipModels;
@@ -318,8 +317,6 @@ namespace Telnenex.SailCraft.Game.UI
                 int distance = Mathf.Abs(targetCount - mLastTargetCount);
                 if (distance > MIN_COUNT)
                 {
-                    // These calls use a two-argument SmoothToValue that does not appear in this
-                    // class.
                     SmoothToValue(targetCount, Duration);
                 }
                 else
@@ -369,7 +366,7 @@ namespace Telnenex.SailCraft.Game.UI
             return realCount;
         }
 
-        public void SmoothToValue(int to, float duration, TweenCallback onComplete)
+        public void SmoothToValue(int to, float duration, TweenCallback onComplete = null)
         {
             if (mSmoothingTweener != null && !mSmoothingTweener.IsComplete())
             {

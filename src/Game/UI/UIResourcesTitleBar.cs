@@ -1,7 +1,6 @@
 using DG.Tweening;
 using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Game.Common;
-using Telnenex.SailCraft.Net.Global;
 using Telnenex.SailCraft.Utils;
 using System.Collections.Generic;
 using UnityEngine;
@@ -103,8 +102,8 @@ namespace Telnenex.SailCraft.Game.UI
             pos.y = panelResources.localCorners[1].y + spriteResourcesBackground.height * 0.5f;
             resources.localPosition = pos;
 
-            int exp = Utils.Utils.GetPlayerCurrentLevelExp(ShareData.Instance.LocalPlayer);
-            int levelUpExp =  Utils.Utils.GetPlayerUpgradeNeedExp(ShareData.Instance.LocalPlayer);
+            int exp = Telnenex.SailCraft.Utils.Utils.GetPlayerCurrentLevelExp(ShareData.Instance.LocalPlayer);
+            int levelUpExp =  Telnenex.SailCraft.Utils.Utils.GetPlayerUpgradeNeedExp(ShareData.Instance.LocalPlayer);
             // Float division: 30 exp of 120 gives 0.25; a zero levelUpExp gives infinity or NaN.
             sliderExp.fillAmount = exp * 1.0f / levelUpExp;
             labelExp.text = string.Format("{0}/{1}", exp, levelUpExp);
@@ -175,7 +174,7 @@ namespace Telnenex.SailCraft.Game.UI
         /// Hide the UIResourcesTitleBar panel
         /// </summary>
         /// <param name="onCompleted">animation complete event</param>
-        public void HideResourceBar(TweenCallback onCompleted)
+        public void HideResourceBar(TweenCallback onCompleted = null)
         {
             if (mState == ResourcesTitleBarStatus.Hidden)
             {

@@ -5,9 +5,7 @@ using Telnenex.SailCraft.Structs;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Game.Logic;
-using Telnenex.SailCraft.Pojo;
 using Telnenex.SailCraft.Common;
-using Logger;
 using Telnenex.SailCraft.UICommon;
 
 namespace Telnenex.SailCraft.Game.UI

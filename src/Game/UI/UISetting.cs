@@ -5,7 +5,6 @@ using DG.Tweening;
 using Telnenex.SailCraft.AssetBundle;
 using Telnenex.SailCraft.Bridge;
 using Telnenex.SailCraft.Common;
-using Telnenex.SailCraft.DataStructure;
 using Telnenex.SailCraft.Effect;
 using Telnenex.SailCraft.Game.Chest;
 using Telnenex.SailCraft.Game.Common;
@@ -19,10 +18,10 @@ using Telnenex.SailCraft.Utils;
 using MELVITIA.Neton;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.SocialPlatforms;
 
 namespace Telnenex.SailCraft.Game.UI
 {
+    using Social = UnityEngine.Social;
     public class UISetting : UIDialog
     {
         public UISimpleButton buttonResetDeviceId;
@@ -153,10 +152,10 @@ namespace Telnenex.SailCraft.Game.UI
         /// </summary>
         void Init()
         {
-            // Device id reset and gift code buttons are only shown on Test and Stage servers.
+            // Device id reset and gift code buttons are only shown on Development and Stage servers.
             // OnShowUI later sets the gift code button again from SettingsData.IsCDKeyVisible, and
             // that value wins.
-            if (LocalConfiguration.Instance.ServerEnvironment == LocalConfiguration.EnumServerEnviroment.Test
+            if (LocalConfiguration.Instance.ServerEnvironment == LocalConfiguration.EnumServerEnviroment.Development
                 || LocalConfiguration.Instance.ServerEnvironment == LocalConfiguration.EnumServerEnviroment.Stage)
             {
                 buttonResetDeviceId.gameObject.SetActive(true);
@@ -1076,7 +1075,7 @@ namespace Telnenex.SailCraft.Game.UI
                     // passed, so a failed replace shows nothing.
                     SDKBridge.Instance.ReplaceGP2GS(delegate (LoginResult result)
                     {
-                        Utils.Reboot.RebootGame();
+                        Reboot.RebootGame();
                     }, null);
 
                 }, null, null);
@@ -1102,9 +1101,9 @@ namespace Telnenex.SailCraft.Game.UI
             // Whitespace around the typed key is stripped before it is sent.
             payload["cdkey"] = cdkey.Trim();
 
-            // The channel id is sent only under UQLogin. A key the server rejects for channel
+            // The channel id is sent only under BySDK. A key the server rejects for channel
             // comes back as ChannelIsInValid.
-            if (LocalConfiguration.Instance.LoginType == LocalConfiguration.EnumLoginType.UQLogin)
+            if (LocalConfiguration.Instance.LoginType == LocalConfiguration.EnumLoginType.BySDK)
             {
                 payload["channel_id"] = SDKBridge.Instance.ChannelId;
             }
@@ -1149,10 +1148,10 @@ namespace Telnenex.SailCraft.Game.UI
             // lookups go on, and the counts and chest id are only checked for being positive or
             // non-empty afterwards.
             Hashtable payload = talk.GetResponseMsg().GetPayloadHashtable();
-            Hashtable data = Utils.Utils.LoadHashtable(payload, "data");
-            Hashtable chestResultHashtable = Utils.Utils.LoadHashtable(data, "chest_result");
+            Hashtable data = Telnenex.SailCraft.Utils.Utils.LoadHashtable(payload, "data");
+            Hashtable chestResultHashtable = Telnenex.SailCraft.Utils.Utils.LoadHashtable(data, "chest_result");
 
-            ArrayList itemlist = Utils.Utils.LoadArrayList(chestResultHashtable, "ship_battle");
+            ArrayList itemlist = Telnenex.SailCraft.Utils.Utils.LoadArrayList(chestResultHashtable, "ship_battle");
 
             // Ship data from the chest result is applied before any animation plays.
             ShareData.Instance.LocalPlayer.FleetModel.UpdateBattleShips(itemlist);
@@ -1166,15 +1165,15 @@ namespace Telnenex.SailCraft.Game.UI
                 chestResult.Load(chestResultHashtable);
             }
 
-            Hashtable packetHashtable = Utils.Utils.LoadHashtable(data, "packet_content");
-            Hashtable gemHashtable = Utils.Utils.LoadHashtable(packetHashtable, "gem");
-            Hashtable goldHashtable = Utils.Utils.LoadHashtable(packetHashtable, "gold");
-            Hashtable chestHashtable = Utils.Utils.LoadHashtable(packetHashtable, "chest");
+            Hashtable packetHashtable = Telnenex.SailCraft.Utils.Utils.LoadHashtable(data, "packet_content");
+            Hashtable gemHashtable = Telnenex.SailCraft.Utils.Utils.LoadHashtable(packetHashtable, "gem");
+            Hashtable goldHashtable = Telnenex.SailCraft.Utils.Utils.LoadHashtable(packetHashtable, "gold");
+            Hashtable chestHashtable = Telnenex.SailCraft.Utils.Utils.LoadHashtable(packetHashtable, "chest");
 
-            int gem = Utils.Utils.LoadInt(gemHashtable, "count");
-            int gold = Utils.Utils.LoadInt(goldHashtable, "count");
-            string chestid = Utils.Utils.LoadString(chestHashtable, "chest_id");
-            int level = Utils.Utils.LoadInt(chestHashtable, "league_level");
+            int gem = Telnenex.SailCraft.Utils.Utils.LoadInt(gemHashtable, "count");
+            int gold = Telnenex.SailCraft.Utils.Utils.LoadInt(goldHashtable, "count");
+            string chestid = Telnenex.SailCraft.Utils.Utils.LoadString(chestHashtable, "chest_id");
+            int level = Telnenex.SailCraft.Utils.Utils.LoadInt(chestHashtable, "league_level");
 
             // Hints are shown only for positive amounts, so a key that grants only a chest shows
             // just the success line.

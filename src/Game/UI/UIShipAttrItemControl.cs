@@ -420,7 +420,7 @@ namespace Telnenex.SailCraft.Game.UI
                 // The label shows "+" followed by AttrAddNum; that string may already carry NGUI
                 // color tags, for example when it comes from GetAttrAddValueText.
                 labelAddAttrValue.text = string.Format("+{0}", mData.AttrAddNum);
-                labelAddAttrValue.color = Common.ColorUtils.green;
+                labelAddAttrValue.color = Telnenex.SailCraft.Common.ColorUtils.green;
                 // Alpha starts at 0 so the yoyo loop fades the label from invisible to opaque and
                 // back.
                 labelAddAttrValue.alpha = 0f;

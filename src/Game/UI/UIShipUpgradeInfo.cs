@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections;
 using Telnenex.SailCraft.Game.Ships;
 using Telnenex.SailCraft.Structs;
-using Telnenex.SailCraft.Structs.UI;
 using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Game.Camera;
 using Telnenex.SailCraft.Game.ShipModels;

@@ -1,7 +1,6 @@
 namespace Telnenex.SailCraft.Game.UI
 {
     using Telnenex.SailCraft.Common;
-    using Telnenex.SailCraft.Framework;
     using Telnenex.SailCraft.Game.Common;
     using Telnenex.SailCraft.Game.UI.Dialog;
     using Telnenex.SailCraft.Game.UI.UIScrollItems;

@@ -4,13 +4,10 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using Telnenex.SailCraft.Content;
 using Telnenex.SailCraft.Effect;
 using Telnenex.SailCraft.Game.Chest;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.Db;
-using Telnenex.SailCraft.Game.Service.Protocols;
-using Telnenex.SailCraft.Game.Ship;
 using Telnenex.SailCraft.Game.Ships;
 using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Game.UI;

@@ -6,7 +6,6 @@ using UnityEngine;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.Db;
 using Telnenex.SailCraft.Game.Mission;
-using Telnenex.SailCraft.Game.Service.Protocols;
 using Telnenex.SailCraft.Game.UI.Dialog;
 using Telnenex.SailCraft.Localization;
 using Telnenex.SailCraft.Structs;

@@ -9,6 +9,7 @@ using Telnenex.SailCraft.Game.Shop;
 using Telnenex.SailCraft.Game.UI.Dialog;
 using Telnenex.SailCraft.Localization;
 using Telnenex.SailCraft.Structs;
+using Telnenex.SailCraft.Game.ShipModels;
 using UnityEngine;
 
 namespace Telnenex.SailCraft.Game.UI

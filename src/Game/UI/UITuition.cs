@@ -1,12 +1,9 @@
 using UnityEngine;
 using Telnenex.SailCraft.Game.ShipModels;
-using Telnenex.SailCraft.Game.Info;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Localization;
-using Telnenex.SailCraft.Game.GameEvents;
 using Telnenex.SailCraft.Game.Db;
 using Telnenex.SailCraft.Game.UI.Dialog;
-using Telnenex.SailCraft.Game.Connected;
 
 namespace Telnenex.SailCraft.Game.UI
 {

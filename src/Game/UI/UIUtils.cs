@@ -5,14 +5,11 @@ using System.Collections.Generic;
 using DG.Tweening;
 using UnityEngine;
 using Telnenex.SailCraft.AssetBundle;
-using Telnenex.SailCraft.Ship;
 using Telnenex.SailCraft.Structs;
-using Telnenex.SailCraft.Resource;
 using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Game.Logic;
 using Telnenex.SailCraft.Skill;
 using Telnenex.SailCraft.Game.Battle;
-using Telnenex.SailCraft.Module;
 using Telnenex.SailCraft.Camera;
 using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Game.Camera;
@@ -24,7 +21,6 @@ using Telnenex.SailCraft.Utils;
 using Telnenex.SailCraft.Effect;
 using Telnenex.SailCraft.Localization;
 using Telnenex.SailCraft.Bridge;
-using Telnenex.SailCraft.Game.Audio;
 using Telnenex.SailCraft.Game.Db;
 using MELVITIA.Neton;
 
@@ -32,7 +28,7 @@ namespace Telnenex.SailCraft.Game.UI
 {
    public class UIUtils
     {
-        public static AssetBundle GiftIconBundle
+        public static UnityEngine.AssetBundle GiftIconBundle
         {
             get { return AssetBundleMgr.Instance.GetAssetBundle("gifticons.assetbundle"); }
         }
@@ -349,7 +345,7 @@ namespace Telnenex.SailCraft.Game.UI
         /// <summary>
         /// sync rt status, 需要将Player相关信息同步到表现层
         /// </summary>
-        public static int LoadSyncBattleStatus(NetonTalk talk, bool resetRoundTimePast)
+        public static int LoadSyncBattleStatus(NetonTalk talk, bool resetRoundTimePast = true)
         {
             // Any non-zero code stops here, unlike the push handlers, which stop only on negative
             // codes.
@@ -901,7 +897,7 @@ namespace Telnenex.SailCraft.Game.UI
         {
             UIGemExchangeToResource.Show(resourcesLacked, okCallback, null, cancelCallback);
         }
-        public static void HandleHonorNotEnough(UIPopupBoxBase.VoidDelegate okCallback, UIPopupBoxBase.VoidDelegate cancelCallback = null)
+        public static void HandleHonorNotEnough(UIPopupBoxBase.VoidDelegate okCallback = null, UIPopupBoxBase.VoidDelegate cancelCallback = null)
         {
             UIMessageBox.Instance.Show(UIMessageBox.Not_Enough_Resource_Title, UIMessageBox.Not_Enough_Honor, UIMessageBox.Btn_Sure, okCallback, cancelCallback, null);
         }

@@ -6,8 +6,6 @@ using Telnenex.SailCraft.Game.Ships;
 using Telnenex.SailCraft.Game.GameState;
 using Telnenex.SailCraft.Game.Battle;
 using Telnenex.SailCraft.Game.ShipModels;
-using Telnenex.Sailcraft.Service.Proto;
-using Telnenex.SailCraft.Constant;
 using Telnenex.SailCraft.AssetBundle;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Sound;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Telnenex.SailCraft.Structs;
 using Telnenex.SailCraft.AssetBundle;
 using Telnenex.SailCraft.Common;
-using Telnenex.SailCraft.Design.Ships;
 using Telnenex.SailCraft.Game.Camera;
 using Telnenex.SailCraft.Game.Ships;
 using Telnenex.SailCraft.Game.SeaSurface;

@@ -1,12 +1,9 @@
 using DG.Tweening;
 using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Game.Common;
-using Telnenex.SailCraft.Game.Events;
 using Telnenex.SailCraft.Game.Logic;
-using Telnenex.SailCraft.Game.Progress;
 using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Game.Ships;
-using Telnenex.SailCraft.Game.UI.Equipment;
 using Telnenex.SailCraft.Game.UI.Utils;
 using Telnenex.SailCraft.Game.ViewPlayer;
 using Telnenex.SailCraft.Localization;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Telnenex.SailCraft.Data;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.Logic;
 using Telnenex.SailCraft.Game.ShipModels;

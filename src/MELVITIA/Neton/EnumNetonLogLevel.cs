@@ -6,7 +6,7 @@ namespace MELVITIA.Neton
 	/// </summary>
 	public enum EnumNetonLogLevel
 	{
-		LOG_LEVEL_DEBUG,
+		LOG_LEVEL_ALL,
 		LOG_LEVEL_INFO,
 		LOG_LEVEL_WARN,
 		LOG_LEVEL_ERROR

@@ -10,8 +10,6 @@ using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Game.ConfigData;
 using Telnenex.SailCraft.Game.UI;
 using Telnenex.SailCraft.Game.Battle;
-using Telnenex.SailCraft.Game.Battle.Logic;
-using Telnenex.SailCraft.Game.Battle.Logic.Skill;
 using Telnenex.SailCraft.Game.Tuition;
 using Telnenex.SailCraft.Utils;
 using Telnenex.SailCraft.AssetBundle;

@@ -1,5 +1,4 @@
 using System.Collections;
-using Logger;
 
 namespace MELVITIA.Neton
 {
@@ -585,6 +584,14 @@ namespace MELVITIA.Neton
 
     public class NetonMsgGuild : NetonMsg
     {
+        /// <summary>
+        /// The guild "op" for entering a guild directly, beside those in OperationGuilds.
+        /// </summary>
+        public enum NetonGuildOp
+        {
+            enterGuild = 6,
+        }
+
         public NetonMsgGuild() { }
 
         public NetonMsgGuild(Hashtable payload) : base(payload) { }

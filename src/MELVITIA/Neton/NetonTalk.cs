@@ -20,7 +20,6 @@ using Telnenex.SailCraft.Game.Tuition;
 using Telnenex.SailCraft.Bridge;
 using Telnenex.SailCraft.Game.UI.Dialog;
 using Telnenex.SailCraft.Game.GameState;
-using UnityEngine.SocialPlatforms.Impl;
 using Telnenex.SailCraft.Localization;
 
 namespace MELVITIA.Neton

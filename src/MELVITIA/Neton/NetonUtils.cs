@@ -16,7 +16,6 @@ using Telnenex.SailCraft.Game.Battle;
 using Telnenex.SailCraft.Game.Tuition;
 using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Notification;
-using Telnenex.SailCraft.Task;
 using Telnenex.SailCraft.Localization;
 using JetBrains.Annotations;
 
@@ -150,7 +149,7 @@ namespace MELVITIA.Neton
         private static void RetrieveMissionDataOnReconnected()
         {
             LoggerSingleton<NetonLogger>.Debug("RetrieveMissionDataOnReconnected, BattleType: {0}", BattleProcess.Instance.BattleType);
-            if (BattleProcess.Instance.BattleType == EnumBattleType.NONE
+            if (BattleProcess.Instance.BattleType == Telnenex.SailCraft.Structs.BattleType.NONE
                 && !UIDialogManager.Instance.IsDialogOpen("UIAchieve"))
             {
                 MissionData.Instance.RequestMissionData(null);
@@ -161,7 +160,7 @@ namespace MELVITIA.Neton
         {
             LoggerSingleton<NetonLogger>.Debug("RetrieveGiftPackageDataOnReconnected, BattleType: {0}", BattleProcess.Instance.BattleType);
             // Gift data is only requested outside battles.
-            if (BattleProcess.Instance.BattleType == EnumBattleType.NONE)
+            if (BattleProcess.Instance.BattleType == Telnenex.SailCraft.Structs.BattleType.NONE)
             {
                 PackageData.Instance.RequestGiftPackageData(delegate
                 {
@@ -227,7 +226,7 @@ namespace MELVITIA.Neton
             return Neton.Instance.Send(talk, onResponse, timeoutDuration, onRequestTimeout);
         }
 
-        public static NetonTalk SendNetonMsg(NetonMsg msg, NetonTalk.OnResponseDelegateExternal onResponse)
+        public static NetonTalk SendNetonMsg(NetonMsg msg, NetonTalk.OnResponseDelegateExternal onResponse = null)
         {
             // Same 10 second default as the NetonTalk constructor, with the shared timeout
             // handling.
@@ -235,12 +234,12 @@ namespace MELVITIA.Neton
         }
 
         /// <summary>
-        /// On LOCAL and Stage servers the id is stored in PlayerPrefs after first use, so it
+        /// On Development and Stage servers the id is stored in PlayerPrefs after first use, so it
         /// persists across runs; on other servers SystemInfo is read every time.
         /// </summary>
         public static string GetDeviceId()
         {
-            if (LocalConfiguration.Instance.ServerEnvironment == LocalConfiguration.EnumServerEnviroment.LOCAL ||
+            if (LocalConfiguration.Instance.ServerEnvironment == LocalConfiguration.EnumServerEnviroment.Development ||
                 LocalConfiguration.Instance.ServerEnvironment == LocalConfiguration.EnumServerEnviroment.Stage)
             {
                 String deviceIdInPrefs = PlayerPrefs.GetString(DEVICE_ID_PREFS_KEY);

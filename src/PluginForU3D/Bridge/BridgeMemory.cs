@@ -1,10 +1,10 @@
 using UnityEngine;
-using UnityEngine.UI;
 
 using System;
 using System.Runtime.InteropServices;
 using System.Collections;
 using System.Collections.Generic;
+using Object = System.Object;
 
 namespace Telnenex.SailCraft.PluginForU3D.Bridge
 {

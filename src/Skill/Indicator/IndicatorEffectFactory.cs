@@ -187,9 +187,9 @@ namespace Telnenex.SailCraft.Skill.Indicator
             if (mIndicatorEffectDict.ContainsKey(skillId) == false)
             {
                 Skill.SkillAttr skillAttr = Skill.GetSkillAttr(skillId);
-                // Checked before IsCastToPlayer, so a None skill never reaches the cast-to-player
-                // branch.
-                if (skillAttr == Skill.SkillAttr.None)
+                // Checked before IsCastToPlayer, so a NormalBomb skill never reaches the
+                // cast-to-player branch.
+                if (skillAttr == Skill.SkillAttr.NormalBomb)
                 {
                     return mNormalAttackIndicator;
                 }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Telnenex.SailCraft.Common;
-using Telnenex.SailCraft.UI;
 using Telnenex.SailCraft.Game.Logic;
 
 namespace Telnenex.SailCraft.Skill.Indicator

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Telnenex.SailCraft.Game.Logic;
-using Telnenex.SailCraft.Battle.Logic;
 
 namespace Telnenex.SailCraft.Skill.Indicator
 {

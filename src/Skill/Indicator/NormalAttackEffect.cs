@@ -4,7 +4,6 @@ using Telnenex.SailCraft.Game.Db;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Structs;
 using Telnenex.SailCraft.Game.Logic;
-using Telnenex.SailCraft.Battle.Logic;
 
 namespace Telnenex.SailCraft.Skill.Indicator
 {

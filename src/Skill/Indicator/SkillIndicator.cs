@@ -6,7 +6,6 @@ using Telnenex.SailCraft.Game.Db;
 using Telnenex.SailCraft.Game.Common;
 using UnityEngine;
 using Telnenex.SailCraft.Game.Logic;
-using Telnenex.SailCraft.Battle.Logic;
 
 namespace Telnenex.SailCraft.Skill.Indicator
 {

@@ -1,8 +1,6 @@
 using DG.Tweening;
 using Telnenex.SailCraft.Bridge;
-using Telnenex.SailCraft.Core;
 using Telnenex.SailCraft.Game.Battle;
-using Telnenex.SailCraft.Game.ConfTables;
 using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Game.Ships;
 using Telnenex.SailCraft.Game.UI;

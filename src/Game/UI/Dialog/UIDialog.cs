@@ -2,6 +2,7 @@ using UnityEngine;
 
 using DG.Tweening;
 using Telnenex.SailCraft.Effect;
+using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Structs;
 using Telnenex.SailCraft.Game.Tuition;
 namespace Telnenex.SailCraft.Game.UI.Dialog

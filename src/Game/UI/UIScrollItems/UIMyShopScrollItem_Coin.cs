@@ -1,7 +1,6 @@
 using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Game.Shop;
 using Telnenex.SailCraft.Localization;
-using Logger;
 using UnityEngine;
 
 namespace Telnenex.SailCraft.Game.UI.UIScrollItems

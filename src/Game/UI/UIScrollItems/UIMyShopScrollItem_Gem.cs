@@ -1,5 +1,4 @@
 using Telnenex.SailCraft.Localization;
-using Logger;
 using UnityEngine;
 using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Game.Db;

@@ -6,7 +6,6 @@ using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.Db;
 using Telnenex.SailCraft.Game.Shop;
 using Telnenex.SailCraft.Localization;
-using Logger;
 using UnityEngine;
 
 namespace Telnenex.SailCraft.Game.UI.UIScrollItems

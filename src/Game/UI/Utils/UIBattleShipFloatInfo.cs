@@ -2,7 +2,6 @@ using UnityEngine;
 using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Game.Ships;
 using Telnenex.SailCraft.Structs;
-using Telnenex.SailCraft.Assets.TypeDefs;
 using Telnenex.SailCraft.Game.Common;
 
 namespace Telnenex.SailCraft.Game.UI.Utils

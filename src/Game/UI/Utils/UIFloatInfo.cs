@@ -2,11 +2,8 @@ using UnityEngine;
 using System.Collections.Generic;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.Mission;
-using Telnenex.SailCraft.Game.SceneObjects;
 using Telnenex.SailCraft.Game.Ships;
 using Telnenex.SailCraft.Structs;
-using Telnenex.SailCraft.Assets.TypeDefs;
-using Telnenex.SailCraft.Model;
 
 namespace Telnenex.SailCraft.Game.UI.Utils
 {

@@ -1,0 +1,10 @@
+namespace Telnenex.SailCraft.Game.Common
+{
+    public enum ShipAnimatorState
+    {
+        Idle,
+        Move,
+        Hit,
+        Dead
+    }
+}

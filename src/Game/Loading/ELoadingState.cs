@@ -1,0 +1,7 @@
+namespace Telnenex.SailCraft.Game.Loading
+{
+	public enum ELoadingState
+	{
+		EBlackBg
+	}
+}

@@ -1,0 +1,6 @@
+namespace Telnenex.SailCraft.Game.Logic
+{
+	public enum EnumCellState
+	{
+	}
+}

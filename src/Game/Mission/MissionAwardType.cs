@@ -1,0 +1,10 @@
+namespace Telnenex.SailCraft.Game.Mission
+{
+    public enum MissionAwardType
+    {
+        Gold,
+        Gem,
+        Mineral,
+        Chest
+    }
+}

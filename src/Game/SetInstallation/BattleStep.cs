@@ -1,0 +1,10 @@
+namespace Telnenex.SailCraft.Game.SetInstallation
+{
+    public enum BattleStep
+    {
+        Idle,
+        Battling,
+        Surrendering,
+        Result
+    }
+}

@@ -1,0 +1,9 @@
+namespace Telnenex.SailCraft.Game.ShipModels
+{
+    public enum Ranking_Type
+    {
+        eLeague,
+        eGuild,
+        ePlayer
+    }
+}

@@ -1,0 +1,10 @@
+namespace Telnenex.SailCraft.Game.ShipModels
+{
+    public enum ResourceProgressType
+    {
+        Gold,
+        Gem,
+        Mineral,
+        Honor
+    }
+}

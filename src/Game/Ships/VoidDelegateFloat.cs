@@ -1,0 +1,4 @@
+namespace Telnenex.SailCraft.Game.Ships
+{
+	public delegate void VoidDelegateFloat(float f);
+}

@@ -1,0 +1,9 @@
+namespace Telnenex.SailCraft.Game.Shop
+{
+    public enum IAPShopItemType
+    {
+        Gem,
+        GiftsPackage,
+        SuperGiftPackage
+    }
+}

@@ -1,0 +1,10 @@
+namespace Telnenex.SailCraft.Structs
+{
+    public enum EnumCostType
+    {
+        Gold,
+        Gem,
+        Mineral,
+        Honor
+    }
+}

@@ -1,0 +1,8 @@
+namespace Telnenex.SailCraft.Structs
+{
+    public enum SkillFXPlayMode
+    {
+        Once,
+        Loop
+    }
+}

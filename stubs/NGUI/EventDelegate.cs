@@ -1,0 +1,47 @@
+// Stand-in for NGUI: EventDelegate, a callback kept in the delegate lists of buttons, toggles, sliders and tweens
+using System.Collections.Generic;
+
+public class EventDelegate
+{
+	public delegate void Callback();
+
+	readonly Callback mCallback;
+
+	public EventDelegate(Callback call) { mCallback = call; }
+
+	public void Execute() { if (mCallback != null) mCallback(); }
+
+	/// <summary>Runs every delegate of the list in order; a callback may change the list while it runs.</summary>
+	public static void Execute(List<EventDelegate> list)
+	{
+		if (list == null) return;
+		for (int i = 0; i < list.Count; i++)
+		{
+			EventDelegate del = list[i];
+			if (del != null) del.Execute();
+		}
+	}
+
+	/// <summary>Adds the callback unless the list already holds it.</summary>
+	public static EventDelegate Add(List<EventDelegate> list, Callback callback)
+	{
+		if (list == null) return null;
+		for (int i = 0; i < list.Count; i++)
+		{
+			if (list[i] != null && list[i].mCallback == callback) return list[i];
+		}
+		EventDelegate del = new EventDelegate(callback);
+		list.Add(del);
+		return del;
+	}
+
+	/// <summary>Makes the callback the only one in the list.</summary>
+	public static EventDelegate Set(List<EventDelegate> list, Callback callback)
+	{
+		if (list == null) return null;
+		list.Clear();
+		EventDelegate del = new EventDelegate(callback);
+		list.Add(del);
+		return del;
+	}
+}

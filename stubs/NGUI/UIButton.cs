@@ -1,0 +1,51 @@
+// Stand-in for NGUI: UIWidgetContainer, UIButtonColor, UIButton, UIEventTrigger and UIPlaySound (click delegates that fire on OnClick)
+using System.Collections.Generic;
+using UnityEngine;
+
+public abstract class UIWidgetContainer : MonoBehaviour
+{
+}
+
+public class UIButtonColor : UIWidgetContainer
+{
+}
+
+public class UIButton : UIButtonColor
+{
+	string mNormalSprite;
+
+	public List<EventDelegate> onClick = new List<EventDelegate>();
+
+	/// <summary>The sprite shown in the normal state; setting it changes the button's sprite.</summary>
+	public string normalSprite
+	{
+		get { return mNormalSprite; }
+		set
+		{
+			mNormalSprite = value;
+			UISprite sprite = GetComponent<UISprite>();
+			if (sprite != null && !string.IsNullOrEmpty(value)) sprite.spriteName = value;
+		}
+	}
+
+	/// <summary>Sent by the UI when the button is clicked.</summary>
+	public virtual void OnClick()
+	{
+		if (enabled) EventDelegate.Execute(onClick);
+	}
+}
+
+public class UIEventTrigger : MonoBehaviour
+{
+	public List<EventDelegate> onClick = new List<EventDelegate>();
+
+	/// <summary>Sent by the UI when the object is clicked.</summary>
+	public virtual void OnClick()
+	{
+		if (enabled) EventDelegate.Execute(onClick);
+	}
+}
+
+public class UIPlaySound : MonoBehaviour
+{
+}

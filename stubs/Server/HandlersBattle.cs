@@ -1,0 +1,205 @@
+// Stand-in for the game's servers: matching and online battle (mach, qtob, batt, batm, btpb, surr, btsy, bact) with the mchp/batp pushes.
+using System;
+using System.Collections;
+using MELVITIA.Neton;
+
+namespace GameServerStandIn
+{
+    /// <summary>
+    /// One battle at a time against the first of the state's "players" (login-shaped: info, leagueinfo, ships
+    /// with lineup_battleships, lineup, spell_skill). The server keeps turns and the operation count; what a
+    /// shot hits is the client's to work out (it holds both chessboards). On the rival's turn the server pushes
+    /// (batp) the rival's own shot: its first ship's nSkill1 (else pSkill1) at a cell of the player's grid.
+    /// The battle ends by surrender (the rival wins) only: the server keeps no damage, so it never declares
+    /// that a fleet is sunk.
+    /// </summary>
+    public partial class Handlers
+    {
+        private const int RoundTimeLimit = 30;
+        private Hashtable mBattle;
+
+        private void RegisterBattle()
+        {
+            On<NetonMsgMatch>(Match);
+            On<NetonMsgQuitOnlineBattle>(r => Ok(new Hashtable()));
+            On<NetonMsgBattle>(CastSkill);
+            On<NetonMsgBattleTimeout>(TurnTimeout);
+            On<NetonMsgBattlePlayback>(r => Ok(new Hashtable()));
+            On<NetonMsgBattleSurrender>(Surrender);
+            On<NetonMsgSyncBattleStatus>(r => mBattle == null || (string)BattleInfo["battle_id"] != r.Str("battle_id")
+                ? Error(NetonServerStatusCode.GAME_OVER, "battle over") : Ok(BattleData()));
+            On<NetonMsgChatInBattle>(r => mBattle == null ? Error(NetonServerStatusCode.NOT_IN_BATTLE, "not in battle") : Ok(new Hashtable()));
+        }
+
+        private Hashtable BattleInfo { get { return (Hashtable)mBattle["battle_info"]; } }
+
+        private Hashtable Rival { get { return (Hashtable)mBattle["rival_player"]; } }
+
+        private int RivalUin { get { return PlayerState.ToInt(PlayerState.Table(Rival, "info")["uin"]); } }
+
+        /// <summary>
+        /// mach: -106 with data.battle_id while a battle goes on; -107 (no rival) when the state has no players;
+        /// else match 0 now and the mchp push (match 1 and the battle data) a second later.
+        /// </summary>
+        private Hashtable Match(Request r)
+        {
+            if (mBattle != null)
+            {
+                var busy = Error(NetonServerStatusCode.HAS_BATTLE_IS_GOING_ON, "a battle goes on");
+                busy["data"] = Data("battle_id", BattleInfo["battle_id"]);
+                return busy;
+            }
+            ArrayList players = PlayerState.List(mState.Root, "players");
+            if (players.Count == 0)
+            {
+                return Error(NetonServerStatusCode.RIVAL_IN_BATTLE, "no rival");
+            }
+            Hashtable src = PlayerData();
+            src["lineup"] = PlayerState.Copy(CurrentLineup());
+            mBattle = Data(
+                "src_player", src,
+                "rival_player", PlayerState.Copy(players[0]),
+                "battle_info", Data("battle_id", "battle" + mState.NextId(), "battle_type", 1, "battle_start_time", PlayerState.Now(),
+                    "round_time_limit", RoundTimeLimit, "round_count_limit", 0, "whos_turn", mState.Uin, "round_time_left", RoundTimeLimit,
+                    "battle_operation_count", 0, "turn_data_by_player", new ArrayList()),
+                "battle_status", Data("src", Data("gridstatus", new ArrayList()), "rival", Data("gridstatus", new ArrayList())),
+                "battleprocess", new ArrayList());
+            BattleInfo["turn_data_by_player"] = TurnData();
+            Hashtable push = BattleData();
+            push["match"] = 1;
+            r.AddPush(new NetonMsgMatchPush(), push, 1000);
+            return Ok(Data("match", 0));
+        }
+
+        private Hashtable BattleData()
+        {
+            return (Hashtable)PlayerState.Copy(mBattle);
+        }
+
+        /// <summary>
+        /// batt: on the player's turn with the right battle and operation count, the shot is accepted (data =
+        /// its casting params, the turn passes to the rival) and the rival's shot follows as batp.
+        /// </summary>
+        private Hashtable CastSkill(Request r)
+        {
+            if (mBattle == null || (string)BattleInfo["battle_id"] != r.Str("battle_id"))
+            {
+                return Error(NetonServerStatusCode.GAME_OVER, "battle over");
+            }
+            if (PlayerState.ToInt(BattleInfo["whos_turn"]) != mState.Uin)
+            {
+                return Error(NetonServerStatusCode.FAILURE, "not your turn");
+            }
+            Hashtable target = r.Payload["target"] as Hashtable ?? new Hashtable();
+            Hashtable cast = Operation(mState.Uin, RivalUin, r.Int("skill_id"), r.Int("ship_id"), r.Str("setinstallation_name"), target["pos"] as Hashtable);
+            QueueRivalShot(r);
+            return Ok(cast);
+        }
+
+        /// <summary>
+        /// batm: the turn in time passes on (an invalid casting), then the rival shoots if it is its turn.
+        /// </summary>
+        private Hashtable TurnTimeout(Request r)
+        {
+            if (mBattle == null || (string)BattleInfo["battle_id"] != r.Str("battle_id"))
+            {
+                return Error(NetonServerStatusCode.GAME_OVER, "battle over");
+            }
+            int inTurn = PlayerState.ToInt(BattleInfo["whos_turn"]);
+            Hashtable cast = Operation(inTurn, inTurn == mState.Uin ? RivalUin : mState.Uin, 0, 0, string.Empty, null);
+            cast["valid_casting"] = false;
+            if (inTurn == mState.Uin)
+            {
+                QueueRivalShot(r);
+            }
+            return Ok(cast);
+        }
+
+        private void QueueRivalShot(Request r)
+        {
+            Hashtable grids = PlayerState.Table(PlayerState.Table(CurrentLineup() ?? new Hashtable(), "lineup_data"), "grids");
+            int count = PlayerState.ToInt(BattleInfo["battle_operation_count"]);
+            var random = new Random(count);
+            int cols = Math.Max(1, PlayerState.ToInt(grids["cols"]));
+            int rows = Math.Max(1, PlayerState.ToInt(grids["rows"]));
+            int skillId = 0;
+            int shipId = 0;
+            ArrayList rivalShips = PlayerState.List(PlayerState.Table(Rival, "ships"), "lineup_battleships");
+            if (rivalShips.Count > 0)
+            {
+                Hashtable ship = (Hashtable)rivalShips[0];
+                shipId = PlayerState.ToInt(ship["id"]);
+                Hashtable protype = mStatic.BattleShip(PlayerState.ToInt(ship["protype_id"]));
+                if (protype != null)
+                {
+                    skillId = PlayerState.ToInt(protype["nSkill1"]) > 0 ? PlayerState.ToInt(protype["nSkill1"]) : PlayerState.ToInt(protype["pSkill1"]);
+                }
+            }
+            Hashtable shot = Operation(RivalUin, mState.Uin, skillId, shipId, string.Empty, Data("x", random.Next(cols), "y", random.Next(rows)));
+            r.AddPush(new NetonMsgBattlePush(), shot, 2000);
+        }
+
+        /// <summary>
+        /// Records one operation (casting params as the client reads them) and passes the turn on.
+        /// </summary>
+        private Hashtable Operation(int src, int rival, int skillId, int shipId, string installation, Hashtable pos)
+        {
+            int count = PlayerState.ToInt(BattleInfo["battle_operation_count"]) + 1;
+            BattleInfo["battle_operation_count"] = count;
+            BattleInfo["whos_turn"] = rival;
+            BattleInfo["round_time_left"] = RoundTimeLimit;
+            Hashtable cast = Data("battle_id", BattleInfo["battle_id"], "battle_operation_count", count, "src", src, "rival", rival,
+                "skill_id", skillId, "ship_id", shipId, "whos_turn", rival, "battle_finish", false, "battle_winner_uin", 0,
+                "valid_casting", true, "battle_finish_type", 0, "battle_finish_uin", 0, "turn_data_by_player", TurnData(),
+                "timestamp", PlayerState.Now());
+            if (!string.IsNullOrEmpty(installation))
+            {
+                cast["setinstallation_name"] = installation;
+            }
+            if (pos != null)
+            {
+                cast["origin_target"] = Data("type", 1, "pos", pos);
+            }
+            PlayerState.List(mBattle, "battleprocess").Add(Data("req_params", Data("request_type", "CastSkill"), "req_result", PlayerState.Copy(cast)));
+            return cast;
+        }
+
+        /// <summary>
+        /// Both players' turn data: round count, energy (the state's battle_energy, full each turn: the plainest
+        /// value that lets the client cast), ship counts from the lineups (no ship is counted sunk).
+        /// </summary>
+        private ArrayList TurnData()
+        {
+            int energy = PlayerState.ToInt(PlayerState.Table(mState.Root, "config")["battle_energy"]);
+            int rounds = PlayerState.ToInt(BattleInfo["battle_operation_count"]) / 2;
+            var list = new ArrayList();
+            foreach (Hashtable player in new[] { (Hashtable)mBattle["src_player"], Rival })
+            {
+                int ships = PlayerState.List(PlayerState.Table(PlayerState.Table(player, "lineup"), "lineup_data"), "ships").Count;
+                list.Add(Data("uin", PlayerState.Table(player, "info")["uin"], "round_count", rounds, "current_energy", energy, "energy_limit", energy,
+                    "total_battleship_number", ships, "left_battleship_number", ships));
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// surr: the battle ends, the rival winning; the player's lose count rises.
+        /// </summary>
+        private Hashtable Surrender(Request r)
+        {
+            if (mBattle == null)
+            {
+                return Error(NetonServerStatusCode.NOT_IN_BATTLE, "not in battle");
+            }
+            Hashtable cast = Operation(mState.Uin, RivalUin, 0, 0, string.Empty, null);
+            cast["valid_casting"] = false;
+            cast["battle_finish"] = true;
+            cast["battle_winner_uin"] = RivalUin;
+            cast["battle_finish_uin"] = mState.Uin;
+            mBattle = null;
+            mState.Add("lose", 1);
+            cast["user_info_changed"] = mState.UserInfoChanged();
+            return OkChanged(cast);
+        }
+    }
+}

@@ -1,0 +1,438 @@
+// Stand-in for the game's servers: fleet (bslt ship list, flet lineups, bsup upgrade, exsp exchange, fsip function ships, esul spell skills).
+using System;
+using System.Collections;
+using MELVITIA.Neton;
+
+namespace GameServerStandIn
+{
+    public partial class Handlers
+    {
+        private static readonly string[][] FunctionShipTables =
+        {
+            new[] { "ship_mother", "MotherShip" }, new[] { "ship_merchant", "MerchantShip" }, new[] { "ship_guild", "GuildShip" },
+            new[] { "ship_lab", "LabShip" }, new[] { "ship_energy", "EnergyShip" }
+        };
+
+        private void RegisterFleet()
+        {
+            On<NetonMsgBattleShipList>(r => Ok(Data("ships", Data("ship_battle", PlayerState.Copy(mState.BattleShips)))));
+            On<NetonMsgFleet>(Fleet);
+            On<NetonMsgUpgradeBattleShip>(UpgradeBattleShip);
+            On<NetonMsgExchangeBattleShip>(ExchangeBattleShip);
+            On<NetonMsgShipOperation>(ShipOperation);
+            On<NetonMsgSpellSkill>(SpellSkill);
+        }
+
+        private Hashtable CurrentLineup()
+        {
+            Hashtable info = mState.LineupInfo;
+            return mState.FindById(PlayerState.List(info, "lineup_list"), "lineup_id", info["in_formation_lineup"]);
+        }
+
+        /// <summary>
+        /// flet: type info → data.lineup_info; change_in_formation_lineup → in_formation_lineup = lineup_id;
+        /// save → the lineup's lineup_data becomes the one sent; random → data = the lineup with the listed ships.
+        /// </summary>
+        private Hashtable Fleet(Request r)
+        {
+            string type = r.Str("type");
+            Hashtable lineup = mState.FindById(PlayerState.List(mState.LineupInfo, "lineup_list"), "lineup_id", r.Str("lineup_id"));
+            switch (type)
+            {
+                case "info":
+                    return Ok(Data("lineup_info", PlayerState.Copy(mState.LineupInfo)));
+                case "change_in_formation_lineup":
+                    if (lineup == null)
+                    {
+                        return Error(NetonServerStatusCode.FAILURE, "no such lineup");
+                    }
+                    mState.LineupInfo["in_formation_lineup"] = lineup["lineup_id"];
+                    return Ok(Data("lineup_info", PlayerState.Copy(mState.LineupInfo)));
+                case "save":
+                    Hashtable lineupData = r.Payload["lineup_data"] as Hashtable;
+                    if (lineup == null || lineupData == null || !ShipsOwned(PlayerState.List(lineupData, "ships")))
+                    {
+                        return Error(NetonServerStatusCode.REARRANGEMENT_FORMATION_FAILED, "lineup not legal");
+                    }
+                    lineup["lineup_data"] = lineupData;
+                    return Ok(Data("lineup_info", PlayerState.Copy(mState.LineupInfo)));
+                case "random":
+                    if (lineup == null)
+                    {
+                        return Error(NetonServerStatusCode.FAILURE, "no such lineup");
+                    }
+                    lineup["lineup_data"] = PlaceShips(PlayerState.Table(lineup, "lineup_data"), r.Payload["list"] as ArrayList ?? new ArrayList());
+                    return Ok((Hashtable)PlayerState.Copy(lineup));
+                default:
+                    return Error(NetonServerStatusCode.FAILURE, "unknown fleet type " + type);
+            }
+        }
+
+        private bool ShipsOwned(ArrayList formationShips)
+        {
+            foreach (Hashtable item in formationShips)
+            {
+                if (mState.FindById(mState.BattleShips, "id", item["ship_id"]) == null)
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The lineup with exactly the listed ships: ships already placed keep their place; each other ship is
+        /// put facing north (direction 3) in the next free rows from the bottom, its cells taken from its
+        /// ShipShape (the plainest placement; the player rearranges it in the client).
+        /// </summary>
+        private Hashtable PlaceShips(Hashtable lineupData, ArrayList shipIds)
+        {
+            var placed = new ArrayList();
+            int nextRow = 0;
+            foreach (Hashtable item in PlayerState.List(lineupData, "ships"))
+            {
+                if (shipIds.Contains(item["ship_id"]) || ContainsNumber(shipIds, item["ship_id"]))
+                {
+                    placed.Add(item);
+                    nextRow = Math.Max(nextRow, PlayerState.ToInt(PlayerState.Table(item, "rect_right_top")["y"]) + 1);
+                }
+            }
+            foreach (object id in shipIds)
+            {
+                if (mState.FindById(placed, "ship_id", id) != null)
+                {
+                    continue;
+                }
+                Hashtable ship = mState.FindById(mState.BattleShips, "id", id);
+                if (ship == null)
+                {
+                    continue;
+                }
+                int protypeId = PlayerState.ToInt(ship["protype_id"]);
+                Hashtable protype = mStatic.BattleShip(protypeId);
+                Hashtable shape = protype == null ? null : mStatic.Row("ShipShape", "id", protype["shape"]);
+                int rows = shape == null ? 1 : Math.Max(1, PlayerState.ToInt(shape["row"]));
+                int cols = shape == null ? 1 : Math.Max(1, PlayerState.ToInt(shape["column"]));
+                var cells = new ArrayList();
+                ArrayList shapeRows = shape == null ? null : shape["shape"] as ArrayList;
+                for (int i = 0; i < rows; i++)
+                {
+                    for (int j = 0; j < cols; j++)
+                    {
+                        ArrayList shapeRow = shapeRows != null && i < shapeRows.Count ? shapeRows[i] as ArrayList : null;
+                        if (shapeRow == null || (j < shapeRow.Count && PlayerState.ToInt(shapeRow[j]) == 1))
+                        {
+                            cells.Add(Data("x", j, "y", nextRow + i));
+                        }
+                    }
+                }
+                Hashtable arch = shape == null ? null : shape["archPoint"] as Hashtable;
+                placed.Add(Data("ship_id", ship["id"], "protype_id", protypeId, "ship_direction", 3,
+                    "arch_point", Data("x", arch == null ? 0 : PlayerState.ToInt(arch["y"]), "y", nextRow + (arch == null ? 0 : PlayerState.ToInt(arch["x"]))),
+                    "position_list", cells, "rect_left_bottom", Data("x", 0, "y", nextRow), "rect_right_top", Data("x", cols - 1, "y", nextRow + rows - 1)));
+                nextRow += rows;
+            }
+            lineupData["ships"] = placed;
+            return lineupData;
+        }
+
+        private static bool ContainsNumber(ArrayList list, object value)
+        {
+            foreach (object item in list)
+            {
+                if (PlayerState.ToLong(item) == PlayerState.ToLong(value))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// bsup: the next level's BattleShipUpgrade entry (by the ship's color) costs its cards and cost.gold; the
+        /// ship takes its prototype's upgrade_id and the player gains the entry's gain_exp.
+        /// </summary>
+        private Hashtable UpgradeBattleShip(Request r)
+        {
+            Hashtable ship = mState.FindById(mState.BattleShips, "id", r.Int("id"));
+            if (ship == null)
+            {
+                return Error(NetonServerStatusCode.FAILURE, "no such ship");
+            }
+            Hashtable protype = mStatic.BattleShip(PlayerState.ToInt(ship["protype_id"]));
+            int level = PlayerState.ToInt(ship["level"]);
+            Hashtable upgrade = protype == null ? null : mStatic.BattleShipUpgrade(protype["color"] as string, level + 1);
+            Hashtable next = protype == null ? null : mStatic.BattleShip(PlayerState.ToInt(protype["upgrade_id"]));
+            if (upgrade == null || next == null)
+            {
+                return Error(NetonServerStatusCode.FAILURE, "already top level");
+            }
+            int cards = PlayerState.ToInt(upgrade["card"]);
+            if (PlayerState.ToInt(ship["card_number"]) < cards)
+            {
+                var data = Data("ship_battle", PlayerState.Copy(ship));
+                var answer = Error(NetonServerStatusCode.BATTLESHIP_CARD_NOT_ENOUGH, "not enough cards");
+                answer["data"] = data;
+                return answer;
+            }
+            Hashtable cost = upgrade["cost"] as Hashtable ?? new Hashtable();
+            if (!PayCost(cost))
+            {
+                return Error(NetonServerStatusCode.NEED_MORE_GOLD_UPPER_LIMIT, "not enough resources");
+            }
+            ship["card_number"] = PlayerState.ToInt(ship["card_number"]) - cards;
+            ship["level"] = level + 1;
+            ship["protype_id"] = next["id"];
+            mState.Add("exp", PlayerState.ToInt(upgrade["gain_exp"]));
+            return OkChanged(Data("ship_battle", PlayerState.Copy(ship)));
+        }
+
+        /// <summary>
+        /// Pays a cost {gold, gem, mineral, honor} if every part is held; nothing is taken otherwise.
+        /// </summary>
+        private bool PayCost(Hashtable cost)
+        {
+            foreach (string key in new[] { "gold", "gem", "mineral", "honor" })
+            {
+                if (mState.Get(key) < PlayerState.ToInt(cost[key]))
+                {
+                    return false;
+                }
+            }
+            foreach (string key in new[] { "gold", "gem", "mineral", "honor" })
+            {
+                mState.Add(key, -PlayerState.ToInt(cost[key]));
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// exsp: a new level-1 ship of ship_code for the level-1 upgrade entry's honor (the client checked the
+        /// league level); data.ship_battle is the new ship.
+        /// </summary>
+        private Hashtable ExchangeBattleShip(Request r)
+        {
+            string shipCode = r.Str("ship_code");
+            Hashtable protype = mStatic.BattleShipByCode(shipCode, 1);
+            if (protype == null)
+            {
+                return Error(NetonServerStatusCode.FAILURE, "no such ship");
+            }
+            foreach (Hashtable owned in mState.BattleShips)
+            {
+                Hashtable ownedProtype = mStatic.BattleShip(PlayerState.ToInt(owned["protype_id"]));
+                if (ownedProtype != null && (ownedProtype["ship_code"] as string) == shipCode)
+                {
+                    return Error(NetonServerStatusCode.FAILURE, "already owned");
+                }
+            }
+            Hashtable upgrade = mStatic.BattleShipUpgrade(protype["color"] as string, 1);
+            if (!mState.Pay("honor", upgrade == null ? 0 : PlayerState.ToInt(upgrade["honor"])))
+            {
+                return Error(NetonServerStatusCode.FAILURE, "not enough honor");
+            }
+            Hashtable ship = NewBattleShip(protype, 0);
+            return OkChanged(Data("ship_battle", PlayerState.Copy(ship)));
+        }
+
+        private Hashtable NewBattleShip(Hashtable protype, int cards)
+        {
+            Hashtable ship = Data("id", mState.NextId(), "level", PlayerState.ToInt(protype["level"]), "protype_id", protype["id"], "card_number", cards);
+            mState.BattleShips.Add(ship);
+            return ship;
+        }
+
+        /// <summary>
+        /// fsip on the function ship with payload id: upgrade (next level's FunctionShipProtype cost), activate,
+        /// hire, explorate (ExplorationShipProtype costs and durations), quicken (gems: rest seconds / 600, at
+        /// least 1), chest (opens the chest, plain result), gather (merchant gold: output per second since work
+        /// start, up to capacity), getinfo. data.shipinfo is the ship (a list for exploration ships).
+        /// </summary>
+        private Hashtable ShipOperation(Request r)
+        {
+            int id = r.Int("id");
+            string subcmd = r.Str("subcmd");
+            string tableKey = null;
+            Hashtable ship = null;
+            foreach (string[] pair in FunctionShipTables)
+            {
+                Hashtable candidate = mState.Ships[pair[0]] as Hashtable;
+                if (candidate != null && PlayerState.ToInt(candidate["id"]) == id)
+                {
+                    ship = candidate;
+                    tableKey = pair[1];
+                }
+            }
+            if (ship == null)
+            {
+                ship = mState.FindById(PlayerState.List(mState.Ships, "ship_exploration"), "id", id);
+                if (ship == null)
+                {
+                    return Error(NetonServerStatusCode.FAILURE, "no such ship");
+                }
+                return ExplorationOperation(ship, subcmd);
+            }
+            switch (subcmd)
+            {
+                case "upgrade":
+                case "activate":
+                    Hashtable next = FunctionShipLevel(tableKey, PlayerState.ToInt(ship["level"]) + (subcmd == "upgrade" ? 1 : 0));
+                    if (next == null)
+                    {
+                        return Error(NetonServerStatusCode.SHIP_IS_NOT_UPGRADE, "top level");
+                    }
+                    if (mState.Get("level") < PlayerState.ToInt(next["require_playerlevel"]) || !PayCost(next["cost"] as Hashtable ?? new Hashtable()))
+                    {
+                        return Error(NetonServerStatusCode.NEED_MORE_GOLD_UPPER_LIMIT, "requirements not met");
+                    }
+                    ship["level"] = next["level"];
+                    if (next.ContainsKey("id"))
+                    {
+                        ship["protype_id"] = next["id"];
+                    }
+                    ship["islock"] = false;
+                    mState.Add("exp", PlayerState.ToInt(next["gain_exp"]));
+                    break;
+                case "gather":
+                    Hashtable merchant = FunctionShipLevel(tableKey, PlayerState.ToInt(ship["level"]));
+                    long start = PlayerState.ToLong(ship["progress"]);
+                    long elapsed = Math.Max(0, PlayerState.Now() - start);
+                    int gold = merchant == null ? 0 : (int)Math.Min(PlayerState.ToLong(merchant["capacity"]), elapsed * PlayerState.ToLong(merchant["output"]) / Math.Max(1, PlayerState.ToLong(merchant["collectTime"])));
+                    mState.Add("gold", gold);
+                    ship["progress"] = PlayerState.Now();
+                    break;
+                case "getinfo":
+                    break;
+                default:
+                    return Error(NetonServerStatusCode.FAILURE, "unknown subcmd " + subcmd);
+            }
+            return OkChanged(Data("shipinfo", PlayerState.Copy(ship)));
+        }
+
+        private Hashtable FunctionShipLevel(string tableKey, int level)
+        {
+            Hashtable tables = mStatic.Table("FunctionShipProtype") as Hashtable;
+            ArrayList list = tables == null ? null : tables[tableKey] as ArrayList;
+            return list == null ? null : mState.FindById(list, "level", level);
+        }
+
+        private Hashtable ExplorationOperation(Hashtable ship, string subcmd)
+        {
+            Hashtable protype = mStatic.Row("ExplorationShipProtype", "id", ship["protype_id"]) ?? new Hashtable();
+            long now = PlayerState.Now();
+            switch (subcmd)
+            {
+                case "activate":
+                    if (!PayCost(protype["unlock_cost"] as Hashtable ?? new Hashtable()))
+                    {
+                        return Error(NetonServerStatusCode.NEED_MORE_GOLD_UPPER_LIMIT, "not enough resources");
+                    }
+                    ship["islock"] = false;
+                    break;
+                case "hire":
+                    if (!PayCost(protype["hire_cost"] as Hashtable ?? new Hashtable()))
+                    {
+                        return Error(NetonServerStatusCode.NEED_MORE_GOLD_UPPER_LIMIT, "not enough resources");
+                    }
+                    ship["ishire"] = true;
+                    ship["hiretime"] = now;
+                    ship["lefthiretime"] = PlayerState.ToLong(protype["hire_duration"]);
+                    break;
+                case "explorate":
+                    if (PlayerState.ToLong(ship["leftexplorationtime"]) > 0 || !PayCost(protype["exploration_cost"] as Hashtable ?? new Hashtable()))
+                    {
+                        return Error(NetonServerStatusCode.SHIP_IS_NOT_IDLE, "busy or not enough resources");
+                    }
+                    ship["begintime"] = now;
+                    ship["leftexplorationtime"] = PlayerState.ToLong(protype["exploration_duration"]);
+                    ArrayList chests = protype["gain_chest"] as ArrayList;
+                    ship["chest"] = Data("chestid", chests != null && chests.Count > 0 ? Convert.ToString(chests[0]) : Convert.ToString(protype["gain_chest"]), "chestnum", 1);
+                    break;
+                case "quicken":
+                    long rest = Math.Max(0, PlayerState.ToLong(ship["begintime"]) + PlayerState.ToLong(protype["exploration_duration"]) - now);
+                    if (!mState.Pay("gem", (int)Math.Max(1, (rest + 599) / 600)))
+                    {
+                        return Error(NetonServerStatusCode.GEM_NOT_ENOUGH, "not enough gems");
+                    }
+                    ship["leftexplorationtime"] = 0;
+                    break;
+                case "chest":
+                    Hashtable chest = ship["chest"] as Hashtable;
+                    if (chest == null || PlayerState.ToInt(chest["chestnum"]) <= 0)
+                    {
+                        return Error(NetonServerStatusCode.FAILURE, "no chest");
+                    }
+                    ship["chest"] = Data("chestid", string.Empty, "chestnum", 0);
+                    return OkChanged(Data("shipinfo", new ArrayList { PlayerState.Copy(ship) },
+                        "chest_league_level", PlayerState.ToInt(PlayerState.Table(mState.Root, "leagueinfo")["current_league_level"]),
+                        "chest_result", Data("gold", 0, "cards", new ArrayList(), "ship_battle", new ArrayList())));
+                case "getinfo":
+                    break;
+                default:
+                    return Error(NetonServerStatusCode.FAILURE, "unknown subcmd " + subcmd);
+            }
+            return OkChanged(Data("shipinfo", new ArrayList { PlayerState.Copy(ship) }));
+        }
+
+        /// <summary>
+        /// esul: activate / switch (the one skill in use of its type) / upgrade (SpellSkillUpgrade cost, next
+        /// skill id) on the spell skill with payload id; data.spell_skill is the whole list.
+        /// </summary>
+        private Hashtable SpellSkill(Request r)
+        {
+            ArrayList skills = PlayerState.List(mState.Root, "spell_skill");
+            Hashtable skill = mState.FindById(skills, "id", r.Int("id"));
+            if (skill == null)
+            {
+                return Error(NetonServerStatusCode.SKILL_NOT_EXIST, "no such skill");
+            }
+            switch (r.Str("subcmd"))
+            {
+                case "activate":
+                    skill["islock"] = false;
+                    break;
+                case "switch":
+                    foreach (Hashtable other in skills)
+                    {
+                        other["using"] = false;
+                    }
+                    skill["using"] = true;
+                    break;
+                case "upgrade":
+                    Hashtable upgrade = SpellSkillUpgrade(PlayerState.ToInt(skill["skill_protype_id"]));
+                    if (upgrade == null || PlayerState.ToInt(upgrade["next_level_skill_id"]) <= 0)
+                    {
+                        return Error(NetonServerStatusCode.FAILURE, "top level");
+                    }
+                    if (mState.Get("level") < PlayerState.ToInt(upgrade["require_playerlevel"]) || !PayCost(upgrade["cost"] as Hashtable ?? new Hashtable()))
+                    {
+                        return Error(NetonServerStatusCode.NEED_MORE_GOLD_UPPER_LIMIT, "requirements not met");
+                    }
+                    skill["skill_protype_id"] = upgrade["next_level_skill_id"];
+                    skill["level"] = PlayerState.ToInt(skill["level"]) + 1;
+                    break;
+                default:
+                    return Error(NetonServerStatusCode.FAILURE, "unknown subcmd");
+            }
+            return OkChanged(Data("spell_skill", PlayerState.Copy(skills)));
+        }
+
+        private Hashtable SpellSkillUpgrade(int skillId)
+        {
+            ArrayList chains = mStatic.Table("SpellSkillUpgrade") as ArrayList;
+            if (chains == null)
+            {
+                return null;
+            }
+            foreach (Hashtable chain in chains)
+            {
+                Hashtable found = mState.FindById(chain["skills"] as ArrayList, "skill_id", skillId);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+    }
+}

@@ -1,0 +1,297 @@
+// Stand-in for the game's servers: guilds (gild by op, cmgd recommend, tpgd top guilds).
+using System.Collections;
+using MELVITIA.Neton;
+
+namespace GameServerStandIn
+{
+    /// <summary>
+    /// State: "guild" {guild_info, members, chat, applications, donations} is the player's own guild (empty
+    /// guild_info when in none); "other_guilds" [{guild_info, members}] are the guilds it can find, join or list.
+    /// Client error codes used: ErrorResponses GUILD_NO_EXIT -201, GUILD_JOIN_FAIL -205, GUILD_INVITE_FULL -206;
+    /// NetonServerStatusCode GUILD_ALREADY_IN_GUILD -603, GUILD_NOT_INANY_GUILD -604, NEED_MORE_GOLD -210.
+    /// </summary>
+    public partial class Handlers
+    {
+        private void RegisterGuild()
+        {
+            On<NetonMsgGuild>(GuildOp);
+            On<NetonMsgGuildRecommend>(r => Ok(Data("guild_list", GuildList(false))));
+            On<NetonMsgTopGuild>(r => Ok(Data("guild_top", GuildList(true))));
+        }
+
+        private Hashtable Guild { get { return PlayerState.Table(mState.Root, "guild"); } }
+
+        private string GuildId { get { return PlayerState.Table(Guild, "guild_info")["guild_id"] as string; } }
+
+        /// <summary>
+        /// A copy of the own guild_info with the player's member type, or null when in no guild.
+        /// </summary>
+        private Hashtable GuildInfo()
+        {
+            if (string.IsNullOrEmpty(GuildId))
+            {
+                return null;
+            }
+            var info = (Hashtable)PlayerState.Copy(Guild["guild_info"]);
+            info["guild_members"] = PlayerState.List(Guild, "members").Count;
+            return info;
+        }
+
+        /// <summary>
+        /// {guild_info, members, guild_member_type}: what Guild.LoadBaseInfo and the guild screens read.
+        /// </summary>
+        private Hashtable GuildDetails(Hashtable guild)
+        {
+            var info = (Hashtable)PlayerState.Copy(guild["guild_info"]);
+            ArrayList members = PlayerState.List(guild, "members");
+            info["guild_members"] = members.Count;
+            Hashtable own = mState.FindById(members, "uin", mState.Uin);
+            var data = Data("guild_info", info, "members", PlayerState.Copy(MemberList(members)), "found", 1);
+            data["guild_member_type"] = guild == Guild ? PlayerState.ToInt(info["guild_member_type"]) : 0;
+            return data;
+        }
+
+        /// <summary>
+        /// Members as the client reads them: {info:{uin, user_name, level, medal, member_type, ...}, leagueinfo}.
+        /// </summary>
+        private static ArrayList MemberList(ArrayList members)
+        {
+            var list = new ArrayList();
+            foreach (Hashtable member in members)
+            {
+                list.Add(Data("info", member, "leagueinfo", Data("current_league_level", PlayerState.ToInt(member["league_level"]) > 0 ? member["league_level"] : 1)));
+            }
+            return list;
+        }
+
+        private ArrayList GuildList(bool top)
+        {
+            var list = new ArrayList();
+            var guilds = new ArrayList(PlayerState.List(mState.Root, "other_guilds"));
+            if (top && !string.IsNullOrEmpty(GuildId))
+            {
+                guilds.Add(Guild);
+            }
+            guilds.Sort(new ReputationComparer());
+            int rank = 1;
+            foreach (Hashtable guild in guilds)
+            {
+                Hashtable info = PlayerState.Table(guild, "guild_info");
+                if (top)
+                {
+                    list.Add(Data("id", info["guild_id"], "name", info["guild_name"], "max_member", info["guild_max_member"],
+                        "members", PlayerState.List(guild, "members").Count, "guild_reputation", info["guild_reputation"],
+                        "rank", rank++, "guild_symbol", info["guild_symbol"]));
+                }
+                else if ((string)info["guild_id"] != GuildId)
+                {
+                    list.Add(GuildDetails(guild)["guild_info"]);
+                }
+            }
+            return list;
+        }
+
+        private class ReputationComparer : IComparer
+        {
+            public int Compare(object x, object y)
+            {
+                return PlayerState.ToInt(PlayerState.Table((Hashtable)y, "guild_info")["guild_reputation"])
+                    .CompareTo(PlayerState.ToInt(PlayerState.Table((Hashtable)x, "guild_info")["guild_reputation"]));
+            }
+        }
+
+        private Hashtable FindGuild(string guildId)
+        {
+            if (!string.IsNullOrEmpty(guildId) && guildId == GuildId)
+            {
+                return Guild;
+            }
+            foreach (Hashtable guild in PlayerState.List(mState.Root, "other_guilds"))
+            {
+                if ((string)PlayerState.Table(guild, "guild_info")["guild_id"] == guildId)
+                {
+                    return guild;
+                }
+            }
+            return null;
+        }
+
+        private Hashtable OwnMember()
+        {
+            Hashtable info = mState.Info;
+            return Data("uin", mState.Uin, "user_name", info["user_name"], "level", info["level"], "medal", info["medal"],
+                "member_type", 1, "is_online", 1, "league_level", PlayerState.Table(mState.Root, "leagueinfo")["current_league_level"]);
+        }
+
+        private Hashtable ChatLine(string subtype)
+        {
+            Hashtable info = mState.Info;
+            return Data("subtype", subtype, "uin", mState.Uin, "user_name", info["user_name"], "user_level", info["level"],
+                "medal", info["medal"], "guild_type", PlayerState.Table(Guild, "guild_info")["guild_type"],
+                "guild_member_type", PlayerState.Table(Guild, "guild_info")["guild_member_type"], "ts", (int)PlayerState.Now(),
+                "guild_id", GuildId);
+        }
+
+        private Hashtable GuildOp(Request r)
+        {
+            int op = r.Int("op");
+            Hashtable guild;
+            switch (op)
+            {
+                case 1: // create: costs config.create_guild_fee gold
+                    if (!string.IsNullOrEmpty(GuildId))
+                    {
+                        return Error(NetonServerStatusCode.GUILD_ALREADY_IN_GUILD, "already in a guild");
+                    }
+                    if (!mState.Pay("gold", PlayerState.ToInt(PlayerState.Table(mState.Root, "config")["create_guild_fee"])))
+                    {
+                        return Error(NetonServerStatusCode.NEED_MORE_GOLD_UPPER_LIMIT, "not enough gold");
+                    }
+                    mState.Root["guild"] = Data(
+                        "guild_info", Data("guild_id", "g" + mState.NextId(), "guild_name", r.Str("guild_name"), "guild_symbol", r.Str("guild_symbol"),
+                            "guild_desc", r.Str("guild_desc"), "guild_type", r.Int("guild_type"), "guild_join_condition", r.Int("guild_join_condition"),
+                            "guild_chairman", mState.Uin, "guild_creator", mState.Uin, "guild_reputation", 0, "guild_max_member", 50,
+                            "guild_member_type", 1, "donation_gain_exp_total_count", 0),
+                        "members", new ArrayList { OwnMember() }, "chat", new ArrayList(), "applications", new ArrayList(), "donations", new ArrayList());
+                    return OkChanged(GuildDetails(Guild));
+                case 2: // settings
+                    if (string.IsNullOrEmpty(GuildId))
+                    {
+                        return Error(NetonServerStatusCode.GUILD_NOT_INANY_GUILD, "not in a guild");
+                    }
+                    foreach (string key in new[] { "guild_name", "guild_symbol", "guild_desc", "guild_type", "guild_join_condition" })
+                    {
+                        if (r.Payload.ContainsKey(key))
+                        {
+                            PlayerState.Table(Guild, "guild_info")[key] = r.Payload[key];
+                        }
+                    }
+                    return Ok(GuildDetails(Guild));
+                case 3: // exit
+                    if (string.IsNullOrEmpty(GuildId))
+                    {
+                        return Error(NetonServerStatusCode.GUILD_NOT_INANY_GUILD, "not in a guild");
+                    }
+                    PlayerState.List(Guild, "members").Remove(mState.FindById(PlayerState.List(Guild, "members"), "uin", mState.Uin));
+                    PlayerState.List(mState.Root, "other_guilds").Add(Guild);
+                    mState.Root["guild"] = Data("guild_info", new Hashtable());
+                    return Ok(new Hashtable());
+                case 4: // search by id
+                case 5: // info
+                    guild = FindGuild(r.Str("guild_id"));
+                    return guild == null ? Error((NetonServerStatusCode)(-201), "no such guild") : Ok(GuildDetails(guild));
+                case 6: // enter a guild directly (UIPersonGuildInfo)
+                case 8: // accept the invitation of a player (opuin) whose guild is among other_guilds
+                    if (!string.IsNullOrEmpty(GuildId))
+                    {
+                        return Error(NetonServerStatusCode.GUILD_ALREADY_IN_GUILD, "already in a guild");
+                    }
+                    guild = op == 6 ? FindGuild(r.Str("guild_id")) : GuildOfMember(r.Int("opuin"));
+                    if (guild == null)
+                    {
+                        return Error((NetonServerStatusCode)(-201), "no such guild");
+                    }
+                    if (PlayerState.List(guild, "members").Count >= PlayerState.ToInt(PlayerState.Table(guild, "guild_info")["guild_max_member"]))
+                    {
+                        return Error((NetonServerStatusCode)(-206), "guild full");
+                    }
+                    PlayerState.List(mState.Root, "other_guilds").Remove(guild);
+                    Hashtable member = OwnMember();
+                    member["member_type"] = 3;
+                    PlayerState.List(guild, "members").Add(member);
+                    PlayerState.Table(guild, "guild_info")["guild_member_type"] = 3;
+                    mState.Root["guild"] = guild;
+                    return OkChanged(GuildDetails(guild));
+                case 7: // invite a player
+                case 9: // reject an invitation
+                case 12: // apply to join (the guild's officers decide; nobody does here)
+                    return Ok(new Hashtable());
+                case 13: // approve an application
+                case 14: // reject an application
+                    Hashtable application = mState.FindById(PlayerState.List(Guild, "applications"), "uin", r.Int("opuin"));
+                    if (application == null)
+                    {
+                        return Error((NetonServerStatusCode)(-209), "no such application");
+                    }
+                    PlayerState.List(Guild, "applications").Remove(application);
+                    if (op == 13)
+                    {
+                        PlayerState.List(Guild, "members").Add(Data("uin", application["uin"], "user_name", application["user_name"],
+                            "level", application["user_level"], "medal", application["medal"], "member_type", 3, "is_online", 0));
+                    }
+                    return Ok(new Hashtable());
+                case 11: // chat: each line is kept and pushed back (gchp)
+                    if (string.IsNullOrEmpty(GuildId))
+                    {
+                        return Error(NetonServerStatusCode.GUILD_NOT_INANY_GUILD, "not in a guild");
+                    }
+                    ArrayList contents = r.Payload["content_list"] as ArrayList ?? new ArrayList();
+                    foreach (object content in contents)
+                    {
+                        Hashtable line = ChatLine("chat");
+                        line["content"] = System.Convert.ToString(content);
+                        PlayerState.List(Guild, "chat").Add(line);
+                    }
+                    Hashtable push = ChatLine("chat");
+                    push["content_list"] = PlayerState.Copy(contents);
+                    r.AddPush(new NetonMsgGuildChatPush(), push, 0);
+                    return Ok(new Hashtable());
+                case 16: // kick
+                case 17: // promote
+                case 18: // demote
+                    Hashtable target = mState.FindById(PlayerState.List(Guild, "members"), "uin", r.Int("opuin"));
+                    if (target == null || PlayerState.ToInt(PlayerState.Table(Guild, "guild_info")["guild_member_type"]) != 1)
+                    {
+                        return Error(NetonServerStatusCode.GUILD_NOT_CHAIRMAN, "not allowed");
+                    }
+                    if (op == 16)
+                    {
+                        PlayerState.List(Guild, "members").Remove(target);
+                    }
+                    else
+                    {
+                        int type = PlayerState.ToInt(target["member_type"]) + (op == 17 ? -1 : 1);
+                        target["member_type"] = type < 2 ? 2 : type > 3 ? 3 : type;
+                    }
+                    return Ok(new Hashtable());
+                case 23: // chat history
+                    return Ok(Data("chat_list", PlayerState.Copy(PlayerState.List(Guild, "chat")),
+                        "apply_list", PlayerState.Copy(PlayerState.List(Guild, "applications")),
+                        "donation_list", PlayerState.Copy(PlayerState.List(Guild, "donations")),
+                        "donation_time_info", Data("donation_cd_remain_time", 0, "request_donation_remain_time", 0, "daily_donation_left_time", 0),
+                        "donation_limit_info", Data("remain_exp_per_day", 1000)));
+                case 24: // request donation for one of the player's ships
+                    Hashtable ship = mState.FindById(mState.BattleShips, "id", r.Int("ship_id"));
+                    if (ship == null || string.IsNullOrEmpty(GuildId))
+                    {
+                        return Error(NetonServerStatusCode.REQDONATION_FAILED, "cannot request");
+                    }
+                    Hashtable donation = ChatLine("request_donation");
+                    donation["ship_id"] = ship["id"];
+                    donation["ship_code"] = StaticShipCode(PlayerState.ToInt(ship["protype_id"]));
+                    donation["request_cardnum"] = 0;
+                    donation["who_donation"] = new ArrayList();
+                    PlayerState.List(Guild, "donations").Add(donation);
+                    return Ok(Data("donation_limit_info", Data("request_donation_remain_time", 0)));
+                case 25: // donate to another member: no card of theirs is held here
+                    return Error(NetonServerStatusCode.DONATION_IS_NOT_EXIST, "no such donation request");
+                case 26: // donation notify list
+                    return Ok(Data("notify_list", PlayerState.Copy(PlayerState.List(Guild, "donation_notify"))));
+                default:
+                    return Error(NetonServerStatusCode.FAILURE, "unknown guild op " + op);
+            }
+        }
+
+        private Hashtable GuildOfMember(int uin)
+        {
+            foreach (Hashtable guild in PlayerState.List(mState.Root, "other_guilds"))
+            {
+                if (mState.FindById(PlayerState.List(guild, "members"), "uin", uin) != null)
+                {
+                    return guild;
+                }
+            }
+            return null;
+        }
+    }
+}

@@ -1,0 +1,137 @@
+// Stand-in for the game's servers: profile actions (uifa, btmp), account binding (bind, tabd, tubd, trbd, tabi, tfbd) and league (lgif, ltop, glrt, rlpr, rssr).
+using System.Collections;
+using MELVITIA.Neton;
+
+namespace GameServerStandIn
+{
+    /// <summary>
+    /// State: "bindinfo" [{bindtype, id, name}]; "league_rank" / "last_league_rank" (the rank screens' data as
+    /// the client reads it); "league_promotion" {league_level_list, has_recieved_league_level_list, rank};
+    /// "season_reward_info" {league_level, status, league_season_id}.
+    /// </summary>
+    public partial class Handlers
+    {
+        private void RegisterMisc()
+        {
+            On<NetonMsgUserInfoAction>(UserInfoAction);
+            On<NetonMsgUserBitterMap>(r =>
+            {
+                Hashtable bitterMap = r.Payload["user_bittermap"] as Hashtable ?? new Hashtable();
+                foreach (DictionaryEntry entry in bitterMap)
+                {
+                    PlayerState.Table(mState.Root, "userbittermap")[entry.Key] = entry.Value;
+                }
+                return Ok(new Hashtable());
+            });
+            On<NetonMsgBindAccount>(r => Ok(new Hashtable()));
+            On<NetonMsgBindThirdParty>(r => Bind(r, "bind"));
+            On<NetonMsgRebindThirdParty>(r => Bind(r, "friend"));
+            On<NetonMsgUnBindThirdParty>(r =>
+            {
+                ArrayList binds = PlayerState.List(mState.Root, "bindinfo");
+                binds.Remove(mState.FindById(binds, "bindtype", r.Str("bindtype")));
+                return Ok(Data("unbind", Data("result", 0)));
+            });
+            On<NetonMsgRefreshThirdParty>(r => Ok(Data("bind", Data("result", PlayerState.Copy(PlayerState.List(mState.Root, "bindinfo"))))));
+            On<NetonMsgBindFriend>(r => Ok(Data("friend", Data("result", 0))));
+            On<NetonMsgLeagueFormation>(r => Ok((Hashtable)PlayerState.Copy(PlayerState.Table(mState.Root, "league_rank"))));
+            On<NetonMsgLastLeagueRank>(r => Ok((Hashtable)PlayerState.Copy(PlayerState.Table(mState.Root, "last_league_rank"))));
+            On<NetonMsgLeaugePromotionReward>(r => Ok((Hashtable)PlayerState.Copy(PlayerState.Table(mState.Root, "league_promotion"))));
+            On<NetonMsgReceiveLeaguePromotionReward>(ReceivePromotionReward);
+            On<NetonMsgReceiveLeaugeSettlementReward>(ReceiveSeasonReward);
+        }
+
+        /// <summary>
+        /// uifa type rename (new_name; costs change_name_price gems; an empty or over-long name is
+        /// Name_Is_Illegal) or addsrc (id: a reward mail not yet received pays its rewards {type: count};
+        /// data.mail_info is the mail).
+        /// </summary>
+        private Hashtable UserInfoAction(Request r)
+        {
+            switch (r.Str("type"))
+            {
+                case "rename":
+                    string name = r.Str("new_name").Trim();
+                    if (name.Length == 0 || name.Length > 24)
+                    {
+                        return Error(NetonServerStatusCode.Name_Is_Illegal, "illegal name");
+                    }
+                    if (!mState.Pay("gem", mState.Get("change_name_price")))
+                    {
+                        return Error(NetonServerStatusCode.GEM_NOT_ENOUGH, "not enough gems");
+                    }
+                    mState.Info["user_name"] = name;
+                    return OkChanged(new Hashtable());
+                case "addsrc":
+                    Hashtable mail = mState.FindById(PlayerState.List(mState.Root, "mails"), "id", r.Str("id"));
+                    if (mail == null || (mail["has_received"] is bool && (bool)mail["has_received"]))
+                    {
+                        return Error(NetonServerStatusCode.FAILURE, "nothing to receive");
+                    }
+                    foreach (DictionaryEntry reward in PlayerState.Table(mail, "rewards"))
+                    {
+                        string key = System.Convert.ToString(reward.Key);
+                        if (key == "gold" || key == "gem" || key == "mineral" || key == "honor")
+                        {
+                            mState.Add(key, PlayerState.ToInt(reward.Value));
+                        }
+                    }
+                    mail["has_received"] = true;
+                    mail["is_read"] = true;
+                    return OkChanged(Data("mail_info", PlayerState.Copy(mail)));
+                default:
+                    return Error(NetonServerStatusCode.FAILURE, "unknown type");
+            }
+        }
+
+        /// <summary>
+        /// tabd / trbd: the binding {bindtype, id, name} is kept; data.{node}.result 0.
+        /// </summary>
+        private Hashtable Bind(Request r, string node)
+        {
+            ArrayList binds = PlayerState.List(mState.Root, "bindinfo");
+            binds.Remove(mState.FindById(binds, "bindtype", r.Str("bindtype")));
+            binds.Add(Data("bindtype", r.Str("bindtype"), "id", r.Str("id"), "name", r.Str("name")));
+            return Ok(Data(node, Data("result", 0)));
+        }
+
+        /// <summary>
+        /// rlpr (league_level): a level in league_level_list not yet in has_recieved_league_level_list is
+        /// received; the chest is the plainest (empty) result.
+        /// </summary>
+        private Hashtable ReceivePromotionReward(Request r)
+        {
+            Hashtable promotion = PlayerState.Table(mState.Root, "league_promotion");
+            int level = r.Int("league_level");
+            ArrayList received = PlayerState.List(promotion, "has_recieved_league_level_list");
+            if (!ContainsNumber(PlayerState.List(promotion, "league_level_list"), level))
+            {
+                return Error(NetonServerStatusCode.LEAGUE_PROMOTION_REWARD_NOTEXSIT, "no such reward");
+            }
+            if (ContainsNumber(received, level))
+            {
+                return Error(NetonServerStatusCode.LEAGUE_PROMOTION_REWARD_HASRECEICED, "already received");
+            }
+            received.Add(level);
+            return OkChanged(Data("chest_result", PlayerState.Copy(PlainChestResult)));
+        }
+
+        /// <summary>
+        /// rssr: the season reward (season_reward_info, status 0) is received (status 1); plainest chest.
+        /// </summary>
+        private Hashtable ReceiveSeasonReward(Request r)
+        {
+            Hashtable season = mState.Root["season_reward_info"] as Hashtable;
+            if (season == null)
+            {
+                return Error(NetonServerStatusCode.LEAGUE_SEASON_REWARD_NOTEXSIT, "no season reward");
+            }
+            if (PlayerState.ToInt(season["status"]) != 0)
+            {
+                return Error(NetonServerStatusCode.LEAGUE_SEASON_REWARD_HASRECEICED, "already received");
+            }
+            season["status"] = 1;
+            return OkChanged(Data("chest_result", PlayerState.Copy(PlainChestResult)));
+        }
+    }
+}

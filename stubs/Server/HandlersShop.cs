@@ -1,0 +1,205 @@
+// Stand-in for the game's servers: shop (sinf, bgod, bcht, bshp), gift packs (ugft, urgf), orders (uhco, pcqy) and CD keys (cdky).
+using System.Collections;
+using MELVITIA.Neton;
+
+namespace GameServerStandIn
+{
+    /// <summary>
+    /// State: "shop" {chest, iap, gold, fresh_ship{left_time_to_fresh, ship_list}} in the client's shapes (each
+    /// item with id and cost{gold, gem, ...}); "gift_packs" {first_iap_info, on_sale_gift, super_iap_list};
+    /// "orders" {order id: {product_id, paid}}; "cdkeys" {key: {gold, gem, ...}}. Orders are never paid by the
+    /// server itself: only MarkOrderPaid (a test's call) pays one.
+    /// </summary>
+    public partial class Handlers
+    {
+        private static readonly Hashtable PlainChestResult = new Hashtable { { "gold", 0 }, { "cards", new ArrayList() }, { "ship_battle", new ArrayList() } };
+
+        private void RegisterShop()
+        {
+            On<NetonMsgShop>(r => Ok((Hashtable)PlayerState.Copy(PlayerState.Table(mState.Root, "shop"))));
+            On<NetonMsgShopBuyGold>(BuyGold);
+            On<NetonMsgShopBuyChest>(BuyChest);
+            On<NetonMsgShopBuyBattleShip>(BuyBattleShip);
+            On<NetonMsgPullGiftPackage>(r => Ok((Hashtable)PlayerState.Copy(PlayerState.Table(mState.Root, "gift_packs"))));
+            On<NetonMsgReceiveGiftPackage>(ReceiveGiftPackage);
+            On<NetonMsgCreateOrder>(CreateOrder);
+            On<NetonMsgQueryOrderInfo>(QueryOrder);
+            On<NetonMsgCDKeyExchange>(ExchangeCDKey);
+        }
+
+        private Hashtable Shop { get { return PlayerState.Table(mState.Root, "shop"); } }
+
+        /// <summary>
+        /// bgod (id): the gold item's cost (gems) buys its count of gold.
+        /// </summary>
+        private Hashtable BuyGold(Request r)
+        {
+            Hashtable item = mState.FindById(PlayerState.List(Shop, "gold"), "id", r.Int("id"));
+            if (item == null)
+            {
+                return Error(NetonServerStatusCode.FAILURE, "no such item");
+            }
+            if (!PayCost(PlayerState.Table(item, "cost")))
+            {
+                return Error(NetonServerStatusCode.GEM_NOT_ENOUGH, "not enough gems");
+            }
+            mState.Add("gold", PlayerState.ToInt(item["count"]));
+            return OkChanged(new Hashtable());
+        }
+
+        /// <summary>
+        /// bcht (id): the chest item's cost buys one chest (one of its left_buy_times when limited); the chest
+        /// result is the plainest one (nothing inside: contents are rolled by the real server).
+        /// </summary>
+        private Hashtable BuyChest(Request r)
+        {
+            Hashtable item = mState.FindById(PlayerState.List(Shop, "chest"), "id", r.Int("id"));
+            if (item == null)
+            {
+                return Error(NetonServerStatusCode.FAILURE, "no such chest");
+            }
+            bool limited = PlayerState.ToInt(item["buy_limit"]) > 0;
+            if (limited && PlayerState.ToInt(item["left_buy_times"]) <= 0)
+            {
+                return Error(NetonServerStatusCode.SPECIAL_CHEST_SOLD_OUT, "sold out");
+            }
+            if (!PayCost(PlayerState.Table(item, "cost")))
+            {
+                return Error(NetonServerStatusCode.GEM_NOT_ENOUGH, "not enough resources");
+            }
+            var data = Data("chest_result", PlayerState.Copy(PlainChestResult));
+            if (limited)
+            {
+                item["left_buy_times"] = PlayerState.ToInt(item["left_buy_times"]) - 1;
+                data["special_chest_info"] = PlayerState.Copy(item);
+            }
+            return OkChanged(data);
+        }
+
+        /// <summary>
+        /// bshp (protype_id, buy_type 1 one card for cost, then cost rises by cost_increase; 2 all left cards for
+        /// left_buy_cost): the cards go to the owned ship of that prototype's ship code, or a new ship.
+        /// </summary>
+        private Hashtable BuyBattleShip(Request r)
+        {
+            Hashtable item = mState.FindById(PlayerState.List(PlayerState.Table(Shop, "fresh_ship"), "ship_list"), "protype_id", r.Int("protype_id"));
+            if (item == null || PlayerState.ToInt(item["left_buy_times"]) <= 0)
+            {
+                return Error(NetonServerStatusCode.FRESH_SHIP_SOLD_OUT, "sold out");
+            }
+            bool all = r.Int("buy_type") == 2;
+            int count = all ? PlayerState.ToInt(item["left_buy_times"]) : 1;
+            if (!PayCost(PlayerState.Table(item, all ? "left_buy_cost" : "cost")))
+            {
+                return Error(NetonServerStatusCode.NEED_MORE_GOLD_UPPER_LIMIT, "not enough resources");
+            }
+            item["left_buy_times"] = PlayerState.ToInt(item["left_buy_times"]) - count;
+            Hashtable cost = PlayerState.Table(item, "cost");
+            cost["gold"] = PlayerState.ToInt(cost["gold"]) + PlayerState.ToInt(item["cost_increase"]) * count;
+            Hashtable ship = AddCards(r.Int("protype_id"), count);
+            if (ship == null)
+            {
+                return Error(NetonServerStatusCode.FAILURE, "unknown ship");
+            }
+            return OkChanged(Data("ship_battle", PlayerState.Copy(ship), "fresh_ship_changed", PlayerState.Copy(item)));
+        }
+
+        /// <summary>
+        /// Adds cards to the owned ship with the prototype's ship code, or makes a new ship of that prototype.
+        /// </summary>
+        private Hashtable AddCards(int protypeId, int count)
+        {
+            Hashtable protype = mStatic.BattleShip(protypeId);
+            foreach (Hashtable owned in mState.BattleShips)
+            {
+                Hashtable ownedProtype = mStatic.BattleShip(PlayerState.ToInt(owned["protype_id"]));
+                if (PlayerState.ToInt(owned["protype_id"]) == protypeId
+                    || (protype != null && ownedProtype != null && (ownedProtype["ship_code"] as string) == (protype["ship_code"] as string)))
+                {
+                    owned["card_number"] = PlayerState.ToInt(owned["card_number"]) + count;
+                    return owned;
+                }
+            }
+            return protype == null ? null : NewBattleShip(protype, count);
+        }
+
+        /// <summary>
+        /// urgf (super_iap_info.id): a bought gift (status 1) is received (status 2); its contents are the
+        /// plainest (nothing extra), the purchase having been credited when paid.
+        /// </summary>
+        private Hashtable ReceiveGiftPackage(Request r)
+        {
+            int id = PlayerState.ToInt((r.Payload["super_iap_info"] as Hashtable ?? new Hashtable())["id"]);
+            Hashtable gift = mState.FindById(PlayerState.List(PlayerState.Table(mState.Root, "gift_packs"), "super_iap_list"), "id", id);
+            if (gift == null || PlayerState.ToInt(gift["status"]) != 1)
+            {
+                return Error(NetonServerStatusCode.FAILURE, "gift not bought");
+            }
+            gift["status"] = 2;
+            return OkChanged(Data("chest_result", PlayerState.Copy(PlainChestResult), "ship_battle", new ArrayList()));
+        }
+
+        /// <summary>
+        /// uhco (product_id): a new unpaid order; data.product_order_id.
+        /// </summary>
+        private Hashtable CreateOrder(Request r)
+        {
+            string orderId = "order" + mState.NextId();
+            PlayerState.Table(mState.Root, "orders")[orderId] = Data("product_id", r.Str("product_id"), "paid", false, "credited", false);
+            return Ok(Data("product_order_id", orderId));
+        }
+
+        /// <summary>
+        /// pcqy (trans_id): result -1 (unpaid) unless a test marked the order paid; then result 1 and, once,
+        /// the iap item's num of gems.
+        /// </summary>
+        private Hashtable QueryOrder(Request r)
+        {
+            Hashtable order = PlayerState.Table(mState.Root, "orders")[r.Str("trans_id")] as Hashtable;
+            if (order == null || !(order["paid"] is bool) || !(bool)order["paid"])
+            {
+                return Ok(Data("result", -1));
+            }
+            if (!(order["credited"] is bool && (bool)order["credited"]))
+            {
+                order["credited"] = true;
+                Hashtable item = mState.FindById(PlayerState.List(Shop, "iap"), "iapid", order["product_id"]);
+                mState.Add("gem", item == null ? 0 : PlayerState.ToInt(item["num"]));
+            }
+            return OkChanged(Data("result", 1));
+        }
+
+        public void MarkOrderPaid(string orderId)
+        {
+            lock (mState)
+            {
+                Hashtable order = PlayerState.Table(mState.Root, "orders")[orderId] as Hashtable;
+                if (order != null)
+                {
+                    order["paid"] = true;
+                }
+            }
+        }
+
+        /// <summary>
+        /// cdky (cdkey): a key of the state's cdkeys pays its resources once (data.packet_content {gem:{count}, gold:{count}}); others answer failure.
+        /// </summary>
+        private Hashtable ExchangeCDKey(Request r)
+        {
+            Hashtable keys = PlayerState.Table(mState.Root, "cdkeys");
+            Hashtable reward = keys[r.Str("cdkey")] as Hashtable;
+            if (reward == null)
+            {
+                return Error(NetonServerStatusCode.FAILURE, "invalid cd key");
+            }
+            keys.Remove(r.Str("cdkey"));
+            var content = new Hashtable();
+            foreach (string key in new[] { "gold", "gem", "mineral", "honor" })
+            {
+                mState.Add(key, PlayerState.ToInt(reward[key]));
+                content[key] = Data("count", PlayerState.ToInt(reward[key]));
+            }
+            return OkChanged(Data("packet_content", content, "chest_result", PlayerState.Copy(PlainChestResult)));
+        }
+    }
+}

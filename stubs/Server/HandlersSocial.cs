@@ -1,0 +1,129 @@
+// Stand-in for the game's servers: friends (frid, ifba, cfba, caba), other players (udtl, bior), mailbox (fthm) and notices (fnlt).
+using System.Collections;
+using MELVITIA.Neton;
+
+namespace GameServerStandIn
+{
+    /// <summary>
+    /// State: "friends" and "friend_applications" [{info:{uin, user_name, level, medal, online}, leagueinfo,
+    /// guild_info, timestamp}]; "players" [other players' login-shaped data: {info, leagueinfo, ships, lineup}]
+    /// (also the rivals of mach); "mails" [Mail rows: id, feed_type, status, rewards, ...]; "notices".
+    /// Friends are never online, so friend battles answer OPPONENT_IS_OFFLINE.
+    /// </summary>
+    public partial class Handlers
+    {
+        private void RegisterSocial()
+        {
+            On<NetonMsgFriend>(Friend);
+            On<NetonMsgInvateFriendBattle>(r => Error(NetonServerStatusCode.OPPONENT_IS_OFFLINE, "friend is offline"));
+            On<NetonMsgConfirmFriendBattle>(r => Error(NetonServerStatusCode.OPPONENT_IS_OFFLINE, "friend is offline"));
+            On<NetonMsgCancelFriendBattle>(r => Ok(new Hashtable()));
+            On<NetonMsgGetUserDetailRequest>(UserDetail);
+            On<NetonMsgQueryUserInfo>(r => Ok(Data("uin", mState.Uin, "uq_user_id", mState.Info["uq_user_id"], "user_name", mState.Info["user_name"], "level", mState.Info["level"])));
+            On<NetonMsgMailbox>(Mailbox);
+            On<NetonMsgGetNotice>(r => Ok(Data("notice_list", PlayerState.Copy(PlayerState.List(mState.Root, "notices")))));
+        }
+
+        private static int FriendUin(Hashtable friend)
+        {
+            return PlayerState.ToInt(PlayerState.Table(friend, "info")["uin"]);
+        }
+
+        private static Hashtable FindByUin(ArrayList list, int uin)
+        {
+            foreach (Hashtable item in list)
+            {
+                if (FriendUin(item) == uin)
+                {
+                    return item;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// frid by type: list → friend_list; ApplyList → friendapply_list; accept/reject (src) an application;
+        /// del (fuin) a friend; invite (bob) sends a request (ALREADY_ARE_FRIENDS when already one).
+        /// </summary>
+        private Hashtable Friend(Request r)
+        {
+            ArrayList friends = PlayerState.List(mState.Root, "friends");
+            ArrayList applications = PlayerState.List(mState.Root, "friend_applications");
+            switch (r.Str("type"))
+            {
+                case "list":
+                    return Ok(Data("friend_list", PlayerState.Copy(friends)));
+                case "ApplyList":
+                    return Ok(Data("friendapply_list", PlayerState.Copy(applications)));
+                case "accept":
+                case "reject":
+                    Hashtable application = FindByUin(applications, r.Int("src"));
+                    if (application == null)
+                    {
+                        return Error(NetonServerStatusCode.FAILURE, "no such application");
+                    }
+                    applications.Remove(application);
+                    if (r.Str("type") == "accept")
+                    {
+                        if (friends.Count >= 50)
+                        {
+                            return Error(NetonServerStatusCode.MYSELF_FRIENDS_LIMIT, "friend list full");
+                        }
+                        friends.Add(application);
+                    }
+                    return Ok(Data("friend_list", PlayerState.Copy(friends)));
+                case "del":
+                    Hashtable friend = FindByUin(friends, r.Int("fuin"));
+                    if (friend == null)
+                    {
+                        return Error(NetonServerStatusCode.FAILURE, "not a friend");
+                    }
+                    friends.Remove(friend);
+                    return Ok(Data("friend_list", PlayerState.Copy(friends)));
+                case "invite":
+                    if (FindByUin(friends, r.Int("bob")) != null)
+                    {
+                        return Error(NetonServerStatusCode.ALREADY_ARE_FRIENDS, "already friends");
+                    }
+                    return Ok(new Hashtable());
+                default:
+                    return Error(NetonServerStatusCode.FAILURE, "unknown friend type");
+            }
+        }
+
+        /// <summary>
+        /// udtl (targetuin): the player's own login-shaped data, or another player's from "players".
+        /// </summary>
+        private Hashtable UserDetail(Request r)
+        {
+            int uin = r.Int("targetuin");
+            if (uin == mState.Uin)
+            {
+                Hashtable data = PlayerData();
+                data["lineup"] = PlayerState.Copy(CurrentLineup());
+                return Ok(data);
+            }
+            Hashtable player = FindByUin(PlayerState.List(mState.Root, "players"), uin);
+            return player == null ? Error(NetonServerStatusCode.FAILURE, "no such player") : Ok((Hashtable)PlayerState.Copy(player));
+        }
+
+        /// <summary>
+        /// fthm: mail_type 3 (inbox) → data.mail = the mails; the battle-log type → data.mail = the battle logs
+        /// and latest_battle_id_list.
+        /// </summary>
+        private Hashtable Mailbox(Request r)
+        {
+            if (r.Int("mail_type") == 3)
+            {
+                return Ok(Data("mail", PlayerState.Copy(PlayerState.List(mState.Root, "mails"))));
+            }
+            ArrayList logs = PlayerState.List(mState.Root, "battle_logs");
+            var ids = new ArrayList();
+            foreach (Hashtable log in logs)
+            {
+                ids.Add(log["battle_id"]);
+            }
+            return Ok(Data("mail", PlayerState.Copy(logs), "latest_battle_id_list", ids));
+        }
+    }
+}

@@ -1,0 +1,118 @@
+// Stand-in for the game's servers: missions (dtls, dthb), achievements (lach, achb), main quest (mmin, rmmr), tutorial state (nbgd).
+using System.Collections;
+using MELVITIA.Neton;
+
+namespace GameServerStandIn
+{
+    /// <summary>
+    /// State: "missions" [MissionItem rows: dt_id, dt_target, dt_currentpg, dt_award{dt_awardtype, award}, ...];
+    /// "achievements" [{id, amount, subachievementlist:[{id, status, get, target_amount, award_gem}]}];
+    /// "main_quest" {mission_id, mission_finish, recieve_reward, mission_progress_data}. Progress is the client's and the state's:
+    /// the server only pays out what the state says is complete.
+    /// </summary>
+    public partial class Handlers
+    {
+        private void RegisterTasks()
+        {
+            On<NetonMsgMissionList>(r => Ok(Data("missionlist", PlayerState.Copy(PlayerState.List(mState.Root, "missions")))));
+            On<NetonMsgGetMissionPrize>(ClaimMission);
+            On<NetonMsgAchieveList>(r => Ok(Data("achievementlist", PlayerState.Copy(PlayerState.List(mState.Root, "achievements")))));
+            On<NetonMsgGetAchievePrize>(ClaimAchievement);
+            On<NetonMsgMainQuest>(r => Ok(Data("main_mission", PlayerState.Copy(PlayerState.Table(mState.Root, "main_quest")))));
+            On<NetonMsgClaimMainQuest>(ClaimMainQuest);
+            On<NetonMsgTuition>(r =>
+            {
+                mState.Info["newbie_guide"] = r.Int("newbie_guide");
+                return Ok(new Hashtable());
+            });
+        }
+
+        /// <summary>
+        /// dthb (dtid): a mission whose dt_currentpg reached dt_target pays dt_award (dt_awardtype gold, gem,
+        /// mineral or honor: award) and leaves the list.
+        /// </summary>
+        private Hashtable ClaimMission(Request r)
+        {
+            ArrayList missions = PlayerState.List(mState.Root, "missions");
+            Hashtable mission = mState.FindById(missions, "dt_id", r.Int("dtid"));
+            if (mission == null || PlayerState.ToInt(mission["dt_currentpg"]) < PlayerState.ToInt(mission["dt_target"]))
+            {
+                return Error(NetonServerStatusCode.FAILURE, "mission not complete");
+            }
+            Hashtable award = PlayerState.Table(mission, "dt_award");
+            string type = award["dt_awardtype"] as string;
+            if (type == "gold" || type == "gem" || type == "mineral" || type == "honor")
+            {
+                mState.Add(type, PlayerState.ToInt(award["award"]));
+            }
+            missions.Remove(mission);
+            return OkChanged(Data("missionlist", PlayerState.Copy(missions)));
+        }
+
+        /// <summary>
+        /// achb (id, sectionid): a reached section (status 1) not yet taken (get 0) pays the gem of its section in
+        /// the Achievement table (the state's award_gem when the table lacks it).
+        /// </summary>
+        private Hashtable ClaimAchievement(Request r)
+        {
+            Hashtable achievement = mState.FindById(PlayerState.List(mState.Root, "achievements"), "id", r.Int("id"));
+            Hashtable section = achievement == null ? null : mState.FindById(PlayerState.List(achievement, "subachievementlist"), "id", r.Int("sectionid"));
+            if (section == null || PlayerState.ToInt(section["status"]) != 1 || PlayerState.ToInt(section["get"]) != 0)
+            {
+                return Error(NetonServerStatusCode.FAILURE, "nothing to claim");
+            }
+            section["get"] = 1;
+            Hashtable staticAchievement = mStatic.Row("Achievement", "id", achievement["id"]);
+            Hashtable staticSection = staticAchievement == null ? null : mState.FindById(staticAchievement["sections"] as ArrayList, "id", section["id"]);
+            int gem = PlayerState.ToInt(staticSection != null ? staticSection["gem"] : section["award_gem"]);
+            mState.Add("gem", gem);
+            return OkChanged(Data("award_data", Data("achievement_id", achievement["id"], "award", Data("gem", gem))));
+        }
+
+        /// <summary>
+        /// rmmr (main_mission_id): the current quest, when finished and not yet claimed, pays the MainMission
+        /// reward (gold/gem counts; a ship's cards → data.ship_battle; a chest → the plainest chest_result) and
+        /// the MainMission with the next number becomes current, its conditions at progress 0 of target 1.
+        /// </summary>
+        private Hashtable ClaimMainQuest(Request r)
+        {
+            Hashtable quest = PlayerState.Table(mState.Root, "main_quest");
+            if (PlayerState.ToInt(quest["mission_id"]) != r.Int("main_mission_id") || PlayerState.ToInt(quest["mission_finish"]) != 1
+                || PlayerState.ToInt(quest["recieve_reward"]) == 1)
+            {
+                return Error(NetonServerStatusCode.FAILURE, "quest not claimable");
+            }
+            Hashtable row = mStatic.Row("MainMission", "id", quest["mission_id"]) ?? new Hashtable();
+            Hashtable reward = PlayerState.Table(row, "reward");
+            var data = new Hashtable();
+            foreach (string key in new[] { "gold", "gem", "mineral", "honor" })
+            {
+                mState.Add(key, PlayerState.ToInt(PlayerState.Table(reward, key)["count"]));
+            }
+            Hashtable shipReward = reward["ship"] as Hashtable;
+            Hashtable shipProtype = shipReward == null ? null : mStatic.BattleShipByCode(shipReward["ship_code"] as string, 1);
+            if (shipProtype != null)
+            {
+                data["ship_battle"] = PlayerState.Copy(AddCards(PlayerState.ToInt(shipProtype["id"]), PlayerState.ToInt(shipReward["count"])));
+            }
+            else if (reward["chest"] is Hashtable)
+            {
+                data["chest_league_level"] = PlayerState.ToInt(((Hashtable)reward["chest"])["league_level"]);
+                data["chest_result"] = PlayerState.Copy(PlainChestResult);
+            }
+            quest["recieve_reward"] = 1;
+            Hashtable next = mStatic.Row("MainMission", "number", PlayerState.ToInt(row["number"]) + 1);
+            if (next != null)
+            {
+                var progress = new Hashtable();
+                foreach (object condition in PlayerState.List(next, "conditions"))
+                {
+                    progress[System.Convert.ToString(condition)] = Data("target", 1, "progress", 0);
+                }
+                mState.Root["main_quest"] = Data("mission_id", next["id"], "mission_finish", 0, "recieve_reward", 0, "mission_progress_data", progress);
+            }
+            data["main_mission"] = PlayerState.Copy(mState.Root["main_quest"]);
+            return OkChanged(data);
+        }
+    }
+}

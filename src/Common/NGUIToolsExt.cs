@@ -20,22 +20,22 @@ namespace Telnenex.SailCraft.Common {
         /// NGUI localCorners are ordered bottom-left, top-left, top-right, bottom-right. Each
         /// helper returns the midpoint of one edge.
         /// </summary>
-        public static Vector3 GetWidgetBottomLocalPosition(UIWidget widget) {
+        public static Vector3 GetWidgetBottomLocalPosition(this UIWidget widget) {
             Vector3[] corners = widget.localCorners;
             return Vector3.Lerp(corners[0], corners[3], 0.5f);
         }
 
-        public static Vector3 GetWidgetTopLocalPosition(UIWidget widget) {
+        public static Vector3 GetWidgetTopLocalPosition(this UIWidget widget) {
             Vector3[] corners = widget.localCorners;
             return Vector3.Lerp(corners[1], corners[2], 0.5f);
         }
 
-        public static Vector3 GetWidgetLeftLocalPosition(UIWidget widget) {
+        public static Vector3 GetWidgetLeftLocalPosition(this UIWidget widget) {
             Vector3[] corners = widget.localCorners;
             return Vector3.Lerp(corners[0], corners[1], 0.5f);
         }
 
-        public static Vector3 GetWidgetRightLocalPosition(UIWidget widget) {
+        public static Vector3 GetWidgetRightLocalPosition(this UIWidget widget) {
             Vector3[] corners = widget.localCorners;
             return Vector3.Lerp(corners[2], corners[3], 0.5f);
         }

@@ -9,6 +9,7 @@ namespace Telnenex.SailCraft.Skill
         eFightBack,
         eDeathWhisper,
         eSafetyDevice,
-        eLastHonour
+        eLastHonour,
+        eMarking
     }
 }

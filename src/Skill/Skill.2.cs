@@ -530,6 +530,10 @@ namespace Telnenex.SailCraft.Skill
 				{
 					return ESkillTriggerType.eLastHonour;
 				}
+				case "marking":
+				{
+					return ESkillTriggerType.eMarking;
+				}
 			}
 			return ESkillTriggerType.eNone;
 		}

@@ -36,7 +36,7 @@ namespace Telnenex.SailCraft.UICommon
             return mLedList;
         }
 
-        public UILed ShowFadeAnimationHintTextWithoutOverLap(string text, Vector3 positionInUI, Color? color = null, bool displayBg = true, int fontSize = 50, UILabel.Effect effect = UILabel.Effect.Shadow, float fadeAndMoveToDstDuration = 0.5f, float keepingDuration = 3f, float fadeOutDuration = 1f, float moveHeight = 300f, bool autoOffsetY = true)
+        public UILed ShowFadeAnimationHintTextWithoutOverLap(string text, Vector3 positionInUI = default(Vector3), Color? color = null, bool displayBg = true, int fontSize = 50, UILabel.Effect effect = UILabel.Effect.Shadow, float fadeAndMoveToDstDuration = 0.5f, float keepingDuration = 3f, float fadeOutDuration = 1f, float moveHeight = 300f, bool autoOffsetY = true)
         {
             // The layer is reapplied on every call, so the board sits on the top UI layer before
             // each label spawns under it.

@@ -68,15 +68,6 @@ public class UILabel : UIWidget
 		}
 	}
 
-	/// <summary>The game's own addition: the outline style of a ship's rarity title (no gradient, a double outline).</summary>
-	public void SetBattleShipRarityTypeColorOutline8()
-	{
-		applyGradient = false;
-		effectStyle = Effect.Outline8;
-		effectColor = new Color(0f, 4 / 255f, 63 / 255f, 1f);
-		effect2Color = new Color(0f, 12 / 255f, 69 / 255f, 1f);
-		effectDistance = new Vector2(1000, 1002);
-	}
 
 	// Glyph widths are taken as half the font size for Latin characters and the full size for others (CJK);
 	// colour and style codes in square brackets take no room.

@@ -78,11 +78,6 @@ public class UIWidget : UIRect
 		transform.localPosition = new Vector3(Mathf.Round(pos.x), Mathf.Round(pos.y), Mathf.Round(pos.z));
 	}
 
-	public Vector3 GetWidgetTopLocalPosition() { Vector3[] c = localCorners; return Vector3.Lerp(c[1], c[2], 0.5f); }
-	public Vector3 GetWidgetBottomLocalPosition() { Vector3[] c = localCorners; return Vector3.Lerp(c[0], c[3], 0.5f); }
-	public Vector3 GetWidgetLeftLocalPosition() { Vector3[] c = localCorners; return Vector3.Lerp(c[0], c[1], 0.5f); }
-	public Vector3 GetWidgetRightLocalPosition() { Vector3[] c = localCorners; return Vector3.Lerp(c[2], c[3], 0.5f); }
-
 	/// <summary>
 	/// The game's own addition. The pivot is the game's RelativePivot (Top, TopLeft, Left, ..., Center), taken by its
 	/// name: the point of the widget's rectangle it names, relative to the widget's transform.

@@ -7,7 +7,8 @@ namespace GameServerStandIn
     /// <summary>
     /// Answers the check-login with {ReturnCode, ResData:{Params:{ClientInternetIP, ...}}}; ReturnCode comes from
     /// the settings: 0 go on, 1 account disabled, 2 new version (NewVersion, UpdateUrl), 3 maintenance
-    /// (RemainingSeconds). Report posts ("/report/...") get an empty 200.
+    /// (RemainingSeconds); any path ending in "checklogin", GET or POST. Report posts (paths with "/report")
+    /// get {ReturnCode:0}.
     /// </summary>
     public class CheckLoginHost
     {
@@ -35,11 +36,11 @@ namespace GameServerStandIn
         private HttpResponse Handle(HttpRequest request)
         {
             string path = request.Path.TrimEnd('/').ToLowerInvariant();
-            if (path.StartsWith("/report"))
+            if (path.Contains("/report"))
             {
                 return HttpResponse.Text(200, "{\"ReturnCode\":0}", "application/json");
             }
-            if (path != "/checklogin")
+            if (!path.EndsWith("checklogin"))
             {
                 return HttpResponse.Text(404, "not found", "text/plain");
             }

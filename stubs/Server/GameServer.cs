@@ -207,7 +207,10 @@ namespace GameServerStandIn
                     Timer timer = null;
                     timer = new Timer(delegate
                     {
-                        SendPush(session, p.Message);
+                        if (p.StillWanted == null || p.StillWanted())
+                        {
+                            SendPush(session, p.Message);
+                        }
                         timer.Dispose();
                     }, null, p.DelayMilliseconds, Timeout.Infinite);
                 }
@@ -237,6 +240,7 @@ namespace GameServerStandIn
         {
             public NetonMsg Message;
             public int DelayMilliseconds;
+            public Func<bool> StillWanted;
         }
 
         public readonly Session Session;
@@ -252,9 +256,10 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// Queues a push (payload {ret:0, status:0, data}) to follow the answer, after the given delay.
+        /// Queues a push (payload {ret:0, status:0, data}) to follow the answer, after the given delay; a delayed
+        /// push is dropped if stillWanted (when given) says no by then.
         /// </summary>
-        public void AddPush(NetonMsg push, Hashtable data, int delayMilliseconds)
+        public void AddPush(NetonMsg push, Hashtable data, int delayMilliseconds, Func<bool> stillWanted = null)
         {
             var payload = new Hashtable();
             payload["ret"] = 0;
@@ -262,7 +267,7 @@ namespace GameServerStandIn
             payload["data"] = data;
             push.payload = UtilsJson.JsonEncode(payload);
             push.transaction = Guid.NewGuid().ToString();
-            Pushes.Add(new Push { Message = push, DelayMilliseconds = delayMilliseconds });
+            Pushes.Add(new Push { Message = push, DelayMilliseconds = delayMilliseconds, StillWanted = stillWanted });
         }
 
         public int Int(string key)

@@ -10,7 +10,8 @@ namespace GameServerStandIn
     /// with lineup_battleships, lineup, spell_skill). The server keeps turns and the operation count; what a
     /// shot hits is the client's to work out (it holds both chessboards). On the rival's turn the server pushes
     /// (batp) the rival's own shot: its first ship's nSkill1 (else pSkill1) at a cell of the player's grid.
-    /// The battle ends by surrender (the rival wins) only: the server keeps no damage, so it never declares
+    /// qtob before the first shot drops the matched battle (and its pending mchp). The battle ends by
+    /// surrender (the rival wins) only: the server keeps no damage, so it never declares
     /// that a fleet is sunk.
     /// </summary>
     public partial class Handlers
@@ -21,7 +22,14 @@ namespace GameServerStandIn
         private void RegisterBattle()
         {
             On<NetonMsgMatch>(Match);
-            On<NetonMsgQuitOnlineBattle>(r => Ok(new Hashtable()));
+            On<NetonMsgQuitOnlineBattle>(r =>
+            {
+                if (mBattle != null && PlayerState.ToInt(BattleInfo["battle_operation_count"]) == 0)
+                {
+                    mBattle = null;
+                }
+                return Ok(new Hashtable());
+            });
             On<NetonMsgBattle>(CastSkill);
             On<NetonMsgBattleTimeout>(TurnTimeout);
             On<NetonMsgBattlePlayback>(r => Ok(new Hashtable()));
@@ -67,7 +75,8 @@ namespace GameServerStandIn
             BattleInfo["turn_data_by_player"] = TurnData();
             Hashtable push = BattleData();
             push["match"] = 1;
-            r.AddPush(new NetonMsgMatchPush(), push, 1000);
+            Hashtable battle = mBattle;
+            r.AddPush(new NetonMsgMatchPush(), push, 1000, () => mBattle == battle);
             return Ok(Data("match", 0));
         }
 
@@ -136,7 +145,8 @@ namespace GameServerStandIn
                 }
             }
             Hashtable shot = Operation(RivalUin, mState.Uin, skillId, shipId, string.Empty, Data("x", random.Next(cols), "y", random.Next(rows)));
-            r.AddPush(new NetonMsgBattlePush(), shot, 2000);
+            Hashtable battle = mBattle;
+            r.AddPush(new NetonMsgBattlePush(), shot, 2000, () => mBattle == battle);
         }
 
         /// <summary>

@@ -45,7 +45,6 @@ namespace GameServerStandIn
             var info = (Hashtable)PlayerState.Copy(guild["guild_info"]);
             ArrayList members = PlayerState.List(guild, "members");
             info["guild_members"] = members.Count;
-            Hashtable own = mState.FindById(members, "uin", mState.Uin);
             var data = Data("guild_info", info, "members", PlayerState.Copy(MemberList(members)), "found", 1);
             data["guild_member_type"] = guild == Guild ? PlayerState.ToInt(info["guild_member_type"]) : 0;
             return data;

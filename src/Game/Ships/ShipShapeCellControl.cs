@@ -785,7 +785,7 @@ namespace Telnenex.SailCraft.Game.Ships {
                 return;
             }
             // Only marking-triggered passive skills show effects on the board.
-            if (Skill.GetSkillTriggerType(passiveSkillId) != SkillTriggerType.SkillTrigger_Marking) {
+            if (Skill.GetSkillTriggerType(passiveSkillId) != ESkillTriggerType.eMarking) {
                 return;
             }
 

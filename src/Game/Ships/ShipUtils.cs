@@ -258,7 +258,7 @@ namespace Telnenex.SailCraft.Game.Ships
             return outlineColor;
         }
 
-        public static void SetBattleShipRarityTypeColorOutline8(UILabel label)
+        public static void SetBattleShipRarityTypeColorOutline8(this UILabel label)
         {
             label.applyGradient = false;
             label.effectStyle = UILabel.Effect.Outline8;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Telnenex.SailCraft.Common;
 using Telnenex.SailCraft.Game.Mailbox;
 using UnityEngine;
 

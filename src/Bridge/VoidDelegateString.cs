@@ -1,0 +1,4 @@
+namespace Telnenex.SailCraft.Bridge
+{
+    public delegate void VoidDelegateString(string s);
+}

@@ -1,4 +1,7 @@
+using System;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -29,6 +32,23 @@ namespace Game.Tests
             string persistent = Path.Combine(Path.GetTempPath(), "game-tests-" + Path.GetRandomFileName());
             EngineLoop.Init(Path.Combine(RepositoryRoot, "Assets"), persistent);
             return persistent;
+        }
+
+        /// <summary>
+        /// Runs engine frames, paced to the wall clock, until the condition holds; false after the timeout.
+        /// </summary>
+        public static bool RunUntil(Func<bool> condition, double timeoutSeconds = 10)
+        {
+            Stopwatch clock = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (clock.Elapsed.TotalSeconds > timeoutSeconds || !EngineLoop.Frame())
+                {
+                    return false;
+                }
+                Thread.Sleep(5);
+            }
+            return true;
         }
     }
 }

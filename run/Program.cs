@@ -45,6 +45,8 @@ namespace GameHost
             Scenes.Build("boot");
             int ran = EngineLoop.Run(frames, realTime);
             Console.WriteLine("[run] stopped after {0} frames ({1})", ran, ran < frames ? "the game quit" : "frame limit");
+            // The game's network threads are not background threads: end the process here.
+            Environment.Exit(0);
             return 0;
         }
 

@@ -27,7 +27,7 @@ namespace GameHost
             GameObject camera = Root("Main Camera", typeof(Camera), typeof(Telnenex.SailCraft.Camera.MyCameraParams), typeof(Telnenex.SailCraft.Game.Camera.MainCamera));
             camera.tag = "MainCamera";
 
-            GameObject ui = Root("UI Root", typeof(UIRoot), typeof(UIPanel), typeof(UIMgr), typeof(Telnenex.SailCraft.Game.UI.Dialog.UIDialogManager));
+            GameObject ui = Root("UI Root", typeof(UIRoot), typeof(UIPanel), typeof(UIMgr), typeof(Telnenex.SailCraft.Game.UI.Dialog.UIDialogManager), typeof(HUDFPS));
             UIMgr uiMgr = ui.GetComponent<UIMgr>();
             uiMgr.root = ui.transform;
             Child(ui, "Camera", typeof(Camera), typeof(UICamera));

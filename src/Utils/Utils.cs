@@ -441,24 +441,11 @@ namespace Telnenex.SailCraft.Utils
         }
 
         /// <summary>
-        /// The quality named by its colour in the tables (white, blue, violet, orange); anything
-        /// else is None.
+        /// The quality named by its colour in the tables, as the battleship table reads it.
         /// </summary>
         public static EnumShipQuality ParseShipQuality(string color)
         {
-            switch (color == null ? "" : color.Trim().ToLowerInvariant())
-            {
-                case "white":
-                    return EnumShipQuality.Common;
-                case "blue":
-                    return EnumShipQuality.Rare;
-                case "violet":
-                    return EnumShipQuality.Epic;
-                case "orange":
-                    return EnumShipQuality.Legendary;
-                default:
-                    return EnumShipQuality.None;
-            }
+            return BattleShipProtype.ParseShipQuality(color);
         }
 
         /// <summary>

@@ -59,7 +59,7 @@ namespace UnityEngine
         static T Get<T>(string key, T defaultValue)
         {
             object v;
-            return Values.TryGetValue(key, out v) && v is T ? (T)v : defaultValue;
+            return key != null && Values.TryGetValue(key, out v) && v is T ? (T)v : defaultValue;
         }
 
         static void Set(string key, object value) { Values[key] = value; Save(); }

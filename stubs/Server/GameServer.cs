@@ -256,14 +256,15 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// Queues a push (payload {ret:0, status:0, data}) to follow the answer, after the given delay; a delayed
-        /// push is dropped if stillWanted (when given) says no by then.
+        /// Queues a push (payload {ret:0, status:0, timestamp: server time now, data}) to follow the answer, after
+        /// the given delay; a delayed push is dropped if stillWanted (when given) says no by then.
         /// </summary>
         public void AddPush(NetonMsg push, Hashtable data, int delayMilliseconds, Func<bool> stillWanted = null)
         {
             var payload = new Hashtable();
             payload["ret"] = 0;
             payload["status"] = 0;
+            payload["timestamp"] = PlayerState.Now();
             payload["data"] = data;
             push.payload = UtilsJson.JsonEncode(payload);
             push.transaction = Guid.NewGuid().ToString();

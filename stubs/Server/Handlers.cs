@@ -76,11 +76,16 @@ namespace GameServerStandIn
             return protype == null ? string.Empty : protype["ship_code"] as string;
         }
 
+        /// <summary>
+        /// The answer also carries the server time (timestamp, outside data: where the client's battle
+        /// handlers read the casting time).
+        /// </summary>
         private static Hashtable Ok(Hashtable data)
         {
             var answer = new Hashtable();
             answer["ret"] = 0;
             answer["status"] = 0;
+            answer["timestamp"] = PlayerState.Now();
             answer["data"] = data ?? new Hashtable();
             return answer;
         }

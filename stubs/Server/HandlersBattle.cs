@@ -68,7 +68,7 @@ namespace GameServerStandIn
                 "src_player", src,
                 "rival_player", PlayerState.Copy(players[0]),
                 "battle_info", Data("battle_id", "battle" + mState.NextId(), "battle_type", 1, "battle_start_time", PlayerState.Now(),
-                    "round_time_limit", RoundTimeLimit, "round_count_limit", 0, "whos_turn", mState.Uin, "round_time_left", RoundTimeLimit,
+                    "round_time_limit", RoundTimeLimit, "round_count_limit", RoundCountLimit(), "whos_turn", mState.Uin, "round_time_left", RoundTimeLimit,
                     "battle_operation_count", 0, "turn_data_by_player", new ArrayList()),
                 "battle_status", Data("src", Data("gridstatus", new ArrayList()), "rival", Data("gridstatus", new ArrayList())),
                 "battleprocess", new ArrayList());
@@ -160,8 +160,7 @@ namespace GameServerStandIn
             BattleInfo["round_time_left"] = RoundTimeLimit;
             Hashtable cast = Data("battle_id", BattleInfo["battle_id"], "battle_operation_count", count, "src", src, "rival", rival,
                 "skill_id", skillId, "ship_id", shipId, "whos_turn", rival, "battle_finish", false, "battle_winner_uin", 0,
-                "valid_casting", true, "battle_finish_type", 0, "battle_finish_uin", 0, "turn_data_by_player", TurnData(),
-                "timestamp", PlayerState.Now());
+                "valid_casting", true, "battle_finish_type", 0, "battle_finish_uin", 0, "turn_data_by_player", TurnData());
             if (!string.IsNullOrEmpty(installation))
             {
                 cast["setinstallation_name"] = installation;
@@ -175,16 +174,28 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// Both players' turn data: round count, energy (the state's battle_energy, full each turn: the plainest
-        /// value that lets the client cast), ship counts from the lineups (no ship is counted sunk).
+        /// GlobalConfig battle.battle_round_count.pvponline (the client shows "round n / limit").
+        /// </summary>
+        private int RoundCountLimit()
+        {
+            Hashtable battle = PlayerState.Table(mStatic.Table("GlobalConfig") as Hashtable ?? new Hashtable(), "battle");
+            return PlayerState.ToInt(PlayerState.Table(battle, "battle_round_count")["pvponline"]);
+        }
+
+        /// <summary>
+        /// Both players' turn data: round count (from 1, each player's own: one more for each of its turns
+        /// done; the player moves first and turns alternate), energy (the state's battle_energy, full each
+        /// turn: the plainest value that lets the client cast), ship counts from the lineups (no ship is
+        /// counted sunk).
         /// </summary>
         private ArrayList TurnData()
         {
             int energy = PlayerState.ToInt(PlayerState.Table(mState.Root, "config")["battle_energy"]);
-            int rounds = PlayerState.ToInt(BattleInfo["battle_operation_count"]) / 2;
+            int operations = PlayerState.ToInt(BattleInfo["battle_operation_count"]);
             var list = new ArrayList();
             foreach (Hashtable player in new[] { (Hashtable)mBattle["src_player"], Rival })
             {
+                int rounds = 1 + (player == Rival ? operations / 2 : (operations + 1) / 2);
                 int ships = PlayerState.List(PlayerState.Table(PlayerState.Table(player, "lineup"), "lineup_data"), "ships").Count;
                 list.Add(Data("uin", PlayerState.Table(player, "info")["uin"], "round_count", rounds, "current_energy", energy, "energy_limit", energy,
                     "total_battleship_number", ships, "left_battleship_number", ships));

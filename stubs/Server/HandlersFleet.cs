@@ -7,6 +7,11 @@ namespace GameServerStandIn
 {
     public partial class Handlers
     {
+        // ship_status of an exploration ship (the client's ExplorationShipWorkingStatus).
+        private const int ExplorationIdle = 1;
+        private const int ExplorationBusy = 2;
+        private const int ExplorationFinish = 3;
+
         private static readonly string[][] FunctionShipTables =
         {
             new[] { "ship_mother", "MotherShip" }, new[] { "ship_merchant", "MerchantShip" }, new[] { "ship_guild", "GuildShip" },
@@ -245,13 +250,14 @@ namespace GameServerStandIn
         /// <summary>
         /// fsip on the function ship with payload id: upgrade (next level's FunctionShipProtype cost), activate,
         /// hire, explorate (ExplorationShipProtype costs and durations), quicken (gems: rest seconds / 600, at
-        /// least 1), chest (opens the chest, plain result), gather (merchant gold: output per second since work
+        /// least 1), chest (opens the chest, plain result), gather (merchant gold: output coins an hour since work
         /// start, up to capacity), getinfo. data.shipinfo is the ship (a list for exploration ships).
         /// </summary>
         private Hashtable ShipOperation(Request r)
         {
             int id = r.Int("id");
             string subcmd = r.Str("subcmd");
+            UpdateShipTimes();
             string tableKey = null;
             Hashtable ship = null;
             foreach (string[] pair in FunctionShipTables)
@@ -295,11 +301,13 @@ namespace GameServerStandIn
                     break;
                 case "gather":
                     Hashtable merchant = FunctionShipLevel(tableKey, PlayerState.ToInt(ship["level"]));
-                    long start = PlayerState.ToLong(ship["progress"]);
-                    long elapsed = Math.Max(0, PlayerState.Now() - start);
-                    int gold = merchant == null ? 0 : (int)Math.Min(PlayerState.ToLong(merchant["capacity"]), elapsed * PlayerState.ToLong(merchant["output"]) / Math.Max(1, PlayerState.ToLong(merchant["collectTime"])));
+                    // As MerchantShipModel.OutputedGoldCount counts it: a coin per 3600 / output seconds.
+                    long elapsed = PlayerState.ToLong(ship["work_duration_time"]);
+                    int output = merchant == null ? 0 : PlayerState.ToInt(merchant["output"]);
+                    int gold = output <= 0 ? 0 : Math.Min(PlayerState.ToInt(merchant["capacity"]), (int)Math.Floor(elapsed / (3600.0f / output)));
                     mState.Add("gold", gold);
                     ship["progress"] = PlayerState.Now();
+                    ship["work_duration_time"] = 0;
                     break;
                 case "getinfo":
                     break;
@@ -307,6 +315,33 @@ namespace GameServerStandIn
                     return Error(NetonServerStatusCode.FAILURE, "unknown subcmd " + subcmd);
             }
             return OkChanged(Data("shipinfo", PlayerState.Copy(ship)));
+        }
+
+        /// <summary>
+        /// Brings the ships' times up to now: the merchant's work_duration_time (seconds since its "progress"
+        /// work start), a busy exploration ship's leftexplorationtime, which turns it Finish at 0.
+        /// </summary>
+        private void UpdateShipTimes()
+        {
+            long now = PlayerState.Now();
+            Hashtable merchant = mState.Ships["ship_merchant"] as Hashtable;
+            if (merchant != null)
+            {
+                merchant["work_duration_time"] = Math.Max(0, now - PlayerState.ToLong(merchant["progress"]));
+            }
+            foreach (Hashtable ship in PlayerState.List(mState.Ships, "ship_exploration"))
+            {
+                if (PlayerState.ToInt(ship["ship_status"]) == ExplorationBusy)
+                {
+                    Hashtable protype = mStatic.Row("ExplorationShipProtype", "id", ship["protype_id"]) ?? new Hashtable();
+                    long rest = Math.Max(0, PlayerState.ToLong(ship["begintime"]) + PlayerState.ToLong(protype["exploration_duration"]) - now);
+                    ship["leftexplorationtime"] = rest;
+                    if (rest == 0)
+                    {
+                        ship["ship_status"] = ExplorationFinish;
+                    }
+                }
+            }
         }
 
         private Hashtable FunctionShipLevel(string tableKey, int level)
@@ -330,19 +365,22 @@ namespace GameServerStandIn
                     ship["islock"] = false;
                     break;
                 case "hire":
-                    if (!PayCost(protype["hire_cost"] as Hashtable ?? new Hashtable()))
+                    if (!PayCost(HireCost(protype, ship["isfirsthire"] is bool && (bool)ship["isfirsthire"])))
                     {
                         return Error(NetonServerStatusCode.NEED_MORE_GOLD_UPPER_LIMIT, "not enough resources");
                     }
+                    ship["isfirsthire"] = false;
                     ship["ishire"] = true;
                     ship["hiretime"] = now;
                     ship["lefthiretime"] = PlayerState.ToLong(protype["hire_duration"]);
                     break;
                 case "explorate":
-                    if (PlayerState.ToLong(ship["leftexplorationtime"]) > 0 || !PayCost(protype["exploration_cost"] as Hashtable ?? new Hashtable()))
+                    int status = PlayerState.ToInt(ship["ship_status"]);
+                    if (status == ExplorationBusy || status == ExplorationFinish || !PayCost(protype["exploration_cost"] as Hashtable ?? new Hashtable()))
                     {
                         return Error(NetonServerStatusCode.SHIP_IS_NOT_IDLE, "busy or not enough resources");
                     }
+                    ship["ship_status"] = ExplorationBusy;
                     ship["begintime"] = now;
                     ship["leftexplorationtime"] = PlayerState.ToLong(protype["exploration_duration"]);
                     ArrayList chests = protype["gain_chest"] as ArrayList;
@@ -350,19 +388,25 @@ namespace GameServerStandIn
                     break;
                 case "quicken":
                     long rest = Math.Max(0, PlayerState.ToLong(ship["begintime"]) + PlayerState.ToLong(protype["exploration_duration"]) - now);
+                    if (PlayerState.ToInt(ship["ship_status"]) != ExplorationBusy)
+                    {
+                        return Error(NetonServerStatusCode.FAILURE, "not exploring");
+                    }
                     if (!mState.Pay("gem", (int)Math.Max(1, (rest + 599) / 600)))
                     {
                         return Error(NetonServerStatusCode.GEM_NOT_ENOUGH, "not enough gems");
                     }
                     ship["leftexplorationtime"] = 0;
+                    ship["ship_status"] = ExplorationFinish;
                     break;
                 case "chest":
                     Hashtable chest = ship["chest"] as Hashtable;
-                    if (chest == null || PlayerState.ToInt(chest["chestnum"]) <= 0)
+                    if (chest == null || PlayerState.ToInt(chest["chestnum"]) <= 0 || PlayerState.ToInt(ship["ship_status"]) != ExplorationFinish)
                     {
                         return Error(NetonServerStatusCode.FAILURE, "no chest");
                     }
                     ship["chest"] = Data("chestid", string.Empty, "chestnum", 0);
+                    ship["ship_status"] = ExplorationIdle;
                     return OkChanged(Data("shipinfo", new ArrayList { PlayerState.Copy(ship) },
                         "chest_league_level", PlayerState.ToInt(PlayerState.Table(mState.Root, "leagueinfo")["current_league_level"]),
                         "chest_result", Data("gold", 0, "cards", new ArrayList(), "ship_battle", new ArrayList())));
@@ -372,6 +416,27 @@ namespace GameServerStandIn
                     return Error(NetonServerStatusCode.FAILURE, "unknown subcmd " + subcmd);
             }
             return OkChanged(Data("shipinfo", new ArrayList { PlayerState.Copy(ship) }));
+        }
+
+        /// <summary>
+        /// The hire cost; a first hire takes GlobalConfig functionship.hire_discount off each part, rounded as
+        /// the client's CostStruct does.
+        /// </summary>
+        private Hashtable HireCost(Hashtable protype, bool firstHire)
+        {
+            Hashtable cost = protype["hire_cost"] as Hashtable ?? new Hashtable();
+            if (!firstHire)
+            {
+                return cost;
+            }
+            Hashtable config = PlayerState.Table(mStatic.Table("GlobalConfig") as Hashtable ?? new Hashtable(), "functionship");
+            float discount = config.ContainsKey("hire_discount") ? Convert.ToSingle(config["hire_discount"]) : 1f;
+            var discounted = new Hashtable();
+            foreach (string key in new[] { "gold", "gem", "mineral", "honor" })
+            {
+                discounted[key] = Convert.ToInt32(PlayerState.ToInt(cost[key]) * discount);
+            }
+            return discounted;
         }
 
         /// <summary>

@@ -61,13 +61,14 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// What login and reconnect share: info, ships (function ships and the battleships as
-        /// lineup_battleships), spell_skill, guild_info (only when in a guild), leagueinfo.
+        /// What login and reconnect share: info, ships (function ships, their times brought up to now, and the
+        /// battleships as lineup_battleships), spell_skill, guild_info (only when in a guild), leagueinfo.
         /// </summary>
         private Hashtable PlayerData()
         {
             var data = new Hashtable();
             data["info"] = PlayerState.Copy(mState.Info);
+            UpdateShipTimes();
             var ships = (Hashtable)PlayerState.Copy(mState.Ships);
             ships.Remove("ship_battle");
             ships["lineup_battleships"] = PlayerState.Copy(mState.BattleShips);

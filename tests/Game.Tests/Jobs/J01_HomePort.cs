@@ -1,0 +1,98 @@
+using System.Collections;
+using MELVITIA.Neton;
+using Telnenex.SailCraft.Game.Common;
+using Telnenex.SailCraft.Game.Logic;
+using Telnenex.SailCraft.Game.UI;
+using Xunit;
+using Dots = Telnenex.SailCraft.Game.MessageDot.MessageDot;
+
+namespace Game.Tests.Jobs
+{
+    /// <summary>
+    /// J1: the home port's resources and red dots, from the login answer and the puic / pdot pushes.
+    /// </summary>
+    public class J01_HomePortTests
+    {
+        static Hashtable Table(params object[] keysAndValues)
+        {
+            Hashtable table = new Hashtable();
+            for (int i = 0; i + 1 < keysAndValues.Length; i += 2)
+            {
+                table[keysAndValues[i]] = keysAndValues[i + 1];
+            }
+            return table;
+        }
+
+        [Fact]
+        public void LoginAndPushes_FillResourcesAndRedDots()
+        {
+            TestEngine.Init();
+            using (TestServer server = new TestServer())
+            {
+                TestSession.Login();
+                var player = ShareData.Instance.LocalPlayer;
+                Assert.Equal(5000, player.Gold);
+                Assert.Equal(300, player.Gem);
+                // The stand-in's state holds one unread mail and one friend application.
+                Assert.Equal(1, player.MyMessageDot.GetDotStatus("mail"));
+                Assert.Equal(1, player.MyMessageDot.GetDotStatus("friend.apply"));
+                Assert.Equal(0, player.MyMessageDot.GetDotStatus("task"));
+
+                // puic: only the keys sent change.
+                ServerPush.Instance.OnUserInfoChangedPushMsgReceived(new NetonMsgUserInfoChangedPush(
+                    Table("ret", 0, "data", Table("user_info_changed", Table("gold", 4200)))));
+                Assert.Equal(4200, player.Gold);
+                Assert.Equal(300, player.Gem);
+                Assert.Equal("Captain", player.Name);
+
+                // pdot: the mail dot goes out, the friend dot (absent) stays lit.
+                UIUtils.ConvertMessageDotPush(new NetonMsgMessageDotPush(
+                    Table("ret", 0, "data", Table("message_dot", Table("mail", Table("inbox", 0))))));
+                Assert.Equal(0, player.MyMessageDot.GetDotStatus("mail"));
+                Assert.Equal(1, player.MyMessageDot.GetDotStatus("friend.apply"));
+            }
+        }
+
+        [Fact]
+        public void LoadMessageDot_ChangesOnlyPresentKeysAndOnlyValueOneLights()
+        {
+            TestEngine.Init();
+            Dots dots = new Dots();
+            dots.LoadMessageDot(Table("amdot", 1, "dtdot", 1, "frienddot", 1, "mail", Table("inbox", 3)));
+            Assert.Equal(1, dots.GetDotStatus("task.achievement"));
+            Assert.Equal(1, dots.GetDotStatus("task.mission"));
+            Assert.Equal(1, dots.GetDotStatus("friend.apply"));
+            // A mail count of one or more lights the inbox.
+            Assert.Equal(1, dots.GetDotStatus("mail.inbox"));
+
+            // 2 is not 1: the achievement dot goes out; the absent keys keep their state.
+            dots.LoadMessageDot(Table("amdot", 2));
+            Assert.Equal(0, dots.GetDotStatus("task.achievement"));
+            Assert.Equal(1, dots.GetDotStatus("task.mission"));
+            Assert.Equal(1, dots.GetDotStatus("friend.apply"));
+            Assert.Equal(1, dots.GetDotStatus("mail.inbox"));
+        }
+
+        [Fact]
+        public void DotStatus_ParentIsLitWhileAnyChildIs()
+        {
+            TestEngine.Init();
+            Dots dots = new Dots();
+            dots.EnableDotStatus("task.achievement");
+            dots.EnableDotStatus("task.mission");
+            dots.DisableDotStatus("task.achievement");
+            Assert.Equal(1, dots.GetDotStatus("task"));
+            Assert.Equal(0, dots.GetDotStatus("task.achievement"));
+
+            dots.DisableDotStatus("task.mission");
+            Assert.Equal(0, dots.GetDotStatus("task"));
+
+            // A bare parent lights the children it knows, and stays dark with none.
+            dots.EnableDotStatus("task");
+            Assert.Equal(1, dots.GetDotStatus("task.achievement"));
+            Assert.Equal(1, dots.GetDotStatus("task.mission"));
+            dots.EnableDotStatus("guild");
+            Assert.Equal(0, dots.GetDotStatus("guild"));
+        }
+    }
+}

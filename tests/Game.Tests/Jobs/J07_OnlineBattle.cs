@@ -1,0 +1,137 @@
+using System.Collections;
+using MELVITIA.Neton;
+using Telnenex.SailCraft.Game.Battle;
+using Telnenex.SailCraft.Game.Common;
+using Telnenex.SailCraft.Game.Logic;
+using Telnenex.SailCraft.Skill;
+using Xunit;
+
+namespace Game.Tests.Jobs
+{
+    /// <summary>
+    /// J7: online PVP: mach and the mchp push that loads the battle, and the battle rules (process queue,
+    /// data version, round, cast lock, cell keys).
+    /// </summary>
+    public class J07_OnlineBattleTests
+    {
+        static Hashtable Table(params object[] keysAndValues)
+        {
+            Hashtable table = new Hashtable();
+            for (int i = 0; i + 1 < keysAndValues.Length; i += 2)
+            {
+                table[keysAndValues[i]] = keysAndValues[i + 1];
+            }
+            return table;
+        }
+
+        static CastingParams Cast(int operationCount, long timestamp)
+        {
+            CastingParams cp = new CastingParams();
+            cp.battleOperationCount = operationCount;
+            cp.castingTimestamp = timestamp;
+            return cp;
+        }
+
+        [Fact]
+        public void Match_PushLoadsTheBattleWithTheLocalPlayerInTurn()
+        {
+            TestEngine.Init();
+            using (TestServer server = new TestServer())
+            {
+                TestSession.Login();
+                // The battle scene's room keeps the two players.
+                new UnityEngine.GameObject("RoomMgr").AddComponent<RoomMgr>();
+                Hashtable before = BattleProcess.Instance.DataTable;
+                ServerPush.Instance.RegisterServerPushCallback();
+                try
+                {
+                    Hashtable payload = NetonUtils.CreatePayloadWithCommonParams();
+                    payload.Add("type", "online");
+                    payload.Add("medal", ShareData.Instance.LocalPlayer.MedalNum);
+                    int match = -1;
+                    NetonUtils.SendNetonMsg(new NetonMsgMatch(payload), talk => match = Telnenex.SailCraft.Utils.Utils.LoadInt(
+                        Telnenex.SailCraft.Utils.Utils.LoadHashtable(talk.GetResponseMsg().GetPayloadHashtable(), "data"), "match"));
+                    Assert.True(TestEngine.RunUntil(() => match >= 0), "mach answered");
+                    Assert.Equal(0, match);
+
+                    // The mchp push follows a second later with match 1 and the battle data.
+                    Assert.True(TestEngine.RunUntil(() => BattleProcess.Instance.DataTable != before && BattleProcess.Instance.BattleInfo != null, 5), "mchp pushed");
+                    BattleProcess battle = BattleProcess.Instance;
+                    Assert.StartsWith("battle", battle.GetBattleId());
+                    Assert.Equal(10001, battle.LocalPlayer.Uin);
+                    Assert.NotNull(battle.RivalPlayer);
+                    Assert.NotEqual(10001, battle.RivalPlayer.Uin);
+                    Assert.Equal(10001, battle.GetPlayerUinInTurn());
+                    Assert.InRange(battle.GetPlayerCurrentRoundTimeLeft(10001), 29, 30);
+                    Assert.Same(battle.RivalPlayer, battle.GetPlayer(12345));
+                }
+                finally
+                {
+                    ServerPush.Instance.UnRegisterServerPushCallback();
+                }
+            }
+        }
+
+        [Fact]
+        public void EnqueueProcess_DequeuesByOperationCountThenTimestamp()
+        {
+            BattleProcessData data = new BattleProcessData();
+            data.EnqueueProcess(Cast(3, 100));
+            data.EnqueueProcess(Cast(2, 900));
+            data.EnqueueProcess(Cast(2, 500));
+            data.EnqueueProcess(Cast(1, 999));
+
+            Assert.Equal(1, data.DequeueProcess().battleOperationCount);
+            Assert.Equal(500, data.DequeueProcess().castingTimestamp);
+            Assert.Equal(900, data.DequeueProcess().castingTimestamp);
+            Assert.Equal(3, data.DequeueProcess().battleOperationCount);
+            Assert.Null(data.DequeueProcess());
+        }
+
+        [Fact]
+        public void Parse_LoadsNothingForADataVersionOtherThan1()
+        {
+            BattleProcessData data = new BattleProcessData();
+            data.EnqueueProcess(Cast(1, 1));
+            data.Parse(Table("scene_data_version", 2, "src_player", Table(), "rival_player", Table(), "battle_info", Table("battle_id", "b")));
+            Assert.Null(data.SrcPlayer);
+            Assert.Null(data.BattleInfo);
+            Assert.Equal(0, data.PendingProcessCount);
+        }
+
+        [Fact]
+        public void GetCurrentBattleRound_IsOneBeforeTurnData_ThenTheInTurnPlayersCount()
+        {
+            BattleInfo info = new BattleInfo(Table("whos_turn", 7));
+            Assert.Equal(1, info.GetCurrentBattleRound());
+
+            info.RefreshPlayerTurnData(new ArrayList { Table("uin", 8, "round_count", 9), Table("uin", 7, "round_count", 4) });
+            Assert.Equal(4, info.GetCurrentBattleRound());
+        }
+
+        [Fact]
+        public void CanCastSkillNow_TakesTheOneSlotUntilReset()
+        {
+            Commander.Instance.ResetCastingSkillNow();
+            Assert.True(Commander.Instance.CanCastSkillNow(null));
+            Assert.False(Commander.Instance.CanCastSkillNow(null));
+            Commander.Instance.ResetCastingSkillNow();
+            Assert.True(Commander.Instance.CanCastSkillNow(null));
+            Commander.Instance.ResetCastingSkillNow();
+        }
+
+        [Fact]
+        public void BattleStatus_LoadedAndAddedCellsShareOneKeyPerColumnAndRow()
+        {
+            BattleStatus status = new BattleStatus();
+            status.LoadInfo(Table("gridstatus", new ArrayList { Table("x", 3, "y", 5, "hit", (int)EGridStatus.EHit) }, "shipstatus", new ArrayList()));
+            Assert.Equal(EGridStatus.EHit, status.GetCellStatus(3, 5));
+            Assert.Equal(EGridStatus.ENone, status.GetCellStatus(5, 3));
+
+            // The same cell added again updates the loaded entry instead of adding a second one.
+            status.AddHitGrid(new GridStatusInfo(3, 5, EGridStatus.EMiss));
+            Assert.Equal(EGridStatus.EMiss, status.GetCellStatus(3, 5));
+            Assert.Single(status.hitGridDict);
+        }
+    }
+}

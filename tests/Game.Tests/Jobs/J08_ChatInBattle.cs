@@ -1,0 +1,64 @@
+using System.Collections;
+using MELVITIA.Neton;
+using Telnenex.SailCraft.Game.Battle;
+using Telnenex.SailCraft.Game.Logic;
+using Telnenex.SailCraft.Game.UI;
+using Telnenex.SailCraft.Skill;
+using Xunit;
+
+namespace Game.Tests.Jobs
+{
+    /// <summary>
+    /// J8: in-battle quick chat: the bctp push, parsed by UIUtils.ParseChatInBattleData and queued by
+    /// Commander.EnqueueChatDataMsg, as ServerPush does in battle.
+    /// </summary>
+    public class J08_ChatInBattleTests
+    {
+        static Hashtable Table(params object[] keysAndValues)
+        {
+            Hashtable table = new Hashtable();
+            for (int i = 0; i + 1 < keysAndValues.Length; i += 2)
+            {
+                table[keysAndValues[i]] = keysAndValues[i + 1];
+            }
+            return table;
+        }
+
+        static NetonMsgChatInBattlePush Push(string contentId, long timestamp)
+        {
+            return new NetonMsgChatInBattlePush(Table("ret", 0, "timestamp", timestamp,
+                "data", Table("battle_id", "b1", "content_id", contentId, "content_uin", 102)));
+        }
+
+        [Fact]
+        public void ChatPushes_AreQueuedInTimestampOrder()
+        {
+            TestEngine.Init();
+            while (BattleProcess.Instance.DequeueChatData() != null)
+            {
+            }
+
+            Commander.Instance.EnqueueChatDataMsg(UIUtils.ParseChatInBattleData(Push("bt_msg_hurry_up", 200)));
+            Commander.Instance.EnqueueChatDataMsg(UIUtils.ParseChatInBattleData(Push("bt_msg_good_luck", 100)));
+            Commander.Instance.EnqueueChatDataMsg(UIUtils.ParseChatInBattleData(Push("bt_msg_awesome", 150)));
+
+            ChatInBattleData first = BattleProcess.Instance.DequeueChatData();
+            Assert.Equal("bt_msg_good_luck", first.ContentId);
+            Assert.Equal("text_good_luck", first.TextKey);
+            Assert.Equal(102, first.ContentUin);
+            Assert.Equal("b1", first.BattleId);
+            Assert.Equal(150, BattleProcess.Instance.DequeueChatData().timeStamp);
+            Assert.Equal("text_hurry_up", BattleProcess.Instance.DequeueChatData().TextKey);
+            Assert.Null(BattleProcess.Instance.DequeueChatData());
+        }
+
+        [Fact]
+        public void ParseChatInBattleData_GivesNothingForAnErrorStatus()
+        {
+            TestEngine.Init();
+            // -116: the server's limit on chat in one battle.
+            NetonMsgChatInBattlePush refused = new NetonMsgChatInBattlePush(Table("ret", -116, "msg", "too many"));
+            Assert.Null(UIUtils.ParseChatInBattleData(refused));
+        }
+    }
+}

@@ -100,6 +100,21 @@ namespace GameServerStandIn
             mHandlers.MarkOrderPaid(orderId);
         }
 
+        /// <summary>
+        /// Sends a push (payload as Request.AddPush makes it) to every connected client now.
+        /// </summary>
+        public void Push(NetonMsg push, Hashtable data)
+        {
+            Request.SetPushPayload(push, data);
+            lock (mSessions)
+            {
+                foreach (Session session in mSessions)
+                {
+                    SendPush(session, push);
+                }
+            }
+        }
+
         private void AcceptLoop()
         {
             while (mRunning)
@@ -261,6 +276,12 @@ namespace GameServerStandIn
         /// </summary>
         public void AddPush(NetonMsg push, Hashtable data, int delayMilliseconds, Func<bool> stillWanted = null)
         {
+            SetPushPayload(push, data);
+            Pushes.Add(new Push { Message = push, DelayMilliseconds = delayMilliseconds, StillWanted = stillWanted });
+        }
+
+        public static void SetPushPayload(NetonMsg push, Hashtable data)
+        {
             var payload = new Hashtable();
             payload["ret"] = 0;
             payload["status"] = 0;
@@ -268,7 +289,6 @@ namespace GameServerStandIn
             payload["data"] = data;
             push.payload = UtilsJson.JsonEncode(payload);
             push.transaction = Guid.NewGuid().ToString();
-            Pushes.Add(new Push { Message = push, DelayMilliseconds = delayMilliseconds, StillWanted = stillWanted });
         }
 
         public int Int(string key)

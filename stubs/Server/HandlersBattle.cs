@@ -12,7 +12,8 @@ namespace GameServerStandIn
     /// (batp) the rival's own shot: its first ship's nSkill1 (else pSkill1) at a cell of the player's grid.
     /// qtob before the first shot drops the matched battle (and its pending mchp). The battle ends by
     /// surrender (the rival wins) only: the server keeps no damage, so it never declares
-    /// that a fleet is sunk.
+    /// that a fleet is sunk. A finished battle's table is kept for playback (btpb) in the state's "battles"
+    /// {battle_id: table}.
     /// </summary>
     public partial class Handlers
     {
@@ -32,7 +33,7 @@ namespace GameServerStandIn
             });
             On<NetonMsgBattle>(CastSkill);
             On<NetonMsgBattleTimeout>(TurnTimeout);
-            On<NetonMsgBattlePlayback>(r => Ok(new Hashtable()));
+            On<NetonMsgBattlePlayback>(Playback);
             On<NetonMsgBattleSurrender>(Surrender);
             On<NetonMsgSyncBattleStatus>(r => mBattle == null || (string)BattleInfo["battle_id"] != r.Str("battle_id")
                 ? Error(NetonServerStatusCode.GAME_OVER, "battle over") : Ok(BattleData()));
@@ -204,6 +205,20 @@ namespace GameServerStandIn
         }
 
         /// <summary>
+        /// btpb (battle_id): the finished battle's table as the battle was sent (src_player, rival_player,
+        /// battle_info, battle_status) with every operation in battleprocess; FAILURE for an unknown id.
+        /// </summary>
+        private Hashtable Playback(Request r)
+        {
+            Hashtable battle = PlayerState.Table(mState.Root, "battles")[r.Str("battle_id")] as Hashtable;
+            if (battle == null)
+            {
+                return Error(NetonServerStatusCode.FAILURE, "no such battle");
+            }
+            return Ok((Hashtable)PlayerState.Copy(battle));
+        }
+
+        /// <summary>
         /// surr: the battle ends, the rival winning; the player's lose count rises.
         /// </summary>
         private Hashtable Surrender(Request r)
@@ -217,6 +232,7 @@ namespace GameServerStandIn
             cast["battle_finish"] = true;
             cast["battle_winner_uin"] = RivalUin;
             cast["battle_finish_uin"] = mState.Uin;
+            PlayerState.Table(mState.Root, "battles")[BattleInfo["battle_id"]] = mBattle;
             mBattle = null;
             mState.Add("lose", 1);
             cast["user_info_changed"] = mState.UserInfoChanged();

@@ -87,8 +87,9 @@ namespace GameServerStandIn
 
         /// <summary>
         /// The lineup with exactly the listed ships: ships already placed keep their place; each other ship is
-        /// put facing north (direction 3) in the next free rows from the bottom, its cells taken from its
-        /// ShipShape (the plainest placement; the player rearranges it in the client).
+        /// put facing north (direction 3), or east (4) if its ShipShape is taller than wide, in the next free rows
+        /// from the bottom, its cells taken from its ShipShape (the plainest placement; the player rearranges it in
+        /// the client).
         /// </summary>
         private Hashtable PlaceShips(Hashtable lineupData, ArrayList shipIds)
         {
@@ -118,6 +119,9 @@ namespace GameServerStandIn
                 Hashtable shape = protype == null ? null : mStatic.Row("ShipShape", "id", protype["shape"]);
                 int rows = shape == null ? 1 : Math.Max(1, PlayerState.ToInt(shape["row"]));
                 int cols = shape == null ? 1 : Math.Max(1, PlayerState.ToInt(shape["column"]));
+                // A shape taller than wide (a long ship) is laid east (direction 4) along the row instead, anchor at
+                // its left end: shape cell (i, j) goes to (rows - 1 - i, nextRow + cols - 1 - j).
+                bool east = rows > cols;
                 var cells = new ArrayList();
                 ArrayList shapeRows = shape == null ? null : shape["shape"] as ArrayList;
                 for (int i = 0; i < rows; i++)
@@ -127,15 +131,19 @@ namespace GameServerStandIn
                         ArrayList shapeRow = shapeRows != null && i < shapeRows.Count ? shapeRows[i] as ArrayList : null;
                         if (shapeRow == null || (j < shapeRow.Count && PlayerState.ToInt(shapeRow[j]) == 1))
                         {
-                            cells.Add(Data("x", j, "y", nextRow + i));
+                            cells.Add(east ? Data("x", rows - 1 - i, "y", nextRow + cols - 1 - j) : Data("x", j, "y", nextRow + i));
                         }
                     }
                 }
                 Hashtable arch = shape == null ? null : shape["archPoint"] as Hashtable;
-                placed.Add(Data("ship_id", ship["id"], "protype_id", protypeId, "ship_direction", 3,
-                    "arch_point", Data("x", arch == null ? 0 : PlayerState.ToInt(arch["y"]), "y", nextRow + (arch == null ? 0 : PlayerState.ToInt(arch["x"]))),
-                    "position_list", cells, "rect_left_bottom", Data("x", 0, "y", nextRow), "rect_right_top", Data("x", cols - 1, "y", nextRow + rows - 1)));
-                nextRow += rows;
+                int archX = arch == null ? 0 : PlayerState.ToInt(arch["x"]);
+                int archY = arch == null ? 0 : PlayerState.ToInt(arch["y"]);
+                int width = east ? rows : cols;
+                int height = east ? cols : rows;
+                placed.Add(Data("ship_id", ship["id"], "protype_id", protypeId, "ship_direction", east ? 4 : 3,
+                    "arch_point", Data("x", archY, "y", nextRow + (east ? cols - 1 - archX : archX)),
+                    "position_list", cells, "rect_left_bottom", Data("x", 0, "y", nextRow), "rect_right_top", Data("x", width - 1, "y", nextRow + height - 1)));
+                nextRow += height;
             }
             lineupData["ships"] = placed;
             return lineupData;

@@ -155,7 +155,8 @@ namespace GameServerStandIn
         /// </summary>
         private Hashtable QueryOrder(Request r)
         {
-            Hashtable order = PlayerState.Table(mState.Root, "orders")[r.Str("trans_id")] as Hashtable;
+            Hashtable orders = PlayerState.Table(mState.Root, "orders");
+            Hashtable order = (orders[r.Str("order_id")] ?? orders[r.Str("trans_id")]) as Hashtable;
             if (order == null || !(order["paid"] is bool) || !(bool)order["paid"])
             {
                 return Ok(Data("result", -1));

@@ -1,11 +1,13 @@
 // Stand-in for the game's servers: missions (dtls, dthb), achievements (lach, achb), main quest (mmin, rmmr), tutorial state (nbgd).
+using System;
 using System.Collections;
 using MELVITIA.Neton;
 
 namespace GameServerStandIn
 {
     /// <summary>
-    /// State: "missions" [MissionItem rows: dt_id, dt_target, dt_currentpg, dt_award{dt_awardtype, award}, ...];
+    /// State: "missions" [MissionItem rows: dt_id, dt_target, dt_currentpg, dt_award{dt_awardtype, award}, ..., and
+    /// the server's own dt_refresh_time (unix seconds) while a claimed slot waits];
     /// "achievements" [{id, amount, subachievementlist:[{id, status, get, target_amount, award_gem}]}];
     /// "main_quest" {mission_id, mission_finish, recieve_reward, mission_progress_data}. Progress is the client's and the state's:
     /// the server only pays out what the state says is complete.
@@ -14,7 +16,7 @@ namespace GameServerStandIn
     {
         private void RegisterTasks()
         {
-            On<NetonMsgMissionList>(r => Ok(Data("missionlist", PlayerState.Copy(PlayerState.List(mState.Root, "missions")))));
+            On<NetonMsgMissionList>(r => Ok(Data("missionlist", MissionRows(PlayerState.List(mState.Root, "missions")))));
             On<NetonMsgGetMissionPrize>(ClaimMission);
             On<NetonMsgAchieveList>(r => Ok(Data("achievementlist", PlayerState.Copy(PlayerState.List(mState.Root, "achievements")))));
             On<NetonMsgGetAchievePrize>(ClaimAchievement);
@@ -29,13 +31,16 @@ namespace GameServerStandIn
 
         /// <summary>
         /// dthb (dtid): a mission whose dt_currentpg reached dt_target pays dt_award (dt_awardtype gold, gem,
-        /// mineral or honor: award) and leaves the list.
+        /// mineral or honor: award); its slot then starts over at progress 0 and waits (dt_countdown, as the
+        /// client's MissionItem counts it) until the next UTC day. The answer's missionlist holds that slot
+        /// only: the client reloads the claimed mission from the first entry and appends the rest as new.
         /// </summary>
         private Hashtable ClaimMission(Request r)
         {
             ArrayList missions = PlayerState.List(mState.Root, "missions");
             Hashtable mission = mState.FindById(missions, "dt_id", r.Int("dtid"));
-            if (mission == null || PlayerState.ToInt(mission["dt_currentpg"]) < PlayerState.ToInt(mission["dt_target"]))
+            if (mission == null || PlayerState.ToInt(mission["dt_currentpg"]) < PlayerState.ToInt(mission["dt_target"])
+                || PlayerState.ToLong(mission["dt_refresh_time"]) > PlayerState.Now())
             {
                 return Error(NetonServerStatusCode.FAILURE, "mission not complete");
             }
@@ -45,8 +50,24 @@ namespace GameServerStandIn
             {
                 mState.Add(type, PlayerState.ToInt(award["award"]));
             }
-            missions.Remove(mission);
-            return OkChanged(Data("missionlist", PlayerState.Copy(missions)));
+            mission["dt_currentpg"] = 0;
+            mission["dt_refresh_time"] = (PlayerState.Now() / 86400 + 1) * 86400;
+            return OkChanged(Data("missionlist", MissionRows(new ArrayList { mission })));
+        }
+
+        /// <summary>
+        /// Copies of mission rows as the client reads them: dt_countdown = seconds left until the slot's
+        /// dt_refresh_time (0 once passed).
+        /// </summary>
+        private static ArrayList MissionRows(ArrayList missions)
+        {
+            var rows = (ArrayList)PlayerState.Copy(missions);
+            foreach (Hashtable row in rows)
+            {
+                row["dt_countdown"] = Math.Max(0, PlayerState.ToLong(row["dt_refresh_time"]) - PlayerState.Now());
+                row.Remove("dt_refresh_time");
+            }
+            return rows;
         }
 
         /// <summary>

@@ -1,5 +1,7 @@
 // Stand-in for the game's servers: starts and stops the three of them together (used by Program and by tests).
 using System;
+using System.Collections;
+using MELVITIA.Neton;
 
 namespace GameServerStandIn
 {
@@ -55,6 +57,15 @@ namespace GameServerStandIn
         public void MarkOrderPaid(string orderId)
         {
             Game.MarkOrderPaid(orderId);
+        }
+
+        /// <summary>
+        /// For tests only: pushes {ret 0, status 0, timestamp, data} under the push's message type to the
+        /// connected client(s), as the game server does after an answer.
+        /// </summary>
+        public void Push(NetonMsg push, Hashtable data)
+        {
+            Game.Push(push, data);
         }
     }
 }

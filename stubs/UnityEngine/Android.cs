@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: the Android JNI bridge (no Java here: every call gives the default value)
+// Stand-in for the Unity engine: the Android JNI bridge (no Java here: every call gives the default value, but for the app's own asset reader)
 using System;
 
 #pragma warning disable CS8981 // the engine's own lower-case name
@@ -37,8 +37,21 @@ namespace UnityEngine
 
     public class AndroidJavaClass : IDisposable
     {
-        public AndroidJavaClass(string className) { }
-        public T CallStatic<T>(string methodName, params object[] args) { return default(T); }
+        private readonly string mClassName;
+
+        public AndroidJavaClass(string className) { mClassName = className; }
+
+        /// <summary>The app's own Java helper's getBytes(name) reads a file of the APK's assets, which are the
+        /// StreamingAssets here (null when it is missing); every other call answers the default.</summary>
+        public T CallStatic<T>(string methodName, params object[] args)
+        {
+            if (mClassName.EndsWith(".Unity3dHelper") && methodName == "getBytes" && typeof(T) == typeof(byte[]))
+            {
+                string path = System.IO.Path.Combine(Application.streamingAssetsPath, (string)args[0]);
+                return System.IO.File.Exists(path) ? (T)(object)System.IO.File.ReadAllBytes(path) : default(T);
+            }
+            return default(T);
+        }
         public void Dispose() { }
     }
 }

@@ -131,7 +131,12 @@ namespace UnityEngine
         public T[] LoadAllAssets<T>() where T : Object
         {
             List<T> list = new List<T>();
-            foreach (string n in mOrder) { T a = Make(n, typeof(T)) as T; if (a != null) list.Add(a); }
+            foreach (string n in mOrder)
+            {
+                if (!typeof(T).IsAssignableFrom(TypeOf(n))) continue;
+                T a = Make(n, typeof(T)) as T;
+                if (a != null) list.Add(a);
+            }
             return list.ToArray();
         }
 

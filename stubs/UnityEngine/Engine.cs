@@ -221,7 +221,7 @@ namespace UnityEngine
                 IEnumerator top = co.mStack.Peek();
                 bool more;
                 try { more = top.MoveNext(); }
-                catch (Exception e) { Debug.LogException(e); co.mDone = true; return; }
+                catch (Exception e) { Debug.LogException(e); co.mDone = co.mFailed = true; return; }
                 if (co.mDone) return;
                 if (!more)
                 {
@@ -235,7 +235,7 @@ namespace UnityEngine
                 co.mReady = null;
                 if (y is WaitForSeconds) { co.mWait = WaitTime; co.mUntil = Time.time + ((WaitForSeconds)y).mSeconds; }
                 else if (y is WaitForEndOfFrame) co.mWait = WaitEndOfFrame;
-                else if (y is Coroutine) { Coroutine other = (Coroutine)y; co.mWait = WaitDone; co.mReady = () => other.mDone; }
+                else if (y is Coroutine) { Coroutine other = (Coroutine)y; co.mWait = WaitDone; co.mReady = () => other.mDone && !other.mFailed; }
                 else if (y is AsyncOperation) { AsyncOperation op = (AsyncOperation)y; co.mWait = WaitDone; co.mReady = () => op.isDone; }
                 else if (y is WWW) { WWW w = (WWW)y; co.mWait = WaitDone; co.mReady = () => w.isDone; }
                 else co.mWait = WaitFrame;

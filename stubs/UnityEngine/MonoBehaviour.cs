@@ -40,6 +40,7 @@ namespace UnityEngine
         internal string mMethodName;
         internal readonly System.Collections.Generic.Stack<IEnumerator> mStack = new System.Collections.Generic.Stack<IEnumerator>();
         internal bool mDone;
+        internal bool mFailed;             // ended by an exception: a coroutine waiting on it never resumes
         internal int mWait, mFrame;        // mWait: Engine.WaitFrame / WaitTime / WaitEndOfFrame / WaitDone
         internal float mUntil;
         internal System.Func<bool> mReady;

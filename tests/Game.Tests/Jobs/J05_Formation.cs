@@ -11,7 +11,7 @@ namespace Game.Tests.Jobs
 {
     /// <summary>
     /// J5: fleet formations (flet info) and the formation rules: Parse / ToHashtable, editing, random placing.
-    /// Static data: 10101 is 1x2, 10201 1x3, 10301 2x2, all Hp 100; 10202 has Hp 200.
+    /// Static data: 10101 is 2x1 (rows x columns), 10201 3x1, 10301 2x2, all Hp 100; 10202 has Hp 200.
     /// </summary>
     public class J05_FormationTests
     {
@@ -37,7 +37,7 @@ namespace Game.Tests.Jobs
             {
                 cells.Add(Cell(c, row));
             }
-            return Table("ship_id", shipId, "protype_id", protypeId, "ship_direction", 3, "arch_point", Cell(col, row),
+            return Table("ship_id", shipId, "protype_id", protypeId, "ship_direction", 4, "arch_point", Cell(col, row),
                 "rect_left_bottom", Cell(col, row), "rect_right_top", Cell(col + cols - 1, row), "position_list", cells);
         }
 
@@ -142,7 +142,7 @@ namespace Game.Tests.Jobs
             using (TestServer server = new TestServer())
             {
                 TestSession.Login();
-                // Square (2x2) ships only: any heading fits their rectangle (see the skipped test below).
+                // Square (2x2) ships: any heading fits their rectangle (long ships: the test below).
                 ArrayList fillers = new ArrayList { Cell(0, 0), Cell(3, 3), Cell(5, 1) };
                 BattleFormation origin = BattleFormation.Parse(ShareData.Instance.LocalPlayer, LineupData(6, 6, fillers,
                     FormationShip(13, 10301, 1, 0, 2), FormationShip(14, 10302, 3, 4, 2)));
@@ -172,7 +172,7 @@ namespace Game.Tests.Jobs
             }
         }
 
-        [Fact(Skip = "fault in the static data: ShipShape 1 and 2 in Assets/StreamingAssets/AssetBundles/staticdata.assetbundle are wide (row 1, column 2/3) but ShipFormationItem.CalculateInfoByRect takes a shape's own (north) form to run along the rows (column <= row), so a long ship put in an upright rectangle gets a north/south heading and lying cells outside its rectangle, overlapping other ships")]
+        [Fact]
         public void RandomPut_GivesLongShipsCellsInsideTheirRectangle()
         {
             TestEngine.Init();

@@ -1,0 +1,128 @@
+using System.Collections;
+using MELVITIA.Neton;
+using Telnenex.SailCraft.Game.Common;
+using Telnenex.SailCraft.Game.ShipModels;
+using Telnenex.SailCraft.Game.Social;
+using Telnenex.SailCraft.Game.UI;
+using Xunit;
+
+namespace Game.Tests.Jobs
+{
+    public class J10_FriendsTests
+    {
+        static Hashtable FriendRow(int uin, string name, int online, int medal, int level)
+        {
+            var info = new Hashtable { { "uin", uin }, { "user_name", name }, { "online", online }, { "medal", medal }, { "level", level } };
+            return new Hashtable { { "info", info } };
+        }
+
+        [Fact]
+        public void RequestFriendsList_FillsFriendsAndUinSetFromTheServersFriendList()
+        {
+            TestEngine.Init();
+            using (var server = new TestServer())
+            {
+                TestSession.Login();
+                PlayerModel player = ShareData.Instance.LocalPlayer;
+                bool done = false;
+                player.MyFriend.RequestFriendsList(() => done = true);
+                Assert.True(TestEngine.RunUntil(() => done), "frid list answered");
+
+                Assert.True(player.MyFriend.AlreadyRequestFriendsList);
+                Friend friend = Assert.Single(player.MyFriend.Friends);
+                Assert.Equal(20002, friend.uin);
+                Assert.Equal("Bosun", friend.name);
+                Assert.Equal(180, friend.trophy);
+                Assert.Equal("g1", friend.guild_id);
+                Assert.True(player.MyFriend.IsMyFriend(20002));
+                Assert.False(player.MyFriend.IsMyFriend(30003));
+            }
+        }
+
+        [Fact]
+        public void RequestFriendsApplyList_ThenRemoveFriendApply_DropsOnlyTheMatchingApplication()
+        {
+            TestEngine.Init();
+            using (var server = new TestServer())
+            {
+                TestSession.Login();
+                var applies = new FriendApplyDataControl();
+                bool done = false;
+                applies.RequestFriendsApplyList(() => done = true);
+                Assert.True(TestEngine.RunUntil(() => done), "frid ApplyList answered");
+                FriendApplyData apply = Assert.Single(applies.FriendApplyList);
+                Assert.Equal(30003, apply.uin);
+                Assert.Equal(1500000200, apply.time);
+
+                applies.RemoveFriendApply(99999);
+                Assert.Single(applies.FriendApplyList);
+                applies.RemoveFriendApply(30003);
+                Assert.Empty(applies.FriendApplyList);
+            }
+        }
+
+        [Fact]
+        public void LoadFriendList_KeepsListWithoutData_EmptiesItWithoutFriendList_SortsAndDropsRepeatedUins()
+        {
+            TestEngine.Init();
+            using (var server = new TestServer())
+            {
+                TestSession.Login();
+                PlayerModel player = ShareData.Instance.LocalPlayer;
+                FriendModule friends = player.MyFriend;
+
+                var list = new ArrayList
+                {
+                    FriendRow(1, "offline-low", 0, 100, 5),
+                    FriendRow(2, "online", 1, 10, 1),
+                    FriendRow(3, "offline-high", 0, 900, 1),
+                    FriendRow(1, "repeat", 1, 5000, 9),
+                };
+                friends.LoadFriendList(new Hashtable { { "data", new Hashtable { { "friend_list", list } } } });
+                Assert.Equal(new[] { 2, 3, 1 }, friends.Friends.ConvertAll(f => f.uin).ToArray());
+                Assert.Equal("offline-low", friends.GetFriend(1).name);
+
+                // No "data": the list and the uin set stay.
+                friends.LoadFriendList(new Hashtable());
+                Assert.Equal(3, friends.Friends.Count);
+                Assert.True(friends.IsMyFriend(3));
+
+                // Remove: an unknown uin changes nothing; a friend leaves both the list and the set.
+                friends.Remove(42);
+                Assert.Equal(3, friends.Friends.Count);
+                friends.Remove(3);
+                Assert.Equal(2, friends.Friends.Count);
+                Assert.False(friends.IsMyFriend(3));
+
+                // "data" without "friend_list": both emptied.
+                friends.LoadFriendList(new Hashtable { { "data", new Hashtable() } });
+                Assert.Empty(friends.Friends);
+                Assert.Empty(player.FriendUinHashSet);
+            }
+        }
+
+        [Fact]
+        public void LoadCancelFriendBattlePushMsg_ReadsInviterAndAutoRefuse_FailedPushGivesEmptyValues()
+        {
+            TestEngine.Init();
+            var data = new Hashtable { { "src", 20002 }, { "src_user_name", "Bosun" }, { "rival", 10001 }, { "rival_user_name", "Captain" }, { "auto_refuse", true } };
+            var push = new NetonMsgCancelFriendBattlePush(new Hashtable { { "ret", 0 }, { "data", data } });
+            string inviterName, inviteeName;
+            int inviterUin, inviteeUin;
+            bool autoRefuse;
+
+            Assert.Equal(0, UIUtils.LoadCancelFriendBattlePushMsg(push, out inviterName, out inviterUin, out inviteeName, out inviteeUin, out autoRefuse));
+            Assert.Equal("Bosun", inviterName);
+            Assert.Equal(20002, inviterUin);
+            Assert.Equal("Captain", inviteeName);
+            Assert.Equal(10001, inviteeUin);
+            Assert.True(autoRefuse);
+
+            var failed = new NetonMsgCancelFriendBattlePush(new Hashtable { { "ret", -111 }, { "data", data } });
+            Assert.Equal(-111, UIUtils.LoadCancelFriendBattlePushMsg(failed, out inviterName, out inviterUin, out inviteeName, out inviteeUin, out autoRefuse));
+            Assert.Equal(string.Empty, inviterName);
+            Assert.Equal(0, inviterUin);
+            Assert.False(autoRefuse);
+        }
+    }
+}

@@ -1,0 +1,102 @@
+using System.Collections;
+using Telnenex.SailCraft.Game.Common;
+using Telnenex.SailCraft.Game.GuildChat;
+using Telnenex.SailCraft.Game.ShipModels;
+using Telnenex.SailCraft.Structs;
+using Xunit;
+
+namespace Game.Tests.Jobs
+{
+    public class J12_GuildChatTests
+    {
+        static GuildChatDonation LoadDonation(string shipCode, int myCount)
+        {
+            var donation = new GuildChatDonation();
+            donation.Load(new Hashtable
+            {
+                { "subtype", "request_donation" }, { "uin", 20002 }, { "ts", 1500000300 }, { "ship_code", shipCode },
+                { "request_cardnum", 10 },
+                { "who_donation", new ArrayList { new Hashtable { { "uin", 10001 }, { "count", myCount } }, new Hashtable { { "uin", 30003 }, { "count", 4 } } } },
+            });
+            return donation;
+        }
+
+        [Fact]
+        public void RequestGuildChatHistory_FillsOlderFirst_SendGuildChatStoresLineAndIgnoresOwnEcho()
+        {
+            TestEngine.Init();
+            using (var server = new TestServer())
+            {
+                TestSession.Login();
+                PlayerModel player = ShareData.Instance.LocalPlayer;
+                Assert.Equal("g1", player.MyGuild.GuildId);
+                bool done = false;
+                player.MyChat.RequestGuildChatHistory(() => done = true);
+                Assert.True(TestEngine.RunUntil(() => done), "gild op 23 answered");
+
+                Assert.True(player.MyChat.HasLoadGuildChatHistory);
+                Assert.Equal(2, player.MyChat.GuildChatItemList.Count);
+                GuildChatBase first = player.MyChat.GuildChatItemList[0];
+                Assert.IsType<GuildChatContent>(first);
+                Assert.Equal(1500000100, first.timestamp);
+                GuildChatRequestJoin apply = Assert.IsType<GuildChatRequestJoin>(player.MyChat.GuildChatItemList[1]);
+                Assert.Equal(30003, apply.uin);
+                Assert.Equal(1000, player.MyGuild.donationRemainExpPerDay);
+
+                ArrayList serverChat = (ArrayList)((Hashtable)server.Host.State.Root["guild"])["chat"];
+                player.MyChat.SendGuildChat(new ArrayList { "hello crew" });
+                Assert.True(TestEngine.RunUntil(() => serverChat.Count == 2), "gild op 11 stored the line");
+                Assert.Equal("hello crew", ((Hashtable)serverChat[1])["content"]);
+                // The gchp echo of the player's own line adds nothing.
+                TestEngine.RunUntil(() => false, 0.5);
+                Assert.Equal(2, player.MyChat.GuildChatItemList.Count);
+            }
+        }
+
+        [Fact]
+        public void ParseChatType_UnknownOrMissingSubtypeIsChat_ParseBuildsTheMatchingClass()
+        {
+            Assert.Equal(GuildChatType.Chat, GuildChatBase.ParseChatType(new Hashtable { { "subtype", "world" } }));
+            Assert.Equal(GuildChatType.Chat, GuildChatBase.ParseChatType(new Hashtable()));
+            Assert.Equal(GuildChatType.RequestJoin, GuildChatBase.ParseChatType(new Hashtable { { "subtype", "apply" } }));
+            Assert.Equal(GuildChatType.Donation, GuildChatBase.ParseChatType(new Hashtable { { "subtype", "complete_donation" } }));
+
+            GuildChatBase notify = GuildChatBase.Parse(new Hashtable { { "subtype", "notify" }, { "uin", 7 }, { "ts", 99 } });
+            Assert.IsType<GuildChatNotification>(notify);
+            Assert.Equal(GuildChatType.Notification, notify.mGuildChatType);
+            Assert.Equal((int)GuildChatType.Notification, notify.DataType);
+            Assert.Equal(99, notify.timestamp);
+        }
+
+        [Fact]
+        public void DonationLoad_ReachLimitCapsCommonAndRareByLeague_RequestCountFallsBackToCommon()
+        {
+            TestEngine.Init();
+            using (var server = new TestServer())
+            {
+                TestSession.Login();
+                PlayerModel player = ShareData.Instance.LocalPlayer;
+                // League 2 of the shipped LeagueData: max_donate_count white 10, blue 1.
+                Assert.Equal(2, player.LeagueLevel);
+
+                GuildChatDonation rare = LoadDonation("bs_elf_01", 1);
+                Assert.Equal(GuildChatDonation.DonationStatus.RequestDonation, rare.mDonationStatus);
+                Assert.Equal(5, rare.donationShipTotalCount);
+                Assert.Equal(1, rare.myDonationShipCount);
+                Assert.True(rare.donationLimit);
+
+                GuildChatDonation common = LoadDonation("bs_human_01", 9);
+                Assert.False(common.donationLimit);
+                Assert.True(LoadDonation("bs_human_01", 10).donationLimit);
+                Assert.True(common.IHaveThisDonationShip);
+                Assert.Equal(3, common.CanDonationShipCardNum());
+
+                // request_donate_size of league 2: white 10, blue 1, violet 0, orange 0.
+                var mgr = player.MyLeagueAndChestModelMgr;
+                Assert.Equal(1, mgr.GetRequestShipDonationCount(EnumShipQuality.Rare));
+                Assert.Equal(0, mgr.GetRequestShipDonationCount(EnumShipQuality.Epic));
+                Assert.Equal(10, mgr.GetRequestShipDonationCount(EnumShipQuality.Legendary));
+            }
+        }
+    }
+}

@@ -1,0 +1,75 @@
+using System.Collections;
+using Telnenex.SailCraft.Game.Common;
+using Telnenex.SailCraft.Game.League;
+using Telnenex.SailCraft.Game.ShipModels;
+using Xunit;
+
+namespace Game.Tests.Jobs
+{
+    public class J17_LeagueTests
+    {
+        [Fact]
+        public void Login_LoadsTheLeagueInfo_AndTheCurrentLeagueModelHoldsOnlyLeagueDependentChests()
+        {
+            TestEngine.Init();
+            using (var server = new TestServer())
+            {
+                TestSession.Login();
+                PlayerModel player = ShareData.Instance.LocalPlayer;
+                Assert.Equal(2, player.LeagueLevel);
+                Assert.Equal(1, player.LastLeagueLevel);
+                Assert.Equal(2, player.BestLeagueLevel);
+
+                LeagueAndChestModelMgr mgr = player.MyLeagueAndChestModelMgr;
+                LeagueModel league = mgr.GetCurrentLeagueData();
+                Assert.Same(league, mgr.GetLeagueData(2));
+                Assert.Null(mgr.GetLeagueData(4));
+                Assert.Equal(2, league.StarNum);
+                // TreasureChestProtype: priate_chest and silver_chest depend on the league, gold_chest does not.
+                var chestIds = league.ChestModelList.ConvertAll(c => c.Protype.Id);
+                chestIds.Sort();
+                Assert.Equal(new[] { "priate_chest", "silver_chest" }, chestIds.ToArray());
+                Assert.Equal(6, mgr.GetCurrentLeagueChestModel("silver_chest").TotalCardNum);
+                Assert.Null(mgr.GetCurrentLeagueChestModel("gold_chest"));
+                Assert.Equal("bs_elf_01", Assert.Single(league.BattleShipModelList).Protype.ShipCode);
+            }
+        }
+
+        [Fact]
+        public void LoadLeagueInfo_KeepsMissingFields_LoadSeasonRewardInfoZeroesMissingInnerKeys()
+        {
+            TestEngine.Init();
+            using (var server = new TestServer())
+            {
+                TestSession.Login();
+                PlayerModel player = ShareData.Instance.LocalPlayer;
+                player.LoadLeagueInfo(new Hashtable { { "leagueinfo", new Hashtable { { "current_league_level", 3 } } } });
+                Assert.Equal(3, player.LeagueLevel);
+                Assert.Equal(1, player.LastLeagueLevel);
+                Assert.Equal(3, player.MyLeagueAndChestModelMgr.GetCurrentLeagueData().LeagueLevel);
+
+                player.LoadSeasonRewardInfo(new Hashtable { { "season_reward_info", new Hashtable { { "league_level", 2 }, { "status", 1 }, { "league_season_id", 7 } } } });
+                player.LoadSeasonRewardInfo(new Hashtable());
+                Assert.Equal(7, player.LeagueSettlementSeasonId);
+                player.LoadSeasonRewardInfo(new Hashtable { { "season_reward_info", new Hashtable { { "status", 2 } } } });
+                Assert.Equal(2, player.SeasonRewardStatus);
+                Assert.Equal(0, player.SeasonLeagueLevel);
+                Assert.Equal(0, player.LeagueSettlementSeasonId);
+            }
+        }
+
+        [Fact]
+        public void GetLeagueDataByShipCode_GivesTheLeagueThatUnlocksTheShip()
+        {
+            TestEngine.Init();
+            using (var server = new TestServer())
+            {
+                TestSession.Login();
+                FleetModel fleet = ShareData.Instance.LocalPlayer.FleetModel;
+                Assert.Equal(1, fleet.GetLeagueDataByShipCode("bs_dwarf_01").Id);
+                Assert.Equal(2, fleet.GetLeagueDataByShipCode("bs_elf_01").Id);
+                Assert.Null(fleet.GetLeagueDataByShipCode("bs_unknown"));
+            }
+        }
+    }
+}

@@ -27,17 +27,7 @@ namespace GameHost
             GameObject camera = Root("Main Camera", typeof(Camera), typeof(Telnenex.SailCraft.Camera.MyCameraParams), typeof(Telnenex.SailCraft.Game.Camera.MainCamera));
             camera.tag = "MainCamera";
 
-            GameObject ui = Root("UI Root", typeof(UIRoot), typeof(UIPanel), typeof(UIMgr), typeof(Telnenex.SailCraft.Game.UI.Dialog.UIDialogManager), typeof(HUDFPS));
-            UIMgr uiMgr = ui.GetComponent<UIMgr>();
-            uiMgr.root = ui.transform;
-            Child(ui, "Camera", typeof(Camera), typeof(UICamera));
-            Child(ui, "CameraToppest", typeof(Camera), typeof(UICamera));
-            Child(ui, "CameraGuide", typeof(Camera), typeof(UICamera));
-            uiMgr.eventMask = Child(ui, "EventMask");
-            uiMgr.sceneBlurPanel = Child(ui, "SceneBlur", typeof(UIPanel)).GetComponent<UIPanel>();
-            uiMgr.sceneBlurTexture = Child(uiMgr.sceneBlurPanel.gameObject, "Texture", typeof(UITexture)).GetComponent<UITexture>();
-            uiMgr.blurBackgroundPanel = Child(ui, "BlurBackground", typeof(UIPanel)).GetComponent<UIPanel>();
-            uiMgr.blurBackgroundTexture = Child(uiMgr.blurBackgroundPanel.gameObject, "Texture", typeof(UITexture)).GetComponent<UITexture>();
+            GameObject ui = BuildUIRoot();
 
             GameObject splashObject = Child(ui, "UISplash", typeof(UISplash));
             UISplash splash = splashObject.GetComponent<UISplash>();
@@ -70,6 +60,23 @@ namespace GameHost
                 ui,
                 bootObject,
             };
+        }
+
+        /// <summary>The UI root, inactive, with the cameras, event mask and blur panels that UIMgr is given.</summary>
+        public static GameObject BuildUIRoot()
+        {
+            GameObject ui = Root("UI Root", typeof(UIRoot), typeof(UIPanel), typeof(UIMgr), typeof(Telnenex.SailCraft.Game.UI.Dialog.UIDialogManager), typeof(HUDFPS));
+            UIMgr uiMgr = ui.GetComponent<UIMgr>();
+            uiMgr.root = ui.transform;
+            Child(ui, "Camera", typeof(Camera), typeof(UICamera));
+            Child(ui, "CameraToppest", typeof(Camera), typeof(UICamera));
+            Child(ui, "CameraGuide", typeof(Camera), typeof(UICamera));
+            uiMgr.eventMask = Child(ui, "EventMask");
+            uiMgr.sceneBlurPanel = Child(ui, "SceneBlur", typeof(UIPanel)).GetComponent<UIPanel>();
+            uiMgr.sceneBlurTexture = Child(uiMgr.sceneBlurPanel.gameObject, "Texture", typeof(UITexture)).GetComponent<UITexture>();
+            uiMgr.blurBackgroundPanel = Child(ui, "BlurBackground", typeof(UIPanel)).GetComponent<UIPanel>();
+            uiMgr.blurBackgroundTexture = Child(uiMgr.blurBackgroundPanel.gameObject, "Texture", typeof(UITexture)).GetComponent<UITexture>();
+            return ui;
         }
 
         /// <summary>A root object, inactive until Activate, with the given components.</summary>

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using Telnenex.SailCraft.Game;
 using UnityEngine;
 using Xunit;
 
@@ -31,6 +32,8 @@ namespace Game.Tests
         {
             string persistent = Path.Combine(Path.GetTempPath(), "game-tests-" + Path.GetRandomFileName());
             EngineLoop.Init(Path.Combine(RepositoryRoot, "Assets"), persistent);
+            // The settings are read again from the new folder, as Boot.Awake does at each start.
+            SettingsData.Instance.LoadCommonSetting();
             return persistent;
         }
 

@@ -1,9 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using Telnenex.SailCraft.AssetBundle;
 using Telnenex.SailCraft.Game;
 using Telnenex.SailCraft.Game.UI;
+using GameHost;
+using Telnenex.SailCraft.AssetBundle;
 using UnityEngine;
 
 namespace Game.Tests.StartPath
@@ -40,60 +41,20 @@ namespace Game.Tests.StartPath
         {
             // Not the first open (that path plays the splash battle): the flag Boot.Awake reads back.
             PlayerPrefs.SetInt("prefs_first_time_open", 0);
-
-            GameObject camera = Root("Main Camera", typeof(Camera), typeof(Telnenex.SailCraft.Camera.MyCameraParams), typeof(Telnenex.SailCraft.Game.Camera.MainCamera));
-            camera.tag = "MainCamera";
-
-            GameObject ui = UIRoot(false);
-
-            GameObject splashObject = Child(ui, "UISplash", typeof(UISplash));
-            UISplash splash = splashObject.GetComponent<UISplash>();
-            splash.sliderProgressBar = Child(splashObject, "ProgressBar", typeof(UISlider)).GetComponent<UISlider>();
-            splash.labelTitle = Child(splashObject, "Title", typeof(UILabel)).GetComponent<UILabel>();
-            splash.labelTips = Child(splashObject, "Tips", typeof(UILabel)).GetComponent<UILabel>();
-            splash.labelVersion = Child(splashObject, "Version", typeof(UILabel)).GetComponent<UILabel>();
-            splash.labelPercentage = Child(splashObject, "Percentage", typeof(UILabel)).GetComponent<UILabel>();
-
-            GameObject bootObject = Root("Boot", typeof(Boot));
-            Boot boot = bootObject.GetComponent<Boot>();
-            boot.mainCamera = camera;
-            boot.uiSplash = splash;
-            boot.splashAudioSource = Child(bootObject, "SplashAudio", typeof(AudioSource)).GetComponent<AudioSource>();
-            boot.splashAudioSource.clip = new AudioClip { name = "splash" };
-            boot.checkUpdateAudioSource = Child(bootObject, "CheckUpdateAudio", typeof(AudioSource)).GetComponent<AudioSource>();
+            Scenes.Build("boot");
+            Boot boot = (Boot)UnityEngine.Object.FindObjectOfType(typeof(Boot));
             boot.skipCheckUpdate = skipCheckUpdate;
-
-            Activate(
-                camera,
-                Root("SoundManager", typeof(Telnenex.SailCraft.Sound.SoundManager)),
-                Root("NetonMgr", typeof(MELVITIA.Neton.NetonMgr)),
-                Root("SDKBridge", typeof(Telnenex.SailCraft.Bridge.SDKBridge)),
-                Root("GameStateMachine", typeof(Telnenex.SailCraft.Game.GameState.GameStateMachine), typeof(Telnenex.SailCraft.Game.Logic.TimeMgr)),
-                Root("AssetBundleMgr", typeof(AssetBundleMgr)),
-                Root("RoomMgr", typeof(Telnenex.SailCraft.Game.Logic.RoomMgr)),
-                ui,
-                bootObject);
-            InstallMessageBox(ui);
+            InstallMessageBox(GameObject.Find("UI Root"));
             return boot;
         }
 
         /// <summary>
         /// The UI root with the cameras and blur panels the pop-ups use.
         /// </summary>
-        public static GameObject UIRoot(bool activate = true)
+        public static GameObject UIRoot()
         {
-            GameObject ui = Root("UI Root", typeof(UIRoot), typeof(UIPanel), typeof(UIMgr), typeof(Telnenex.SailCraft.Game.UI.Dialog.UIDialogManager));
-            UIMgr uiMgr = ui.GetComponent<UIMgr>();
-            uiMgr.root = ui.transform;
-            Child(ui, "Camera", typeof(Camera), typeof(UICamera));
-            Child(ui, "CameraToppest", typeof(Camera), typeof(UICamera));
-            Child(ui, "CameraGuide", typeof(Camera), typeof(UICamera));
-            uiMgr.eventMask = Child(ui, "EventMask");
-            uiMgr.sceneBlurPanel = Child(ui, "SceneBlur", typeof(UIPanel)).GetComponent<UIPanel>();
-            uiMgr.sceneBlurTexture = Child(uiMgr.sceneBlurPanel.gameObject, "Texture", typeof(UITexture)).GetComponent<UITexture>();
-            uiMgr.blurBackgroundPanel = Child(ui, "BlurBackground", typeof(UIPanel)).GetComponent<UIPanel>();
-            uiMgr.blurBackgroundTexture = Child(uiMgr.blurBackgroundPanel.gameObject, "Texture", typeof(UITexture)).GetComponent<UITexture>();
-            ui.SetActive(activate);
+            GameObject ui = Scenes.BuildUIRoot();
+            ui.SetActive(true);
             return ui;
         }
 
@@ -141,25 +102,12 @@ namespace Game.Tests.StartPath
             type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
         }
 
-        static GameObject Root(string name, params Type[] components)
-        {
-            GameObject go = new GameObject(name);
-            go.SetActive(false);
-            foreach (Type t in components) go.AddComponent(t);
-            return go;
-        }
-
         static GameObject Child(GameObject parent, string name, params Type[] components)
         {
             GameObject go = new GameObject(name);
             go.transform.parent = parent.transform;
             foreach (Type t in components) go.AddComponent(t);
             return go;
-        }
-
-        static void Activate(params GameObject[] roots)
-        {
-            foreach (GameObject go in roots) go.SetActive(true);
         }
     }
 }

@@ -5,6 +5,7 @@ using Telnenex.SailCraft.Game.Logic;
 using Telnenex.SailCraft.Game.UI;
 using Xunit;
 using Dots = Telnenex.SailCraft.Game.MessageDot.MessageDot;
+using static Game.Tests.TestData;
 
 namespace Game.Tests.Jobs
 {
@@ -13,16 +14,6 @@ namespace Game.Tests.Jobs
     /// </summary>
     public class J01_HomePortTests
     {
-        static Hashtable Table(params object[] keysAndValues)
-        {
-            Hashtable table = new Hashtable();
-            for (int i = 0; i + 1 < keysAndValues.Length; i += 2)
-            {
-                table[keysAndValues[i]] = keysAndValues[i + 1];
-            }
-            return table;
-        }
-
         [Fact]
         public void LoginAndPushes_FillResourcesAndRedDots()
         {

@@ -3,6 +3,7 @@ using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Structs;
 using Xunit;
+using static Game.Tests.TestData;
 
 namespace Game.Tests.Jobs
 {
@@ -13,16 +14,6 @@ namespace Game.Tests.Jobs
     /// </summary>
     public class J02_FunctionShipsTests
     {
-        static Hashtable Table(params object[] keysAndValues)
-        {
-            Hashtable table = new Hashtable();
-            for (int i = 0; i + 1 < keysAndValues.Length; i += 2)
-            {
-                table[keysAndValues[i]] = keysAndValues[i + 1];
-            }
-            return table;
-        }
-
         static MerchantShipModel Merchant(int level, bool locked, long workSeconds)
         {
             MerchantShipModel ship = new MerchantShipModel(ShareData.Instance.LocalPlayer.Uin);

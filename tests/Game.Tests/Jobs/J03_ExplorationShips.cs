@@ -4,6 +4,7 @@ using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Structs;
 using Xunit;
+using static Game.Tests.TestData;
 
 namespace Game.Tests.Jobs
 {
@@ -13,16 +14,6 @@ namespace Game.Tests.Jobs
     /// </summary>
     public class J03_ExplorationShipsTests
     {
-        static Hashtable Table(params object[] keysAndValues)
-        {
-            Hashtable table = new Hashtable();
-            for (int i = 0; i + 1 < keysAndValues.Length; i += 2)
-            {
-                table[keysAndValues[i]] = keysAndValues[i + 1];
-            }
-            return table;
-        }
-
         static ExplorationShipModel Ship(params object[] keysAndValues)
         {
             Hashtable info = Table("id", 6, "level", 1, "protype_id", 1701);

@@ -5,6 +5,7 @@ using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Structs;
 using Xunit;
+using static Game.Tests.TestData;
 
 namespace Game.Tests.Jobs
 {
@@ -15,16 +16,6 @@ namespace Game.Tests.Jobs
     /// </summary>
     public class J04_BattleShipsTests
     {
-        static Hashtable Table(params object[] keysAndValues)
-        {
-            Hashtable table = new Hashtable();
-            for (int i = 0; i + 1 < keysAndValues.Length; i += 2)
-            {
-                table[keysAndValues[i]] = keysAndValues[i + 1];
-            }
-            return table;
-        }
-
         static BattleShipModel Ship(int id, int protypeId, int level, int cards)
         {
             BattleShipModel ship = new BattleShipModel(10001);

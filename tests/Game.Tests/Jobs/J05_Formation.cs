@@ -6,6 +6,7 @@ using Telnenex.SailCraft.Game.Logic;
 using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Game.Ships;
 using Xunit;
+using static Game.Tests.TestData;
 
 namespace Game.Tests.Jobs
 {
@@ -15,16 +16,6 @@ namespace Game.Tests.Jobs
     /// </summary>
     public class J05_FormationTests
     {
-        static Hashtable Table(params object[] keysAndValues)
-        {
-            Hashtable table = new Hashtable();
-            for (int i = 0; i + 1 < keysAndValues.Length; i += 2)
-            {
-                table[keysAndValues[i]] = keysAndValues[i + 1];
-            }
-            return table;
-        }
-
         static Hashtable Cell(int col, int row)
         {
             return Table("x", col, "y", row);

@@ -3,6 +3,7 @@ using System.Linq;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Skill;
 using Xunit;
+using static Game.Tests.TestData;
 
 namespace Game.Tests.Jobs
 {
@@ -12,16 +13,6 @@ namespace Game.Tests.Jobs
     /// </summary>
     public class J06_SpellSkillsTests
     {
-        static Hashtable Table(params object[] keysAndValues)
-        {
-            Hashtable table = new Hashtable();
-            for (int i = 0; i + 1 < keysAndValues.Length; i += 2)
-            {
-                table[keysAndValues[i]] = keysAndValues[i + 1];
-            }
-            return table;
-        }
-
         [Fact]
         public void RequestSpellSkillUpgrade_SendsEsulAndLoadsTheUpgradedList()
         {

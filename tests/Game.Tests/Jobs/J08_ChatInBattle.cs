@@ -5,6 +5,7 @@ using Telnenex.SailCraft.Game.Logic;
 using Telnenex.SailCraft.Game.UI;
 using Telnenex.SailCraft.Skill;
 using Xunit;
+using static Game.Tests.TestData;
 
 namespace Game.Tests.Jobs
 {
@@ -14,16 +15,6 @@ namespace Game.Tests.Jobs
     /// </summary>
     public class J08_ChatInBattleTests
     {
-        static Hashtable Table(params object[] keysAndValues)
-        {
-            Hashtable table = new Hashtable();
-            for (int i = 0; i + 1 < keysAndValues.Length; i += 2)
-            {
-                table[keysAndValues[i]] = keysAndValues[i + 1];
-            }
-            return table;
-        }
-
         static NetonMsgChatInBattlePush Push(string contentId, long timestamp)
         {
             return new NetonMsgChatInBattlePush(Table("ret", 0, "timestamp", timestamp,

@@ -65,23 +65,6 @@ namespace Game.Tests.Jobs
                 Assert.Equal(5100, server.Host.State.Get("gold"));
                 Assert.Equal(5100, ShareData.Instance.LocalPlayer.Gold);
                 Assert.Null(MissionData.Instance.ChestResult);
-            }
-        }
-
-        [Fact]
-        public void RequestMissionPrize_AnswerLeavesNoDuplicateMission()
-        {
-            TestEngine.Init();
-            using (var server = new TestServer())
-            {
-                TestSession.Login();
-                bool listed = false;
-                MissionData.Instance.RequestMissionData(() => listed = true);
-                Assert.True(TestEngine.RunUntil(() => listed), "dtls answered");
-                bool claimed = false;
-                MissionData.Instance.RequestMissionPrize(MissionData.Instance.GetMissionItem(1), () => claimed = true, null);
-                Assert.True(TestEngine.RunUntil(() => claimed), "dthb answered");
-
                 int[] ids = MissionData.Instance.GetMissionList().Select(m => m.id).ToArray();
                 Assert.Equal(ids.Distinct().Count(), ids.Length);
                 // The claimed slot waits for its refresh instead of offering the claim again.

@@ -9,8 +9,8 @@ namespace UnityEngine
 {
     /// <summary>
     /// A bundle file is UTF-8 text: a line "#asset NAME" starts an asset whose content is every following line up to the
-    /// next "#asset " line. LoadAsset&lt;TextAsset&gt; gives that text; any other type gives a blank object of that type
-    /// named NAME. An untyped LoadAsset goes by the name's extension (.prefab: GameObject, .mat: Material, .png/.jpg/.tga:
+    /// next "#asset " line. LoadAsset&lt;TextAsset&gt; gives that text; a GameObject is built from it as a view file is (see Prefab: empty
+    /// text, a blank object); any other type gives a blank object of that type named NAME. An untyped LoadAsset goes by the name's extension (.prefab: GameObject, .mat: Material, .png/.jpg/.tga:
     /// Texture2D, .wav/.mp3/.ogg: AudioClip, none or other: TextAsset); the asset "AssetBundleManifest" is the manifest.
     /// A name is matched whole or without its folder and extension, ignoring case.
     /// </summary>
@@ -101,7 +101,7 @@ namespace UnityEngine
             string shortName = Path.GetFileNameWithoutExtension(n);
             if (type.IsAssignableFrom(typeof(TextAsset))) asset = new TextAsset(Encoding.UTF8.GetBytes(mAssets[n]));
             else if (type == typeof(AssetBundleManifest)) asset = new AssetBundleManifest(mAssets[n]);
-            else if (type == typeof(GameObject)) asset = new GameObject(shortName, true);
+            else if (type == typeof(GameObject)) asset = Prefab.Build(shortName, mAssets[n].Split('\n'), mPath + "#" + n);
             else if (typeof(Component).IsAssignableFrom(type))
             {
                 GameObject go = new GameObject(shortName, true);

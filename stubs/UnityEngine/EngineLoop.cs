@@ -23,6 +23,7 @@ namespace UnityEngine
             Application.Reset(assetsPath, persistentDataPath);
             System.IO.Directory.CreateDirectory(Application.persistentDataPath);
             Time.Reset();
+            Prefab.Reset();
             PlayerPrefs.Reset();
             AssetBundle.Reset();
             Networking.UnityWebRequest.Reset();

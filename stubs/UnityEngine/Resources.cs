@@ -16,15 +16,17 @@ namespace UnityEngine
 
     public static class Resources
     {
-        /// <summary>A TextAsset read from Assets/Resources/&lt;path&gt; with any extension; any other type is an engine asset
-        /// that isn't here, so null, as for a missing asset.</summary>
+        /// <summary>A TextAsset read from Assets/Resources/&lt;path&gt; with any extension, or a GameObject built from the
+        /// view file &lt;path&gt;.prefab (see Prefab); any other type is an engine asset that isn't here, so null, as for a
+        /// missing asset.</summary>
         public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
         public static Object Load(string path) { return Load(path, typeof(Object)); }
 
         public static Object Load(string path, Type systemTypeInstance)
         {
-            if (!systemTypeInstance.IsAssignableFrom(typeof(TextAsset))) return null;
             string full = Path.Combine(Application.dataPath, "Resources", path);
+            if (systemTypeInstance.IsAssignableFrom(typeof(GameObject)) && File.Exists(full + ".prefab")) return Prefab.Load(full + ".prefab", path);
+            if (!systemTypeInstance.IsAssignableFrom(typeof(TextAsset))) return null;
             string dir = Path.GetDirectoryName(full);
             if (!Directory.Exists(dir)) return null;
             string file = File.Exists(full) ? full : null;

@@ -417,7 +417,7 @@ namespace GameServerStandIn
                     ship["ship_status"] = ExplorationIdle;
                     return OkChanged(Data("shipinfo", new ArrayList { PlayerState.Copy(ship) },
                         "chest_league_level", PlayerState.ToInt(PlayerState.Table(mState.Root, "leagueinfo")["current_league_level"]),
-                        "chest_result", Data("gold", 0, "cards", new ArrayList(), "ship_battle", new ArrayList())));
+                        "chest_result", OpenChest(chest["chestid"] as string, 0)));
                 case "getinfo":
                     break;
                 default:

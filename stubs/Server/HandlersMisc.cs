@@ -97,7 +97,7 @@ namespace GameServerStandIn
 
         /// <summary>
         /// rlpr (league_level): a level in league_level_list not yet in has_recieved_league_level_list is
-        /// received; the chest is the plainest (empty) result.
+        /// received; its chest is the league's promotion_reward chest, opened.
         /// </summary>
         private Hashtable ReceivePromotionReward(Request r)
         {
@@ -113,11 +113,12 @@ namespace GameServerStandIn
                 return Error(NetonServerStatusCode.LEAGUE_PROMOTION_REWARD_HASRECEICED, "already received");
             }
             received.Add(level);
-            return OkChanged(Data("chest_result", PlayerState.Copy(PlainChestResult)));
+            Hashtable chest = PlayerState.Table(PlayerState.Table(mStatic.Row("LeagueData", "id", level) ?? new Hashtable(), "promotion_reward"), "chest");
+            return OkChanged(Data("chest_result", OpenChest(chest["chest_id"] as string, level)));
         }
 
         /// <summary>
-        /// rssr: the season reward (season_reward_info, status 0) is received (status 1); plainest chest.
+        /// rssr: the season reward (season_reward_info, status 0) is received (status 1); its chest is the last league's season_reward chest, opened.
         /// </summary>
         private Hashtable ReceiveSeasonReward(Request r)
         {
@@ -131,7 +132,9 @@ namespace GameServerStandIn
                 return Error(NetonServerStatusCode.LEAGUE_SEASON_REWARD_HASRECEICED, "already received");
             }
             season["status"] = 1;
-            return OkChanged(Data("chest_result", PlayerState.Copy(PlainChestResult)));
+            int level = PlayerState.ToInt(PlayerState.Table(mState.Root, "leagueinfo")["last_league_level"]);
+            Hashtable chest = PlayerState.Table(PlayerState.Table(mStatic.Row("LeagueData", "id", level) ?? new Hashtable(), "season_reward"), "chest");
+            return OkChanged(Data("chest_result", OpenChest(chest["chest_id"] as string, level)));
         }
     }
 }

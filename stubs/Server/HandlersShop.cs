@@ -13,6 +13,8 @@ namespace GameServerStandIn
     public partial class Handlers
     {
         private static readonly Hashtable PlainChestResult = new Hashtable { { "gold", 0 }, { "cards", new ArrayList() }, { "ship_battle", new ArrayList() } };
+        private static readonly string[] CardColors = { "orange", "violet", "blue" };
+        private readonly System.Random mChestRandom = new System.Random(20261214);
 
         private void RegisterShop()
         {
@@ -48,8 +50,7 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// bcht (id): the chest item's cost buys one chest (one of its left_buy_times when limited); the chest
-        /// result is the plainest one (nothing inside: contents are rolled by the real server).
+        /// bcht (id): the chest item's cost buys one chest (one of its left_buy_times when limited), opened at once.
         /// </summary>
         private Hashtable BuyChest(Request r)
         {
@@ -67,7 +68,7 @@ namespace GameServerStandIn
             {
                 return Error(NetonServerStatusCode.GEM_NOT_ENOUGH, "not enough resources");
             }
-            var data = Data("chest_result", PlayerState.Copy(PlainChestResult));
+            var data = Data("chest_result", OpenChest(item["chest_id"] as string, 0));
             if (limited)
             {
                 item["left_buy_times"] = PlayerState.ToInt(item["left_buy_times"]) - 1;
@@ -102,6 +103,87 @@ namespace GameServerStandIn
                 return Error(NetonServerStatusCode.FAILURE, "unknown ship");
             }
             return OkChanged(Data("ship_battle", PlayerState.Copy(ship), "fresh_ship_changed", PlayerState.Copy(item)));
+        }
+
+        /// <summary>
+        /// A chest of the TreasureChestProtype table opened with a seeded pseudo-random draw, scaled by the league's
+        /// chest_output_factor (the player's league when leagueLevel is 0): gold between min_gold and max_gold; the
+        /// guarantee's cards; total_card_count / the colour's card weight cards of each of orange, violet and blue,
+        /// the rest white; each colour's cards go to one level-1 ship of that colour (a lower colour where none is).
+        /// The gold and cards are the player's; chest_result {gold, cards [{protype_id, card_number}], ship_battle}.
+        /// </summary>
+        private Hashtable OpenChest(string chestId, int leagueLevel)
+        {
+            Hashtable chest = mStatic.Row("TreasureChestProtype", "id", chestId);
+            if (chest == null)
+            {
+                return (Hashtable)PlayerState.Copy(PlainChestResult);
+            }
+            if (leagueLevel <= 0)
+            {
+                leagueLevel = PlayerState.ToInt(PlayerState.Table(mState.Root, "leagueinfo")["current_league_level"]);
+            }
+            Hashtable league = mStatic.Row("LeagueData", "id", leagueLevel);
+            double factor = league == null ? 1 : System.Convert.ToDouble(league["chest_output_factor"], System.Globalization.CultureInfo.InvariantCulture);
+            int minGold = (int)System.Math.Floor(PlayerState.ToInt(chest["min_gold"]) * factor);
+            int maxGold = (int)System.Math.Floor(PlayerState.ToInt(chest["max_gold"]) * factor);
+            int total = (int)System.Math.Floor(PlayerState.ToInt(chest["total_card_count"]) * factor);
+            int gold = mChestRandom.Next(minGold, maxGold + 1);
+            var counts = new System.Collections.Generic.Dictionary<int, int>();
+            foreach (Hashtable guarantee in PlayerState.List(chest, "guarantee"))
+            {
+                Hashtable protype = mStatic.BattleShipByCode(guarantee["ship_code"] as string, 1);
+                int number = System.Math.Min(total, PlayerState.ToInt(guarantee["number"]));
+                if (protype != null && number > 0)
+                {
+                    int id = PlayerState.ToInt(protype["id"]);
+                    counts[id] = (counts.ContainsKey(id) ? counts[id] : 0) + number;
+                    total -= number;
+                }
+            }
+            for (int c = 0; c <= CardColors.Length; c++)
+            {
+                int weight = c < CardColors.Length ? PlayerState.ToInt(chest[CardColors[c] + "_card_weight"]) : 1;
+                int number = System.Math.Min(total, c < CardColors.Length ? (weight > 0 ? total / weight : 0) : total);
+                Hashtable protype = number > 0 ? RandomShipOfColor(c) : null;
+                if (protype != null)
+                {
+                    int id = PlayerState.ToInt(protype["id"]);
+                    counts[id] = (counts.ContainsKey(id) ? counts[id] : 0) + number;
+                    total -= number;
+                }
+            }
+            mState.Add("gold", gold);
+            var cards = new ArrayList();
+            var ships = new ArrayList();
+            foreach (var pair in counts)
+            {
+                cards.Add(Data("protype_id", pair.Key, "card_number", pair.Value));
+                ships.Add(PlayerState.Copy(AddCards(pair.Key, pair.Value)));
+            }
+            return Data("gold", gold, "cards", cards, "ship_battle", ships);
+        }
+
+        /// <summary>A level-1 battleship of CardColors[color] (white past the end), or of the next lower colour.</summary>
+        private Hashtable RandomShipOfColor(int color)
+        {
+            for (; color <= CardColors.Length; color++)
+            {
+                string name = color < CardColors.Length ? CardColors[color] : "white";
+                var pool = new ArrayList();
+                foreach (Hashtable ship in mStatic.Table("BattleShipProtype") as ArrayList ?? new ArrayList())
+                {
+                    if (PlayerState.ToInt(ship["level"]) == 1 && (ship["color"] as string) == name)
+                    {
+                        pool.Add(ship);
+                    }
+                }
+                if (pool.Count > 0)
+                {
+                    return (Hashtable)pool[mChestRandom.Next(pool.Count)];
+                }
+            }
+            return null;
         }
 
         /// <summary>

@@ -92,7 +92,7 @@ namespace GameServerStandIn
 
         /// <summary>
         /// rmmr (main_mission_id): the current quest, when finished and not yet claimed, pays the MainMission
-        /// reward (gold/gem counts; a ship's cards → data.ship_battle; a chest → the plainest chest_result) and
+        /// reward (gold/gem counts; a ship's cards → data.ship_battle; a chest → its chest_result) and
         /// the MainMission with the next number becomes current, its conditions at progress 0 of target 1.
         /// </summary>
         private Hashtable ClaimMainQuest(Request r)
@@ -119,7 +119,7 @@ namespace GameServerStandIn
             else if (reward["chest"] is Hashtable)
             {
                 data["chest_league_level"] = PlayerState.ToInt(((Hashtable)reward["chest"])["league_level"]);
-                data["chest_result"] = PlayerState.Copy(PlainChestResult);
+                data["chest_result"] = OpenChest(((Hashtable)reward["chest"])["chest_id"] as string, PlayerState.ToInt(data["chest_league_level"]));
             }
             quest["recieve_reward"] = 1;
             Hashtable next = mStatic.Row("MainMission", "number", PlayerState.ToInt(row["number"]) + 1);

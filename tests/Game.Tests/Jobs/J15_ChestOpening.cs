@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using Telnenex.SailCraft.Game.Chest;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.ShipModels;
@@ -33,8 +34,11 @@ namespace Game.Tests.Jobs
                 Assert.True(TestEngine.RunUntil(() => result != null), "bcht answered");
 
                 Assert.Equal(2, boughtId);
-                Assert.Equal(0, result.gold);
-                Assert.Empty(result.cardList);
+                // gold_chest: 50-100 gold, 10 cards, one of them the guaranteed bs_human_01 (10101).
+                Assert.InRange(result.gold, 50, 100);
+                Assert.Equal(10, result.cardList.ConvertAll(c => c.count).Sum());
+                Assert.Contains(result.cardList, c => c.protypeId == 10101);
+                Assert.All(result.cardList, c => Assert.NotNull(player.FleetModel.GetBattleShipModeByProtypeId(c.protypeId)));
                 Assert.Equal(200, player.Gem);
                 Assert.Equal(0, shop.GetChestShopItem(2).LeftBuyTimes);
             }

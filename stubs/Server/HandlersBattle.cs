@@ -10,15 +10,19 @@ namespace GameServerStandIn
     /// with lineup_battleships, lineup, spell_skill). The server keeps turns and the operation count; what a
     /// shot hits is the client's to work out (it holds both chessboards). On the rival's turn the server pushes
     /// (batp) the rival's own shot: its first ship's nSkill1 (else pSkill1) at a cell of the player's grid.
-    /// qtob before the first shot drops the matched battle (and its pending mchp). The battle ends by
-    /// surrender (the rival wins) only: the server keeps no damage, so it never declares
-    /// that a fleet is sunk. A finished battle's table is kept for playback (btpb) in the state's "battles"
-    /// {battle_id: table}.
+    /// qtob before the first shot drops the matched battle (and its pending mchp). Each shot's target cell
+    /// counts as hit on the other side's grid; the battle ends when every cell of one side's ships is hit (that
+    /// side loses), or by surrender (the rival wins). A finished battle's table is kept for playback (btpb) in
+    /// the state's "battles" {battle_id: table}.
     /// </summary>
     public partial class Handlers
     {
         private const int RoundTimeLimit = 30;
+        private const int WinMedals = 30;
+        private const int LoseMedals = 20;
         private Hashtable mBattle;
+        private readonly System.Collections.Generic.HashSet<string> mPlayerGridHits = new System.Collections.Generic.HashSet<string>();
+        private readonly System.Collections.Generic.HashSet<string> mRivalGridHits = new System.Collections.Generic.HashSet<string>();
 
         private void RegisterBattle()
         {
@@ -73,6 +77,8 @@ namespace GameServerStandIn
                     "battle_operation_count", 0, "turn_data_by_player", new ArrayList()),
                 "battle_status", Data("src", Data("gridstatus", new ArrayList()), "rival", Data("gridstatus", new ArrayList())),
                 "battleprocess", new ArrayList());
+            mPlayerGridHits.Clear();
+            mRivalGridHits.Clear();
             BattleInfo["turn_data_by_player"] = TurnData();
             Hashtable push = BattleData();
             push["match"] = 1;
@@ -88,7 +94,8 @@ namespace GameServerStandIn
 
         /// <summary>
         /// batt: on the player's turn with the right battle and operation count, the shot is accepted (data =
-        /// its casting params, the turn passes to the rival) and the rival's shot follows as batp.
+        /// its casting params, the turn passes to the rival) and, unless it sank the rival's last ship, the
+        /// rival's shot follows as batp.
         /// </summary>
         private Hashtable CastSkill(Request r)
         {
@@ -101,7 +108,12 @@ namespace GameServerStandIn
                 return Error(NetonServerStatusCode.FAILURE, "not your turn");
             }
             Hashtable target = r.Payload["target"] as Hashtable ?? new Hashtable();
+            Hit(mRivalGridHits, target["pos"] as Hashtable);
             Hashtable cast = Operation(mState.Uin, RivalUin, r.Int("skill_id"), r.Int("ship_id"), r.Str("setinstallation_name"), target["pos"] as Hashtable);
+            if (Sunk(Rival, mRivalGridHits) == Ships(Rival).Count)
+            {
+                return Ok(Finish(cast, mState.Uin));
+            }
             QueueRivalShot(r);
             return Ok(cast);
         }
@@ -145,8 +157,15 @@ namespace GameServerStandIn
                     skillId = PlayerState.ToInt(protype["nSkill1"]) > 0 ? PlayerState.ToInt(protype["nSkill1"]) : PlayerState.ToInt(protype["pSkill1"]);
                 }
             }
-            Hashtable shot = Operation(RivalUin, mState.Uin, skillId, shipId, string.Empty, Data("x", random.Next(cols), "y", random.Next(rows)));
+            Hashtable pos = Data("x", random.Next(cols), "y", random.Next(rows));
+            Hit(mPlayerGridHits, pos);
+            Hashtable shot = Operation(RivalUin, mState.Uin, skillId, shipId, string.Empty, pos);
             Hashtable battle = mBattle;
+            if (Sunk((Hashtable)mBattle["src_player"], mPlayerGridHits) == Ships((Hashtable)mBattle["src_player"]).Count)
+            {
+                r.AddPush(new NetonMsgBattlePush(), Finish(shot, RivalUin), 2000);
+                return;
+            }
             r.AddPush(new NetonMsgBattlePush(), shot, 2000, () => mBattle == battle);
         }
 
@@ -186,8 +205,8 @@ namespace GameServerStandIn
         /// <summary>
         /// Both players' turn data: round count (from 1, each player's own: one more for each of its turns
         /// done; the player moves first and turns alternate), energy (the state's battle_energy, full each
-        /// turn: the plainest value that lets the client cast), ship counts from the lineups (no ship is
-        /// counted sunk).
+        /// turn: the plainest value that lets the client cast), ship counts from the lineups less those whose
+        /// cells are all hit.
         /// </summary>
         private ArrayList TurnData()
         {
@@ -197,11 +216,100 @@ namespace GameServerStandIn
             foreach (Hashtable player in new[] { (Hashtable)mBattle["src_player"], Rival })
             {
                 int rounds = 1 + (player == Rival ? operations / 2 : (operations + 1) / 2);
-                int ships = PlayerState.List(PlayerState.Table(PlayerState.Table(player, "lineup"), "lineup_data"), "ships").Count;
+                int ships = Ships(player).Count;
+                int sunk = Sunk(player, player == Rival ? mRivalGridHits : mPlayerGridHits);
                 list.Add(Data("uin", PlayerState.Table(player, "info")["uin"], "round_count", rounds, "current_energy", energy, "energy_limit", energy,
-                    "total_battleship_number", ships, "left_battleship_number", ships));
+                    "total_battleship_number", ships, "left_battleship_number", ships - sunk));
             }
             return list;
+        }
+
+        private static ArrayList Ships(Hashtable player)
+        {
+            return PlayerState.List(PlayerState.Table(PlayerState.Table(player, "lineup"), "lineup_data"), "ships");
+        }
+
+        private static void Hit(System.Collections.Generic.HashSet<string> hits, Hashtable pos)
+        {
+            if (pos != null)
+            {
+                hits.Add(PlayerState.ToInt(pos["x"]) + "," + PlayerState.ToInt(pos["y"]));
+            }
+        }
+
+        /// <summary>
+        /// The player's ships whose every cell (position_list) is hit.
+        /// </summary>
+        private static int Sunk(Hashtable player, System.Collections.Generic.HashSet<string> hits)
+        {
+            int sunk = 0;
+            foreach (Hashtable ship in Ships(player))
+            {
+                bool all = true;
+                foreach (Hashtable cell in PlayerState.List(ship, "position_list"))
+                {
+                    all &= hits.Contains(PlayerState.ToInt(cell["x"]) + "," + PlayerState.ToInt(cell["y"]));
+                }
+                sunk += all ? 1 : 0;
+            }
+            return sunk;
+        }
+
+        /// <summary>
+        /// Ends the battle with the winner: each side's stars (one a sunk rival ship, at most 3); the player's
+        /// reward on a win: WinMedals and the league's pvp_victory_rewards gold and mineral, a rise to the next
+        /// league when the medals reach its promotion_line (its promotion chest then waits in league_promotion,
+        /// league_promote_reward_flag 1); on a loss LoseMedals are taken (not below 0). The table is kept for
+        /// playback.
+        /// </summary>
+        private Hashtable Finish(Hashtable cast, int winner)
+        {
+            bool won = winner == mState.Uin;
+            Hashtable leagueInfo = PlayerState.Table(mState.Root, "leagueinfo");
+            int level = PlayerState.ToInt(leagueInfo["current_league_level"]);
+            Hashtable league = mStatic.Row("LeagueData", "id", level) ?? new Hashtable();
+            Hashtable victory = PlayerState.Table(league, "pvp_victory_rewards");
+            Hashtable reward = Data("gold", won ? PlayerState.ToInt(victory["gold"]) : 0, "mineral", won ? PlayerState.ToInt(victory["mineral"]) : 0,
+                "medal", won ? WinMedals : -Math.Min(LoseMedals, mState.Get("medal")), "honor", 0, "league_promote_reward_flag", 0);
+            mState.Add("gold", PlayerState.ToInt(reward["gold"]));
+            mState.Add("mineral", PlayerState.ToInt(reward["mineral"]));
+            mState.Add("medal", PlayerState.ToInt(reward["medal"]));
+            mState.Add(won ? "win" : "lose", 1);
+            mState.Info["maxmedal"] = Math.Max(mState.Get("maxmedal"), mState.Get("medal"));
+            Hashtable next = mStatic.Row("LeagueData", "id", level + 1);
+            bool promoted = won && next != null && mState.Get("medal") >= PlayerState.ToInt(league["promotion_line"]);
+            if (won)
+            {
+                mState.Add("winpvptimes", 1);
+            }
+            if (promoted)
+            {
+                leagueInfo["current_league_level"] = level + 1;
+                leagueInfo["best_league_level"] = Math.Max(level + 1, PlayerState.ToInt(leagueInfo["best_league_level"]));
+                PlayerState.List(PlayerState.Table(mState.Root, "league_promotion"), "league_level_list").Add(level + 1);
+                reward["league_promote_reward_flag"] = 1;
+            }
+            cast["battle_finish"] = true;
+            cast["battle_winner_uin"] = winner;
+            cast["battle_finish_uin"] = won ? RivalUin : mState.Uin;
+            foreach (Hashtable turn in PlayerState.List(cast, "turn_data_by_player"))
+            {
+                bool mine = PlayerState.ToInt(turn["uin"]) == mState.Uin;
+                turn["star"] = Math.Min(3, mine ? Sunk(Rival, mRivalGridHits) : Sunk((Hashtable)mBattle["src_player"], mPlayerGridHits));
+                if (mine)
+                {
+                    turn["reward"] = reward;
+                }
+            }
+            Hashtable changed = mState.UserInfoChanged();
+            if (!promoted)
+            {
+                changed.Remove("current_league_level");
+            }
+            cast["user_info_changed"] = changed;
+            PlayerState.Table(mState.Root, "battles")[BattleInfo["battle_id"]] = mBattle;
+            mBattle = null;
+            return cast;
         }
 
         /// <summary>
@@ -219,7 +327,7 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// surr: the battle ends, the rival winning; the player's lose count rises.
+        /// surr: the battle ends, the rival winning (Finish).
         /// </summary>
         private Hashtable Surrender(Request r)
         {
@@ -229,14 +337,7 @@ namespace GameServerStandIn
             }
             Hashtable cast = Operation(mState.Uin, RivalUin, 0, 0, string.Empty, null);
             cast["valid_casting"] = false;
-            cast["battle_finish"] = true;
-            cast["battle_winner_uin"] = RivalUin;
-            cast["battle_finish_uin"] = mState.Uin;
-            PlayerState.Table(mState.Root, "battles")[BattleInfo["battle_id"]] = mBattle;
-            mBattle = null;
-            mState.Add("lose", 1);
-            cast["user_info_changed"] = mState.UserInfoChanged();
-            return OkChanged(cast);
+            return Ok(Finish(cast, RivalUin));
         }
     }
 }

@@ -7,16 +7,19 @@ namespace GameHost
 {
     public static class Program
     {
-        const string Usage = "Usage: Run [--data DIR] [--frames N] [--assets DIR] [--fast]\n" +
+        const string Usage = "Usage: Run [--data DIR] [--frames N] [--assets DIR] [--fast] [--input FILE]\n" +
             "  --data DIR    persistent-data folder (PlayerPrefs, downloaded bundles); default: <temp>/game_persistent\n" +
             "  --frames N    stop after N frames (default 3000, 100 s of engine time at the game's 30 fps)\n" +
             "  --assets DIR  the repository's Assets folder; default: found beside Game.sln above this program or the current folder\n" +
-            "  --fast        don't wait for the wall clock between frames";
+            "  --fast        don't wait for the wall clock between frames\n" +
+            "  --input FILE  touches and screen prints, one command a line, carried out between frames: wait N,\n" +
+            "                wait-for PATH [FRAMES], tap PATH [METHOD], touch PATH, drag PATH PATH, type PATH TEXT, screen";
 
         public static int Main(string[] args)
         {
             string data = Path.Combine(Path.GetTempPath(), "game_persistent");
             string assets = null;
+            string input = null;
             int frames = 3000;
             bool realTime = true;
             for (int i = 0; i < args.Length; i++)
@@ -24,6 +27,7 @@ namespace GameHost
                 bool hasValue = i + 1 < args.Length;
                 if (args[i] == "--data" && hasValue) data = args[++i];
                 else if (args[i] == "--assets" && hasValue) assets = args[++i];
+                else if (args[i] == "--input" && hasValue) input = args[++i];
                 else if (args[i] == "--frames" && hasValue && int.TryParse(args[i + 1], out frames)) i++;
                 else if (args[i] == "--fast") realTime = false;
                 else
@@ -43,7 +47,7 @@ namespace GameHost
             EngineLoop.Init(Path.GetFullPath(assets), Path.GetFullPath(data));
             EngineLoop.SceneLoading += Scenes.Build;
             Scenes.Build("boot");
-            int ran = EngineLoop.Run(frames, realTime);
+            int ran = input == null ? EngineLoop.Run(frames, realTime) : InputFile.Run(input, frames, realTime);
             Console.WriteLine("[run] stopped after {0} frames ({1})", ran, ran < frames ? "the game quit" : "frame limit");
             // The game's network threads are not background threads: end the process here.
             Environment.Exit(0);

@@ -1,10 +1,25 @@
-// Stand-in for NGUI: UIInput, a text field (its value and whether it has the focus)
+// Stand-in for NGUI: UIInput, a text field (its value, whether it has the focus, and its submit delegates)
+using System.Collections.Generic;
 using UnityEngine;
 
 public class UIInput : MonoBehaviour
 {
+	/// <summary>The input whose onSubmit is running.</summary>
+	public static UIInput current;
+
 	string mValue = "";
+
+	public List<EventDelegate> onSubmit = new List<EventDelegate>();
 
 	public bool isSelected { get; set; }
 	public string value { get { return mValue; } set { mValue = value ?? ""; } }
+
+	/// <summary>Sent when the text is submitted (the Enter key): onSubmit runs with current set to this input.</summary>
+	public void Submit()
+	{
+		UIInput previous = current;
+		current = this;
+		EventDelegate.Execute(onSubmit);
+		current = previous;
+	}
 }

@@ -8,6 +8,12 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         internal string mName;
+
+        /// <summary>The scene's root objects (active or not), in the order they were made.</summary>
+        public GameObject[] GetRootGameObjects()
+        {
+            return Engine.Objects.FindAll(go => Object.Alive(go) && go.transform.parent == null).ToArray();
+        }
     }
 
     public static class SceneManager
@@ -15,6 +21,9 @@ namespace UnityEngine.SceneManagement
         static string sPending;
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
+
+        /// <summary>The scene that holds the objects: there is one at a time.</summary>
+        public static Scene GetActiveScene() { return new Scene(); }
 
         /// <summary>Takes effect at the end of the frame: every root object not kept by DontDestroyOnLoad is destroyed,
         /// EngineLoop.SceneLoading lets the host build the scene's objects, then sceneLoaded is raised.</summary>

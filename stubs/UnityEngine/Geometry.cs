@@ -46,13 +46,31 @@ namespace UnityEngine
     {
         public Vector3 point { get; internal set; }
         public Transform transform { get; internal set; }
+        public float distance { get; internal set; }
     }
 
-    /// <summary>There is no physics scene: rays hit nothing.</summary>
+    /// <summary>Rays against the box colliders of the live objects in the layer mask (no other physics).</summary>
     public static class Physics
     {
-        public static bool Raycast(Ray ray, float maxDistance, int layerMask) { return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = new RaycastHit(); return false; }
+        public static bool Raycast(Ray ray, float maxDistance, int layerMask) { RaycastHit hit; return Raycast(ray, out hit, maxDistance, layerMask); }
+
+        /// <summary>The nearest hit within maxDistance.</summary>
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
+        {
+            hitInfo = new RaycastHit();
+            float best = maxDistance;
+            bool found = false;
+            foreach (GameObject go in Engine.Objects.ToArray())
+            {
+                if (((1 << go.layer) & layerMask) == 0 || !Engine.IsLive(go)) continue;
+                foreach (BoxCollider box in go.GetComponents<BoxCollider>())
+                {
+                    RaycastHit hit;
+                    if (box.Raycast(ray, out hit, best)) { hitInfo = hit; best = hit.distance; found = true; }
+                }
+            }
+            return found;
+        }
     }
 }
 
@@ -61,8 +79,13 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        /// <summary>There is no physics: never hit.</summary>
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = new RaycastHit(); return false; }
+        /// <summary>Only a box collider is ever hit.</summary>
+        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        {
+            hitInfo = new RaycastHit();
+            BoxCollider box = this as BoxCollider;
+            return box != null && enabled && box.Hit(ray, out hitInfo, maxDistance);
+        }
     }
 
     public class BoxCollider : Collider
@@ -70,5 +93,30 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
         public Vector3 extents { get { return size * 0.5f; } set { size = value * 2f; } }
+
+        /// <summary>The ray against the box in the object's own space (slab test), its distance measured in the world.</summary>
+        internal bool Hit(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        {
+            hitInfo = new RaycastHit();
+            Vector3 lo3 = transform.InverseTransformPoint(ray.origin), d3 = transform.InverseTransformPoint(ray.origin + ray.direction) - lo3;
+            float[] o = { lo3.x, lo3.y, lo3.z }, d = { d3.x, d3.y, d3.z }, c = { center.x, center.y, center.z }, e = { size.x, size.y, size.z };
+            float near = float.NegativeInfinity, far = float.PositiveInfinity;
+            for (int i = 0; i < 3; i++)
+            {
+                float lo = c[i] - e[i] * 0.5f, hi = c[i] + e[i] * 0.5f;
+                if (Mathf.Abs(d[i]) < 1e-9f)
+                {
+                    if (o[i] < lo || o[i] > hi) return false;
+                    continue;
+                }
+                float t1 = (lo - o[i]) / d[i], t2 = (hi - o[i]) / d[i];
+                near = Mathf.Max(near, Mathf.Min(t1, t2));
+                far = Mathf.Min(far, Mathf.Max(t1, t2));
+            }
+            float t = near < 0f ? far : near;
+            if (far < near || t < 0f || t > maxDistance) return false;
+            hitInfo = new RaycastHit { point = ray.origin + ray.direction * t, transform = transform, distance = t };
+            return true;
+        }
     }
 }

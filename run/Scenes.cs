@@ -45,6 +45,7 @@ namespace GameHost
             boot.splashAudioSource.clip = new AudioClip { name = "splash" };
             boot.checkUpdateAudioSource = Child(bootObject, "CheckUpdateAudio", typeof(AudioSource)).GetComponent<AudioSource>();
             boot.skipCheckUpdate = false;
+            PathologicalGames.PoolManager.Pools.Create("FloatLabel").dontDestroyOnLoad = true;
 
             return new GameObject[]
             {
@@ -57,6 +58,7 @@ namespace GameHost
                 Root("GameStateMachine", typeof(Telnenex.SailCraft.Game.GameState.GameStateMachine), typeof(Telnenex.SailCraft.Game.Logic.TimeMgr)),
                 Root("AssetBundleMgr", typeof(Telnenex.SailCraft.AssetBundle.AssetBundleMgr)),
                 Root("RoomMgr", typeof(Telnenex.SailCraft.Game.Logic.RoomMgr)),
+                Root("MyAtlasManager", typeof(Telnenex.SailCraft.Game.UI.Utils.MyAtlasManager)),
                 ui,
                 bootObject,
             };
@@ -65,10 +67,10 @@ namespace GameHost
         /// <summary>The UI root, inactive, with the cameras, event mask and blur panels that UIMgr is given.</summary>
         public static GameObject BuildUIRoot()
         {
-            GameObject ui = Root("UI Root", typeof(UIRoot), typeof(UIPanel), typeof(UIMgr), typeof(Telnenex.SailCraft.Game.UI.Dialog.UIDialogManager), typeof(HUDFPS));
+            GameObject ui = Root("UI Root", typeof(UIRoot), typeof(UIPanel), typeof(UIMgr), typeof(Telnenex.SailCraft.Game.UI.Dialog.UIDialogManager), typeof(HUDFPS), typeof(Telnenex.SailCraft.Game.UI.Utils.UIEffectManager));
             UIMgr uiMgr = ui.GetComponent<UIMgr>();
             uiMgr.root = ui.transform;
-            Child(ui, "Camera", typeof(Camera), typeof(UICamera));
+            Child(ui, "Camera", typeof(Camera), typeof(UICamera), typeof(Telnenex.SailCraft.UICommon.BaseAspect));
             Child(ui, "CameraToppest", typeof(Camera), typeof(UICamera));
             Child(ui, "CameraGuide", typeof(Camera), typeof(UICamera));
             uiMgr.eventMask = Child(ui, "EventMask");

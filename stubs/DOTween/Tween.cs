@@ -155,7 +155,7 @@ namespace DG.Tweening
             GotoElapsed(FullDuration);
         }
 
-        public void Kill(bool complete = false)
+        internal void Kill(bool complete = false)
         {
             if (mKilled)
             {
@@ -452,6 +452,18 @@ namespace DG.Tweening
                 {
                     item.Tween.Kill(false);
                 }
+            }
+        }
+    }
+
+    /// <summary>As DOTween's own: Kill on a null tween does nothing.</summary>
+    public static class TweenExtensions
+    {
+        public static void Kill(this Tween t, bool complete = false)
+        {
+            if (t != null)
+            {
+                t.Kill(complete);
             }
         }
     }

@@ -1,15 +1,27 @@
 // Stand-in for NGUI: EventDelegate, a callback kept in the delegate lists of buttons, toggles, sliders and tweens
+using System;
 using System.Collections.Generic;
+using UnityEngine;
 
+[Serializable]
 public class EventDelegate
 {
 	public delegate void Callback();
 
 	readonly Callback mCallback;
+	MonoBehaviour mTarget;
+	string mMethodName;
 
 	public EventDelegate(Callback call) { mCallback = call; }
 
-	public void Execute() { if (mCallback != null) mCallback(); }
+	/// <summary>The designer's delegate: the target's method of that name (a view's "PATH METHOD").</summary>
+	public EventDelegate(MonoBehaviour target, string methodName) { mTarget = target; mMethodName = methodName; }
+
+	public void Execute()
+	{
+		if (mCallback != null) mCallback();
+		else if (mTarget != null) ((Callback)Delegate.CreateDelegate(typeof(Callback), mTarget, mMethodName))();
+	}
 
 	/// <summary>Runs every delegate of the list in order; a callback may change the list while it runs.</summary>
 	public static void Execute(List<EventDelegate> list)

@@ -8,12 +8,16 @@ public class UIInfiniteListPopulator : MonoBehaviour
 	readonly List<object> mData = new List<object>();
 	readonly List<GameObject> mRows = new List<GameObject>();
 	readonly List<int> mRowDataIndex = new List<int>();
+	readonly List<GameObject> mRowPrefabs = new List<GameObject>();
 	int mFirstIndex;
 
 	/// <summary>The scroll view the rows are dragged with.</summary>
 	public UIScrollView DraggablePanel;
 	/// <summary>The row prefab; each row is sent SetData(entry) when it shows an entry.</summary>
 	public GameObject itemPrefab;
+	/// <summary>Row prefabs by the entry's DataType, where a list holds entries of several kinds (itemPrefab for a kind
+	/// that has none); a copy of an inactive template is shown.</summary>
+	public GameObject[] itemPrefabs;
 	/// <summary>The table the rows are made under.</summary>
 	public UITable table;
 	/// <summary>How many rows are shown at once.</summary>
@@ -42,6 +46,7 @@ public class UIInfiniteListPopulator : MonoBehaviour
 		for (int i = 0; i < mRows.Count; i++) if (mRows[i] != null) NGUITools.Destroy(mRows[i]);
 		mRows.Clear();
 		mRowDataIndex.Clear();
+		mRowPrefabs.Clear();
 		mData.Clear();
 		mFirstIndex = 0;
 	}
@@ -80,20 +85,35 @@ public class UIInfiniteListPopulator : MonoBehaviour
 		yield break;
 	}
 
+	/// <summary>The row prefab for an entry: the one for its DataType, else itemPrefab.</summary>
+	GameObject PrefabFor(object entry)
+	{
+		System.Reflection.FieldInfo field = entry != null ? entry.GetType().GetField("DataType") : null;
+		int type = field != null && field.FieldType == typeof(int) ? (int)field.GetValue(entry) : -1;
+		return itemPrefabs != null && type >= 0 && type < itemPrefabs.Length && itemPrefabs[type] != null ? itemPrefabs[type] : itemPrefab;
+	}
+
 	void BuildRows()
 	{
 		Transform parent = table != null ? table.transform : transform;
 		int count = Mathf.Min(PoolSize, mData.Count - mFirstIndex);
-		if (itemPrefab == null) count = 0;
-		while (mRows.Count > count)
+		if (itemPrefab == null && itemPrefabs == null) count = 0;
+		int keep = 0;
+		while (keep < mRows.Count && keep < count && mRowPrefabs[keep] == PrefabFor(mData[mFirstIndex + keep])) keep++;
+		while (mRows.Count > keep)
 		{
 			if (mRows[mRows.Count - 1] != null) NGUITools.Destroy(mRows[mRows.Count - 1]);
 			mRows.RemoveAt(mRows.Count - 1);
 			mRowDataIndex.RemoveAt(mRowDataIndex.Count - 1);
+			mRowPrefabs.RemoveAt(mRowPrefabs.Count - 1);
 		}
 		while (mRows.Count < count)
 		{
-			mRows.Add(NGUITools.AddChild(parent.gameObject, itemPrefab));
+			GameObject prefab = PrefabFor(mData[mFirstIndex + mRows.Count]);
+			GameObject row = NGUITools.AddChild(parent.gameObject, prefab);
+			row.SetActive(true);
+			mRows.Add(row);
+			mRowPrefabs.Add(prefab);
 			mRowDataIndex.Add(-1);
 		}
 		for (int i = 0; i < count; i++)

@@ -1,4 +1,4 @@
-// Stand-in for NGUI: UIScrollView, SpringPanel, UIDragScrollView and UICenterOnChild (a panel that is moved to scroll its content)
+// Stand-in for NGUI: UIScrollView, SpringPanel, UIDragScrollView, UICenterOnChild and UICenterOnClick (a panel that is moved to scroll its content)
 using UnityEngine;
 
 public class UIScrollView : MonoBehaviour
@@ -78,5 +78,15 @@ public class UICenterOnChild : MonoBehaviour
 		}
 		centeredObject = target.gameObject;
 		if (onCenter != null) onCenter(centeredObject);
+	}
+}
+
+/// <summary>Centres its object in the UICenterOnChild above when clicked.</summary>
+public class UICenterOnClick : MonoBehaviour
+{
+	void OnClick()
+	{
+		UICenterOnChild center = GetComponentInParent<UICenterOnChild>();
+		if (center != null && center.enabled) center.CenterOn(transform);
 	}
 }

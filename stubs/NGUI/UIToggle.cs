@@ -7,16 +7,25 @@ public class UIToggle : UIWidgetContainer
 	/// <summary>The toggle whose onChange is running.</summary>
 	public static UIToggle current;
 
+	static readonly List<UIToggle> sEnabled = new List<UIToggle>();
+
 	bool mValue;
 
 	public List<EventDelegate> onChange = new List<EventDelegate>();
+	/// <summary>Toggles of one group other than 0 are radio buttons: one turned on turns the others off; none is turned off alone.</summary>
+	public int group;
 
-	public bool value { get { return mValue; } set { Set(value); } }
+	public bool value { get { return mValue; } set { if (group == 0 || value) Set(value); } }
+
+	void OnEnable() { sEnabled.Add(this); }
+
+	void OnDisable() { sEnabled.Remove(this); }
 
 	/// <summary>Changes the value; onChange runs (with current set to this toggle) only when the value changes.</summary>
 	public void Set(bool state)
 	{
 		if (mValue == state) return;
+		if (state && group != 0) foreach (UIToggle t in sEnabled.ToArray()) if (t != this && t.group == group) t.Set(false);
 		mValue = state;
 		UIToggle previous = current;
 		current = this;

@@ -115,6 +115,15 @@ namespace UnityEngine
         {
             Object o = v as Object;
             Object to;
+            if (ReferenceEquals(o, null) && v != null && v.GetType().IsClass && v.GetType().Assembly != typeof(string).Assembly && v.GetType().IsDefined(typeof(SerializableAttribute), false))
+            {
+                object copy = sMemberwiseClone.Invoke(v, null);
+                foreach (FieldInfo f in v.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    if (typeof(Object).IsAssignableFrom(f.FieldType)) f.SetValue(copy, Remap(f.GetValue(v), map));
+                }
+                return copy;
+            }
             return !ReferenceEquals(o, null) && map.TryGetValue(o, out to) ? to : v;
         }
     }

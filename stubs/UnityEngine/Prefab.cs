@@ -16,7 +16,8 @@ namespace UnityEngine
     /// VALUE is "none" (stays null), "@RESOURCE" (the prefab asset at that Resources path, a template), a count N for an
     /// array or list (N blank elements, children named field0, field1 ...), a number, word or "text" for a plain field,
     /// or the PATH of an object in the file (its component of the field's type). A type is a class name, or its full name
-    /// where two share one.
+    /// where two share one. A list of event delegates takes "PATH METHOD": the designer's delegate, the public METHOD of
+    /// the component at PATH that has one.
     /// Then, as the designer bound them: on the game's own components, every object field left unset gets a blank child
     /// named after the field with a component of the field's type (filled the same way), a list or array left unset is
     /// empty, a string is "", an art asset is a blank placeholder.
@@ -105,6 +106,19 @@ namespace UnityEngine
                     if (ft.IsArray) list[i] = item; else list.Add(item);
                 }
                 return list;
+            }
+            int space = value.LastIndexOf(' ');
+            if (element != null && space > 0 && element.GetConstructor(new[] { typeof(MonoBehaviour), typeof(string) }) != null)
+            {
+                string method = value.Substring(space + 1);
+                foreach (Component c in At(root, value.Substring(0, space), false).mComponents)
+                {
+                    if (!(c is MonoBehaviour) || c.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null) == null) continue;
+                    IList list = (IList)Activator.CreateInstance(ft);
+                    list.Add(Activator.CreateInstance(element, c, method));
+                    return list;
+                }
+                throw new FormatException("no component of " + value.Substring(0, space) + " has a method " + method + "()");
             }
             if (ft == typeof(string)) return value.Trim('"');
             if (ft.IsEnum) return Enum.Parse(ft, value);

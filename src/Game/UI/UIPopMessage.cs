@@ -367,6 +367,7 @@ namespace Telnenex.SailCraft.Game.UI
             // Recording the frame makes BeforTouch ignore touches from this same frame, so the tap
             // that opened the tip cannot also close it.
             mOpenFrame = Time.frameCount;
+            mIsOpen = true;
         }
 
         /// <summary>

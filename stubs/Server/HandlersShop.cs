@@ -108,8 +108,8 @@ namespace GameServerStandIn
         /// <summary>
         /// A chest of the TreasureChestProtype table opened with a seeded pseudo-random draw, scaled by the league's
         /// chest_output_factor (the player's league when leagueLevel is 0): gold between min_gold and max_gold; the
-        /// guarantee's cards; total_card_count / the colour's card weight cards of each of orange, violet and blue,
-        /// the rest white; each colour's cards go to one level-1 ship of that colour (a lower colour where none is).
+        /// guarantee's cards; then of total_card_count cards, total / the colour's card weight of each of orange, violet
+        /// and blue, the rest white, each colour's on one level-1 ship of that colour (a lower colour where none is).
         /// The gold and cards are the player's; chest_result {gold, cards [{protype_id, card_number}], ship_battle}.
         /// </summary>
         private Hashtable OpenChest(string chestId, int leagueLevel)
@@ -133,12 +133,11 @@ namespace GameServerStandIn
             foreach (Hashtable guarantee in PlayerState.List(chest, "guarantee"))
             {
                 Hashtable protype = mStatic.BattleShipByCode(guarantee["ship_code"] as string, 1);
-                int number = System.Math.Min(total, PlayerState.ToInt(guarantee["number"]));
+                int number = PlayerState.ToInt(guarantee["number"]);
                 if (protype != null && number > 0)
                 {
                     int id = PlayerState.ToInt(protype["id"]);
                     counts[id] = (counts.ContainsKey(id) ? counts[id] : 0) + number;
-                    total -= number;
                 }
             }
             for (int c = 0; c <= CardColors.Length; c++)

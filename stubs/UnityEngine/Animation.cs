@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: Animator (parameters kept, no clip is played), AnimationCurve and Keyframe
+// Stand-in for the Unity engine: Animator (parameters kept, no clip is played but its events are sent), AnimationCurve and Keyframe
+using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -7,14 +8,41 @@ namespace UnityEngine
     {
         readonly Dictionary<string, object> mParameters = new Dictionary<string, object>();
         string mState = "";
+
+        /// <summary>The events of the clips that a parameter starts, as the art holds them, "PARAMETER SECONDS METHOD"
+        /// joined by ';': the METHOD is sent to the object's scripts SECONDS after a trigger or a bool set true.</summary>
+        public string clipEvents = "";
+
         public bool applyRootMotion { get; set; }
-        public void SetTrigger(string name) { mParameters[name] = true; }
+        public void SetTrigger(string name) { mParameters[name] = true; Play(name, true); }
         public void ResetTrigger(string name) { mParameters.Remove(name); }
-        public void SetBool(string name, bool value) { mParameters[name] = value; }
+        public void SetBool(string name, bool value) { mParameters[name] = value; Play(name, value); }
+
+        void Play(string parameter, bool started)
+        {
+            if (!started || !Engine.IsLive(this)) return;
+            foreach (string e in clipEvents.Split(';'))
+            {
+                string[] parts = e.Trim().Split(' ');
+                if (parts[0] != parameter) continue;
+                AnimationEventPlayer player = GetComponent<AnimationEventPlayer>() ?? gameObject.AddComponent<AnimationEventPlayer>();
+                player.StartCoroutine(player.Send(float.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture), parts[2]));
+            }
+        }
         public void SetInteger(string name, int value) { mParameters[name] = value; }
         public void Play(string stateName) { mState = stateName; }
         public bool IsInTransition(int layerIndex) { return false; }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { mName = mState }; }
+    }
+
+    /// <summary>Sends an animator's clip events in engine time.</summary>
+    internal sealed class AnimationEventPlayer : MonoBehaviour
+    {
+        internal IEnumerator Send(float seconds, string method)
+        {
+            yield return new WaitForSeconds(seconds);
+            gameObject.SendMessage(method, SendMessageOptions.DontRequireReceiver);
+        }
     }
 
     public struct AnimatorStateInfo

@@ -34,9 +34,9 @@ namespace Game.Tests.Jobs
                 Assert.True(TestEngine.RunUntil(() => result != null), "bcht answered");
 
                 Assert.Equal(2, boughtId);
-                // gold_chest: 50-100 gold, 10 cards, one of them the guaranteed bs_human_01 (10101).
+                // gold_chest: 50-100 gold, 10 cards beside the guaranteed bs_human_01 (10101).
                 Assert.InRange(result.gold, 50, 100);
-                Assert.Equal(10, result.cardList.ConvertAll(c => c.count).Sum());
+                Assert.Equal(11, result.cardList.ConvertAll(c => c.count).Sum());
                 Assert.Contains(result.cardList, c => c.protypeId == 10101);
                 Assert.All(result.cardList, c => Assert.NotNull(player.FleetModel.GetBattleShipModeByProtypeId(c.protypeId)));
                 Assert.Equal(200, player.Gem);

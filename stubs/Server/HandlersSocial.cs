@@ -43,7 +43,8 @@ namespace GameServerStandIn
 
         /// <summary>
         /// frid by type: list → friend_list; ApplyList → friendapply_list; accept/reject (src) an application;
-        /// del (fuin) a friend; invite (bob) sends a request (ALREADY_ARE_FRIENDS when already one).
+        /// del (fuin) a friend; invite (bob) sends a request to a player of "players" or an applicant (flag 0; -1 for an
+        /// unknown player; ALREADY_ARE_FRIENDS when already one).
         /// </summary>
         private Hashtable Friend(Request r)
         {
@@ -85,7 +86,8 @@ namespace GameServerStandIn
                     {
                         return Error(NetonServerStatusCode.ALREADY_ARE_FRIENDS, "already friends");
                     }
-                    return Ok(new Hashtable());
+                    bool known = FindByUin(PlayerState.List(mState.Root, "players"), r.Int("bob")) != null || FindByUin(applications, r.Int("bob")) != null;
+                    return Ok(Data("flag", known ? 0 : -1));
                 default:
                     return Error(NetonServerStatusCode.FAILURE, "unknown friend type");
             }

@@ -69,6 +69,7 @@ namespace GameServerStandIn
             }
             Hashtable src = PlayerData();
             src["lineup"] = PlayerState.Copy(CurrentLineup());
+            src["spell_skill"] = SpellSkillInUse(src);
             mBattle = Data(
                 "src_player", src,
                 "rival_player", PlayerState.Copy(players[0]),
@@ -200,6 +201,24 @@ namespace GameServerStandIn
         {
             Hashtable battle = PlayerState.Table(mStatic.Table("GlobalConfig") as Hashtable ?? new Hashtable(), "battle");
             return PlayerState.ToInt(PlayerState.Table(battle, "battle_round_count")["pvponline"]);
+        }
+
+        /// <summary>
+        /// The spell skills in use, as a battle's player table holds them: the login fields and skill_id (the battle
+        /// status reads skill_id of the first).
+        /// </summary>
+        private static ArrayList SpellSkillInUse(Hashtable player)
+        {
+            var list = new ArrayList();
+            foreach (Hashtable skill in PlayerState.List(player, "spell_skill"))
+            {
+                if (skill["using"] is bool && (bool)skill["using"])
+                {
+                    skill["skill_id"] = skill["skill_protype_id"];
+                    list.Add(skill);
+                }
+            }
+            return list;
         }
 
         /// <summary>

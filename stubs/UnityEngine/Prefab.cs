@@ -12,9 +12,10 @@ namespace UnityEngine
     /// <code>
     /// PATH: [inactive] Type ...     an object at PATH ("." is the root; "a/b" makes a and b as needed) with those components
     /// [PATH] field = VALUE          a field of a component on the object at PATH (default: the root)
+    /// PATH localPosition = (x, y, z)   the object's placement as the designer left it (also localEulerAngles, localScale)
     /// </code>
     /// VALUE is "none" (stays null), "@RESOURCE" (the prefab asset at that Resources path, a template), a count N for an
-    /// array or list (N blank elements, children named field0, field1 ...), a number, word or "text" for a plain field,
+    /// array or list (N blank elements, children named field0, field1 ...), a number, word, "text" or (x, y, z) for a plain field,
     /// or the PATH of an object in the file (its component of the field's type). A type is a class name, or its full name
     /// where two share one. A list of event delegates takes "PATH METHOD": the designer's delegate, the public METHOD of
     /// the component at PATH that has one.
@@ -81,6 +82,12 @@ namespace UnityEngine
                 field = FieldOf(c.GetType(), fieldName);
                 if (field != null) { target = c; break; }
             }
+            PropertyInfo placement = field == null ? typeof(Transform).GetProperty(fieldName) : null;
+            if (placement != null && placement.PropertyType == typeof(Vector3))
+            {
+                placement.SetValue(owner.transform, Vector3Of(value));
+                return;
+            }
             if (field == null) throw new FormatException("no component of " + owner.name + " has a field " + fieldName);
             if (value == "none") { none.Add(Key(target, field)); field.SetValue(target, null); return; }
             field.SetValue(target, Value(root, owner, field, value));
@@ -120,10 +127,17 @@ namespace UnityEngine
                 }
                 throw new FormatException("no component of " + value.Substring(0, space) + " has a method " + method + "()");
             }
+            if (ft == typeof(Vector3)) return Vector3Of(value);
             if (ft == typeof(string)) return value.Trim('"');
             if (ft.IsEnum) return Enum.Parse(ft, value);
             if (ft.IsPrimitive) return Convert.ChangeType(value, ft, System.Globalization.CultureInfo.InvariantCulture);
             return Of(At(root, value, false), ft);
+        }
+
+        static Vector3 Vector3Of(string value)
+        {
+            float[] xyz = Array.ConvertAll(value.Trim('(', ')').Split(','), v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture));
+            return new Vector3(xyz[0], xyz[1], xyz[2]);
         }
 
         /// <summary>The object itself, its transform, or its component of the type (added if it lacks one).</summary>

@@ -69,9 +69,8 @@ namespace Telnenex.SailCraft.Game.UI
             this.Close();
         }
 
-        protected override void Start()
+        private void Awake()
         {
-            base.Start();
             this.spellSkillSuperScrollView._onInitializeItemDelegate = new UISuperScrollViewImpl.OnItemDelegate(this.InitSpellSkillsScrollViewItem);
         }
     }

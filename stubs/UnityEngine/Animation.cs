@@ -10,7 +10,8 @@ namespace UnityEngine
         string mState = "";
 
         /// <summary>The events of the clips that a parameter starts, as the art holds them, "PARAMETER SECONDS METHOD"
-        /// joined by ';': the METHOD is sent to the object's scripts SECONDS after a trigger or a bool set true.</summary>
+        /// joined by ';': the METHOD is sent to the object's scripts SECONDS after a trigger or a bool set true, or, for
+        /// the parameter "OnEnable" (the default clip), after the animator comes live.</summary>
         public string clipEvents = "";
 
         public bool applyRootMotion { get; set; }
@@ -18,7 +19,7 @@ namespace UnityEngine
         public void ResetTrigger(string name) { mParameters.Remove(name); }
         public void SetBool(string name, bool value) { mParameters[name] = value; Play(name, value); }
 
-        void Play(string parameter, bool started)
+        internal void Play(string parameter, bool started)
         {
             if (!started || !Engine.IsLive(this)) return;
             foreach (string e in clipEvents.Split(';'))

@@ -98,6 +98,8 @@ namespace UnityEngine
         internal static void Activate(Component c)
         {
             MonoBehaviour b = c as MonoBehaviour;
+            Animator animator = c as Animator;
+            if (animator != null) animator.Play("OnEnable", true);
             if (b == null) return;
             if (!b.mAwoken) { b.mAwoken = true; Call(b, "Awake"); }
             if (b.enabled && !b.mEnableCalled && IsLive(b)) { b.mEnableCalled = true; Call(b, "OnEnable"); }

@@ -196,27 +196,68 @@ namespace GameServerStandIn
             ship["card_number"] = PlayerState.ToInt(ship["card_number"]) - cards;
             ship["level"] = level + 1;
             ship["protype_id"] = next["id"];
-            mState.Add("exp", PlayerState.ToInt(upgrade["gain_exp"]));
+            GainExp(PlayerState.ToInt(upgrade["gain_exp"]));
             return OkChanged(Data("ship_battle", PlayerState.Copy(ship)));
         }
 
         /// <summary>
-        /// Pays a cost {gold, gem, mineral, honor} if every part is held; nothing is taken otherwise.
+        /// Pays a cost {gold, gem, mineral, honor} if every part is held, gold or mineral short of it paid in gems at
+        /// the client's exchange price (UIGemExchangeToResource, then the same request); nothing is taken otherwise.
         /// </summary>
         private bool PayCost(Hashtable cost)
         {
+            var pay = new System.Collections.Generic.Dictionary<string, int>();
             foreach (string key in new[] { "gold", "gem", "mineral", "honor" })
             {
-                if (mState.Get(key) < PlayerState.ToInt(cost[key]))
+                pay[key] = PlayerState.ToInt(cost[key]);
+            }
+            foreach (string key in new[] { "gold", "mineral" })
+            {
+                int lacked = pay[key] - mState.Get(key);
+                if (lacked > 0)
+                {
+                    pay[key] -= lacked;
+                    pay["gem"] += ExchangeToGem(lacked);
+                }
+            }
+            foreach (var part in pay)
+            {
+                if (mState.Get(part.Key) < part.Value)
                 {
                     return false;
                 }
             }
-            foreach (string key in new[] { "gold", "gem", "mineral", "honor" })
+            foreach (var part in pay)
             {
-                mState.Add(key, -PlayerState.ToInt(cost[key]));
+                mState.Add(part.Key, -part.Value);
             }
             return true;
+        }
+
+        /// <summary>
+        /// The gems for an amount of gold or mineral, as GameUtils.GetExchangeToGemCount counts them: piecewise linear
+        /// through ResourceGemExchangeConfig's (resource_ranges, gem_ranges) points from the origin, the last segment
+        /// extended, rounded up.
+        /// </summary>
+        private int ExchangeToGem(int amount)
+        {
+            Hashtable config = mStatic.Table("ResourceGemExchangeConfig") as Hashtable ?? new Hashtable();
+            ArrayList resources = PlayerState.List(config, "resource_ranges");
+            ArrayList gems = PlayerState.List(config, "gem_ranges");
+            decimal x0 = 0, y0 = 0, x1 = 1, y1 = 1;
+            for (int i = 0; i < resources.Count && i < gems.Count; i++)
+            {
+                x0 = i == 0 ? 0 : x1;
+                y0 = i == 0 ? 0 : y1;
+                x1 = PlayerState.ToInt(resources[i]);
+                y1 = PlayerState.ToInt(gems[i]);
+                if (amount <= x1)
+                {
+                    break;
+                }
+            }
+            decimal inverseSlope = y1 > y0 ? (x1 - x0) / (y1 - y0) : (x0 == 0 ? 1 : 0);
+            return decimal.ToInt32(decimal.Ceiling(y0 + (inverseSlope > 0 ? (amount - x0) / inverseSlope : 0)));
         }
 
         /// <summary>
@@ -305,7 +346,7 @@ namespace GameServerStandIn
                         ship["protype_id"] = next["id"];
                     }
                     ship["islock"] = false;
-                    mState.Add("exp", PlayerState.ToInt(next["gain_exp"]));
+                    GainExp(PlayerState.ToInt(next["gain_exp"]));
                     break;
                 case "gather":
                     Hashtable merchant = FunctionShipLevel(tableKey, PlayerState.ToInt(ship["level"]));
@@ -424,6 +465,21 @@ namespace GameServerStandIn
                     return Error(NetonServerStatusCode.FAILURE, "unknown subcmd " + subcmd);
             }
             return OkChanged(Data("shipinfo", new ArrayList { PlayerState.Copy(ship) }));
+        }
+
+        /// <summary>
+        /// Adds the experience; the level rises to the highest Level_Exp level whose sum it reaches.
+        /// </summary>
+        private void GainExp(int exp)
+        {
+            mState.Add("exp", exp);
+            foreach (Hashtable row in mStatic.Table("Level_Exp") as ArrayList ?? new ArrayList())
+            {
+                if (PlayerState.ToInt(row["sum"]) <= mState.Get("exp") && PlayerState.ToInt(row["level"]) > mState.Get("level"))
+                {
+                    mState.Info["level"] = PlayerState.ToInt(row["level"]);
+                }
+            }
         }
 
         /// <summary>

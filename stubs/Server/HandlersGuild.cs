@@ -137,12 +137,12 @@ namespace GameServerStandIn
             Hashtable guild;
             switch (op)
             {
-                case 1: // create: costs config.create_guild_fee gold
+                case 1: // create: costs config.create_guild_fee gold (short gold in gems)
                     if (!string.IsNullOrEmpty(GuildId))
                     {
                         return Error(NetonServerStatusCode.GUILD_ALREADY_IN_GUILD, "already in a guild");
                     }
-                    if (!mState.Pay("gold", PlayerState.ToInt(PlayerState.Table(mState.Root, "config")["create_guild_fee"])))
+                    if (!PayCost(Data("gold", PlayerState.ToInt(PlayerState.Table(mState.Root, "config")["create_guild_fee"]))))
                     {
                         return Error(NetonServerStatusCode.NEED_MORE_GOLD_UPPER_LIMIT, "not enough gold");
                     }

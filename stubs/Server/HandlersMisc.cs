@@ -42,9 +42,9 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// uifa type rename (new_name; costs change_name_price gems; an empty or over-long name is
-        /// Name_Is_Illegal) or addsrc (id: a reward mail not yet received pays its rewards {type: count};
-        /// data.mail_info is the mail).
+        /// uifa type rename (new_name; costs change_name_price gems; an empty or over-long name, or one that a
+        /// player of the state's "players" holds, is Name_Is_Illegal) or addsrc (id: a reward mail not yet
+        /// received pays its rewards {type: count}; data.mail_info is the mail).
         /// </summary>
         private Hashtable UserInfoAction(Request r)
         {
@@ -55,6 +55,13 @@ namespace GameServerStandIn
                     if (name.Length == 0 || name.Length > 24)
                     {
                         return Error(NetonServerStatusCode.Name_Is_Illegal, "illegal name");
+                    }
+                    foreach (Hashtable player in PlayerState.List(mState.Root, "players"))
+                    {
+                        if (string.Equals(PlayerState.Table(player, "info")["user_name"] as string, name, System.StringComparison.OrdinalIgnoreCase))
+                        {
+                            return Error(NetonServerStatusCode.Name_Is_Illegal, "name taken");
+                        }
                     }
                     if (!mState.Pay("gem", mState.Get("change_name_price")))
                     {

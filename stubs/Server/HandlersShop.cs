@@ -6,7 +6,8 @@ namespace GameServerStandIn
 {
     /// <summary>
     /// State: "shop" {chest, iap, gold, fresh_ship{left_time_to_fresh, ship_list}} in the client's shapes (each
-    /// item with id and cost{gold, gem, ...}); "gift_packs" {first_iap_info, on_sale_gift, super_iap_list};
+    /// item with id and cost{gold, gem, real ...}); "gift_packs" {first_iap_info, on_sale_gift, super_iap_list} in the
+    /// client's shapes (status 1, a super gift's 101, on sale; 2 arrived; 3 received);
     /// "orders" {order id: {product_id, paid}}; "cdkeys" {key: {gold, gem, ...}}. Orders are never paid by the
     /// server itself: only MarkOrderPaid (a test's call) pays one.
     /// </summary>
@@ -205,19 +206,52 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// urgf (super_iap_info.id): a bought gift (status 1) is received (status 2); its contents are the
-        /// plainest (nothing extra), the purchase having been credited when paid.
+        /// urgf (first_iap_info | on_sale_gift | super_iap_info, each with the pack's gift_config_info.id): a pack
+        /// that arrived (status 2, the on-sale gift's in content.status) is received (status 3), as the client shows the
+        /// claim button at 2 only; its package_contents are the player's: gold, gems, the chest opened
+        /// (chest_result) and a super gift's ships (ship_battle).
         /// </summary>
         private Hashtable ReceiveGiftPackage(Request r)
         {
-            int id = PlayerState.ToInt((r.Payload["super_iap_info"] as Hashtable ?? new Hashtable())["id"]);
-            Hashtable gift = mState.FindById(PlayerState.List(PlayerState.Table(mState.Root, "gift_packs"), "super_iap_list"), "id", id);
-            if (gift == null || PlayerState.ToInt(gift["status"]) != 1)
+            Hashtable packs = PlayerState.Table(mState.Root, "gift_packs");
+            Hashtable gift = null;
+            Hashtable status = null;
+            if (r.Payload.ContainsKey("super_iap_info"))
             {
-                return Error(NetonServerStatusCode.FAILURE, "gift not bought");
+                int id = PlayerState.ToInt((r.Payload["super_iap_info"] as Hashtable ?? new Hashtable())["id"]);
+                foreach (Hashtable super in PlayerState.List(packs, "super_iap_list"))
+                {
+                    if (PlayerState.ToInt(PlayerState.Table(super, "gift_config_info")["id"]) == id)
+                    {
+                        gift = status = super;
+                    }
+                }
             }
-            gift["status"] = 2;
-            return OkChanged(Data("chest_result", PlayerState.Copy(PlainChestResult), "ship_battle", new ArrayList()));
+            else if (r.Payload.ContainsKey("on_sale_gift"))
+            {
+                gift = PlayerState.Table(packs, "on_sale_gift");
+                status = PlayerState.Table(gift, "content");
+            }
+            else if (r.Payload.ContainsKey("first_iap_info"))
+            {
+                gift = status = PlayerState.Table(packs, "first_iap_info");
+            }
+            if (gift == null || PlayerState.ToInt(status["status"]) != 2)
+            {
+                return Error(NetonServerStatusCode.FAILURE, "gift not arrived");
+            }
+            status["status"] = 3;
+            Hashtable contents = PlayerState.Table(PlayerState.Table(gift, "gift_config_info"), "package_contents");
+            mState.Add("gold", PlayerState.ToInt((contents["gold"] as Hashtable ?? new Hashtable())["count"]));
+            mState.Add("gem", PlayerState.ToInt((contents["gem"] as Hashtable ?? new Hashtable())["count"]));
+            Hashtable chest = contents["chest"] as Hashtable;
+            Hashtable chestResult = chest == null ? (Hashtable)PlayerState.Copy(PlainChestResult) : OpenChest(chest["chest_id"] as string, PlayerState.ToInt(chest["league_level"]));
+            var ships = new ArrayList();
+            foreach (Hashtable ship in PlayerState.List(contents, "ships"))
+            {
+                ships.Add(PlayerState.Copy(AddCards(PlayerState.ToInt(ship["protype_id"]), PlayerState.ToInt(ship["count"]))));
+            }
+            return OkChanged(Data("chest_result", chestResult, "ship_battle", ships));
         }
 
         /// <summary>

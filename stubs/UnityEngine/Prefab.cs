@@ -73,7 +73,7 @@ namespace UnityEngine
             if (eq < 0) throw new FormatException("neither \"PATH: Type ...\" nor \"[PATH] field = VALUE\"");
             string[] left = line.Substring(0, eq).Trim().Split(' ');
             string value = line.Substring(eq + 3).Trim();
-            GameObject owner = left.Length > 1 ? At(root, left[0], false) : root;
+            GameObject owner = left.Length > 1 ? At(root, string.Join(" ", left, 0, left.Length - 1), false) : root;
             string fieldName = left[left.Length - 1];
             FieldInfo field = null;
             Component target = null;

@@ -10,7 +10,7 @@ namespace Game.Tests.Jobs
 {
     /// <summary>
     /// J3: exploration ships (fsip explorate / quicken / hire) and their timer, hire and lock rules.
-    /// Static data: 1701 explores 3600 s for a priate_chest, hires for 10 gems (first hire discount 0.8).
+    /// Static data: 1701 explores 3600 s for a priate_chest, hires for 10 honour (first hire discount 0.8).
     /// </summary>
     public class J03_ExplorationShipsTests
     {
@@ -93,12 +93,12 @@ namespace Game.Tests.Jobs
             TestEngine.Init();
             TestStaticData.Load();
             ExplorationShipModel first = Ship("isfirsthire", true);
-            Assert.Equal(8, first.HireCost.Gem);
-            Assert.Equal(10, first.Protype.HireCost.Gem);
+            Assert.Equal(8, first.HireCost.Honor);
+            Assert.Equal(10, first.Protype.HireCost.Honor);
             Assert.Same(first.HireCost, first.HireCost);
 
             ExplorationShipModel later = Ship("isfirsthire", false);
-            Assert.Equal(10, later.HireCost.Gem);
+            Assert.Equal(10, later.HireCost.Honor);
         }
     }
 }

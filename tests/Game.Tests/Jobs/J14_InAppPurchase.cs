@@ -100,6 +100,42 @@ namespace Game.Tests.Jobs
         }
 
         [Fact]
+        public void RequestGiftPackageData_ListsThePacksWithTierPrices_ReceiveGiftClaimsOnlyAnArrivedPack()
+        {
+            TestEngine.Init();
+            using (var server = new TestServer())
+            {
+                TestSession.Login();
+                PlayerModel player = ShareData.Instance.LocalPlayer;
+                PackageData packs = PackageData.Instance;
+                bool pulled = false;
+                packs.RequestGiftPackageData(() => pulled = true, null);
+                Assert.True(TestEngine.RunUntil(() => pulled), "ugft answered");
+                Assert.Equal(PurchaseStatus.PendingPayment, packs.FirstIAPGift.PurchaseStatus);
+                Assert.Equal("silver_chest", packs.FirstIAPGift.Content.ChestItem.ChestId);
+                Assert.True(packs.OnSaleGift.Valid);
+                SuperIAPGift super = Assert.Single(packs.SuperIAPGifts);
+                // A super gift on sale is status 101: UISuperGift shows its buy button then, the claim button at 2.
+                Assert.Equal(PurchaseStatus.Paid, super.PurchaseStatus);
+                Assert.Equal("$4.99", Telnenex.SailCraft.Localization.MyLocalization.GetPriceByTier(super.Tier));
+
+                bool failed = false;
+                packs.RequestReceiveGift(super, (id, result, pack) => { }, () => failed = true);
+                Assert.True(TestEngine.RunUntil(() => failed), "urgf refused an unpaid gift");
+
+                var gift = (Hashtable)((ArrayList)((Hashtable)server.Host.State.Root["gift_packs"])["super_iap_list"])[0];
+                gift["status"] = 2;
+                string received = null;
+                packs.RequestReceiveGift(super, (id, result, pack) => received = id, null);
+                Assert.True(TestEngine.RunUntil(() => received != null), "urgf answered");
+                Assert.Equal("3", received);
+                Assert.Equal(3, gift["status"]);
+                Assert.Equal(800, player.Gem);
+                Assert.Equal(11, player.FleetModel.GetBattleShipModeByProtypeId(10201).CardNum);
+            }
+        }
+
+        [Fact]
         public void ExtractPrice_CutsFromFirstToLastDigitDotOrComma()
         {
             Assert.Equal("1,299.00", UIUtils.ExtractPrice("$1,299.00"));

@@ -35,6 +35,35 @@ namespace Game.Tests.Jobs
         }
 
         [Fact]
+        public void AnActionShortOfGold_PaysTheShortfallInGemsAtTheExchangePrice_ShortOfGemsItFails()
+        {
+            TestEngine.Init();
+            using (var server = new TestServer())
+            {
+                server.Host.State.Info["gold"] = 150;
+                server.Host.State.Info["gem"] = 55;
+                TestSession.Login();
+                PlayerModel player = ShareData.Instance.LocalPlayer;
+                // The shop's battleship: all 5 cards for 1200 gold, 1050 short (UIGemExchangeToResource's price).
+                int price = GameUtils.GetExchangeToGemCount(new CommonCost(EnumCostType.Gold, 1050));
+                Assert.Equal(53, price);
+                bool bought = false, failed = false;
+                Telnenex.SailCraft.Game.Shop.ShopData.Instance.RequestBuyBattleShip(10201, 2, () => bought = true, () => failed = true);
+                Assert.True(TestEngine.RunUntil(() => bought || failed), "bshp answered");
+                Assert.True(bought);
+                Assert.Equal(0, player.Gold);
+                Assert.Equal(55 - price, player.Gem);
+
+                // The gold chest costs 100 gems: 2 held.
+                bought = failed = false;
+                Telnenex.SailCraft.Game.Shop.ShopData.Instance.RequestBuyChest(2, (id, result) => bought = true, () => failed = true);
+                Assert.True(TestEngine.RunUntil(() => bought || failed), "bcht answered");
+                Assert.True(failed);
+                Assert.Equal(2, player.Gem);
+            }
+        }
+
+        [Fact]
         public void IsEnoughCost_ReportsTheFirstShortfallInGoldMineralGemHonorOrder()
         {
             TestEngine.Init();

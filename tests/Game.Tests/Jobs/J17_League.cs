@@ -25,12 +25,12 @@ namespace Game.Tests.Jobs
                 Assert.Same(league, mgr.GetLeagueData(2));
                 Assert.Null(mgr.GetLeagueData(4));
                 Assert.Equal(2, league.StarNum);
-                // TreasureChestProtype: priate_chest and silver_chest depend on the league, gold_chest does not.
+                // TreasureChestProtype: priate_chest, silver_chest and gold_chest (the shop's chests) depend on the league.
                 var chestIds = league.ChestModelList.ConvertAll(c => c.Protype.Id);
                 chestIds.Sort();
-                Assert.Equal(new[] { "priate_chest", "silver_chest" }, chestIds.ToArray());
+                Assert.Equal(new[] { "gold_chest", "priate_chest", "silver_chest" }, chestIds.ToArray());
                 Assert.Equal(6, mgr.GetCurrentLeagueChestModel("silver_chest").TotalCardNum);
-                Assert.Null(mgr.GetCurrentLeagueChestModel("gold_chest"));
+                Assert.Equal(2, mgr.GetCurrentLeagueChestModel("gold_chest").epicCardNum);
                 Assert.Equal("bs_elf_01", Assert.Single(league.BattleShipModelList).Protype.ShipCode);
             }
         }

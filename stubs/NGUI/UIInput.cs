@@ -10,9 +10,27 @@ public class UIInput : MonoBehaviour
 	string mValue = "";
 
 	public List<EventDelegate> onSubmit = new List<EventDelegate>();
+	/// <summary>Run (with current set to this input) when the value changes.</summary>
+	public List<EventDelegate> onChange = new List<EventDelegate>();
+	/// <summary>The label that shows the value.</summary>
+	public UILabel label;
 
 	public bool isSelected { get; set; }
-	public string value { get { return mValue; } set { mValue = value ?? ""; } }
+	public string value
+	{
+		get { return mValue; }
+		set
+		{
+			string text = value ?? "";
+			if (text == mValue) return;
+			mValue = text;
+			if (label != null) label.text = mValue;
+			UIInput previous = current;
+			current = this;
+			EventDelegate.Execute(onChange);
+			current = previous;
+		}
+	}
 
 	/// <summary>Sent when the text is submitted (the Enter key): onSubmit runs with current set to this input.</summary>
 	public void Submit()

@@ -10,6 +10,7 @@ public class UIToggle : UIWidgetContainer
 	static readonly List<UIToggle> sEnabled = new List<UIToggle>();
 
 	bool mValue;
+	bool mStarted;
 
 	public List<EventDelegate> onChange = new List<EventDelegate>();
 	/// <summary>Toggles of one group other than 0 are radio buttons: one turned on turns the others off; none is turned off alone.</summary>
@@ -21,12 +22,23 @@ public class UIToggle : UIWidgetContainer
 
 	void OnDisable() { sEnabled.Remove(this); }
 
-	/// <summary>Changes the value; onChange runs (with current set to this toggle) only when the value changes.</summary>
+	/// <summary>A toggle announces its starting value (the one set before Start): onChange runs once at Start, whatever the value.</summary>
+	void Start()
+	{
+		mStarted = true;
+		UIToggle previous = current;
+		current = this;
+		EventDelegate.Execute(onChange);
+		current = previous;
+	}
+
+	/// <summary>Changes the value; onChange runs (with current set to this toggle) only when the value changes after Start.</summary>
 	public void Set(bool state)
 	{
 		if (mValue == state) return;
 		if (state && group != 0) foreach (UIToggle t in sEnabled.ToArray()) if (t != this && t.group == group) t.Set(false);
 		mValue = state;
+		if (!mStarted) return;
 		UIToggle previous = current;
 		current = this;
 		EventDelegate.Execute(onChange);

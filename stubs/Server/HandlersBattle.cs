@@ -67,13 +67,26 @@ namespace GameServerStandIn
             {
                 return Error(NetonServerStatusCode.RIVAL_IN_BATTLE, "no rival");
             }
+            Hashtable push = NewBattle((Hashtable)players[0], 1);
+            push["match"] = 1;
+            Hashtable battle = mBattle;
+            r.AddPush(new NetonMsgMatchPush(), push, 1000, () => mBattle == battle);
+            return Ok(Data("match", 0));
+        }
+
+        /// <summary>
+        /// A battle of that type (1 online, 2 friend) against the rival (login-shaped data of "players") begins:
+        /// the player's turn first; the battle data as the client loads it.
+        /// </summary>
+        private Hashtable NewBattle(Hashtable rival, int battleType)
+        {
             Hashtable src = PlayerData();
             src["lineup"] = PlayerState.Copy(CurrentLineup());
             src["spell_skill"] = SpellSkillInUse(src);
             mBattle = Data(
                 "src_player", src,
-                "rival_player", PlayerState.Copy(players[0]),
-                "battle_info", Data("battle_id", "battle" + mState.NextId(), "battle_type", 1, "battle_start_time", PlayerState.Now(),
+                "rival_player", PlayerState.Copy(rival),
+                "battle_info", Data("battle_id", "battle" + mState.NextId(), "battle_type", battleType, "battle_start_time", PlayerState.Now(),
                     "round_time_limit", RoundTimeLimit, "round_count_limit", RoundCountLimit(), "whos_turn", mState.Uin, "round_time_left", RoundTimeLimit,
                     "battle_operation_count", 0, "turn_data_by_player", new ArrayList()),
                 "battle_status", Data("src", Data("gridstatus", new ArrayList()), "rival", Data("gridstatus", new ArrayList())),
@@ -81,11 +94,7 @@ namespace GameServerStandIn
             mPlayerGridHits.Clear();
             mRivalGridHits.Clear();
             BattleInfo["turn_data_by_player"] = TurnData();
-            Hashtable push = BattleData();
-            push["match"] = 1;
-            Hashtable battle = mBattle;
-            r.AddPush(new NetonMsgMatchPush(), push, 1000, () => mBattle == battle);
-            return Ok(Data("match", 0));
+            return BattleData();
         }
 
         private Hashtable BattleData()

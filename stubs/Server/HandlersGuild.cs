@@ -235,11 +235,13 @@ namespace GameServerStandIn
                     push["content_list"] = PlayerState.Copy(contents);
                     r.AddPush(new NetonMsgGuildChatPush(), push, 0);
                     return Ok(new Hashtable());
-                case 16: // kick
-                case 17: // promote
-                case 18: // demote
+                case 16: // kick (a member of a lower rank), pushed to the guild as a "remove" notice
+                case 17: // promote (up to vice chairman), pushed as a "promotion" notice
+                case 18: // demote (down to member), pushed as a "demotion" notice
                     Hashtable target = mState.FindById(PlayerState.List(Guild, "members"), "uin", r.Int("opuin"));
-                    if (target == null || PlayerState.ToInt(PlayerState.Table(Guild, "guild_info")["guild_member_type"]) != 1)
+                    int ownType = PlayerState.ToInt(PlayerState.Table(Guild, "guild_info")["guild_member_type"]);
+                    int type = target == null ? 0 : PlayerState.ToInt(target["member_type"]) + (op == 17 ? -1 : op == 18 ? 1 : 0);
+                    if (target == null || ownType > 2 || ownType >= PlayerState.ToInt(target["member_type"]) || type <= ownType || type > 4)
                     {
                         return Error(NetonServerStatusCode.GUILD_NOT_CHAIRMAN, "not allowed");
                     }
@@ -247,19 +249,20 @@ namespace GameServerStandIn
                     {
                         PlayerState.List(Guild, "members").Remove(target);
                     }
-                    else
-                    {
-                        int type = PlayerState.ToInt(target["member_type"]) + (op == 17 ? -1 : 1);
-                        target["member_type"] = type < 2 ? 2 : type > 3 ? 3 : type;
-                    }
+                    target["member_type"] = type;
+                    Hashtable notice = Data("subtype", "notify", "notifytype", op == 16 ? "remove" : op == 17 ? "promotion" : "demotion",
+                        "uin", target["uin"], "user_name", target["user_name"], "user_level", target["level"], "medal", target["medal"],
+                        "guild_member_type", type, "master_uin", mState.Uin, "master_user_name", mState.Info["user_name"], "ts", (int)PlayerState.Now());
+                    PlayerState.List(Guild, "chat").Add(notice);
+                    r.AddPush(new NetonMsgGuildChatPush(), (Hashtable)PlayerState.Copy(notice), 0);
                     return Ok(new Hashtable());
                 case 23: // chat history
                     return Ok(Data("chat_list", PlayerState.Copy(PlayerState.List(Guild, "chat")),
                         "apply_list", PlayerState.Copy(PlayerState.List(Guild, "applications")),
                         "donation_list", PlayerState.Copy(PlayerState.List(Guild, "donations")),
                         "donation_time_info", Data("donation_cd_remain_time", 0, "request_donation_remain_time", 0, "daily_donation_left_time", 0),
-                        "donation_limit_info", Data("remain_exp_per_day", 1000)));
-                case 24: // request donation for one of the player's ships
+                        "donation_limit_info", Data("remain_exp_per_day", Guild.ContainsKey("remain_exp_per_day") ? Guild["remain_exp_per_day"] : 1000)));
+                case 24: // request donation for one of the player's ships (the league's request_donate_size of its colour), pushed to the guild
                     Hashtable ship = mState.FindById(mState.BattleShips, "id", r.Int("ship_id"));
                     if (ship == null || string.IsNullOrEmpty(GuildId))
                     {
@@ -268,17 +271,78 @@ namespace GameServerStandIn
                     Hashtable donation = ChatLine("request_donation");
                     donation["ship_id"] = ship["id"];
                     donation["ship_code"] = StaticShipCode(PlayerState.ToInt(ship["protype_id"]));
-                    donation["request_cardnum"] = 0;
+                    donation["request_cardnum"] = PlayerState.ToInt(PlayerState.Table(OwnLeague(), "request_donate_size")[ShipColor(ship)]);
                     donation["who_donation"] = new ArrayList();
-                    PlayerState.List(Guild, "donations").Add(donation);
+                    ArrayList donations = PlayerState.List(Guild, "donations");
+                    donations.Remove(mState.FindById(donations, "uin", mState.Uin));
+                    donations.Add(donation);
+                    r.AddPush(new NetonMsgGuildChatPush(), (Hashtable)PlayerState.Copy(donation), 0);
                     return Ok(Data("donation_limit_info", Data("request_donation_remain_time", 0)));
-                case 25: // donate to another member: no card of theirs is held here
-                    return Error(NetonServerStatusCode.DONATION_IS_NOT_EXIST, "no such donation request");
+                case 25: // donate one card to another member's request (opuin): the league's donate_card_gold and _exp of its colour, pushed to the guild
+                    Hashtable request = mState.FindById(PlayerState.List(Guild, "donations"), "uin", r.Int("opuin"));
+                    if (request == null || r.Int("opuin") == mState.Uin)
+                    {
+                        return Error(NetonServerStatusCode.DONATION_IS_NOT_EXIST, "no such donation request");
+                    }
+                    Hashtable card = null;
+                    foreach (Hashtable own in mState.BattleShips)
+                    {
+                        if (StaticShipCode(PlayerState.ToInt(own["protype_id"])) == (string)request["ship_code"] && PlayerState.ToInt(own["card_number"]) > 0)
+                        {
+                            card = own;
+                        }
+                    }
+                    if (card == null)
+                    {
+                        return Error(NetonServerStatusCode.DONATION_CARD_FAILED, "no card to donate");
+                    }
+                    Hashtable league = OwnLeague();
+                    int exp = PlayerState.ToInt(PlayerState.Table(league, "donate_card_exp")[ShipColor(card)]);
+                    int remainExp = Guild.ContainsKey("remain_exp_per_day") ? PlayerState.ToInt(Guild["remain_exp_per_day"]) : 1000;
+                    if (remainExp < exp)
+                    {
+                        return Error(NetonServerStatusCode.DONATION_REACHEXP_LIMIT, "daily donation exp reached");
+                    }
+                    card["card_number"] = PlayerState.ToInt(card["card_number"]) - 1;
+                    mState.Add("gold", PlayerState.ToInt(PlayerState.Table(league, "donate_card_gold")[ShipColor(card)]));
+                    Guild["remain_exp_per_day"] = remainExp - exp;
+                    Hashtable guildInfo = PlayerState.Table(Guild, "guild_info");
+                    guildInfo["donation_gain_exp_total_count"] = PlayerState.ToInt(guildInfo["donation_gain_exp_total_count"]) + exp;
+                    Hashtable mine = mState.FindById(PlayerState.List(request, "who_donation"), "uin", mState.Uin);
+                    if (mine == null)
+                    {
+                        mine = Data("uin", mState.Uin, "count", 0);
+                        PlayerState.List(request, "who_donation").Add(mine);
+                    }
+                    mine["count"] = PlayerState.ToInt(mine["count"]) + 1;
+                    Hashtable update = (Hashtable)PlayerState.Copy(request);
+                    update["subtype"] = "update_donation";
+                    update["donation_gain_exp_total_count"] = guildInfo["donation_gain_exp_total_count"];
+                    r.AddPush(new NetonMsgGuildChatPush(), (Hashtable)PlayerState.Copy(update), 0);
+                    return OkChanged(Data("req_donation", update, "donation_limit_info", Data("remain_exp_per_day", Guild["remain_exp_per_day"]),
+                        "ship_battle", PlayerState.Copy(card)));
                 case 26: // donation notify list
                     return Ok(Data("notify_list", PlayerState.Copy(PlayerState.List(Guild, "donation_notify"))));
                 default:
                     return Error(NetonServerStatusCode.FAILURE, "unknown guild op " + op);
             }
+        }
+
+        /// <summary>
+        /// The LeagueData row of the player's league.
+        /// </summary>
+        private Hashtable OwnLeague()
+        {
+            return mStatic.Row("LeagueData", "id", PlayerState.Table(mState.Root, "leagueinfo")["current_league_level"]) ?? new Hashtable();
+        }
+
+        /// <summary>
+        /// The colour (white, blue, violet, orange) of a battle ship of the state.
+        /// </summary>
+        private string ShipColor(Hashtable ship)
+        {
+            Hashtable protype = mStatic.BattleShip(PlayerState.ToInt(ship["protype_id"]));
+            return protype == null ? "white" : System.Convert.ToString(protype["color"]);
         }
 
         private Hashtable GuildOfMember(int uin)

@@ -36,7 +36,15 @@ namespace GameServerStandIn
             On<NetonMsgBindFriend>(r => Ok(Data("friend", Data("result", 0))));
             On<NetonMsgLeagueFormation>(r => Ok((Hashtable)PlayerState.Copy(PlayerState.Table(mState.Root, "league_rank"))));
             On<NetonMsgLastLeagueRank>(r => Ok((Hashtable)PlayerState.Copy(PlayerState.Table(mState.Root, "last_league_rank"))));
-            On<NetonMsgLeaugePromotionReward>(r => Ok((Hashtable)PlayerState.Copy(PlayerState.Table(mState.Root, "league_promotion"))));
+            On<NetonMsgLeaugePromotionReward>(r =>
+            {
+                var data = (Hashtable)PlayerState.Copy(PlayerState.Table(mState.Root, "league_promotion"));
+                if (mState.Root["season_reward_info"] is Hashtable)
+                {
+                    data["season_reward_info"] = PlayerState.Copy(mState.Root["season_reward_info"]);
+                }
+                return Ok(data);
+            });
             On<NetonMsgReceiveLeaguePromotionReward>(ReceivePromotionReward);
             On<NetonMsgReceiveLeaugeSettlementReward>(ReceiveSeasonReward);
         }
@@ -103,8 +111,8 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// rlpr (league_level): a level in league_level_list not yet in has_recieved_league_level_list is
-        /// received; its chest is the league's promotion_reward chest, opened.
+        /// rlpr (league_level): a level in league_level_list (the rewards waiting, as the client reads it) not yet in
+        /// has_recieved_league_level_list is received (moved to that list); its chest is the league's promotion_reward chest, opened.
         /// </summary>
         private Hashtable ReceivePromotionReward(Request r)
         {
@@ -120,12 +128,22 @@ namespace GameServerStandIn
                 return Error(NetonServerStatusCode.LEAGUE_PROMOTION_REWARD_HASRECEICED, "already received");
             }
             received.Add(level);
+            ArrayList waiting = PlayerState.List(promotion, "league_level_list");
+            for (int i = waiting.Count - 1; i >= 0; i--)
+            {
+                if (PlayerState.ToInt(waiting[i]) == level)
+                {
+                    waiting.RemoveAt(i);
+                }
+            }
             Hashtable chest = PlayerState.Table(PlayerState.Table(mStatic.Row("LeagueData", "id", level) ?? new Hashtable(), "promotion_reward"), "chest");
             return OkChanged(Data("chest_result", OpenChest(chest["chest_id"] as string, level)));
         }
 
         /// <summary>
-        /// rssr: the season reward (season_reward_info, status 0) is received (status 1); its chest is the last league's season_reward chest, opened.
+        /// rlpr without a level lists league_promotion and the season reward (season_reward_info {league_level, status,
+        /// league_season_id}: status 1 while it waits, as the client reads it).
+        /// rssr: the waiting season reward (status 1) is received (status 0); its chest is the last league's season_reward chest, opened.
         /// </summary>
         private Hashtable ReceiveSeasonReward(Request r)
         {
@@ -134,11 +152,11 @@ namespace GameServerStandIn
             {
                 return Error(NetonServerStatusCode.LEAGUE_SEASON_REWARD_NOTEXSIT, "no season reward");
             }
-            if (PlayerState.ToInt(season["status"]) != 0)
+            if (PlayerState.ToInt(season["status"]) != 1)
             {
                 return Error(NetonServerStatusCode.LEAGUE_SEASON_REWARD_HASRECEICED, "already received");
             }
-            season["status"] = 1;
+            season["status"] = 0;
             int level = PlayerState.ToInt(PlayerState.Table(mState.Root, "leagueinfo")["last_league_level"]);
             Hashtable chest = PlayerState.Table(PlayerState.Table(mStatic.Row("LeagueData", "id", level) ?? new Hashtable(), "season_reward"), "chest");
             return OkChanged(Data("chest_result", OpenChest(chest["chest_id"] as string, level)));

@@ -8,20 +8,30 @@ namespace GameServerStandIn
     /// State: "friends" and "friend_applications" [{info:{uin, user_name, level, medal, online}, leagueinfo,
     /// guild_info, timestamp}]; "players" [other players' login-shaped data: {info, leagueinfo, ships, lineup}]
     /// (also the rivals of mach); "mails" [Mail rows: id, feed_type, status, rewards, ...]; "notices".
-    /// Friends are never online, so friend battles answer OPPONENT_IS_OFFLINE.
+    /// A friend battle (ifba) with a friend who is not online answers OPPONENT_IS_OFFLINE; an online friend answers two
+    /// seconds later: one among "players" accepts (cfbp with the battle), any other refuses (pcbp). No other player
+    /// invites this one, so no ifbp is sent.
     /// </summary>
     public partial class Handlers
     {
         private void RegisterSocial()
         {
             On<NetonMsgFriend>(Friend);
-            On<NetonMsgInvateFriendBattle>(r => Error(NetonServerStatusCode.OPPONENT_IS_OFFLINE, "friend is offline"));
+            On<NetonMsgInvateFriendBattle>(InviteFriendBattle);
             On<NetonMsgConfirmFriendBattle>(r => Error(NetonServerStatusCode.OPPONENT_IS_OFFLINE, "friend is offline"));
-            On<NetonMsgCancelFriendBattle>(r => Ok(new Hashtable()));
+            On<NetonMsgCancelFriendBattle>(r =>
+            {
+                if (mBattle != null && PlayerState.ToInt(BattleInfo["battle_type"]) == 2 && PlayerState.ToInt(BattleInfo["battle_operation_count"]) == 0)
+                {
+                    mBattle = null;
+                }
+                return Ok(new Hashtable());
+            });
             On<NetonMsgGetUserDetailRequest>(UserDetail);
             On<NetonMsgQueryUserInfo>(r => Ok(Data("uin", mState.Uin, "uq_user_id", mState.Info["uq_user_id"], "user_name", mState.Info["user_name"], "level", mState.Info["level"])));
             On<NetonMsgMailbox>(Mailbox);
-            On<NetonMsgGetNotice>(r => Ok(Data("notice_list", PlayerState.Copy(PlayerState.List(mState.Root, "notices")))));
+            On<NetonMsgGetNotice>(r => Ok(Data("notice_list", PlayerState.Copy(PlayerState.List(mState.Root, "notices")),
+                "is_have_notice", PlayerState.List(mState.Root, "notices").Count > 0)));
         }
 
         private static int FriendUin(Hashtable friend)
@@ -91,6 +101,33 @@ namespace GameServerStandIn
                 default:
                     return Error(NetonServerStatusCode.FAILURE, "unknown friend type");
             }
+        }
+
+        /// <summary>
+        /// ifba (src, rival): the friend's answer follows as a push unless the player cancels (caba) first.
+        /// </summary>
+        private Hashtable InviteFriendBattle(Request r)
+        {
+            Hashtable friend = FindByUin(PlayerState.List(mState.Root, "friends"), r.Int("rival"));
+            if (friend == null || PlayerState.ToInt(PlayerState.Table(friend, "info")["online"]) != 1)
+            {
+                return Error(NetonServerStatusCode.OPPONENT_IS_OFFLINE, "friend is offline");
+            }
+            if (mBattle != null)
+            {
+                return Error(NetonServerStatusCode.RIVAL_IN_BATTLE, "a battle goes on");
+            }
+            Hashtable rival = FindByUin(PlayerState.List(mState.Root, "players"), r.Int("rival"));
+            if (rival == null)
+            {
+                r.AddPush(new NetonMsgPassiveCancelFriendBattlePush(), Data("src", mState.Uin, "src_user_name", mState.Info["user_name"],
+                    "rival", r.Int("rival"), "rival_user_name", PlayerState.Table(friend, "info")["user_name"], "auto_refuse", false), 2000);
+                return Ok(new Hashtable());
+            }
+            Hashtable push = NewBattle(rival, 2);
+            Hashtable battle = mBattle;
+            r.AddPush(new NetonMsgConfirmFriendBattlePush(), push, 2000, () => mBattle == battle);
+            return Ok(new Hashtable());
         }
 
         /// <summary>

@@ -204,7 +204,9 @@ namespace Telnenex.SailCraft.Game.Ships
 		public void HideGuildShipStatusIconInfo ()
 		{
 			if (mGuildShipStatusIcon != null) {
-				Destroy (mGuildShipStatusIcon.gameObject);
+				// At once, while the ship still has its model, so that the icon's OnDisable
+				// unsubscribes from its owner's guild events.
+				DestroyImmediate (mGuildShipStatusIcon.gameObject);
 				mGuildShipStatusIcon = null;
 			}
 		}

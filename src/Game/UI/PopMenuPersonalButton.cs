@@ -31,7 +31,7 @@ namespace Telnenex.SailCraft.Game.UI
         Chat = 1 << 13,
         Friend_Chat = 1 << 14,
         IM = 1 << 15,
-        Vest = 1 << 16,
+        Vest = Promote | Demote,
         AcceptApply = 1 << 17,
         RejectApply = 1 << 18,
         byAccpet = 1 << 19,

@@ -29,7 +29,8 @@ namespace Game.Tests.Jobs
                 Assert.True(TestEngine.RunUntil(() => done), "frid list answered");
 
                 Assert.True(player.MyFriend.AlreadyRequestFriendsList);
-                Friend friend = Assert.Single(player.MyFriend.Friends);
+                Assert.Equal(3, player.MyFriend.Friends.Count);
+                Friend friend = player.MyFriend.Friends.Find(f => f.uin == 20002);
                 Assert.Equal(20002, friend.uin);
                 Assert.Equal("Bosun", friend.name);
                 Assert.Equal(180, friend.trophy);
@@ -50,14 +51,14 @@ namespace Game.Tests.Jobs
                 bool done = false;
                 applies.RequestFriendsApplyList(() => done = true);
                 Assert.True(TestEngine.RunUntil(() => done), "frid ApplyList answered");
-                FriendApplyData apply = Assert.Single(applies.FriendApplyList);
-                Assert.Equal(30003, apply.uin);
+                Assert.Equal(2, applies.FriendApplyList.Count);
+                FriendApplyData apply = applies.FriendApplyList.Find(a => a.uin == 30003);
                 Assert.Equal(1500000200, apply.time);
 
                 applies.RemoveFriendApply(99999);
-                Assert.Single(applies.FriendApplyList);
+                Assert.Equal(2, applies.FriendApplyList.Count);
                 applies.RemoveFriendApply(30003);
-                Assert.Empty(applies.FriendApplyList);
+                Assert.Equal(30004, Assert.Single(applies.FriendApplyList).uin);
             }
         }
 

@@ -36,7 +36,7 @@ namespace Game.Tests.Jobs
                 Assert.Equal("Sea Wolves", guild.guildName);
                 Assert.Equal((int)GuildMemberType.BOSS, guild.guildPositionType);
                 Assert.True(guild.HasLoadGuildDetails);
-                Assert.Equal(new[] { 10001, 20002 }, guild.GuildMembersList.ConvertAll(m => m.uin).ToArray());
+                Assert.Equal(new[] { 10001, 20002, 20007 }, guild.GuildMembersList.ConvertAll(m => m.uin).ToArray());
                 Assert.Equal(2, guild.GuildMembersList[1].rankInGuild);
                 Assert.Equal((int)GuildMemberType.SENIOR_MENBER, GuildUtils.GetGuildMembersPosition(guild, 20002));
                 Assert.Equal(0, GuildUtils.GetGuildMembersPosition(guild, 99999));

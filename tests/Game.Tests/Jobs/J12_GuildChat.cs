@@ -35,7 +35,7 @@ namespace Game.Tests.Jobs
                 Assert.True(TestEngine.RunUntil(() => done), "gild op 23 answered");
 
                 Assert.True(player.MyChat.HasLoadGuildChatHistory);
-                Assert.Equal(2, player.MyChat.GuildChatItemList.Count);
+                Assert.Equal(3, player.MyChat.GuildChatItemList.Count);
                 GuildChatBase first = player.MyChat.GuildChatItemList[0];
                 Assert.IsType<GuildChatContent>(first);
                 Assert.Equal(1500000100, first.timestamp);
@@ -49,7 +49,7 @@ namespace Game.Tests.Jobs
                 Assert.Equal("hello crew", ((Hashtable)serverChat[1])["content"]);
                 // The gchp echo of the player's own line adds nothing.
                 TestEngine.RunUntil(() => false, 0.5);
-                Assert.Equal(2, player.MyChat.GuildChatItemList.Count);
+                Assert.Equal(3, player.MyChat.GuildChatItemList.Count);
             }
         }
 

@@ -37,7 +37,7 @@ namespace Game.Tests.Jobs
                 Assert.Equal("Storm Riders", guilds[0].guildName);
                 Assert.Equal(1, guilds[0].rank);
                 Assert.Equal(800, guilds[0].guildMedal);
-                Assert.Equal(2, guilds[1].num);
+                Assert.Equal(3, guilds[1].num);
                 Assert.Equal(50, guilds[1].totalNum);
                 Assert.Same(GuildSymbol.DefaultSymbol, guilds[1].guildSymbol);
             }

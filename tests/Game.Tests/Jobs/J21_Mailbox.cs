@@ -30,7 +30,8 @@ namespace Game.Tests.Jobs
                 mailbox.RequestInboxInfo(() => answered = true);
                 Assert.True(TestEngine.RunUntil(() => answered), "fthm answered");
 
-                MailReward mail = Assert.IsType<MailReward>(Assert.Single(mailbox.MailList));
+                Assert.Equal(3, mailbox.MailList.Count);
+                MailReward mail = Assert.IsType<MailReward>(mailbox.MailList.Find(m => m.id == "m1"));
                 Assert.Equal("m1", mail.id);
                 Assert.Equal(MailInboxType.Reward, mail.type);
                 Assert.Equal(1500000300L, mail.sendTimeStamp);

@@ -183,8 +183,22 @@ namespace GameHost
         {
             Send("OnFingerDown", new FingerDownEvent { Selection = go }, go);
             yield return null;
-            Send("OnFingerUp", new FingerUpEvent { Selection = go }, go);
+            GameObject up = Under(go);
+            Send("OnFingerUp", new FingerUpEvent { Selection = up }, up);
             Send("OnTap", new TapGesture { Position = ScreenPoint(go), Selection = go, StartSelection = go }, go);
+        }
+
+        /// <summary>What the finger lifts from, picked again as the recognizers do: the aim marker (tagged SkillIndicator)
+        /// that the finger down laid over the touched object, at its place beside it (no ray reaches the marker here);
+        /// else the touched object.</summary>
+        static GameObject Under(GameObject go)
+        {
+            if (go.transform.parent == null) return go;
+            foreach (Transform t in go.transform.parent)
+            {
+                if (t.gameObject.activeInHierarchy && t.CompareTag("SkillIndicator") && Vector3.Distance(t.localPosition, go.transform.localPosition) < 0.1f) return t.gameObject;
+            }
+            return go;
         }
 
         /// <summary>A FingerGestures drag from one object to the other: finger down, the drag's Started, Updated and Ended

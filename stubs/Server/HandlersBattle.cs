@@ -1,4 +1,4 @@
-// Stand-in for the game's servers: matching and online battle (mach, qtob, batt, batm, btpb, surr, btsy, bact) with the mchp/batp pushes.
+// Stand-in for the game's servers: matching and online battle (mach, qtob, batt, batm, btpb, surr, btsy, bact) with the mchp/batp/bctp pushes.
 using System;
 using System.Collections;
 using MELVITIA.Neton;
@@ -7,8 +7,8 @@ namespace GameServerStandIn
 {
     /// <summary>
     /// One battle at a time against the first of the state's "players" (login-shaped: info, leagueinfo, ships
-    /// with lineup_battleships, lineup, spell_skill). The server keeps turns and the operation count; what a
-    /// shot hits is the client's to work out (it holds both chessboards). On the rival's turn the server pushes
+    /// with lineup_battleships, lineup, spell_skill). The server keeps turns and the operation count, and
+    /// tells what each shot hit (Operation's skill_chain). On the rival's turn the server pushes
     /// (batp) the rival's own shot: its first ship's nSkill1 (else pSkill1) at a cell of the player's grid.
     /// qtob before the first shot drops the matched battle (and its pending mchp). Each shot's target cell
     /// counts as hit on the other side's grid; the battle ends when every cell of one side's ships is hit (that
@@ -21,6 +21,7 @@ namespace GameServerStandIn
         private const int WinMedals = 30;
         private const int LoseMedals = 20;
         private Hashtable mBattle;
+        private Hashtable mBattleSent;
         private readonly System.Collections.Generic.HashSet<string> mPlayerGridHits = new System.Collections.Generic.HashSet<string>();
         private readonly System.Collections.Generic.HashSet<string> mRivalGridHits = new System.Collections.Generic.HashSet<string>();
 
@@ -41,7 +42,7 @@ namespace GameServerStandIn
             On<NetonMsgBattleSurrender>(Surrender);
             On<NetonMsgSyncBattleStatus>(r => mBattle == null || (string)BattleInfo["battle_id"] != r.Str("battle_id")
                 ? Error(NetonServerStatusCode.GAME_OVER, "battle over") : Ok(BattleData()));
-            On<NetonMsgChatInBattle>(r => mBattle == null ? Error(NetonServerStatusCode.NOT_IN_BATTLE, "not in battle") : Ok(new Hashtable()));
+            On<NetonMsgChatInBattle>(ChatInBattle);
         }
 
         private Hashtable BattleInfo { get { return (Hashtable)mBattle["battle_info"]; } }
@@ -94,12 +95,37 @@ namespace GameServerStandIn
             mPlayerGridHits.Clear();
             mRivalGridHits.Clear();
             BattleInfo["turn_data_by_player"] = TurnData();
+            mBattleSent = BattleData();
             return BattleData();
         }
 
+        /// <summary>
+        /// The battle as btsy and mchp send it, each side's battle_status gridstatus holding the cells hit on its
+        /// grid (hit 1 a ship's cell, 2 a miss).
+        /// </summary>
         private Hashtable BattleData()
         {
-            return (Hashtable)PlayerState.Copy(mBattle);
+            Hashtable data = (Hashtable)PlayerState.Copy(mBattle);
+            foreach (string side in new[] { "src", "rival" })
+            {
+                Hashtable player = side == "src" ? (Hashtable)mBattle["src_player"] : Rival;
+                var cells = new System.Collections.Generic.HashSet<string>();
+                foreach (Hashtable ship in Ships(player))
+                {
+                    foreach (Hashtable cell in PlayerState.List(ship, "position_list"))
+                    {
+                        cells.Add(PlayerState.ToInt(cell["x"]) + "," + PlayerState.ToInt(cell["y"]));
+                    }
+                }
+                var grid = new ArrayList();
+                foreach (string hit in side == "src" ? mPlayerGridHits : mRivalGridHits)
+                {
+                    string[] xy = hit.Split(',');
+                    grid.Add(Data("x", int.Parse(xy[0]), "y", int.Parse(xy[1]), "hit", cells.Contains(hit) ? 1 : 2));
+                }
+                PlayerState.Table(PlayerState.Table(data, "battle_status"), side)["gridstatus"] = grid;
+            }
+            return data;
         }
 
         /// <summary>
@@ -118,7 +144,6 @@ namespace GameServerStandIn
                 return Error(NetonServerStatusCode.FAILURE, "not your turn");
             }
             Hashtable target = r.Payload["target"] as Hashtable ?? new Hashtable();
-            Hit(mRivalGridHits, target["pos"] as Hashtable);
             Hashtable cast = Operation(mState.Uin, RivalUin, r.Int("skill_id"), r.Int("ship_id"), r.Str("setinstallation_name"), target["pos"] as Hashtable);
             if (Sunk(Rival, mRivalGridHits) == Ships(Rival).Count)
             {
@@ -168,7 +193,6 @@ namespace GameServerStandIn
                 }
             }
             Hashtable pos = Data("x", random.Next(cols), "y", random.Next(rows));
-            Hit(mPlayerGridHits, pos);
             Hashtable shot = Operation(RivalUin, mState.Uin, skillId, shipId, string.Empty, pos);
             Hashtable battle = mBattle;
             if (Sunk((Hashtable)mBattle["src_player"], mPlayerGridHits) == Ships((Hashtable)mBattle["src_player"]).Count)
@@ -180,7 +204,9 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// Records one operation (casting params as the client reads them) and passes the turn on.
+        /// Records one operation (casting params as the client reads them) and passes the turn on. A shot at a cell
+        /// counts it as hit on the other side's grid and carries the skill_chain that the client plays: the cell hit
+        /// (a ship's, hit 1 target_type 5) or missed (hit 2 target_type 9), and the ship that it sank (which_die).
         /// </summary>
         private Hashtable Operation(int src, int rival, int skillId, int shipId, string installation, Hashtable pos)
         {
@@ -198,6 +224,36 @@ namespace GameServerStandIn
             if (pos != null)
             {
                 cast["origin_target"] = Data("type", 1, "pos", pos);
+                Hashtable target = rival == mState.Uin ? (Hashtable)mBattle["src_player"] : Rival;
+                System.Collections.Generic.HashSet<string> hits = rival == mState.Uin ? mPlayerGridHits : mRivalGridHits;
+                string hitKey = PlayerState.ToInt(pos["x"]) + "," + PlayerState.ToInt(pos["y"]);
+                bool fresh = hits.Add(hitKey);
+                Hashtable cell = Data("x", pos["x"], "y", pos["y"], "hit", 2, "target_type", 9);
+                var dead = new ArrayList();
+                foreach (Hashtable ship in Ships(target))
+                {
+                    bool on = false, all = true;
+                    foreach (Hashtable at in PlayerState.List(ship, "position_list"))
+                    {
+                        string key = PlayerState.ToInt(at["x"]) + "," + PlayerState.ToInt(at["y"]);
+                        on |= key == hitKey;
+                        all &= hits.Contains(key);
+                    }
+                    if (on)
+                    {
+                        cell["hit"] = 1;
+                        cell["target_type"] = 5;
+                        if (all && fresh)
+                        {
+                            Hashtable sunk = (Hashtable)PlayerState.Copy(ship);
+                            sunk["uin"] = rival;
+                            dead.Add(sunk);
+                        }
+                    }
+                }
+                cast["skill_chain"] = new ArrayList { Data("skill_id", skillId, "src", src, "rival", rival, "ship_id", shipId,
+                    "target", Data("pos", new ArrayList { cell }), "which_die", dead) };
+                cast["turn_data_by_player"] = TurnData();
             }
             PlayerState.List(mBattle, "battleprocess").Add(Data("req_params", Data("request_type", "CastSkill"), "req_result", PlayerState.Copy(cast)));
             return cast;
@@ -234,7 +290,8 @@ namespace GameServerStandIn
         /// Both players' turn data: round count (from 1, each player's own: one more for each of its turns
         /// done; the player moves first and turns alternate), energy (the state's battle_energy, full each
         /// turn: the plainest value that lets the client cast), ship counts from the lineups less those whose
-        /// cells are all hit.
+        /// cells are all hit, the fleet's hp (its ships' cells not hit), the cells its shots hit and missed with
+        /// the hit rate (%) and the highest combo (1 once a shot hit: each shot ends the turn here).
         /// </summary>
         private ArrayList TurnData()
         {
@@ -245,9 +302,28 @@ namespace GameServerStandIn
             {
                 int rounds = 1 + (player == Rival ? operations / 2 : (operations + 1) / 2);
                 int ships = Ships(player).Count;
-                int sunk = Sunk(player, player == Rival ? mRivalGridHits : mPlayerGridHits);
+                System.Collections.Generic.HashSet<string> taken = player == Rival ? mRivalGridHits : mPlayerGridHits;
+                System.Collections.Generic.HashSet<string> shots = player == Rival ? mPlayerGridHits : mRivalGridHits;
+                int sunk = Sunk(player, taken);
+                int hp = 0, hit = 0;
+                foreach (Hashtable ship in Ships(player))
+                {
+                    foreach (Hashtable cell in PlayerState.List(ship, "position_list"))
+                    {
+                        hp += taken.Contains(PlayerState.ToInt(cell["x"]) + "," + PlayerState.ToInt(cell["y"])) ? 0 : 1;
+                    }
+                }
+                foreach (Hashtable ship in Ships(player == Rival ? (Hashtable)mBattle["src_player"] : Rival))
+                {
+                    foreach (Hashtable cell in PlayerState.List(ship, "position_list"))
+                    {
+                        hit += shots.Contains(PlayerState.ToInt(cell["x"]) + "," + PlayerState.ToInt(cell["y"])) ? 1 : 0;
+                    }
+                }
                 list.Add(Data("uin", PlayerState.Table(player, "info")["uin"], "round_count", rounds, "current_energy", energy, "energy_limit", energy,
-                    "total_battleship_number", ships, "left_battleship_number", ships - sunk));
+                    "total_battleship_number", ships, "left_battleship_number", ships - sunk, "hp", hp, "total_hit_grid_number", hit,
+                    "total_miss_grid_number", shots.Count - hit, "hit_rate", shots.Count == 0 ? 0 : hit * 100 / shots.Count,
+                    "max_combo_in_all_round_count", hit > 0 ? 1 : 0));
             }
             return list;
         }
@@ -255,14 +331,6 @@ namespace GameServerStandIn
         private static ArrayList Ships(Hashtable player)
         {
             return PlayerState.List(PlayerState.Table(PlayerState.Table(player, "lineup"), "lineup_data"), "ships");
-        }
-
-        private static void Hit(System.Collections.Generic.HashSet<string> hits, Hashtable pos)
-        {
-            if (pos != null)
-            {
-                hits.Add(PlayerState.ToInt(pos["x"]) + "," + PlayerState.ToInt(pos["y"]));
-            }
         }
 
         /// <summary>
@@ -287,8 +355,9 @@ namespace GameServerStandIn
         /// Ends the battle with the winner: each side's stars (one a sunk rival ship, at most 3); the player's
         /// reward on a win: WinMedals and the league's pvp_victory_rewards gold and mineral, a rise to the next
         /// league when the medals reach its promotion_line (its promotion chest then waits in league_promotion,
-        /// league_promote_reward_flag 1); on a loss LoseMedals are taken (not below 0). The table is kept for
-        /// playback.
+        /// league_promote_reward_flag 1); on a loss LoseMedals are taken (not below 0). The table as the battle
+        /// was sent is kept for playback with every operation (the last one as finished), and the battle log
+        /// (fthm's list, newest first) gets the battle.
         /// </summary>
         private Hashtable Finish(Hashtable cast, int winner)
         {
@@ -335,7 +404,14 @@ namespace GameServerStandIn
                 changed.Remove("current_league_level");
             }
             cast["user_info_changed"] = changed;
-            PlayerState.Table(mState.Root, "battles")[BattleInfo["battle_id"]] = mBattle;
+            PlayerState.List(mState.Root, "battle_logs").Insert(0, Data("version", 1, "battle_id", BattleInfo["battle_id"], "winner", winner,
+                "timestamp", PlayerState.Now(), "src_player", PlayerState.Copy(mBattle["src_player"]), "rival_player", PlayerState.Copy(Rival),
+                "reward", Data("gold_delta", reward["gold"], "mineral_delta", reward["mineral"], "medal", reward["medal"],
+                    "star", Math.Min(3, Sunk(Rival, mRivalGridHits)))));
+            ArrayList process = PlayerState.List(mBattle, "battleprocess");
+            ((Hashtable)process[process.Count - 1])["req_result"] = PlayerState.Copy(cast);
+            mBattleSent["battleprocess"] = process;
+            PlayerState.Table(mState.Root, "battles")[BattleInfo["battle_id"]] = mBattleSent;
             mBattle = null;
             return cast;
         }
@@ -352,6 +428,22 @@ namespace GameServerStandIn
                 return Error(NetonServerStatusCode.FAILURE, "no such battle");
             }
             return Ok((Hashtable)PlayerState.Copy(battle));
+        }
+
+        /// <summary>
+        /// bact (battle_id, content_id): accepted in a battle; the rival answers with the same line a second later
+        /// (the bctp push, content_uin the rival), as nothing else here would say a line.
+        /// </summary>
+        private Hashtable ChatInBattle(Request r)
+        {
+            if (mBattle == null)
+            {
+                return Error(NetonServerStatusCode.NOT_IN_BATTLE, "not in battle");
+            }
+            Hashtable battle = mBattle;
+            r.AddPush(new NetonMsgChatInBattlePush(), Data("battle_id", BattleInfo["battle_id"], "content_id", r.Str("content_id"), "content_uin", RivalUin),
+                1000, () => mBattle == battle);
+            return Ok(new Hashtable());
         }
 
         /// <summary>

@@ -17,7 +17,8 @@ namespace GameServerStandIn
         /// lgin / satn: NetonMgr.HandleLoginResponse reads data.notifyurl, cdkey_on_off.android, sessionid, then
         /// PlayerModel(data): info, ships (function ships, lineup_battleships), lineup, guild_info, leagueinfo,
         /// season_reward_info, config, message_dot, friendlist, donation_time_info, spell_skill, bindinfo,
-        /// userbittermap; TuitionMgr reads info.newbie_guide.
+        /// userbittermap; TuitionMgr reads info.newbie_guide; lastbattle (type, battle_id, initiator) the battle
+        /// that goes on here, else the state's.
         /// </summary>
         private Hashtable Login(Request request)
         {
@@ -41,7 +42,11 @@ namespace GameServerStandIn
             {
                 data["season_reward_info"] = PlayerState.Copy(mState.Root["season_reward_info"]);
             }
-            if (PlayerState.Table(mState.Root, "lastbattle").Count > 0)
+            if (mBattle != null)
+            {
+                data["lastbattle"] = Data("type", BattleInfo["battle_type"], "battle_id", BattleInfo["battle_id"], "initiator", mState.Uin);
+            }
+            else if (PlayerState.Table(mState.Root, "lastbattle").Count > 0)
             {
                 data["lastbattle"] = PlayerState.Copy(mState.Root["lastbattle"]);
             }

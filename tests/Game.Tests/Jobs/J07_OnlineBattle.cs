@@ -3,6 +3,8 @@ using MELVITIA.Neton;
 using Telnenex.SailCraft.Game.Battle;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.Logic;
+using Telnenex.SailCraft.Game.Ships;
+using Telnenex.SailCraft.Game.UI;
 using Telnenex.SailCraft.Skill;
 using Xunit;
 using static Game.Tests.TestData;
@@ -10,8 +12,8 @@ using static Game.Tests.TestData;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// J7: online PVP: mach and the mchp push that loads the battle, and the battle rules (process queue,
-    /// data version, round, cast lock, cell keys).
+    /// J7: online PVP: mach and the mchp push that loads the battle, a battle won by shots on every rival ship
+    /// cell, and the battle rules (process queue, data version, round, cast lock, cell keys).
     /// </summary>
     public class J07_OnlineBattleTests
     {
@@ -55,6 +57,52 @@ namespace Game.Tests.Jobs
                     Assert.Equal(10001, battle.GetPlayerUinInTurn());
                     Assert.InRange(battle.GetPlayerCurrentRoundTimeLeft(10001), 29, 30);
                     Assert.Same(battle.RivalPlayer, battle.GetPlayer(12345));
+                }
+                finally
+                {
+                    ServerPush.Instance.UnRegisterServerPushCallback();
+                }
+            }
+        }
+
+        [Fact]
+        public void ShotsOnEveryRivalShipCell_EndTheBattleWonWithTheWinnersMedals()
+        {
+            TestEngine.Init();
+            using (TestServer server = new TestServer())
+            {
+                TestSession.Login();
+                new UnityEngine.GameObject("RoomMgr").AddComponent<RoomMgr>();
+                Hashtable before = BattleProcess.Instance.DataTable;
+                ServerPush.Instance.RegisterServerPushCallback();
+                try
+                {
+                    Hashtable match = NetonUtils.CreatePayloadWithCommonParams();
+                    match.Add("type", "online");
+                    NetonUtils.SendNetonMsg(new NetonMsgMatch(match), null);
+                    Assert.True(TestEngine.RunUntil(() => BattleProcess.Instance.DataTable != before && BattleProcess.Instance.BattleInfo != null, 5), "mchp pushed");
+
+                    // The rival's lineup (player_state.json players[0]): each shot as Commander.CastSpellRequest sends it.
+                    CastingParams cp = null;
+                    foreach (int[] cell in new[] { new[] { 0, 0 }, new[] { 1, 0 }, new[] { 0, 2 }, new[] { 1, 2 }, new[] { 2, 2 }, new[] { 4, 4 }, new[] { 5, 4 }, new[] { 4, 5 }, new[] { 5, 5 } })
+                    {
+                        Assert.True(cp == null || !cp.battleFinished, "the battle goes on until the last cell");
+                        Hashtable shot = NetonUtils.CreatePayloadWithCommonParams();
+                        shot.Add("src", BattleProcess.Instance.LocalPlayer.Uin);
+                        shot.Add("rival", BattleProcess.Instance.RivalPlayer.Uin);
+                        shot.Add("skill_id", 1);
+                        shot.Add("ship_id", 0);
+                        shot.Add("battle_id", BattleProcess.Instance.GetBattleId());
+                        shot.Add("target", new Hashtable { { "type", 1 }, { "pos", new CellInChessBoardIndex(cell[0], cell[1]).ToHashtable() } });
+                        cp = null;
+                        NetonUtils.SendNetonMsg(new NetonMsgBattle(shot), talk => cp = UIUtils.ConvertBattleMsgToCastingParams(talk.GetResponseMsg()));
+                        Assert.True(TestEngine.RunUntil(() => cp != null), "batt answered");
+                    }
+
+                    // What the settlement reads: the finish, the result and the reward's medals.
+                    Assert.True(cp.battleFinished);
+                    Assert.Equal(1, cp.battleResult);
+                    Assert.Equal(30, cp.GetMyTurnData().reward.medal);
                 }
                 finally
                 {

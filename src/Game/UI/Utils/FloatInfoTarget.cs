@@ -214,6 +214,14 @@ namespace Telnenex.SailCraft.Game.UI.Utils
             mMinScale = minScale;
             mMaxScale = maxScale;
 
+            // A pooled ship can come back with the common label another view gave it (the rival
+            // lineup's titles); it makes way for a battle ship label.
+            if (mUIFloatInfo != null && !(mUIFloatInfo is UIBattleShipFloatInfo))
+            {
+                Destroy(mUIFloatInfo.gameObject);
+                mUIFloatInfo = null;
+            }
+
             if (mUIFloatInfo == null)
             {
                 mUIFloatInfo = UIBattleShipFloatInfo.CreateBattleShipFloatInfo(Target, offset, battleShipModel,
@@ -221,8 +229,6 @@ namespace Telnenex.SailCraft.Game.UI.Utils
             }
             else
             {
-                // Assumes the existing label is a battle ship label; a common label here would
-                // make the cast null.
                 SetFloatTitleVisible(true);
 
                 (mUIFloatInfo as UIBattleShipFloatInfo).SetData(Target, offset, battleShipModel, viewMode, gainCardsCount, firstGainBattleShip);

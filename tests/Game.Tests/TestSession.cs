@@ -49,7 +49,7 @@ namespace Game.Tests
             bool connected = false;
             bool loggedIn = false;
             NetonMgr.Instance.StartConnection(() => connected = true, null);
-            Assert.True(TestEngine.RunUntil(() => connected), "connected");
+            Assert.True(TestEngine.RunUntil(() => connected, 30), "connected");
             NetonMgr.Instance.Login(() => loggedIn = true);
             Assert.True(TestEngine.RunUntil(() => loggedIn, 20), "logged in");
         }

@@ -132,6 +132,15 @@ namespace GameHost
             if (UICamera.onClick != null) UICamera.onClick(go);
             go.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
             UICamera.currentTouch = null;
+            TouchEnded();
+        }
+
+        /// <summary>After the touch's own events, as UICamera's Update goes on: its custom input sees the touch end.</summary>
+        static void TouchEnded()
+        {
+            Input.touches = new UnityEngine.Touch[] { new UnityEngine.Touch { phase = TouchPhase.Ended } };
+            if (UICamera.onCustomInput != null) UICamera.onCustomInput();
+            Input.touches = new UnityEngine.Touch[0];
         }
 
         /// <summary>The handler that a prefab's button calls: the named method of the object's first component that has
@@ -155,6 +164,7 @@ namespace GameHost
                 try { m.Invoke(b, args); }
                 catch (TargetInvocationException e) { Debug.LogError(e.InnerException ?? e); }
                 UICamera.currentTouch = null;
+                TouchEnded();
                 return;
             }
             Fail("no component of " + go.name + " has a method " + name + "() or " + name + "(GameObject or component)");
@@ -181,18 +191,28 @@ namespace GameHost
         /// <summary>A FingerGestures tap on the object: finger down; a frame later finger up and the tap.</summary>
         static IEnumerator Touch(GameObject go)
         {
+            Vector3 place = go.transform.position;
             Send("OnFingerDown", new FingerDownEvent { Selection = go }, go);
             yield return null;
-            GameObject up = Under(go);
+            GameObject up = Under(go, place);
             Send("OnFingerUp", new FingerUpEvent { Selection = up }, up);
             Send("OnTap", new TapGesture { Position = ScreenPoint(go), Selection = go, StartSelection = go }, go);
+            TouchEnded();
         }
 
         /// <summary>What the finger lifts from, picked again as the recognizers do: the aim marker (tagged SkillIndicator)
-        /// that the finger down laid over the touched object, at its place beside it (no ray reaches the marker here);
-        /// else the touched object.</summary>
-        static GameObject Under(GameObject go)
+        /// that the finger down laid over the touched object, at its place beside it (no ray reaches the marker here), or
+        /// at its place in the world if the object went away (the tutorial mask's copy of a cell); else the touched object.</summary>
+        static GameObject Under(GameObject go, Vector3 place)
         {
+            if (go == null)
+            {
+                foreach (GameObject marker in GameObject.FindGameObjectsWithTag("SkillIndicator"))
+                {
+                    if (Vector3.Distance(marker.transform.position, place) < 0.1f) return marker;
+                }
+                return null;
+            }
             if (go.transform.parent == null) return go;
             foreach (Transform t in go.transform.parent)
             {
@@ -214,6 +234,7 @@ namespace GameHost
             yield return null;
             Send("OnDrag", new DragGesture { Phase = ContinuousGesturePhase.Ended, Position = b, Selection = to, StartSelection = from }, from);
             Send("OnFingerUp", new FingerUpEvent { Selection = to }, to);
+            TouchEnded();
         }
 
         /// <summary>As the recognizers send a gesture: to UserInput's object, and to the selected object.</summary>
@@ -268,6 +289,11 @@ namespace GameHost
                     if (ship != null) Console.WriteLine("  ship {0}{1}", PathOf(go, null), ship.ShipModel != null ? " (id " + ship.ShipModel.Id + ")" : "");
                     GridUnit cell = go.GetComponent<GridUnit>();
                     if (cell == null) continue;
+                    if (go.transform.parent == null)
+                    {
+                        Console.WriteLine("  cell {0} ({1}, {2})", PathOf(go, null), cell.col, cell.row);
+                        continue;
+                    }
                     if (!boards.ContainsKey(go.transform.parent)) boards[go.transform.parent] = new List<GridUnit>();
                     boards[go.transform.parent].Add(cell);
                 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Input (no touches, no keys), Touch and the input enums
+// Stand-in for the Unity engine: Input (no keys; the touch that the host's input file ends), Touch and the input enums
 namespace UnityEngine
 {
     public enum TouchPhase { Ended = 3 }
@@ -11,8 +11,14 @@ namespace UnityEngine
 
     public static class Input
     {
-        public static int touchCount { get { return 0; } }
-        public static Touch GetTouch(int index) { throw new System.ArgumentException("Index out of bounds."); }
+        /// <summary>Set by the host while a touch of its input file ends, else empty.</summary>
+        public static Touch[] touches = new Touch[0];
+        public static int touchCount { get { return touches.Length; } }
+        public static Touch GetTouch(int index)
+        {
+            if (index < 0 || index >= touches.Length) throw new System.ArgumentException("Index out of bounds.");
+            return touches[index];
+        }
         public static bool GetKeyDown(KeyCode key) { return false; }
     }
 }

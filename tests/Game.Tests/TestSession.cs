@@ -43,6 +43,11 @@ namespace Game.Tests
         public static void Login()
         {
             TestStaticData.Load();
+            // The last test's connection may still hold its disconnect: it is handed out here, to no listener, so that
+            // it starts no reconnect that would take this test's connect callback.
+            NetonClient.Instance.OnDisconnected = null;
+            NetonClient.Instance.Disconnect();
+            NetonClient.Instance.Think();
             new GameObject("GameStateMachine").AddComponent<GameStateMachine>();
             new GameObject("SDKBridge").AddComponent<SDKBridge>();
             new GameObject("NetonMgr").AddComponent<NetonMgr>();

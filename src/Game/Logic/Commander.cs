@@ -1223,9 +1223,8 @@ namespace Telnenex.SailCraft.Game.Logic {
 
                 //all the cells of this ship have been attacked
                 var ship = shipComponent;
-                // A ship is reported dead only when its component is in the dead state and no
-                // intact cells remain. Either condition alone is not enough.
-                if (ship.State == BattleShipState.dead && restChessboardCellTakenByShip.Count == 0) {
+                // A ship is reported dead when it is not dead yet and no intact cells remain.
+                if (ship.State != BattleShipState.Dead && restChessboardCellTakenByShip.Count == 0) {
                     DeadObjectInfo deadShipInfo = new DeadObjectInfo();
                     deadShipInfo.deadShipId = shipComponent.ShipModel.Id;
                     deadShipInfo.ownerUin = targetPlayerUin;

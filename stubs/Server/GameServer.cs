@@ -61,6 +61,7 @@ namespace GameServerStandIn
         private readonly List<Session> mSessions = new List<Session>();
         private TcpListener mListener;
         private volatile bool mRunning;
+        private Timer mSeasonTimer;
 
         public int Port { get; private set; }
 
@@ -76,11 +77,25 @@ namespace GameServerStandIn
             Port = ((IPEndPoint)mListener.LocalEndpoint).Port;
             mRunning = true;
             new Thread(AcceptLoop) { IsBackground = true, Name = "neton-accept" }.Start();
+            long left = mHandlers.SeasonLeftSeconds();
+            if (left > 0)
+            {
+                // Each season's end is pushed (lfpu) to every connected client.
+                mSeasonTimer = new Timer(delegate
+                {
+                    Push(new NetonMsgLeagueSettlement(), mHandlers.EndSeason());
+                    mSeasonTimer.Change(mHandlers.SeasonLeftSeconds() * 1000, Timeout.Infinite);
+                }, null, left * 1000, Timeout.Infinite);
+            }
         }
 
         public void Stop()
         {
             mRunning = false;
+            if (mSeasonTimer != null)
+            {
+                mSeasonTimer.Dispose();
+            }
             if (mListener != null)
             {
                 mListener.Stop();

@@ -1,4 +1,5 @@
-// Stand-in for the game's servers: matching and online battle (mach, qtob, batt, batm, btpb, surr, btsy, bact) with the mchp/batp/bctp pushes.
+// Stand-in for the game's servers: matching and online battle (mach, qtob, batt, batm, btpb, surr, btsy, bact) with the mchp/batp/bctp pushes and
+// the pdot of a waiting promotion chest.
 using System;
 using System.Collections;
 using MELVITIA.Neton;
@@ -147,7 +148,13 @@ namespace GameServerStandIn
             Hashtable cast = Operation(mState.Uin, RivalUin, r.Int("skill_id"), r.Int("ship_id"), r.Str("setinstallation_name"), target["pos"] as Hashtable);
             if (Sunk(Rival, mRivalGridHits) == Ships(Rival).Count)
             {
-                return Ok(Finish(cast, mState.Uin));
+                Hashtable finished = Finish(cast, mState.Uin);
+                // A promotion chest waits: its dot lights (pdot).
+                if (PlayerState.List(PlayerState.Table(mState.Root, "league_promotion"), "league_level_list").Count > 0)
+                {
+                    r.AddPush(new NetonMsgMessageDotPush(), MessageDot(), 0);
+                }
+                return Ok(finished);
             }
             QueueRivalShot(r);
             return Ok(cast);

@@ -219,7 +219,7 @@ namespace GameServerStandIn
                             "level", application["user_level"], "medal", application["medal"], "member_type", 3, "is_online", 0));
                     }
                     return Ok(new Hashtable());
-                case 11: // chat: each line is kept and pushed back (gchp)
+                case 11: // chat: each line is kept and pushed back (gchp); the first online member answers with the same lines a second later
                     if (string.IsNullOrEmpty(GuildId))
                     {
                         return Error(NetonServerStatusCode.GUILD_NOT_INANY_GUILD, "not in a guild");
@@ -234,6 +234,20 @@ namespace GameServerStandIn
                     Hashtable push = ChatLine("chat");
                     push["content_list"] = PlayerState.Copy(contents);
                     r.AddPush(new NetonMsgGuildChatPush(), push, 0);
+                    foreach (Hashtable online in PlayerState.List(Guild, "members"))
+                    {
+                        if (PlayerState.ToInt(online["uin"]) != mState.Uin && PlayerState.ToInt(online["is_online"]) == 1)
+                        {
+                            Hashtable answer = (Hashtable)PlayerState.Copy(push);
+                            answer["uin"] = online["uin"];
+                            answer["user_name"] = online["user_name"];
+                            answer["user_level"] = online["level"];
+                            answer["medal"] = online["medal"];
+                            answer["guild_member_type"] = online["member_type"];
+                            r.AddPush(new NetonMsgGuildChatPush(), answer, 1000);
+                            break;
+                        }
+                    }
                     return Ok(new Hashtable());
                 case 16: // kick (a member of a lower rank), pushed to the guild as a "remove" notice
                 case 17: // promote (up to vice chairman), pushed as a "promotion" notice

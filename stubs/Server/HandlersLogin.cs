@@ -89,8 +89,8 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// The message_dot node: mail dot from unread mails, achievement/mission dots from claimable ones,
-        /// friend dot from applications.
+        /// The message_dot node (at login, and pushed as pdot when a league rise leaves its chest waiting): mail dot
+        /// from unread mails, friend dot from applications, league dots from the waiting promotion chests and season reward.
         /// </summary>
         private Hashtable MessageDot()
         {
@@ -107,6 +107,9 @@ namespace GameServerStandIn
             dot["frienddot"] = PlayerState.List(mState.Root, "friend_applications").Count > 0 ? 1 : 0;
             dot["amdot"] = 0;
             dot["dtdot"] = 0;
+            Hashtable season = mState.Root["season_reward_info"] as Hashtable;
+            dot["league_dot"] = Data("promote_league_reward_dot", PlayerState.List(PlayerState.Table(mState.Root, "league_promotion"), "league_level_list").Count > 0 ? 1 : 0,
+                "league_season_reward_dot", season != null && PlayerState.ToInt(season["status"]) == 1 ? 1 : 0);
             return dot;
         }
     }

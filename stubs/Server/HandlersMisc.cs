@@ -1,4 +1,5 @@
-// Stand-in for the game's servers: profile actions (uifa, btmp), account binding (bind, tabd, tubd, trbd, tabi, tfbd) and league (lgif, ltop, glrt, rlpr, rssr).
+// Stand-in for the game's servers: profile actions (uifa, btmp), account binding (bind, tabd, tubd, trbd, tabi, tfbd) and league (lgif, ltop, glrt, rlpr, rssr) and
+// the season's end (lfpu).
 using System.Collections;
 using MELVITIA.Neton;
 
@@ -7,10 +8,13 @@ namespace GameServerStandIn
     /// <summary>
     /// State: "bindinfo" [{bindtype, id, name}]; "league_rank" / "last_league_rank" (the rank screens' data as
     /// the client reads it); "league_promotion" {league_level_list, has_recieved_league_level_list, rank};
-    /// "season_reward_info" {league_level, status, league_season_id}.
+    /// "season_reward_info" {league_level, status, league_season_id}. The season ends league_rank's
+    /// league_season_left_time seconds after the server starts, and again as long after each end.
     /// </summary>
     public partial class Handlers
     {
+        private long mSeasonEnd;
+
         private void RegisterMisc()
         {
             On<NetonMsgUserInfoAction>(UserInfoAction);
@@ -34,7 +38,13 @@ namespace GameServerStandIn
             });
             On<NetonMsgRefreshThirdParty>(r => Ok(Data("bind", Data("result", PlayerState.Copy(PlayerState.List(mState.Root, "bindinfo"))))));
             On<NetonMsgBindFriend>(r => Ok(Data("friend", Data("result", 0))));
-            On<NetonMsgLeagueFormation>(r => Ok((Hashtable)PlayerState.Copy(PlayerState.Table(mState.Root, "league_rank"))));
+            mSeasonEnd = PlayerState.Now() + SeasonSeconds;
+            On<NetonMsgLeagueFormation>(r =>
+            {
+                var data = (Hashtable)PlayerState.Copy(PlayerState.Table(mState.Root, "league_rank"));
+                data["league_season_left_time"] = SeasonLeftSeconds();
+                return Ok(data);
+            });
             On<NetonMsgLastLeagueRank>(r => Ok((Hashtable)PlayerState.Copy(PlayerState.Table(mState.Root, "last_league_rank"))));
             On<NetonMsgLeaugePromotionReward>(r =>
             {
@@ -160,6 +170,36 @@ namespace GameServerStandIn
             int level = PlayerState.ToInt(PlayerState.Table(mState.Root, "leagueinfo")["last_league_level"]);
             Hashtable chest = PlayerState.Table(PlayerState.Table(mStatic.Row("LeagueData", "id", level) ?? new Hashtable(), "season_reward"), "chest");
             return OkChanged(Data("chest_result", OpenChest(chest["chest_id"] as string, level)));
+        }
+
+        private int SeasonSeconds
+        {
+            get { return PlayerState.ToInt(PlayerState.Table(mState.Root, "league_rank")["league_season_left_time"]); }
+        }
+
+        public long SeasonLeftSeconds()
+        {
+            return System.Math.Max(0, mSeasonEnd - PlayerState.Now());
+        }
+
+        /// <summary>
+        /// The season's end: the league reached is kept as the last one (last_league_level, last_medal, the season
+        /// counted in last_account_league_season_id) and its season reward waits (status 1); the lfpu push's data.
+        /// </summary>
+        public Hashtable EndSeason()
+        {
+            lock (mState)
+            {
+                Hashtable leagueInfo = PlayerState.Table(mState.Root, "leagueinfo");
+                int season = PlayerState.ToInt(leagueInfo["last_account_league_season_id"]) + 1;
+                leagueInfo["last_league_level"] = leagueInfo["current_league_level"];
+                leagueInfo["last_medal"] = mState.Get("medal");
+                leagueInfo["last_account_league_season_id"] = season;
+                mState.Root["season_reward_info"] = Data("league_level", leagueInfo["current_league_level"], "status", 1, "league_season_id", season);
+                mSeasonEnd = PlayerState.Now() + SeasonSeconds;
+                return Data("leagueinfo", PlayerState.Copy(leagueInfo), "season_reward_info", PlayerState.Copy(mState.Root["season_reward_info"]),
+                    "user_info_changed", mState.UserInfoChanged());
+            }
         }
     }
 }

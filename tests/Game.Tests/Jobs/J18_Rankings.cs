@@ -53,7 +53,7 @@ namespace Game.Tests.Jobs
                 // GlobalConfig league_season.legend_medal_threshold 4000.
                 server.Host.State.Root["league_rank"] = new Hashtable
                 {
-                    { "rank", 2 }, { "league_season_left_time", 3600 },
+                    { "rank", 2 },
                     { "top_players", new ArrayList { RankedPlayer(1, 50005, 4000), RankedPlayer(2, 10001, 3999) } },
                     { "last_top_three_players", new ArrayList { RankedPlayer(1, 60006, 5000) } },
                 };
@@ -64,7 +64,8 @@ namespace Game.Tests.Jobs
                 List<InfiniteListDataBase> rows = TopRankData.Instance.GetInsLeagueRankItemInfo();
                 Assert.Equal(4, rows.Count);
                 var head = Assert.IsType<LeagueRankHeadItemInfo>(rows[0]);
-                Assert.Equal(3600, head.LegendTime);
+                // The season's seconds left, counted from the state file's league_season_left_time at the server's start.
+                Assert.InRange(head.LegendTime, 259100, 259200);
                 Assert.Equal(60006, Assert.Single(head.LastLeagueTopThreePlayerList).playerUin);
                 Assert.Equal(50005, Assert.IsType<LeagueRankLegendPlayerInfo>(rows[1]).rankPlayerInfo.playerUin);
                 Assert.IsType<LeagueRankLegendLine>(rows[2]);

@@ -9,8 +9,9 @@ namespace GameServerStandIn
     /// guild_info, timestamp}]; "players" [other players' login-shaped data: {info, leagueinfo, ships, lineup}]
     /// (also the rivals of mach); "mails" [Mail rows: id, feed_type, status, rewards, ...]; "notices".
     /// A friend battle (ifba) with a friend who is not online answers OPPONENT_IS_OFFLINE; an online friend answers two
-    /// seconds later: one among "players" accepts (cfbp with the battle), any other refuses (pcbp). No other player
-    /// invites this one, so no ifbp is sent.
+    /// seconds later: one among "players" accepts (cfbp with the battle), any other refuses (pcbp). The invitations
+    /// of "friend_battle_invites" [{src, src_user_name}] are sent (ifbp) when the friend list is first asked for;
+    /// accepting one (cfba) begins the battle against that player of "players".
     /// </summary>
     public partial class Handlers
     {
@@ -18,7 +19,11 @@ namespace GameServerStandIn
         {
             On<NetonMsgFriend>(Friend);
             On<NetonMsgInvateFriendBattle>(InviteFriendBattle);
-            On<NetonMsgConfirmFriendBattle>(r => Error(NetonServerStatusCode.OPPONENT_IS_OFFLINE, "friend is offline"));
+            On<NetonMsgConfirmFriendBattle>(r =>
+            {
+                Hashtable inviter = FindByUin(PlayerState.List(mState.Root, "players"), r.Int("src"));
+                return inviter == null ? Error(NetonServerStatusCode.OPPONENT_IS_OFFLINE, "friend is offline") : Ok(NewBattle(inviter, 2));
+            });
             On<NetonMsgCancelFriendBattle>(r =>
             {
                 if (mBattle != null && PlayerState.ToInt(BattleInfo["battle_type"]) == 2 && PlayerState.ToInt(BattleInfo["battle_operation_count"]) == 0)
@@ -63,6 +68,14 @@ namespace GameServerStandIn
             switch (r.Str("type"))
             {
                 case "list":
+                    // The friends' invitations to a friendly battle that wait in the state reach the player (ifbp)
+                    // once the friend list is open.
+                    foreach (Hashtable invite in PlayerState.List(mState.Root, "friend_battle_invites"))
+                    {
+                        r.AddPush(new NetonMsgInvateFriendBattlePush(), Data("src", invite["src"], "src_user_name", invite["src_user_name"],
+                            "rival", mState.Uin, "rival_user_name", mState.Info["user_name"]), 2000);
+                    }
+                    mState.Root.Remove("friend_battle_invites");
                     return Ok(Data("friend_list", PlayerState.Copy(friends)));
                 case "ApplyList":
                     return Ok(Data("friendapply_list", PlayerState.Copy(applications)));

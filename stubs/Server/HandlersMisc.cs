@@ -17,6 +17,7 @@ namespace GameServerStandIn
 
         private void RegisterMisc()
         {
+            mSeasonEnd = PlayerState.Now() + SeasonSeconds;
             On<NetonMsgUserInfoAction>(UserInfoAction);
             On<NetonMsgUserBitterMap>(r =>
             {
@@ -38,7 +39,6 @@ namespace GameServerStandIn
             });
             On<NetonMsgRefreshThirdParty>(r => Ok(Data("bind", Data("result", PlayerState.Copy(PlayerState.List(mState.Root, "bindinfo"))))));
             On<NetonMsgBindFriend>(r => Ok(Data("friend", Data("result", 0))));
-            mSeasonEnd = PlayerState.Now() + SeasonSeconds;
             On<NetonMsgLeagueFormation>(r =>
             {
                 var data = (Hashtable)PlayerState.Copy(PlayerState.Table(mState.Root, "league_rank"));

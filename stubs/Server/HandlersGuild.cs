@@ -292,7 +292,7 @@ namespace GameServerStandIn
                     donations.Add(donation);
                     r.AddPush(new NetonMsgGuildChatPush(), (Hashtable)PlayerState.Copy(donation), 0);
                     return Ok(Data("donation_limit_info", Data("request_donation_remain_time", 0)));
-                case 25: // donate one card to another member's request (opuin): the league's donate_card_gold and _exp of its colour, pushed to the guild
+                case 25: // donate one card to another member's request (opuin): the donor gains the league's donate_card_gold and _exp of its colour, pushed to the guild
                     Hashtable request = mState.FindById(PlayerState.List(Guild, "donations"), "uin", r.Int("opuin"));
                     if (request == null || r.Int("opuin") == mState.Uin)
                     {
@@ -319,6 +319,7 @@ namespace GameServerStandIn
                     }
                     card["card_number"] = PlayerState.ToInt(card["card_number"]) - 1;
                     mState.Add("gold", PlayerState.ToInt(PlayerState.Table(league, "donate_card_gold")[ShipColor(card)]));
+                    GainExp(exp);
                     Guild["remain_exp_per_day"] = remainExp - exp;
                     Hashtable guildInfo = PlayerState.Table(Guild, "guild_info");
                     guildInfo["donation_gain_exp_total_count"] = PlayerState.ToInt(guildInfo["donation_gain_exp_total_count"]) + exp;

@@ -43,11 +43,7 @@ namespace Game.Tests
         public static void Login()
         {
             TestStaticData.Load();
-            // The last test's connection may still hold its disconnect: it is handed out here, to no listener, so that
-            // it starts no reconnect that would take this test's connect callback.
-            NetonClient.Instance.OnDisconnected = null;
-            NetonClient.Instance.Disconnect();
-            NetonClient.Instance.Think();
+            DropLastConnection();
             new GameObject("GameStateMachine").AddComponent<GameStateMachine>();
             new GameObject("SDKBridge").AddComponent<SDKBridge>();
             new GameObject("NetonMgr").AddComponent<NetonMgr>();
@@ -57,6 +53,18 @@ namespace Game.Tests
             Assert.True(TestEngine.RunUntil(() => connected, 30), "connected");
             NetonMgr.Instance.Login(() => loggedIn = true);
             Assert.True(TestEngine.RunUntil(() => loggedIn, 20), "logged in");
+        }
+
+        /// <summary>
+        /// The last test's connection may still hold its connect result or its disconnect: they are handed out here, to
+        /// no listener, so that they start no reconnect and show no dialog in this test.
+        /// </summary>
+        public static void DropLastConnection()
+        {
+            NetonClient.Instance.OnConnected = null;
+            NetonClient.Instance.OnDisconnected = null;
+            NetonClient.Instance.Disconnect();
+            NetonClient.Instance.Think();
         }
     }
 }

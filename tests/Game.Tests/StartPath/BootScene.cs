@@ -41,6 +41,7 @@ namespace Game.Tests.StartPath
         {
             // Not the first open (that path plays the splash battle): the flag Boot.Awake reads back.
             PlayerPrefs.SetInt("prefs_first_time_open", 0);
+            TestSession.DropLastConnection();
             Scenes.Build("boot");
             Boot boot = (Boot)UnityEngine.Object.FindObjectOfType(typeof(Boot));
             boot.skipCheckUpdate = skipCheckUpdate;

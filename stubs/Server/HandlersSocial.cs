@@ -35,8 +35,7 @@ namespace GameServerStandIn
             On<NetonMsgGetUserDetailRequest>(UserDetail);
             On<NetonMsgQueryUserInfo>(r => Ok(Data("uin", mState.Uin, "uq_user_id", mState.Info["uq_user_id"], "user_name", mState.Info["user_name"], "level", mState.Info["level"])));
             On<NetonMsgMailbox>(Mailbox);
-            On<NetonMsgGetNotice>(r => Ok(Data("notice_list", PlayerState.Copy(PlayerState.List(mState.Root, "notices")),
-                "is_have_notice", PlayerState.List(mState.Root, "notices").Count > 0)));
+            On<NetonMsgGetNotice>(r => Ok(Data("notice_list", PlayerState.Copy(PlayerState.List(mState.Root, "notices")))));
         }
 
         private static int FriendUin(Hashtable friend)

@@ -25,8 +25,10 @@ namespace Game.Tests.Jobs
             return cp;
         }
 
-        [Fact]
-        public void Match_PushLoadsTheBattleWithTheLocalPlayerInTurn()
+        /// <summary>
+        /// Logs in, sends mach, waits for the mchp push that loads the battle, then runs inBattle.
+        /// </summary>
+        static void InMatchedBattle(System.Action inBattle)
         {
             TestEngine.Init();
             using (TestServer server = new TestServer())
@@ -49,14 +51,7 @@ namespace Game.Tests.Jobs
 
                     // The mchp push follows a second later with match 1 and the battle data.
                     Assert.True(TestEngine.RunUntil(() => BattleProcess.Instance.DataTable != before && BattleProcess.Instance.BattleInfo != null, 5), "mchp pushed");
-                    BattleProcess battle = BattleProcess.Instance;
-                    Assert.StartsWith("battle", battle.GetBattleId());
-                    Assert.Equal(10001, battle.LocalPlayer.Uin);
-                    Assert.NotNull(battle.RivalPlayer);
-                    Assert.NotEqual(10001, battle.RivalPlayer.Uin);
-                    Assert.Equal(10001, battle.GetPlayerUinInTurn());
-                    Assert.InRange(battle.GetPlayerCurrentRoundTimeLeft(10001), 29, 30);
-                    Assert.Same(battle.RivalPlayer, battle.GetPlayer(12345));
+                    inBattle();
                 }
                 finally
                 {
@@ -66,49 +61,48 @@ namespace Game.Tests.Jobs
         }
 
         [Fact]
+        public void Match_PushLoadsTheBattleWithTheLocalPlayerInTurn()
+        {
+            InMatchedBattle(() =>
+            {
+                BattleProcess battle = BattleProcess.Instance;
+                Assert.StartsWith("battle", battle.GetBattleId());
+                Assert.Equal(10001, battle.LocalPlayer.Uin);
+                Assert.NotNull(battle.RivalPlayer);
+                Assert.NotEqual(10001, battle.RivalPlayer.Uin);
+                Assert.Equal(10001, battle.GetPlayerUinInTurn());
+                Assert.InRange(battle.GetPlayerCurrentRoundTimeLeft(10001), 29, 30);
+                Assert.Same(battle.RivalPlayer, battle.GetPlayer(12345));
+            });
+        }
+
+        [Fact]
         public void ShotsOnEveryRivalShipCell_EndTheBattleWonWithTheWinnersMedals()
         {
-            TestEngine.Init();
-            using (TestServer server = new TestServer())
+            InMatchedBattle(() =>
             {
-                TestSession.Login();
-                new UnityEngine.GameObject("RoomMgr").AddComponent<RoomMgr>();
-                Hashtable before = BattleProcess.Instance.DataTable;
-                ServerPush.Instance.RegisterServerPushCallback();
-                try
+                // The rival's lineup (player_state.json players[0]): each shot as Commander.CastSpellRequest sends it.
+                CastingParams cp = null;
+                foreach (int[] cell in new[] { new[] { 0, 0 }, new[] { 1, 0 }, new[] { 0, 2 }, new[] { 1, 2 }, new[] { 2, 2 }, new[] { 4, 4 }, new[] { 5, 4 }, new[] { 4, 5 }, new[] { 5, 5 } })
                 {
-                    Hashtable match = NetonUtils.CreatePayloadWithCommonParams();
-                    match.Add("type", "online");
-                    NetonUtils.SendNetonMsg(new NetonMsgMatch(match), null);
-                    Assert.True(TestEngine.RunUntil(() => BattleProcess.Instance.DataTable != before && BattleProcess.Instance.BattleInfo != null, 5), "mchp pushed");
-
-                    // The rival's lineup (player_state.json players[0]): each shot as Commander.CastSpellRequest sends it.
-                    CastingParams cp = null;
-                    foreach (int[] cell in new[] { new[] { 0, 0 }, new[] { 1, 0 }, new[] { 0, 2 }, new[] { 1, 2 }, new[] { 2, 2 }, new[] { 4, 4 }, new[] { 5, 4 }, new[] { 4, 5 }, new[] { 5, 5 } })
-                    {
-                        Assert.True(cp == null || !cp.battleFinished, "the battle goes on until the last cell");
-                        Hashtable shot = NetonUtils.CreatePayloadWithCommonParams();
-                        shot.Add("src", BattleProcess.Instance.LocalPlayer.Uin);
-                        shot.Add("rival", BattleProcess.Instance.RivalPlayer.Uin);
-                        shot.Add("skill_id", 1);
-                        shot.Add("ship_id", 0);
-                        shot.Add("battle_id", BattleProcess.Instance.GetBattleId());
-                        shot.Add("target", new Hashtable { { "type", 1 }, { "pos", new CellInChessBoardIndex(cell[0], cell[1]).ToHashtable() } });
-                        cp = null;
-                        NetonUtils.SendNetonMsg(new NetonMsgBattle(shot), talk => cp = UIUtils.ConvertBattleMsgToCastingParams(talk.GetResponseMsg()));
-                        Assert.True(TestEngine.RunUntil(() => cp != null), "batt answered");
-                    }
-
-                    // What the settlement reads: the finish, the result and the reward's medals.
-                    Assert.True(cp.battleFinished);
-                    Assert.Equal(1, cp.battleResult);
-                    Assert.Equal(30, cp.GetMyTurnData().reward.medal);
+                    Assert.True(cp == null || !cp.battleFinished, "the battle goes on until the last cell");
+                    Hashtable shot = NetonUtils.CreatePayloadWithCommonParams();
+                    shot.Add("src", BattleProcess.Instance.LocalPlayer.Uin);
+                    shot.Add("rival", BattleProcess.Instance.RivalPlayer.Uin);
+                    shot.Add("skill_id", 1);
+                    shot.Add("ship_id", 0);
+                    shot.Add("battle_id", BattleProcess.Instance.GetBattleId());
+                    shot.Add("target", new Hashtable { { "type", 1 }, { "pos", new CellInChessBoardIndex(cell[0], cell[1]).ToHashtable() } });
+                    cp = null;
+                    NetonUtils.SendNetonMsg(new NetonMsgBattle(shot), talk => cp = UIUtils.ConvertBattleMsgToCastingParams(talk.GetResponseMsg()));
+                    Assert.True(TestEngine.RunUntil(() => cp != null), "batt answered");
                 }
-                finally
-                {
-                    ServerPush.Instance.UnRegisterServerPushCallback();
-                }
-            }
+
+                // What the settlement reads: the finish, the result and the reward's medals.
+                Assert.True(cp.battleFinished);
+                Assert.Equal(1, cp.battleResult);
+                Assert.Equal(30, cp.GetMyTurnData().reward.medal);
+            });
         }
 
         [Fact]

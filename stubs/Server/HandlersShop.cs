@@ -110,7 +110,8 @@ namespace GameServerStandIn
         /// A chest of the TreasureChestProtype table opened with a seeded pseudo-random draw, scaled by the league's
         /// chest_output_factor (the player's league when leagueLevel is 0): gold between min_gold and max_gold; the
         /// guarantee's cards; then of total_card_count cards, total / the colour's card weight of each of orange, violet
-        /// and blue, the rest white, each colour's on one level-1 ship of that colour (a lower colour where none is).
+        /// and blue (each of the whole total, as UITreasureChestInfo counts them), the rest white, each colour's on one
+        /// level-1 ship of that colour (a lower colour where none is).
         /// The gold and cards are the player's; chest_result {gold, cards [{protype_id, card_number}], ship_battle}.
         /// </summary>
         private Hashtable OpenChest(string chestId, int leagueLevel)
@@ -129,6 +130,7 @@ namespace GameServerStandIn
             int minGold = (int)System.Math.Floor(PlayerState.ToInt(chest["min_gold"]) * factor);
             int maxGold = (int)System.Math.Floor(PlayerState.ToInt(chest["max_gold"]) * factor);
             int total = (int)System.Math.Floor(PlayerState.ToInt(chest["total_card_count"]) * factor);
+            int left = total;
             int gold = mChestRandom.Next(minGold, maxGold + 1);
             var counts = new System.Collections.Generic.Dictionary<int, int>();
             foreach (Hashtable guarantee in PlayerState.List(chest, "guarantee"))
@@ -144,13 +146,13 @@ namespace GameServerStandIn
             for (int c = 0; c <= CardColors.Length; c++)
             {
                 int weight = c < CardColors.Length ? PlayerState.ToInt(chest[CardColors[c] + "_card_weight"]) : 1;
-                int number = System.Math.Min(total, c < CardColors.Length ? (weight > 0 ? total / weight : 0) : total);
+                int number = System.Math.Min(left, c < CardColors.Length ? (weight > 0 ? total / weight : 0) : left);
                 Hashtable protype = number > 0 ? RandomShipOfColor(c) : null;
                 if (protype != null)
                 {
                     int id = PlayerState.ToInt(protype["id"]);
                     counts[id] = (counts.ContainsKey(id) ? counts[id] : 0) + number;
-                    total -= number;
+                    left -= number;
                 }
             }
             mState.Add("gold", gold);

@@ -39,6 +39,9 @@ namespace Game.Tests.Jobs
                 Assert.Equal(11, result.cardList.ConvertAll(c => c.count).Sum());
                 Assert.Contains(result.cardList, c => c.protypeId == 10101);
                 Assert.All(result.cardList, c => Assert.NotNull(player.FleetModel.GetBattleShipModeByProtypeId(c.protypeId)));
+                // Each colour as its info screen counts it (10 / violet weight 5, 10 / blue weight 10), on ships of that colour.
+                Assert.Equal(2, result.cardList.Where(c => player.FleetModel.GetBattleShipModeByProtypeId(c.protypeId).Protype.Quality == EnumShipQuality.Epic).Sum(c => c.count));
+                Assert.Equal(1, result.cardList.Where(c => player.FleetModel.GetBattleShipModeByProtypeId(c.protypeId).Protype.Quality == EnumShipQuality.Rare).Sum(c => c.count));
                 Assert.Equal(200, player.Gem);
                 Assert.Equal(0, shop.GetChestShopItem(2).LeftBuyTimes);
             }

@@ -504,8 +504,9 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// esul: activate / switch (the one skill in use of its type) / upgrade (SpellSkillUpgrade cost, next
-        /// skill id) on the spell skill with payload id; data.spell_skill is the whole list.
+        /// esul: activate / switch (the one skill in use of its type) / upgrade (the next level's SpellSkillUpgrade
+        /// row: its cost, level rule and skill id, as the client shows and checks them) on the spell skill with
+        /// payload id; data.spell_skill is the whole list.
         /// </summary>
         private Hashtable SpellSkill(Request r)
         {
@@ -528,8 +529,9 @@ namespace GameServerStandIn
                     skill["using"] = true;
                     break;
                 case "upgrade":
-                    Hashtable upgrade = SpellSkillUpgrade(PlayerState.ToInt(skill["skill_protype_id"]));
-                    if (upgrade == null || PlayerState.ToInt(upgrade["next_level_skill_id"]) <= 0)
+                    Hashtable current = SpellSkillUpgrade(PlayerState.ToInt(skill["skill_protype_id"]));
+                    Hashtable upgrade = current == null ? null : SpellSkillUpgrade(PlayerState.ToInt(current["next_level_skill_id"]));
+                    if (upgrade == null)
                     {
                         return Error(NetonServerStatusCode.FAILURE, "top level");
                     }
@@ -537,7 +539,7 @@ namespace GameServerStandIn
                     {
                         return Error(NetonServerStatusCode.NEED_MORE_GOLD_UPPER_LIMIT, "requirements not met");
                     }
-                    skill["skill_protype_id"] = upgrade["next_level_skill_id"];
+                    skill["skill_protype_id"] = upgrade["skill_id"];
                     skill["level"] = PlayerState.ToInt(skill["level"]) + 1;
                     break;
                 default:

@@ -22,6 +22,7 @@ namespace Game.Tests.Jobs
                 TestSession.Login();
                 SpellSkillData skills = ShareData.Instance.LocalPlayer.SpellSkill;
                 SpellSkillItem first = skills.SpellSkillList.Single(s => s.id == 1);
+                int gold = ShareData.Instance.LocalPlayer.Gold;
 
                 // The reply's spell_skill is applied by UIUtils.CheckResponseSucc; the success hint after it
                 // needs the scene's UIBlackBoard, which the test session has not, so the callback is not awaited.
@@ -32,6 +33,8 @@ namespace Game.Tests.Jobs
                 Assert.Equal(5102, upgraded.skillProtypeId);
                 Assert.Equal(2, upgraded.level);
                 Assert.Equal(1, ShareData.Instance.LocalPlayer.SpellSkill.ActiveSkill.id);
+                // The next level's row (5102) is charged, as the client shows it: 200 gold.
+                Assert.Equal(gold - 200, ShareData.Instance.LocalPlayer.Gold);
             }
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for the game's servers: shop (sinf, bgod, bcht, bshp), gift packs (ugft, urgf), orders (uhco, pcqy) and CD keys (cdky).
 using System.Collections;
 using MELVITIA.Neton;
+using Telnenex.SailCraft.Game.UI.Dialog;
 
 namespace GameServerStandIn
 {
@@ -8,8 +9,8 @@ namespace GameServerStandIn
     /// State: "shop" {chest, iap, gold, fresh_ship{left_time_to_fresh, ship_list}} in the client's shapes (each
     /// item with id and cost{gold, gem, real ...}); "gift_packs" {first_iap_info, on_sale_gift, super_iap_list} in the
     /// client's shapes (status 1, a super gift's 101, on sale; 2 arrived; 3 received);
-    /// "orders" {order id: {product_id, paid}}; "cdkeys" {key: {gold, gem, ...}}. Orders are never paid by the
-    /// server itself: only MarkOrderPaid (a test's call) pays one.
+    /// "orders" {order id: {product_id, paid}}; "cdkeys" {key: {gold, gem, ..., received once used}}. Orders are
+    /// never paid by the server itself: only MarkOrderPaid (a test's call) pays one.
     /// </summary>
     public partial class Handlers
     {
@@ -298,17 +299,18 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// cdky (cdkey): a key of the state's cdkeys pays its resources once (data.packet_content {gem:{count}, gold:{count}}); others answer failure.
+        /// cdky (cdkey): a key of the state's cdkeys pays its resources once (data.packet_content {gem:{count}, gold:{count}});
+        /// an unknown key answers EnumCDKeyErrorType.NotExist, a key already received HasReceived.
         /// </summary>
         private Hashtable ExchangeCDKey(Request r)
         {
             Hashtable keys = PlayerState.Table(mState.Root, "cdkeys");
             Hashtable reward = keys[r.Str("cdkey")] as Hashtable;
-            if (reward == null)
+            if (reward == null || reward["received"] is bool)
             {
-                return Error(NetonServerStatusCode.FAILURE, "invalid cd key");
+                return Error((NetonServerStatusCode)(reward == null ? EnumCDKeyErrorType.NotExist : EnumCDKeyErrorType.HasReceived), "invalid cd key");
             }
-            keys.Remove(r.Str("cdkey"));
+            reward["received"] = true;
             var content = new Hashtable();
             foreach (string key in new[] { "gold", "gem", "mineral", "honor" })
             {

@@ -1,8 +1,10 @@
 using System.Collections;
+using MELVITIA.Neton;
 using Telnenex.SailCraft.Bridge;
 using Telnenex.SailCraft.Game;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.UI;
+using Telnenex.SailCraft.Game.UI.Dialog;
 using Telnenex.SailCraft.Localization;
 using ThirdParty;
 using UnityEngine;
@@ -45,6 +47,36 @@ namespace Game.Tests.Jobs
                 TestEngine.RunUntil(() => false, 0.5);
                 Assert.Empty((ArrayList)server.Host.State.Root["bindinfo"]);
                 Assert.False(ShareData.Instance.LocalPlayer.HasBindFacebook);
+            }
+        }
+
+        /// <summary>
+        /// cdky with a key; the answer's ret (0, or an EnumCDKeyErrorType code).
+        /// </summary>
+        static int ExchangeCDKey(string cdkey)
+        {
+            Hashtable payload = NetonUtils.CreatePayloadWithCommonParams();
+            payload["cdkey"] = cdkey;
+            int? ret = null;
+            NetonUtils.SendNetonMsg(new NetonMsgCDKeyExchange(payload),
+                talk => ret = Telnenex.SailCraft.Utils.Utils.LoadInt(talk.GetResponseMsg().GetPayloadHashtable(), "ret"));
+            Assert.True(TestEngine.RunUntil(() => ret != null), "cdky answered");
+            return ret.Value;
+        }
+
+        [Fact]
+        public void CDKeyExchange_PaysOnce_ThenHasReceived_UnknownKeyNotExist()
+        {
+            TestEngine.Init();
+            using (var server = new TestServer())
+            {
+                TestSession.Login();
+                int gem = server.Host.State.Get("gem");
+                Assert.Equal(0, ExchangeCDKey("STANDIN-GEMS"));
+                Assert.Equal(gem + 50, server.Host.State.Get("gem"));
+                Assert.Equal((int)EnumCDKeyErrorType.HasReceived, ExchangeCDKey("STANDIN-GEMS"));
+                Assert.Equal((int)EnumCDKeyErrorType.NotExist, ExchangeCDKey("NO-SUCH-KEY"));
+                Assert.Equal(gem + 50, server.Host.State.Get("gem"));
             }
         }
 

@@ -8,7 +8,8 @@ namespace GameServerStandIn
     /// State: "guild" {guild_info, members, chat, applications, donations} is the player's own guild (empty
     /// guild_info when in none); "other_guilds" [{guild_info, members}] are the guilds it can find, join or list.
     /// Client error codes used: ErrorResponses GUILD_NO_EXIT -201, GUILD_JOIN_FAIL -205, GUILD_INVITE_FULL -206;
-    /// NetonServerStatusCode GUILD_ALREADY_IN_GUILD -603, GUILD_NOT_INANY_GUILD -604, NEED_MORE_GOLD -210.
+    /// NetonServerStatusCode GUILD_ALREADY_IN_GUILD -603, GUILD_NOT_INANY_GUILD -604, NEED_MORE_GOLD -210; a search by
+    /// an id that no guild has GUILD_ID_INVALID -618 (GuildUtils: no result), the info of one GUILD_NO_EXIST -616.
     /// </summary>
     public partial class Handlers
     {
@@ -178,7 +179,8 @@ namespace GameServerStandIn
                 case 4: // search by id
                 case 5: // info
                     guild = FindGuild(r.Str("guild_id"));
-                    return guild == null ? Error((NetonServerStatusCode)(-201), "no such guild") : Ok(GuildDetails(guild));
+                    return guild == null ? Error(op == 4 ? NetonServerStatusCode.GUILD_ID_INVALID : NetonServerStatusCode.GUILD_NO_EXIST,
+                        "no such guild") : Ok(GuildDetails(guild));
                 case 6: // enter a guild directly (UIPersonGuildInfo)
                 case 8: // accept the invitation of a player (opuin) whose guild is among other_guilds
                     if (!string.IsNullOrEmpty(GuildId))

@@ -45,6 +45,27 @@ namespace Game.Tests.Jobs
         }
 
         [Fact]
+        public void RequestGuild_SearchByIdFindsAGuild_AnIdNoGuildHasGivesNoGuild()
+        {
+            TestEngine.Init();
+            using (var server = new TestServer())
+            {
+                TestSession.Login();
+                Guild found = null;
+                bool answered = false;
+                GuildUtils.RequestGuild("g2", g => { found = g; answered = true; });
+                Assert.True(TestEngine.RunUntil(() => answered), "gild op 4 answered");
+                Assert.Equal("Storm Riders", found.guildName);
+
+                // GUILD_ID_INVALID (-618): the search's callback gets null, and UISearchGuild shows no result.
+                answered = false;
+                GuildUtils.RequestGuild("g404", g => { found = g; answered = true; });
+                Assert.True(TestEngine.RunUntil(() => answered), "gild op 4 answered for an unknown id");
+                Assert.Null(found);
+            }
+        }
+
+        [Fact]
         public void CanPromoteAndDemote_NeedsBossOrViceAndAStrictlyLowerTarget_CanKickOnlyPlainMembers()
         {
             var vice = new Guild { guildPositionType = (int)GuildMemberType.VICE_BOSS };

@@ -9,8 +9,9 @@ namespace GameServerStandIn
     /// State: "missions" [MissionItem rows: dt_id, dt_target, dt_currentpg, dt_award{dt_awardtype, award}, ..., and
     /// the server's own dt_refresh_time (unix seconds) while a claimed slot waits];
     /// "achievements" [{id, amount, subachievementlist:[{id, status, get, target_amount, award_gem}]}];
-    /// "main_quest" {mission_id, mission_finish, recieve_reward, mission_progress_data}. Progress is the client's and the state's:
-    /// the server only pays out what the state says is complete.
+    /// "main_quest" {mission_id, mission_finish, recieve_reward, mission_progress_data, and the server's own begin_time};
+    /// "main_quest_cooldowns" {condition id: seconds}. Progress is the client's and the state's, a cool-down's the
+    /// seconds gone: the server only pays out what the state says is complete.
     /// </summary>
     public partial class Handlers
     {
@@ -20,7 +21,7 @@ namespace GameServerStandIn
             On<NetonMsgGetMissionPrize>(ClaimMission);
             On<NetonMsgAchieveList>(r => Ok(Data("achievementlist", PlayerState.Copy(PlayerState.List(mState.Root, "achievements")))));
             On<NetonMsgGetAchievePrize>(ClaimAchievement);
-            On<NetonMsgMainQuest>(r => Ok(Data("main_mission", PlayerState.Copy(PlayerState.Table(mState.Root, "main_quest")))));
+            On<NetonMsgMainQuest>(r => Ok(Data("main_mission", PlayerState.Copy(MainQuest()))));
             On<NetonMsgClaimMainQuest>(ClaimMainQuest);
             On<NetonMsgTuition>(r =>
             {
@@ -93,11 +94,12 @@ namespace GameServerStandIn
         /// <summary>
         /// rmmr (main_mission_id): the current quest, when finished and not yet claimed, pays the MainMission
         /// reward (gold/gem counts; a ship's cards → data.ship_battle; a chest → its chest_result) and
-        /// the MainMission with the next number becomes current, its conditions at progress 0 of target 1.
+        /// the MainMission with the next number becomes current, begun now, its conditions at progress 0 of the
+        /// state's main_quest_cooldowns seconds (by condition id; 1 where it gives none).
         /// </summary>
         private Hashtable ClaimMainQuest(Request r)
         {
-            Hashtable quest = PlayerState.Table(mState.Root, "main_quest");
+            Hashtable quest = MainQuest();
             if (PlayerState.ToInt(quest["mission_id"]) != r.Int("main_mission_id") || PlayerState.ToInt(quest["mission_finish"]) != 1
                 || PlayerState.ToInt(quest["recieve_reward"]) == 1)
             {
@@ -128,12 +130,50 @@ namespace GameServerStandIn
                 var progress = new Hashtable();
                 foreach (object condition in PlayerState.List(next, "conditions"))
                 {
-                    progress[System.Convert.ToString(condition)] = Data("target", 1, "progress", 0);
+                    object wait = PlayerState.Table(mState.Root, "main_quest_cooldowns")[System.Convert.ToString(condition)];
+                    progress[System.Convert.ToString(condition)] = Data("target", wait == null ? 1 : PlayerState.ToInt(wait), "progress", 0);
                 }
-                mState.Root["main_quest"] = Data("mission_id", next["id"], "mission_finish", 0, "recieve_reward", 0, "mission_progress_data", progress);
+                mState.Root["main_quest"] = Data("mission_id", next["id"], "mission_finish", 0, "recieve_reward", 0, "mission_progress_data", progress,
+                    "begin_time", PlayerState.Now());
             }
-            data["main_mission"] = PlayerState.Copy(mState.Root["main_quest"]);
+            data["main_mission"] = PlayerState.Copy(MainQuest());
             return OkChanged(data);
+        }
+
+        /// <summary>
+        /// The state's main quest brought up to now: each cool-down condition (MainMissionCondition type 1) has
+        /// as progress the seconds gone since the quest's begin_time (a state file's quest without one began its
+        /// largest progress ago), up to its target; the quest is finished once every condition reached its target.
+        /// </summary>
+        private Hashtable MainQuest()
+        {
+            Hashtable quest = PlayerState.Table(mState.Root, "main_quest");
+            Hashtable conditions = PlayerState.Table(quest, "mission_progress_data");
+            if (!quest.ContainsKey("begin_time"))
+            {
+                long gone = 0;
+                foreach (Hashtable condition in conditions.Values)
+                {
+                    gone = Math.Max(gone, PlayerState.ToLong(condition["progress"]));
+                }
+                quest["begin_time"] = PlayerState.Now() - gone;
+            }
+            bool finished = true;
+            foreach (DictionaryEntry entry in conditions)
+            {
+                Hashtable condition = (Hashtable)entry.Value;
+                Hashtable row = mStatic.Row("MainMissionCondition", "id", entry.Key);
+                if (row != null && PlayerState.ToInt(row["type"]) == 1)
+                {
+                    condition["progress"] = Math.Min(PlayerState.ToLong(condition["target"]), PlayerState.Now() - PlayerState.ToLong(quest["begin_time"]));
+                }
+                finished &= PlayerState.ToLong(condition["progress"]) >= PlayerState.ToLong(condition["target"]);
+            }
+            if (finished)
+            {
+                quest["mission_finish"] = 1;
+            }
+            return quest;
         }
     }
 }

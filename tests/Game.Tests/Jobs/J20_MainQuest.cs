@@ -3,6 +3,7 @@ using MELVITIA.Neton;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.Logic;
 using Telnenex.SailCraft.Game.MainQuest;
+using GameServerStandIn;
 using Xunit;
 
 namespace Game.Tests.Jobs
@@ -52,6 +53,36 @@ namespace Game.Tests.Jobs
                 Assert.True(TestEngine.RunUntil(() => notified == 1), "pumm handled");
                 Assert.Equal(2, ctrl.CurrentQuest.ProtypeId);
                 Assert.False(ctrl.CurrentQuest.Completed);
+            }
+        }
+
+        [Fact]
+        public void ClaimMainQuest_NextQuestWaitsItsCoolDown_FinishedOnceTheSecondsHavePassed()
+        {
+            TestEngine.Init();
+            using (var server = new TestServer())
+            {
+                TestSession.Login();
+                Hashtable payload = NetonUtils.CreatePayloadWithCommonParams();
+                payload.Add("main_mission_id", 1);
+                MainQuestItem next = null;
+                NetonUtils.SendNetonMsg(new NetonMsgClaimMainQuest(payload), talk => next = MainQuestItem.Parse(Telnenex.SailCraft.Utils.Utils.LoadHashtable(
+                    Telnenex.SailCraft.Utils.Utils.LoadHashtable(talk.GetResponseMsg().GetPayloadHashtable(), "data"), "main_mission")));
+                Assert.True(TestEngine.RunUntil(() => next != null), "rmmr answered");
+                Assert.Equal(2, next.ProtypeId);
+                Assert.False(next.Completed);
+                // Condition 2 is a cool-down of the state's main_quest_cooldowns: 60 s, just begun.
+                Assert.Equal(60, next.QuestConditionProgressDict[2].Target);
+                Assert.InRange(next.QuestConditionProgressDict[2].LeftTimeInSeconds, 58, 60);
+
+                Hashtable quest = (Hashtable)server.Host.State.Root["main_quest"];
+                quest["begin_time"] = PlayerState.Now() - 61;
+                MainQuestDataCtrl ctrl = ShareData.Instance.LocalPlayer.MainQuestDataCrtl;
+                bool answered = false;
+                ctrl.RequestCurrentQuest(() => answered = true);
+                Assert.True(TestEngine.RunUntil(() => answered), "mmin answered");
+                Assert.True(ctrl.CurrentQuest.Completed);
+                Assert.Equal(60, ctrl.CurrentQuest.QuestConditionProgressDict[2].Progress);
             }
         }
 

@@ -368,7 +368,8 @@ namespace GameServerStandIn
 
         /// <summary>
         /// Brings the ships' times up to now: the merchant's work_duration_time (seconds since its "progress"
-        /// work start), a busy exploration ship's leftexplorationtime, which turns it Finish at 0.
+        /// work start), a hired exploration ship's lefthiretime (hire_duration from its hiretime), a busy one's
+        /// leftexplorationtime, which turns it Finish at 0.
         /// </summary>
         private void UpdateShipTimes()
         {
@@ -380,9 +381,13 @@ namespace GameServerStandIn
             }
             foreach (Hashtable ship in PlayerState.List(mState.Ships, "ship_exploration"))
             {
+                Hashtable protype = mStatic.Row("ExplorationShipProtype", "id", ship["protype_id"]) ?? new Hashtable();
+                if (ship["ishire"] is bool && (bool)ship["ishire"])
+                {
+                    ship["lefthiretime"] = Math.Max(0, PlayerState.ToLong(ship["hiretime"]) + PlayerState.ToLong(protype["hire_duration"]) - now);
+                }
                 if (PlayerState.ToInt(ship["ship_status"]) == ExplorationBusy)
                 {
-                    Hashtable protype = mStatic.Row("ExplorationShipProtype", "id", ship["protype_id"]) ?? new Hashtable();
                     long rest = Math.Max(0, PlayerState.ToLong(ship["begintime"]) + PlayerState.ToLong(protype["exploration_duration"]) - now);
                     ship["leftexplorationtime"] = rest;
                     if (rest == 0)

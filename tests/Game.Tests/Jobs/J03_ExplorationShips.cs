@@ -73,6 +73,31 @@ namespace Game.Tests.Jobs
         }
 
         [Fact]
+        public void Hire_CountsTheHireTimeFromTheHire_LaterAnswersCarryWhatIsLeft()
+        {
+            TestEngine.Init();
+            using (TestServer server = new TestServer())
+            {
+                Hashtable stateShip = (Hashtable)((ArrayList)server.Host.State.Ships["ship_exploration"])[0];
+                stateShip["islock"] = true;
+                TestSession.Login();
+                ExplorationShipModel ship = ShareData.Instance.LocalPlayer.FleetModel.GetExplorationShipModel(6);
+                EnumFaildType? hired = null;
+                ship.Hire(r => hired = r);
+                Assert.True(TestEngine.RunUntil(() => hired.HasValue), "fsip hire answered");
+                Assert.True(ship.IsHire);
+                Assert.InRange(ship.RestHireTime, 3590, 3600);
+
+                // Ten minutes after the hire, the next answer carries the rest of it.
+                stateShip["hiretime"] = GameServerStandIn.PlayerState.ToLong(stateShip["hiretime"]) - 600;
+                EnumFaildType? explored = null;
+                ship.Explorate(r => explored = r);
+                Assert.True(TestEngine.RunUntil(() => explored.HasValue), "fsip explorate answered");
+                Assert.InRange(ship.RestHireTime, 2990, 3000);
+            }
+        }
+
+        [Fact]
         public void Timers_NeverNegative_ExpiredHireReadsUnhiredAndLocked()
         {
             TestEngine.Init();

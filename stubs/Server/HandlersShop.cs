@@ -81,7 +81,8 @@ namespace GameServerStandIn
 
         /// <summary>
         /// bshp (protype_id, buy_type 1 one card for cost, then cost rises by cost_increase; 2 all left cards for
-        /// left_buy_cost): the cards go to the owned ship of that prototype's ship code, or a new ship.
+        /// left_buy_cost, then the sum of the left cards' rising prices): the cards go to the owned ship of that
+        /// prototype's ship code, or a new ship.
         /// </summary>
         private Hashtable BuyBattleShip(Request r)
         {
@@ -99,6 +100,9 @@ namespace GameServerStandIn
             item["left_buy_times"] = PlayerState.ToInt(item["left_buy_times"]) - count;
             Hashtable cost = PlayerState.Table(item, "cost");
             cost["gold"] = PlayerState.ToInt(cost["gold"]) + PlayerState.ToInt(item["cost_increase"]) * count;
+            int left = PlayerState.ToInt(item["left_buy_times"]);
+            PlayerState.Table(item, "left_buy_cost")["gold"] = left * PlayerState.ToInt(cost["gold"])
+                + PlayerState.ToInt(item["cost_increase"]) * left * (left - 1) / 2;
             Hashtable ship = AddCards(r.Int("protype_id"), count);
             if (ship == null)
             {

@@ -47,6 +47,37 @@ namespace Game.Tests.Jobs
         }
 
         [Fact]
+        public void RequestBuyBattleShip_OneCardRaisesTheUnitPrice_BuyAllCostsTheLeftCardsPrices()
+        {
+            TestEngine.Init();
+            using (var server = new TestServer())
+            {
+                TestSession.Login();
+                PlayerModel player = ShareData.Instance.LocalPlayer;
+                ShopData shop = ShopData.Instance;
+                bool done = false;
+                shop.RequestGoodsList(() => done = true, null);
+                Assert.True(TestEngine.RunUntil(() => done), "sinf answered");
+
+                // 5 cards from 200 gold, each 20 more: all of them 1200; after one, 4 from 220: 1000.
+                bool bought = false;
+                shop.RequestBuyBattleShip(10201, 1, () => bought = true, null);
+                Assert.True(TestEngine.RunUntil(() => bought), "bshp one answered");
+                BattleShipShopItem offer = shop.GetBattleShipShopItem(10201);
+                Assert.Equal(4, offer.LeftBuyTimes);
+                Assert.Equal(220, offer.Cost.Gold);
+                Assert.Equal(1000, offer.BuyAllCost.Gold);
+
+                int gold = player.Gold;
+                bought = false;
+                shop.RequestBuyBattleShip(10201, 2, () => bought = true, null);
+                Assert.True(TestEngine.RunUntil(() => bought), "bshp all answered");
+                Assert.Equal(gold - 1000, player.Gold);
+                Assert.Equal(0, shop.GetBattleShipShopItem(10201).LeftBuyTimes);
+            }
+        }
+
+        [Fact]
         public void Load_ReplacesOnlyTheSectionsPresent()
         {
             TestEngine.Init();

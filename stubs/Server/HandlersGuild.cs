@@ -276,7 +276,8 @@ namespace GameServerStandIn
                     return Ok(Data("chat_list", PlayerState.Copy(PlayerState.List(Guild, "chat")),
                         "apply_list", PlayerState.Copy(PlayerState.List(Guild, "applications")),
                         "donation_list", PlayerState.Copy(PlayerState.List(Guild, "donations")),
-                        "donation_time_info", Data("donation_cd_remain_time", 0, "request_donation_remain_time", 0, "daily_donation_left_time", 0),
+                        "donation_time_info", Data("donation_cd_remain_time", 0, "request_donation_remain_time", RequestDonationRemainTime(),
+                            "daily_donation_left_time", 0),
                         "donation_limit_info", Data("remain_exp_per_day", Guild.ContainsKey("remain_exp_per_day") ? Guild["remain_exp_per_day"] : 1000)));
                 case 24: // request donation for one of the player's ships (the league's request_donate_size of its colour), pushed to the guild
                     Hashtable ship = mState.FindById(mState.BattleShips, "id", r.Int("ship_id"));
@@ -293,7 +294,7 @@ namespace GameServerStandIn
                     donations.Remove(mState.FindById(donations, "uin", mState.Uin));
                     donations.Add(donation);
                     r.AddPush(new NetonMsgGuildChatPush(), (Hashtable)PlayerState.Copy(donation), 0);
-                    return Ok(Data("donation_limit_info", Data("request_donation_remain_time", 0)));
+                    return Ok(Data("donation_limit_info", Data("request_donation_remain_time", RequestDonationRemainTime())));
                 case 25: // donate one card to another member's request (opuin): the donor gains the league's donate_card_gold and _exp of its colour, pushed to the guild
                     Hashtable request = mState.FindById(PlayerState.List(Guild, "donations"), "uin", r.Int("opuin"));
                     if (request == null || r.Int("opuin") == mState.Uin)
@@ -351,6 +352,19 @@ namespace GameServerStandIn
         private Hashtable OwnLeague()
         {
             return mStatic.Row("LeagueData", "id", PlayerState.Table(mState.Root, "leagueinfo")["current_league_level"]) ?? new Hashtable();
+        }
+
+        /// <summary>
+        /// Seconds to the player's next donation request: GlobalConfig guild.donationcd_request (25200 where it
+        /// gives none, as the client reads it) from the ts of the player's own request among the donations; 0
+        /// without one.
+        /// </summary>
+        private long RequestDonationRemainTime()
+        {
+            Hashtable own = mState.FindById(PlayerState.List(Guild, "donations"), "uin", mState.Uin);
+            Hashtable config = PlayerState.Table(mStatic.Table("GlobalConfig") as Hashtable ?? new Hashtable(), "guild");
+            long cd = config.ContainsKey("donationcd_request") ? PlayerState.ToLong(config["donationcd_request"]) : 25200;
+            return own == null ? 0 : System.Math.Max(0, PlayerState.ToLong(own["ts"]) + cd - PlayerState.Now());
         }
 
         /// <summary>

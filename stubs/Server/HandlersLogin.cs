@@ -37,7 +37,7 @@ namespace GameServerStandIn
                 friendUins.Add(FriendUin(friend));
             }
             data["friendlist"] = friendUins;
-            data["donation_time_info"] = Data("request_donation_remain_time", 0);
+            data["donation_time_info"] = Data("request_donation_remain_time", RequestDonationRemainTime());
             if (mState.Root.ContainsKey("season_reward_info"))
             {
                 data["season_reward_info"] = PlayerState.Copy(mState.Root["season_reward_info"]);

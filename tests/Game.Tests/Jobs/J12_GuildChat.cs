@@ -1,8 +1,10 @@
 using System.Collections;
+using MELVITIA.Neton;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.GuildChat;
 using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Structs;
+using Telnenex.SailCraft.Utils;
 using Xunit;
 
 namespace Game.Tests.Jobs
@@ -50,6 +52,35 @@ namespace Game.Tests.Jobs
                 // The gchp echo of the player's own line adds nothing.
                 TestEngine.RunUntil(() => false, 0.5);
                 Assert.Equal(3, player.MyChat.GuildChatItemList.Count);
+            }
+        }
+
+        [Fact]
+        public void RequestDonation_StartsTheConfigsCoolDown_ChatHistoryCountsItFromTheRequest()
+        {
+            TestEngine.Init();
+            using (var server = new TestServer())
+            {
+                TestSession.Login();
+                PlayerModel player = ShareData.Instance.LocalPlayer;
+                Assert.Equal(0, player.MyGuild.RequestDonationShipRestTime);
+                Hashtable payload = NetonUtils.CreatePayloadWithCommonParams();
+                payload.Add("op", 24);
+                payload.Add("subcmd", "req_donation");
+                payload.Add("ship_id", 11);
+                long? answered = null;
+                NetonUtils.SendNetonMsg(new NetonMsgGuild(payload), talk => answered = Utils.LoadLong(Utils.LoadHashtable(
+                    Utils.LoadHashtable(talk.GetResponseMsg().GetPayloadHashtable(), "data"), "donation_limit_info"), "request_donation_remain_time"));
+                Assert.True(TestEngine.RunUntil(() => answered.HasValue), "gild op 24 answered");
+                // GlobalConfig guild.donationcd_request: 25200 s.
+                Assert.Equal(25200, answered.Value);
+
+                Hashtable own = (Hashtable)((ArrayList)((Hashtable)server.Host.State.Root["guild"])["donations"])[1];
+                own["ts"] = (int)own["ts"] - 200;
+                bool done = false;
+                player.MyChat.RequestGuildChatHistory(() => done = true);
+                Assert.True(TestEngine.RunUntil(() => done), "gild op 23 answered");
+                Assert.InRange(player.MyGuild.RequestDonationShipRestTime, 24990, 25000);
             }
         }
 

@@ -203,8 +203,11 @@ namespace GameServerStandIn
                     PlayerState.Table(guild, "guild_info")["guild_member_type"] = 3;
                     mState.Root["guild"] = guild;
                     return OkChanged(GuildDetails(guild));
+                case 9: // reject the invitation of a player (opuin): its mail leaves the mailbox
+                    ArrayList mails = PlayerState.List(mState.Root, "mails");
+                    mails.Remove(mState.FindById(mails, "inviter", r.Int("opuin")));
+                    return Ok(new Hashtable());
                 case 7: // invite a player
-                case 9: // reject an invitation
                 case 12: // apply to join (the guild's officers decide; nobody does here)
                     return Ok(new Hashtable());
                 case 13: // approve an application

@@ -89,21 +89,22 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// The message_dot node (at login, and pushed as pdot when a league rise leaves its chest waiting): mail dot
-        /// from unread mails, friend dot from applications, league dots from the waiting promotion chests and season reward.
+        /// The message_dot node (at login, and pushed as pdot when a league rise leaves its chest waiting or a mail's
+        /// reward is claimed): mail dot from the reward mails left to claim, friend dot from applications, league dots
+        /// from the waiting promotion chests and season reward.
         /// </summary>
         private Hashtable MessageDot()
         {
             var dot = new Hashtable();
-            int unread = 0;
+            int unclaimed = 0;
             foreach (Hashtable mail in PlayerState.List(mState.Root, "mails"))
             {
-                if (!(mail["is_read"] is bool && (bool)mail["is_read"]))
+                if (mail["rewards"] is Hashtable && !(mail["has_received"] is bool && (bool)mail["has_received"]))
                 {
-                    unread++;
+                    unclaimed++;
                 }
             }
-            dot["mail"] = Data("inbox", unread > 0 ? 1 : 0);
+            dot["mail"] = Data("inbox", unclaimed > 0 ? 1 : 0);
             dot["frienddot"] = PlayerState.List(mState.Root, "friend_applications").Count > 0 ? 1 : 0;
             dot["amdot"] = 0;
             dot["dtdot"] = 0;

@@ -62,7 +62,7 @@ namespace GameServerStandIn
         /// <summary>
         /// uifa type rename (new_name; costs change_name_price gems; an empty or over-long name, or one that a
         /// player of the state's "players" holds, is Name_Is_Illegal) or addsrc (id: a reward mail not yet
-        /// received pays its rewards {type: count}; data.mail_info is the mail).
+        /// received pays its rewards {type: count}; data.mail_info is the mail; the red dots are pushed, pdot).
         /// </summary>
         private Hashtable UserInfoAction(Request r)
         {
@@ -103,6 +103,7 @@ namespace GameServerStandIn
                     }
                     mail["has_received"] = true;
                     mail["is_read"] = true;
+                    r.AddPush(new NetonMsgMessageDotPush(), Data("message_dot", MessageDot()), 0);
                     return OkChanged(Data("mail_info", PlayerState.Copy(mail)));
                 default:
                     return Error(NetonServerStatusCode.FAILURE, "unknown type");

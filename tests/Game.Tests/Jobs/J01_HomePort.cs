@@ -24,7 +24,7 @@ namespace Game.Tests.Jobs
                 var player = ShareData.Instance.LocalPlayer;
                 Assert.Equal(5000, player.Gold);
                 Assert.Equal(300, player.Gem);
-                // The stand-in's state holds one unread mail and one friend application.
+                // The stand-in's state holds one reward mail to claim and one friend application.
                 Assert.Equal(1, player.MyMessageDot.GetDotStatus("mail"));
                 Assert.Equal(1, player.MyMessageDot.GetDotStatus("friend.apply"));
                 Assert.Equal(0, player.MyMessageDot.GetDotStatus("task"));

@@ -2,8 +2,12 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using MELVITIA.Neton;
 using Telnenex.SailCraft.Common;
+using Telnenex.SailCraft.Game.Common;
+using Telnenex.SailCraft.Game.Logic;
 using Telnenex.SailCraft.Game.Mailbox;
+using Telnenex.SailCraft.Game.ShipModels;
 using Telnenex.SailCraft.Game.UI;
 using Telnenex.SailCraft.Utils;
 using UnityEngine;
@@ -38,6 +42,33 @@ namespace Game.Tests.Jobs
                 Assert.Equal("Welcome aboard", mail.title);
                 Assert.False(mail.hasReceived);
                 Assert.Equal(20, mail.rewardList.Single(r => r.ItemsType == RewardItemInfo.ItemType.Gem).ItemsCount);
+            }
+        }
+
+        [Fact]
+        public void RejectingAnInvitationRemovesItsMail_ClaimingTheLastRewardPushesTheMailDotOut()
+        {
+            TestEngine.Init();
+            using (var server = new TestServer())
+            {
+                TestSession.Login();
+                ServerPush.Instance.RegisterServerPushCallback();
+                PlayerModel player = ShareData.Instance.LocalPlayer;
+                Assert.Equal(1, player.MyMessageDot.GetDotStatus("mail"));
+                bool rejected = false;
+                GuildUtils.RequestRefuseJoinGuild(40004, () => rejected = true);
+                Assert.True(TestEngine.RunUntil(() => rejected), "gild op 9 answered");
+                var mailbox = new MailboxData();
+                bool answered = false;
+                mailbox.RequestInboxInfo(() => answered = true);
+                Assert.True(TestEngine.RunUntil(() => answered), "fthm answered");
+                Assert.DoesNotContain(mailbox.MailList, m => m is MailGuildInvitation);
+
+                Hashtable payload = NetonUtils.CreatePayloadWithCommonParams();
+                payload.Add("type", "addsrc");
+                payload.Add("id", "m1");
+                NetonUtils.SendNetonMsg(new NetonMsgUserInfoAction(payload), talk => { });
+                Assert.True(TestEngine.RunUntil(() => player.MyMessageDot.GetDotStatus("mail") == 0), "pdot cleared the mail dot");
             }
         }
 

@@ -368,7 +368,8 @@ namespace GameServerStandIn
 
         /// <summary>
         /// Brings the ships' times up to now: the merchant's work_duration_time (seconds since its "progress"
-        /// work start), a busy exploration ship's leftexplorationtime, which turns it Finish at 0.
+        /// work start), a hired exploration ship's lefthiretime (hire_duration from its hiretime), a busy one's
+        /// leftexplorationtime, which turns it Finish at 0.
         /// </summary>
         private void UpdateShipTimes()
         {
@@ -380,9 +381,13 @@ namespace GameServerStandIn
             }
             foreach (Hashtable ship in PlayerState.List(mState.Ships, "ship_exploration"))
             {
+                Hashtable protype = mStatic.Row("ExplorationShipProtype", "id", ship["protype_id"]) ?? new Hashtable();
+                if (ship["ishire"] is bool && (bool)ship["ishire"])
+                {
+                    ship["lefthiretime"] = Math.Max(0, PlayerState.ToLong(ship["hiretime"]) + PlayerState.ToLong(protype["hire_duration"]) - now);
+                }
                 if (PlayerState.ToInt(ship["ship_status"]) == ExplorationBusy)
                 {
-                    Hashtable protype = mStatic.Row("ExplorationShipProtype", "id", ship["protype_id"]) ?? new Hashtable();
                     long rest = Math.Max(0, PlayerState.ToLong(ship["begintime"]) + PlayerState.ToLong(protype["exploration_duration"]) - now);
                     ship["leftexplorationtime"] = rest;
                     if (rest == 0)
@@ -504,8 +509,9 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// esul: activate / switch (the one skill in use of its type) / upgrade (SpellSkillUpgrade cost, next
-        /// skill id) on the spell skill with payload id; data.spell_skill is the whole list.
+        /// esul: activate / switch (the one skill in use of its type) / upgrade (the next level's SpellSkillUpgrade
+        /// row: its cost, level rule and skill id, as the client shows and checks them) on the spell skill with
+        /// payload id; data.spell_skill is the whole list.
         /// </summary>
         private Hashtable SpellSkill(Request r)
         {
@@ -528,8 +534,9 @@ namespace GameServerStandIn
                     skill["using"] = true;
                     break;
                 case "upgrade":
-                    Hashtable upgrade = SpellSkillUpgrade(PlayerState.ToInt(skill["skill_protype_id"]));
-                    if (upgrade == null || PlayerState.ToInt(upgrade["next_level_skill_id"]) <= 0)
+                    Hashtable current = SpellSkillUpgrade(PlayerState.ToInt(skill["skill_protype_id"]));
+                    Hashtable upgrade = current == null ? null : SpellSkillUpgrade(PlayerState.ToInt(current["next_level_skill_id"]));
+                    if (upgrade == null)
                     {
                         return Error(NetonServerStatusCode.FAILURE, "top level");
                     }
@@ -537,7 +544,7 @@ namespace GameServerStandIn
                     {
                         return Error(NetonServerStatusCode.NEED_MORE_GOLD_UPPER_LIMIT, "requirements not met");
                     }
-                    skill["skill_protype_id"] = upgrade["next_level_skill_id"];
+                    skill["skill_protype_id"] = upgrade["skill_id"];
                     skill["level"] = PlayerState.ToInt(skill["level"]) + 1;
                     break;
                 default:

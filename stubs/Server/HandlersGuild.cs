@@ -8,7 +8,8 @@ namespace GameServerStandIn
     /// State: "guild" {guild_info, members, chat, applications, donations} is the player's own guild (empty
     /// guild_info when in none); "other_guilds" [{guild_info, members}] are the guilds it can find, join or list.
     /// Client error codes used: ErrorResponses GUILD_NO_EXIT -201, GUILD_JOIN_FAIL -205, GUILD_INVITE_FULL -206;
-    /// NetonServerStatusCode GUILD_ALREADY_IN_GUILD -603, GUILD_NOT_INANY_GUILD -604, NEED_MORE_GOLD -210.
+    /// NetonServerStatusCode GUILD_ALREADY_IN_GUILD -603, GUILD_NOT_INANY_GUILD -604, NEED_MORE_GOLD -210; a search by
+    /// an id that no guild has GUILD_ID_INVALID -618 (GuildUtils: no result), the info of one GUILD_NO_EXIST -616.
     /// </summary>
     public partial class Handlers
     {
@@ -178,7 +179,8 @@ namespace GameServerStandIn
                 case 4: // search by id
                 case 5: // info
                     guild = FindGuild(r.Str("guild_id"));
-                    return guild == null ? Error((NetonServerStatusCode)(-201), "no such guild") : Ok(GuildDetails(guild));
+                    return guild == null ? Error(op == 4 ? NetonServerStatusCode.GUILD_ID_INVALID : NetonServerStatusCode.GUILD_NO_EXIST,
+                        "no such guild") : Ok(GuildDetails(guild));
                 case 6: // enter a guild directly (UIPersonGuildInfo)
                 case 8: // accept the invitation of a player (opuin) whose guild is among other_guilds
                     if (!string.IsNullOrEmpty(GuildId))
@@ -201,8 +203,11 @@ namespace GameServerStandIn
                     PlayerState.Table(guild, "guild_info")["guild_member_type"] = 3;
                     mState.Root["guild"] = guild;
                     return OkChanged(GuildDetails(guild));
+                case 9: // reject the invitation of a player (opuin): its mail leaves the mailbox
+                    ArrayList mails = PlayerState.List(mState.Root, "mails");
+                    mails.Remove(mState.FindById(mails, "inviter", r.Int("opuin")));
+                    return Ok(new Hashtable());
                 case 7: // invite a player
-                case 9: // reject an invitation
                 case 12: // apply to join (the guild's officers decide; nobody does here)
                     return Ok(new Hashtable());
                 case 13: // approve an application
@@ -274,7 +279,8 @@ namespace GameServerStandIn
                     return Ok(Data("chat_list", PlayerState.Copy(PlayerState.List(Guild, "chat")),
                         "apply_list", PlayerState.Copy(PlayerState.List(Guild, "applications")),
                         "donation_list", PlayerState.Copy(PlayerState.List(Guild, "donations")),
-                        "donation_time_info", Data("donation_cd_remain_time", 0, "request_donation_remain_time", 0, "daily_donation_left_time", 0),
+                        "donation_time_info", Data("donation_cd_remain_time", 0, "request_donation_remain_time", RequestDonationRemainTime(),
+                            "daily_donation_left_time", 0),
                         "donation_limit_info", Data("remain_exp_per_day", Guild.ContainsKey("remain_exp_per_day") ? Guild["remain_exp_per_day"] : 1000)));
                 case 24: // request donation for one of the player's ships (the league's request_donate_size of its colour), pushed to the guild
                     Hashtable ship = mState.FindById(mState.BattleShips, "id", r.Int("ship_id"));
@@ -291,7 +297,7 @@ namespace GameServerStandIn
                     donations.Remove(mState.FindById(donations, "uin", mState.Uin));
                     donations.Add(donation);
                     r.AddPush(new NetonMsgGuildChatPush(), (Hashtable)PlayerState.Copy(donation), 0);
-                    return Ok(Data("donation_limit_info", Data("request_donation_remain_time", 0)));
+                    return Ok(Data("donation_limit_info", Data("request_donation_remain_time", RequestDonationRemainTime())));
                 case 25: // donate one card to another member's request (opuin): the donor gains the league's donate_card_gold and _exp of its colour, pushed to the guild
                     Hashtable request = mState.FindById(PlayerState.List(Guild, "donations"), "uin", r.Int("opuin"));
                     if (request == null || r.Int("opuin") == mState.Uin)
@@ -349,6 +355,19 @@ namespace GameServerStandIn
         private Hashtable OwnLeague()
         {
             return mStatic.Row("LeagueData", "id", PlayerState.Table(mState.Root, "leagueinfo")["current_league_level"]) ?? new Hashtable();
+        }
+
+        /// <summary>
+        /// Seconds to the player's next donation request: GlobalConfig guild.donationcd_request (25200 where it
+        /// gives none, as the client reads it) from the ts of the player's own request among the donations; 0
+        /// without one.
+        /// </summary>
+        private long RequestDonationRemainTime()
+        {
+            Hashtable own = mState.FindById(PlayerState.List(Guild, "donations"), "uin", mState.Uin);
+            Hashtable config = PlayerState.Table(mStatic.Table("GlobalConfig") as Hashtable ?? new Hashtable(), "guild");
+            long cd = config.ContainsKey("donationcd_request") ? PlayerState.ToLong(config["donationcd_request"]) : 25200;
+            return own == null ? 0 : System.Math.Max(0, PlayerState.ToLong(own["ts"]) + cd - PlayerState.Now());
         }
 
         /// <summary>

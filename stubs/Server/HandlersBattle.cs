@@ -11,8 +11,8 @@ namespace GameServerStandIn
     /// with lineup_battleships, lineup, spell_skill). The server keeps turns and the operation count, and
     /// tells what each shot hit (Operation's skill_chain). On the rival's turn the server pushes
     /// (batp) the rival's own shot: its first ship's nSkill1 (else pSkill1) at a cell of the player's grid.
-    /// qtob before the first shot drops the matched battle (and its pending mchp). Each shot's target cell
-    /// counts as hit on the other side's grid; the battle ends when every cell of one side's ships is hit (that
+    /// qtob before the first shot drops the matched battle (and its pending mchp). The cells that each shot's skill
+    /// covers count as hit on the other side's grid; the battle ends when every cell of one side's ships is hit (that
     /// side loses), or by surrender (the rival wins). A finished battle's table is kept for playback (btpb) in
     /// the state's "battles" {battle_id: table}.
     /// </summary>
@@ -212,8 +212,9 @@ namespace GameServerStandIn
 
         /// <summary>
         /// Records one operation (casting params as the client reads them) and passes the turn on. A shot at a cell
-        /// counts it as hit on the other side's grid and carries the skill_chain that the client plays: the cell hit
-        /// (a ship's, hit 1 target_type 5) or missed (hit 2 target_type 9), and the ship that it sank (which_die).
+        /// counts the cells that its skill covers there (SkillCells) as hit on the other side's grid and carries the
+        /// skill_chain that the client plays: each cell hit (a ship's, hit 1 target_type 5) or missed (hit 2
+        /// target_type 9), and the ships that it sank (which_die).
         /// </summary>
         private Hashtable Operation(int src, int rival, int skillId, int shipId, string installation, Hashtable pos)
         {
@@ -233,37 +234,114 @@ namespace GameServerStandIn
                 cast["origin_target"] = Data("type", 1, "pos", pos);
                 Hashtable target = rival == mState.Uin ? (Hashtable)mBattle["src_player"] : Rival;
                 System.Collections.Generic.HashSet<string> hits = rival == mState.Uin ? mPlayerGridHits : mRivalGridHits;
-                string hitKey = PlayerState.ToInt(pos["x"]) + "," + PlayerState.ToInt(pos["y"]);
-                bool fresh = hits.Add(hitKey);
-                Hashtable cell = Data("x", pos["x"], "y", pos["y"], "hit", 2, "target_type", 9);
-                var dead = new ArrayList();
-                foreach (Hashtable ship in Ships(target))
+                var before = new System.Collections.Generic.HashSet<string>(hits);
+                var cells = new ArrayList();
+                foreach (string hitKey in SkillCells(skillId, target, hits, PlayerState.ToInt(pos["x"]), PlayerState.ToInt(pos["y"])))
                 {
-                    bool on = false, all = true;
-                    foreach (Hashtable at in PlayerState.List(ship, "position_list"))
+                    hits.Add(hitKey);
+                    string[] xy = hitKey.Split(',');
+                    Hashtable cell = Data("x", int.Parse(xy[0]), "y", int.Parse(xy[1]), "hit", 2, "target_type", 9);
+                    cells.Add(cell);
+                    foreach (Hashtable ship in Ships(target))
                     {
-                        string key = PlayerState.ToInt(at["x"]) + "," + PlayerState.ToInt(at["y"]);
-                        on |= key == hitKey;
-                        all &= hits.Contains(key);
-                    }
-                    if (on)
-                    {
-                        cell["hit"] = 1;
-                        cell["target_type"] = 5;
-                        if (all && fresh)
+                        foreach (Hashtable at in PlayerState.List(ship, "position_list"))
                         {
-                            Hashtable sunk = (Hashtable)PlayerState.Copy(ship);
-                            sunk["uin"] = rival;
-                            dead.Add(sunk);
+                            if (PlayerState.ToInt(at["x"]) + "," + PlayerState.ToInt(at["y"]) == hitKey)
+                            {
+                                cell["hit"] = 1;
+                                cell["target_type"] = 5;
+                            }
                         }
                     }
                 }
+                var dead = new ArrayList();
+                foreach (Hashtable ship in Ships(target))
+                {
+                    bool all = true, allBefore = true;
+                    foreach (Hashtable at in PlayerState.List(ship, "position_list"))
+                    {
+                        string key = PlayerState.ToInt(at["x"]) + "," + PlayerState.ToInt(at["y"]);
+                        all &= hits.Contains(key);
+                        allBefore &= before.Contains(key);
+                    }
+                    if (all && !allBefore)
+                    {
+                        Hashtable sunk = (Hashtable)PlayerState.Copy(ship);
+                        sunk["uin"] = rival;
+                        dead.Add(sunk);
+                    }
+                }
                 cast["skill_chain"] = new ArrayList { Data("skill_id", skillId, "src", src, "rival", rival, "ship_id", shipId,
-                    "target", Data("pos", new ArrayList { cell }), "which_die", dead) };
+                    "target", Data("pos", cells), "which_die", dead) };
                 cast["turn_data_by_player"] = TurnData();
             }
             PlayerState.List(mBattle, "battleprocess").Add(Data("req_params", Data("request_type", "CastSkill"), "req_result", PlayerState.Copy(cast)));
             return cast;
+        }
+
+        /// <summary>
+        /// The cells ("x,y") that a shot of the skill at x,y (the indicator's bottom-left cell, as the client sends it)
+        /// covers on the target's grid, as the client reads the skill's class1 and class2 (Commander.GetSkillCastCellList):
+        /// a salvo the column of its height from that cell up, or, critical on a ship's cell, that ship's cells not yet
+        /// hit up to critical + 1; a missile up to num cells not yet hit of its width x height from that cell, ships'
+        /// cells first (a width or height of 0 is the whole grid's); any other skill that cell alone.
+        /// </summary>
+        private System.Collections.Generic.List<string> SkillCells(int skillId, Hashtable target, System.Collections.Generic.HashSet<string> hits, int x, int y)
+        {
+            var cells = new System.Collections.Generic.List<string>();
+            Hashtable skill = mStatic.Row("SkillProtype", "id", skillId) ?? new Hashtable();
+            Hashtable class1 = Telnenex.SailCraft.Utils.UtilsJson.JsonDecode(skill["class1"] as string ?? string.Empty) as Hashtable ?? new Hashtable();
+            Hashtable class2 = Telnenex.SailCraft.Utils.UtilsJson.JsonDecode(skill["class2"] as string ?? string.Empty) as Hashtable ?? new Hashtable();
+            Hashtable grids = PlayerState.Table(PlayerState.Table(PlayerState.Table(target, "lineup"), "lineup_data"), "grids");
+            int cols = PlayerState.ToInt(grids["cols"]), rows = PlayerState.ToInt(grids["rows"]);
+            int width = class1.ContainsKey("width") && PlayerState.ToInt(class1["width"]) == 0 ? cols : Math.Max(1, PlayerState.ToInt(class1["width"]));
+            int height = class1.ContainsKey("height") && PlayerState.ToInt(class1["height"]) == 0 ? rows : Math.Max(1, PlayerState.ToInt(class1["height"]));
+            var shipCells = new System.Collections.Generic.Dictionary<string, Hashtable>();
+            foreach (Hashtable ship in Ships(target))
+            {
+                foreach (Hashtable at in PlayerState.List(ship, "position_list"))
+                {
+                    shipCells[PlayerState.ToInt(at["x"]) + "," + PlayerState.ToInt(at["y"])] = ship;
+                }
+            }
+            string attr = class1["attr"] as string;
+            Hashtable struck = attr == "salvo" && PlayerState.ToInt(class2["critical"]) > 0 && shipCells.ContainsKey(x + "," + y) ? shipCells[x + "," + y] : null;
+            if (struck != null)
+            {
+                foreach (Hashtable at in PlayerState.List(struck, "position_list"))
+                {
+                    string key = PlayerState.ToInt(at["x"]) + "," + PlayerState.ToInt(at["y"]);
+                    if (!hits.Contains(key) && cells.Count < PlayerState.ToInt(class2["critical"]) + 1)
+                    {
+                        cells.Add(key);
+                    }
+                }
+            }
+            else if (attr == "salvo" || attr == "missile")
+            {
+                int num = attr == "salvo" ? height : PlayerState.ToInt(class1["num"]);
+                for (int pass = attr == "salvo" ? 1 : 0; pass < 2; pass++)
+                {
+                    for (int i = 0; i < (attr == "salvo" ? 1 : width); i++)
+                    {
+                        for (int j = 0; j < height; j++)
+                        {
+                            int col = attr == "salvo" ? x : x + width - 1 - i, row = y + j;
+                            string key = col + "," + row;
+                            if (col >= 0 && col < cols && row >= 0 && row < rows && !hits.Contains(key) && !cells.Contains(key)
+                                && (pass == 1 || shipCells.ContainsKey(key)) && cells.Count < num)
+                            {
+                                cells.Add(key);
+                            }
+                        }
+                    }
+                }
+            }
+            else
+            {
+                cells.Add(x + "," + y);
+            }
+            return cells;
         }
 
         /// <summary>

@@ -86,22 +86,45 @@ namespace Game.Tests.Jobs
                 foreach (int[] cell in new[] { new[] { 0, 0 }, new[] { 1, 0 }, new[] { 0, 2 }, new[] { 1, 2 }, new[] { 2, 2 }, new[] { 4, 4 }, new[] { 5, 4 }, new[] { 4, 5 }, new[] { 5, 5 } })
                 {
                     Assert.True(cp == null || !cp.battleFinished, "the battle goes on until the last cell");
-                    Hashtable shot = NetonUtils.CreatePayloadWithCommonParams();
-                    shot.Add("src", BattleProcess.Instance.LocalPlayer.Uin);
-                    shot.Add("rival", BattleProcess.Instance.RivalPlayer.Uin);
-                    shot.Add("skill_id", 1);
-                    shot.Add("ship_id", 0);
-                    shot.Add("battle_id", BattleProcess.Instance.GetBattleId());
-                    shot.Add("target", new Hashtable { { "type", 1 }, { "pos", new CellInChessBoardIndex(cell[0], cell[1]).ToHashtable() } });
-                    cp = null;
-                    NetonUtils.SendNetonMsg(new NetonMsgBattle(shot), talk => cp = UIUtils.ConvertBattleMsgToCastingParams(talk.GetResponseMsg()));
-                    Assert.True(TestEngine.RunUntil(() => cp != null), "batt answered");
+                    cp = Shot(1, cell[0], cell[1]);
                 }
 
                 // What the settlement reads: the finish, the result and the reward's medals.
                 Assert.True(cp.battleFinished);
                 Assert.Equal(1, cp.battleResult);
                 Assert.Equal(30, cp.GetMyTurnData().reward.medal);
+            });
+        }
+
+        /// <summary>
+        /// Sends a shot of the skill at the cell as Commander.CastSpellRequest sends it (the indicator's bottom-left)
+        /// and gives the casting params of batt's answer.
+        /// </summary>
+        static CastingParams Shot(int skillId, int col, int row)
+        {
+            Hashtable shot = NetonUtils.CreatePayloadWithCommonParams();
+            shot.Add("src", BattleProcess.Instance.LocalPlayer.Uin);
+            shot.Add("rival", BattleProcess.Instance.RivalPlayer.Uin);
+            shot.Add("skill_id", skillId);
+            shot.Add("ship_id", 0);
+            shot.Add("battle_id", BattleProcess.Instance.GetBattleId());
+            shot.Add("target", new Hashtable { { "type", 1 }, { "pos", new CellInChessBoardIndex(col, row).ToHashtable() } });
+            CastingParams cp = null;
+            NetonUtils.SendNetonMsg(new NetonMsgBattle(shot), talk => cp = UIUtils.ConvertBattleMsgToCastingParams(talk.GetResponseMsg()));
+            Assert.True(TestEngine.RunUntil(() => cp != null), "batt answered");
+            return cp;
+        }
+
+        [Fact]
+        public void ASalvoShot_HitsTheColumnOfItsHeightFromTheCellSent()
+        {
+            InMatchedBattle(() =>
+            {
+                // Skill 101's class1 is a salvo of height 3; the rival's ships hold 0,0 and 0,2, not 0,1.
+                CastingParams cp = Shot(101, 0, 0);
+                Assert.Equal(new[] { "0,0 EHit", "0,1 EMiss", "0,2 EHit" }, cp.skillChainList[0].hitTargetGridList.ConvertAll(
+                    g => g.colIndexInChessboard + "," + g.rowIndexInChessboard + " " + g.status).ToArray());
+                Assert.Equal(1, cp.skillCastCenterRowIndex); // the client's centre: the cell sent plus half the height
             });
         }
 

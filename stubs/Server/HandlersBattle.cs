@@ -152,7 +152,7 @@ namespace GameServerStandIn
                 // A promotion chest waits: its dot lights (pdot).
                 if (PlayerState.List(PlayerState.Table(mState.Root, "league_promotion"), "league_level_list").Count > 0)
                 {
-                    r.AddPush(new NetonMsgMessageDotPush(), MessageDot(), 0);
+                    r.AddPush(new NetonMsgMessageDotPush(), Data("message_dot", MessageDot()), 0);
                 }
                 return Ok(finished);
             }
@@ -362,27 +362,36 @@ namespace GameServerStandIn
         /// Ends the battle with the winner: each side's stars (one a sunk rival ship, at most 3); the player's
         /// reward on a win: WinMedals and the league's pvp_victory_rewards gold and mineral, a rise to the next
         /// league when the medals reach its promotion_line (its promotion chest then waits in league_promotion,
-        /// league_promote_reward_flag 1); on a loss LoseMedals are taken (not below 0). The table as the battle
+        /// league_promote_reward_flag 1); on a loss LoseMedals are taken (not below 0). The mineral stops at GlobalConfig's
+        /// mineral limit (the HUD's capacity; if_mineral_exceed_limit 1 when it cut the gain). A friend battle rewards
+        /// nothing and counts no win or loss. The table as the battle
         /// was sent is kept for playback with every operation (the last one as finished), and the battle log
         /// (fthm's list, newest first) gets the battle.
         /// </summary>
         private Hashtable Finish(Hashtable cast, int winner)
         {
             bool won = winner == mState.Uin;
+            bool online = PlayerState.ToInt(BattleInfo["battle_type"]) == 1;
             Hashtable leagueInfo = PlayerState.Table(mState.Root, "leagueinfo");
             int level = PlayerState.ToInt(leagueInfo["current_league_level"]);
             Hashtable league = mStatic.Row("LeagueData", "id", level) ?? new Hashtable();
             Hashtable victory = PlayerState.Table(league, "pvp_victory_rewards");
-            Hashtable reward = Data("gold", won ? PlayerState.ToInt(victory["gold"]) : 0, "mineral", won ? PlayerState.ToInt(victory["mineral"]) : 0,
-                "medal", won ? WinMedals : -Math.Min(LoseMedals, mState.Get("medal")), "honor", 0, "league_promote_reward_flag", 0);
+            int mineralLimit = PlayerState.ToInt(PlayerState.Table(mStatic.Table("GlobalConfig") as Hashtable ?? new Hashtable(), "mineral")["limit"]);
+            int mineral = won && online ? Math.Min(PlayerState.ToInt(victory["mineral"]), Math.Max(0, mineralLimit - mState.Get("mineral"))) : 0;
+            Hashtable reward = Data("gold", won && online ? PlayerState.ToInt(victory["gold"]) : 0, "mineral", mineral,
+                "medal", !online ? 0 : won ? WinMedals : -Math.Min(LoseMedals, mState.Get("medal")), "honor", 0, "league_promote_reward_flag", 0,
+                "if_mineral_exceed_limit", won && online && mineral < PlayerState.ToInt(victory["mineral"]) ? 1 : 0);
             mState.Add("gold", PlayerState.ToInt(reward["gold"]));
             mState.Add("mineral", PlayerState.ToInt(reward["mineral"]));
             mState.Add("medal", PlayerState.ToInt(reward["medal"]));
-            mState.Add(won ? "win" : "lose", 1);
+            if (online)
+            {
+                mState.Add(won ? "win" : "lose", 1);
+            }
             mState.Info["maxmedal"] = Math.Max(mState.Get("maxmedal"), mState.Get("medal"));
             Hashtable next = mStatic.Row("LeagueData", "id", level + 1);
-            bool promoted = won && next != null && mState.Get("medal") >= PlayerState.ToInt(league["promotion_line"]);
-            if (won)
+            bool promoted = won && online && next != null && mState.Get("medal") >= PlayerState.ToInt(league["promotion_line"]);
+            if (won && online)
             {
                 mState.Add("winpvptimes", 1);
             }

@@ -78,16 +78,18 @@ namespace GameServerStandIn
 
         /// <summary>
         /// A battle of that type (1 online, 2 friend) against the rival (login-shaped data of "players") begins:
-        /// the player's turn first; the battle data as the client loads it.
+        /// the player's turn first; the battle data as the client loads it (each side's spell skills in use, with skill_id).
         /// </summary>
         private Hashtable NewBattle(Hashtable rival, int battleType)
         {
             Hashtable src = PlayerData();
             src["lineup"] = PlayerState.Copy(CurrentLineup());
             src["spell_skill"] = SpellSkillInUse(src);
+            Hashtable rivalData = (Hashtable)PlayerState.Copy(rival);
+            rivalData["spell_skill"] = SpellSkillInUse(rivalData);
             mBattle = Data(
                 "src_player", src,
-                "rival_player", PlayerState.Copy(rival),
+                "rival_player", rivalData,
                 "battle_info", Data("battle_id", "battle" + mState.NextId(), "battle_type", battleType, "battle_start_time", PlayerState.Now(),
                     "round_time_limit", RoundTimeLimit, "round_count_limit", RoundCountLimit(), "whos_turn", mState.Uin, "round_time_left", RoundTimeLimit,
                     "battle_operation_count", 0, "turn_data_by_player", new ArrayList()),

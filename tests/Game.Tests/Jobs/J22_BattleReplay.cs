@@ -50,6 +50,8 @@ namespace Game.Tests.Jobs
                 Assert.Equal(battleId, Utils.LoadString(Utils.LoadHashtable(data, "battle_info"), "battle_id"));
                 Assert.Equal(10001, Utils.LoadInt(Utils.LoadHashtable(Utils.LoadHashtable(data, "src_player"), "info"), "uin"));
                 Assert.NotNull(Utils.LoadHashtable(data, "rival_player"));
+                // Each side has the spell skill in use that a replay from its side loads (skill_id of the first).
+                Assert.Equal(5101, Utils.LoadInt((Hashtable)Utils.LoadArrayList(Utils.LoadHashtable(data, "rival_player"), "spell_skill")[0], "skill_id"));
                 Assert.NotNull(Utils.LoadHashtable(data, "battle_status"));
             }
         }

@@ -43,6 +43,7 @@ namespace GameServerStandIn
             {
                 var data = (Hashtable)PlayerState.Copy(PlayerState.Table(mState.Root, "league_rank"));
                 data["league_season_left_time"] = SeasonLeftSeconds();
+                RankTopPlayers(data);
                 return Ok(data);
             });
             On<NetonMsgLastLeagueRank>(r => Ok((Hashtable)PlayerState.Copy(PlayerState.Table(mState.Root, "last_league_rank"))));
@@ -172,6 +173,38 @@ namespace GameServerStandIn
             return OkChanged(Data("chest_result", OpenChest(chest["chest_id"] as string, level)));
         }
 
+        /// <summary>
+        /// lgif's top_players: the player's own row carries its current medals, the rows are ranked again by
+        /// medals (rank from 1, the state's order kept among equals) and data.rank is the player's place.
+        /// </summary>
+        private void RankTopPlayers(Hashtable data)
+        {
+            ArrayList rows = data["top_players"] as ArrayList;
+            if (rows == null)
+            {
+                return;
+            }
+            var ranked = new System.Collections.Generic.List<Hashtable>();
+            foreach (Hashtable row in rows)
+            {
+                if (PlayerState.ToInt(PlayerState.Table(row, "info")["uin"]) == mState.Uin)
+                {
+                    PlayerState.Table(row, "info")["medal"] = mState.Get("medal");
+                }
+                ranked.Add(row);
+            }
+            rows.Clear();
+            foreach (Hashtable row in System.Linq.Enumerable.OrderByDescending(ranked, row => PlayerState.ToInt(PlayerState.Table(row, "info")["medal"])))
+            {
+                rows.Add(row);
+                PlayerState.Table(row, "info")["rank"] = rows.Count;
+                if (PlayerState.ToInt(PlayerState.Table(row, "info")["uin"]) == mState.Uin)
+                {
+                    data["rank"] = rows.Count;
+                }
+            }
+        }
+
         private int SeasonSeconds
         {
             get { return PlayerState.ToInt(PlayerState.Table(mState.Root, "league_rank")["league_season_left_time"]); }
@@ -184,7 +217,9 @@ namespace GameServerStandIn
 
         /// <summary>
         /// The season's end: the league reached is kept as the last one (last_league_level, last_medal, the season
-        /// counted in last_account_league_season_id) and its season reward waits (status 1); the lfpu push's data.
+        /// counted in last_account_league_season_id), the medals become its LeagueData season_medal_adjust
+        /// (adjust_to_medal_num plus extra_medal_num, as the settlement counts them) and its season reward waits
+        /// (status 1); the lfpu push's data.
         /// </summary>
         public Hashtable EndSeason()
         {
@@ -194,6 +229,8 @@ namespace GameServerStandIn
                 int season = PlayerState.ToInt(leagueInfo["last_account_league_season_id"]) + 1;
                 leagueInfo["last_league_level"] = leagueInfo["current_league_level"];
                 leagueInfo["last_medal"] = mState.Get("medal");
+                Hashtable adjust = PlayerState.Table(mStatic.Row("LeagueData", "id", leagueInfo["current_league_level"]) ?? new Hashtable(), "season_medal_adjust");
+                mState.Info["medal"] = PlayerState.ToInt(adjust["adjust_to_medal_num"]) + PlayerState.ToInt(adjust["extra_medal_num"]);
                 leagueInfo["last_account_league_season_id"] = season;
                 mState.Root["season_reward_info"] = Data("league_level", leagueInfo["current_league_level"], "status", 1, "league_season_id", season);
                 mSeasonEnd = PlayerState.Now() + SeasonSeconds;

@@ -1,7 +1,11 @@
+using System;
 using System.Collections;
+using System.IO;
+using MELVITIA.Neton;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.League;
 using Telnenex.SailCraft.Game.ShipModels;
+using Telnenex.SailCraft.Utils;
 using Xunit;
 
 namespace Game.Tests.Jobs
@@ -55,6 +59,37 @@ namespace Game.Tests.Jobs
                 Assert.Equal(2, player.SeasonRewardStatus);
                 Assert.Equal(0, player.SeasonLeagueLevel);
                 Assert.Equal(0, player.LeagueSettlementSeasonId);
+            }
+        }
+
+        [Fact]
+        public void SeasonEnd_PushesTheMedalsSetToTheLeaguesAdjustToMedalNum()
+        {
+            TestEngine.Init();
+            // A copy of the state whose season ends 3 s after the server starts, and again 3 s after each end.
+            string stateFile = Path.Combine(Path.GetTempPath(), "season_end_" + Guid.NewGuid().ToString("N") + ".json");
+            Hashtable root = (Hashtable)UtilsJson.JsonDecode(File.ReadAllText(Path.Combine(TestEngine.RepositoryRoot, "stubs", "Server", "player_state.json")));
+            ((Hashtable)root["league_rank"])["league_season_left_time"] = 3;
+            File.WriteAllText(stateFile, UtilsJson.JsonEncode(root));
+            Hashtable data = null;
+            NetonClient.OnMessageDelegate onSettlement = message => data = ((NetonMsg)message).GetPayloadHashtable()["data"] as Hashtable;
+            try
+            {
+                using (var server = new TestServer(settings => settings.PlayerStateFile = stateFile))
+                {
+                    TestSession.Login();
+                    NetonClient.Instance.RegisterToNotification(typeof(NetonMsgLeagueSettlement), onSettlement);
+                    Assert.True(TestEngine.RunUntil(() => data != null, 10), "lfpu pushed");
+                    // League 2's LeagueData row: adjust_to_medal_num 100, extra_medal_num 0.
+                    Assert.Equal(100, Utils.LoadInt(Utils.LoadHashtable(data, "user_info_changed"), "medal"));
+                    Assert.Equal(2, Utils.LoadInt(Utils.LoadHashtable(data, "leagueinfo"), "last_league_level"));
+                    Assert.Equal(1, Utils.LoadInt(Utils.LoadHashtable(data, "season_reward_info"), "status"));
+                }
+            }
+            finally
+            {
+                NetonClient.Instance.UnRegisterFromNotification(typeof(NetonMsgLeagueSettlement), onSettlement);
+                File.Delete(stateFile);
             }
         }
 

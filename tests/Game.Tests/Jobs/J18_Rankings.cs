@@ -86,6 +86,30 @@ namespace Game.Tests.Jobs
         }
 
         [Fact]
+        public void RequestLeagueRankInfo_ThePlayersRowCarriesItsCurrentMedalsInItsRankedPlace()
+        {
+            TestEngine.Init();
+            using (var server = new TestServer())
+            {
+                TestSession.Login();
+                // The state's row says 3999; the player holds 250 (player_state.json), less than 20002's 300.
+                server.Host.State.Root["league_rank"] = new Hashtable
+                {
+                    { "rank", 1 },
+                    { "top_players", new ArrayList { RankedPlayer(1, 10001, 3999), RankedPlayer(2, 20002, 300) } },
+                };
+                bool done = false;
+                CoroutineUtil.StartMonoCoroutine(TopRankData.Instance.RequestLeagueRankInfo(() => done = true));
+                Assert.True(TestEngine.RunUntil(() => done), "lgif answered");
+
+                List<LeagueRankPlayerInfo> players = TopRankData.Instance.GetLeagueRankPlayerList();
+                Assert.Equal(new[] { 20002, 10001 }, players.ConvertAll(p => p.playerUin).ToArray());
+                Assert.Equal(new[] { 1, 2 }, players.ConvertAll(p => p.rank).ToArray());
+                Assert.Equal(250, players[1].playerMedal);
+            }
+        }
+
+        [Fact]
         public void LeagueRankComparer_OrdersByRankAndNeverAnswersZero()
         {
             Type comparerType = typeof(LeagueRankPlayerInfo).Assembly.GetType("Telnenex.SailCraft.Game.Rank.LeagueRankComparer");

@@ -28,7 +28,7 @@ namespace Game.Tests.Jobs
         /// <summary>
         /// Logs in, sends mach, waits for the mchp push that loads the battle, then runs inBattle.
         /// </summary>
-        static void InMatchedBattle(System.Action inBattle)
+        static void InMatchedBattle(System.Action<TestServer> inBattle)
         {
             TestEngine.Init();
             using (TestServer server = new TestServer())
@@ -51,7 +51,7 @@ namespace Game.Tests.Jobs
 
                     // The mchp push follows a second later with match 1 and the battle data.
                     Assert.True(TestEngine.RunUntil(() => BattleProcess.Instance.DataTable != before && BattleProcess.Instance.BattleInfo != null, 5), "mchp pushed");
-                    inBattle();
+                    inBattle(server);
                 }
                 finally
                 {
@@ -63,7 +63,7 @@ namespace Game.Tests.Jobs
         [Fact]
         public void Match_PushLoadsTheBattleWithTheLocalPlayerInTurn()
         {
-            InMatchedBattle(() =>
+            InMatchedBattle(server =>
             {
                 BattleProcess battle = BattleProcess.Instance;
                 Assert.StartsWith("battle", battle.GetBattleId());
@@ -79,8 +79,10 @@ namespace Game.Tests.Jobs
         [Fact]
         public void ShotsOnEveryRivalShipCell_EndTheBattleWonWithTheWinnersMedals()
         {
-            InMatchedBattle(() =>
+            InMatchedBattle(server =>
             {
+                // 290 medals: the win's 30 reach league 2's promotion line (300).
+                server.Host.State.Info["medal"] = 290;
                 // The rival's lineup (player_state.json players[0]): each shot as Commander.CastSpellRequest sends it.
                 CastingParams cp = null;
                 foreach (int[] cell in new[] { new[] { 0, 0 }, new[] { 1, 0 }, new[] { 0, 2 }, new[] { 1, 2 }, new[] { 2, 2 }, new[] { 4, 4 }, new[] { 5, 4 }, new[] { 4, 5 }, new[] { 5, 5 } })
@@ -102,6 +104,11 @@ namespace Game.Tests.Jobs
                 Assert.True(cp.battleFinished);
                 Assert.Equal(1, cp.battleResult);
                 Assert.Equal(30, cp.GetMyTurnData().reward.medal);
+                // The player's 1000 mineral fill GlobalConfig's mineral limit: the league's victory mineral is cut to 0.
+                Assert.Equal(0, cp.GetMyTurnData().reward.mineral);
+                Assert.True(cp.GetMyTurnData().reward.mineralGainReachLimit);
+                // The promotion chest waits: pdot lights its dot.
+                Assert.True(TestEngine.RunUntil(() => ShareData.Instance.LocalPlayer.GetDotStatus("league.promotionreward") == 1), "pdot pushed");
             });
         }
 

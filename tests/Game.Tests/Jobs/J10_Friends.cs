@@ -103,6 +103,39 @@ namespace Game.Tests.Jobs
         }
 
         [Fact]
+        public void FriendBattle_EndsWithoutMedalsRewardsOrWinLossCounts()
+        {
+            TestEngine.Init();
+            using (var server = new TestServer())
+            {
+                TestSession.Login();
+                // Accepting Gunner's invitation (cfba) begins the friend battle; the player's surrender ends it.
+                Hashtable confirm = NetonUtils.CreatePayloadWithCommonParams();
+                confirm.Add("src", 20005);
+                bool begun = false;
+                NetonUtils.SendNetonMsg(new NetonMsgConfirmFriendBattle(confirm), talk => begun = true);
+                Assert.True(TestEngine.RunUntil(() => begun), "cfba answered");
+                Hashtable data = null;
+                NetonUtils.SendNetonMsg(new NetonMsgBattleSurrender(NetonUtils.CreatePayloadWithCommonParams()),
+                    talk => data = talk.GetResponseMsg().GetPayloadHashtable()["data"] as Hashtable);
+                Assert.True(TestEngine.RunUntil(() => data != null), "surr answered");
+
+                Assert.True((bool)data["battle_finish"]);
+                foreach (Hashtable turn in (ArrayList)data["turn_data_by_player"])
+                {
+                    if (System.Convert.ToInt32(turn["uin"]) == 10001)
+                    {
+                        Assert.Equal(0, System.Convert.ToInt32(((Hashtable)turn["reward"])["medal"]));
+                    }
+                }
+                // player_state.json: 250 medals and 8 losses, as they were.
+                Hashtable changed = (Hashtable)data["user_info_changed"];
+                Assert.Equal(250, System.Convert.ToInt32(changed["medal"]));
+                Assert.Equal(8, System.Convert.ToInt32(changed["lose"]));
+            }
+        }
+
+        [Fact]
         public void LoadCancelFriendBattlePushMsg_ReadsInviterAndAutoRefuse_FailedPushGivesEmptyValues()
         {
             TestEngine.Init();

@@ -78,16 +78,18 @@ namespace GameServerStandIn
 
         /// <summary>
         /// A battle of that type (1 online, 2 friend) against the rival (login-shaped data of "players") begins:
-        /// the player's turn first; the battle data as the client loads it.
+        /// the player's turn first; the battle data as the client loads it (each side's spell skills in use, with skill_id).
         /// </summary>
         private Hashtable NewBattle(Hashtable rival, int battleType)
         {
             Hashtable src = PlayerData();
             src["lineup"] = PlayerState.Copy(CurrentLineup());
             src["spell_skill"] = SpellSkillInUse(src);
+            Hashtable rivalData = (Hashtable)PlayerState.Copy(rival);
+            rivalData["spell_skill"] = SpellSkillInUse(rivalData);
             mBattle = Data(
                 "src_player", src,
-                "rival_player", PlayerState.Copy(rival),
+                "rival_player", rivalData,
                 "battle_info", Data("battle_id", "battle" + mState.NextId(), "battle_type", battleType, "battle_start_time", PlayerState.Now(),
                     "round_time_limit", RoundTimeLimit, "round_count_limit", RoundCountLimit(), "whos_turn", mState.Uin, "round_time_left", RoundTimeLimit,
                     "battle_operation_count", 0, "turn_data_by_player", new ArrayList()),
@@ -152,7 +154,7 @@ namespace GameServerStandIn
                 // A promotion chest waits: its dot lights (pdot).
                 if (PlayerState.List(PlayerState.Table(mState.Root, "league_promotion"), "league_level_list").Count > 0)
                 {
-                    r.AddPush(new NetonMsgMessageDotPush(), MessageDot(), 0);
+                    r.AddPush(new NetonMsgMessageDotPush(), Data("message_dot", MessageDot()), 0);
                 }
                 return Ok(finished);
             }
@@ -440,27 +442,36 @@ namespace GameServerStandIn
         /// Ends the battle with the winner: each side's stars (one a sunk rival ship, at most 3); the player's
         /// reward on a win: WinMedals and the league's pvp_victory_rewards gold and mineral, a rise to the next
         /// league when the medals reach its promotion_line (its promotion chest then waits in league_promotion,
-        /// league_promote_reward_flag 1); on a loss LoseMedals are taken (not below 0). The table as the battle
+        /// league_promote_reward_flag 1); on a loss LoseMedals are taken (not below 0). The mineral stops at GlobalConfig's
+        /// mineral limit (the HUD's capacity; if_mineral_exceed_limit 1 when it cut the gain). A friend battle rewards
+        /// nothing and counts no win or loss. The table as the battle
         /// was sent is kept for playback with every operation (the last one as finished), and the battle log
         /// (fthm's list, newest first) gets the battle.
         /// </summary>
         private Hashtable Finish(Hashtable cast, int winner)
         {
             bool won = winner == mState.Uin;
+            bool online = PlayerState.ToInt(BattleInfo["battle_type"]) == 1;
             Hashtable leagueInfo = PlayerState.Table(mState.Root, "leagueinfo");
             int level = PlayerState.ToInt(leagueInfo["current_league_level"]);
             Hashtable league = mStatic.Row("LeagueData", "id", level) ?? new Hashtable();
             Hashtable victory = PlayerState.Table(league, "pvp_victory_rewards");
-            Hashtable reward = Data("gold", won ? PlayerState.ToInt(victory["gold"]) : 0, "mineral", won ? PlayerState.ToInt(victory["mineral"]) : 0,
-                "medal", won ? WinMedals : -Math.Min(LoseMedals, mState.Get("medal")), "honor", 0, "league_promote_reward_flag", 0);
+            int mineralLimit = PlayerState.ToInt(PlayerState.Table(mStatic.Table("GlobalConfig") as Hashtable ?? new Hashtable(), "mineral")["limit"]);
+            int mineral = won && online ? Math.Min(PlayerState.ToInt(victory["mineral"]), Math.Max(0, mineralLimit - mState.Get("mineral"))) : 0;
+            Hashtable reward = Data("gold", won && online ? PlayerState.ToInt(victory["gold"]) : 0, "mineral", mineral,
+                "medal", !online ? 0 : won ? WinMedals : -Math.Min(LoseMedals, mState.Get("medal")), "honor", 0, "league_promote_reward_flag", 0,
+                "if_mineral_exceed_limit", won && online && mineral < PlayerState.ToInt(victory["mineral"]) ? 1 : 0);
             mState.Add("gold", PlayerState.ToInt(reward["gold"]));
             mState.Add("mineral", PlayerState.ToInt(reward["mineral"]));
             mState.Add("medal", PlayerState.ToInt(reward["medal"]));
-            mState.Add(won ? "win" : "lose", 1);
+            if (online)
+            {
+                mState.Add(won ? "win" : "lose", 1);
+            }
             mState.Info["maxmedal"] = Math.Max(mState.Get("maxmedal"), mState.Get("medal"));
             Hashtable next = mStatic.Row("LeagueData", "id", level + 1);
-            bool promoted = won && next != null && mState.Get("medal") >= PlayerState.ToInt(league["promotion_line"]);
-            if (won)
+            bool promoted = won && online && next != null && mState.Get("medal") >= PlayerState.ToInt(league["promotion_line"]);
+            if (won && online)
             {
                 mState.Add("winpvptimes", 1);
             }

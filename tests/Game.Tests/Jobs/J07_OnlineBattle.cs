@@ -125,7 +125,7 @@ namespace Game.Tests.Jobs
         [Fact]
         public void ASalvoShot_HitsTheColumnOfItsHeightFromTheCellSent()
         {
-            InMatchedBattle(() =>
+            InMatchedBattle(server =>
             {
                 // Skill 101's class1 is a salvo of height 3; the rival's ships hold 0,0 and 0,2, not 0,1.
                 CastingParams cp = Shot(101, 0, 0);

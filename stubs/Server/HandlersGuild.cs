@@ -7,7 +7,7 @@ namespace GameServerStandIn
     /// <summary>
     /// State: "guild" {guild_info, members, chat, applications, donations} is the player's own guild (empty
     /// guild_info when in none); "other_guilds" [{guild_info, members}] are the guilds it can find, join or list.
-    /// Client error codes used: ErrorResponses GUILD_NO_EXIT -201, GUILD_JOIN_FAIL -205, GUILD_INVITE_FULL -206;
+    /// Client error codes used: a join of a guild it can't find JOIN_GUILD_FAIL -617, of a full one GUILD_REACH_MEM_LIMIT -606;
     /// NetonServerStatusCode GUILD_ALREADY_IN_GUILD -603, GUILD_NOT_INANY_GUILD -604, NEED_MORE_GOLD -210; a search by
     /// an id that no guild has GUILD_ID_INVALID -618 (GuildUtils: no result), the info of one GUILD_NO_EXIST -616.
     /// </summary>
@@ -190,11 +190,11 @@ namespace GameServerStandIn
                     guild = op == 6 ? FindGuild(r.Str("guild_id")) : GuildOfMember(r.Int("opuin"));
                     if (guild == null)
                     {
-                        return Error((NetonServerStatusCode)(-201), "no such guild");
+                        return Error(NetonServerStatusCode.JOIN_GUILD_FAIL, "no such guild");
                     }
                     if (PlayerState.List(guild, "members").Count >= PlayerState.ToInt(PlayerState.Table(guild, "guild_info")["guild_max_member"]))
                     {
-                        return Error((NetonServerStatusCode)(-206), "guild full");
+                        return Error(NetonServerStatusCode.GUILD_REACH_MEM_LIMIT, "guild full");
                     }
                     PlayerState.List(mState.Root, "other_guilds").Remove(guild);
                     Hashtable member = OwnMember();

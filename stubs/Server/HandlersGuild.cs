@@ -182,7 +182,7 @@ namespace GameServerStandIn
                     return guild == null ? Error(op == 4 ? NetonServerStatusCode.GUILD_ID_INVALID : NetonServerStatusCode.GUILD_NO_EXIST,
                         "no such guild") : Ok(GuildDetails(guild));
                 case 6: // enter a guild directly (UIPersonGuildInfo)
-                case 8: // accept the invitation of a player (opuin) whose guild is among other_guilds
+                case 8: // accept the invitation of a player (opuin) whose guild is among other_guilds: its mail leaves the mailbox
                     if (!string.IsNullOrEmpty(GuildId))
                     {
                         return Error(NetonServerStatusCode.GUILD_ALREADY_IN_GUILD, "already in a guild");
@@ -202,6 +202,7 @@ namespace GameServerStandIn
                     PlayerState.List(guild, "members").Add(member);
                     PlayerState.Table(guild, "guild_info")["guild_member_type"] = 3;
                     mState.Root["guild"] = guild;
+                    PlayerState.List(mState.Root, "mails").Remove(mState.FindById(PlayerState.List(mState.Root, "mails"), "inviter", r.Int("opuin")));
                     return OkChanged(GuildDetails(guild));
                 case 9: // reject the invitation of a player (opuin): its mail leaves the mailbox
                     ArrayList mails = PlayerState.List(mState.Root, "mails");

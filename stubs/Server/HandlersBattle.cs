@@ -286,7 +286,7 @@ namespace GameServerStandIn
         /// covers on the target's grid, as the client reads the skill's class1 and class2 (Commander.GetSkillCastCellList):
         /// a salvo the column of its height from that cell up, or, critical on a ship's cell, that ship's cells not yet
         /// hit up to critical + 1; a missile up to num cells not yet hit of its width x height from that cell, ships'
-        /// cells first (a width or height of 0 is the whole grid's); any other skill that cell alone.
+        /// cells first; any other skill that cell alone.
         /// </summary>
         private System.Collections.Generic.List<string> SkillCells(int skillId, Hashtable target, System.Collections.Generic.HashSet<string> hits, int x, int y)
         {
@@ -296,8 +296,7 @@ namespace GameServerStandIn
             Hashtable class2 = Telnenex.SailCraft.Utils.UtilsJson.JsonDecode(skill["class2"] as string ?? string.Empty) as Hashtable ?? new Hashtable();
             Hashtable grids = PlayerState.Table(PlayerState.Table(PlayerState.Table(target, "lineup"), "lineup_data"), "grids");
             int cols = PlayerState.ToInt(grids["cols"]), rows = PlayerState.ToInt(grids["rows"]);
-            int width = class1.ContainsKey("width") && PlayerState.ToInt(class1["width"]) == 0 ? cols : Math.Max(1, PlayerState.ToInt(class1["width"]));
-            int height = class1.ContainsKey("height") && PlayerState.ToInt(class1["height"]) == 0 ? rows : Math.Max(1, PlayerState.ToInt(class1["height"]));
+            int width = PlayerState.ToInt(class1["width"]), height = PlayerState.ToInt(class1["height"]);
             var shipCells = new System.Collections.Generic.Dictionary<string, Hashtable>();
             foreach (Hashtable ship in Ships(target))
             {

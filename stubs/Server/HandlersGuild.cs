@@ -359,16 +359,14 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// Seconds to the player's next donation request: GlobalConfig guild.donationcd_request (25200 where it
-        /// gives none, as the client reads it) from the ts of the player's own request among the donations; 0
-        /// without one.
+        /// Seconds to the player's next donation request: GlobalConfig guild.donationcd_request from the ts of the
+        /// player's own request among the donations; 0 without one.
         /// </summary>
         private long RequestDonationRemainTime()
         {
             Hashtable own = mState.FindById(PlayerState.List(Guild, "donations"), "uin", mState.Uin);
             Hashtable config = PlayerState.Table(mStatic.Table("GlobalConfig") as Hashtable ?? new Hashtable(), "guild");
-            long cd = config.ContainsKey("donationcd_request") ? PlayerState.ToLong(config["donationcd_request"]) : 25200;
-            return own == null ? 0 : System.Math.Max(0, PlayerState.ToLong(own["ts"]) + cd - PlayerState.Now());
+            return own == null ? 0 : System.Math.Max(0, PlayerState.ToLong(own["ts"]) + PlayerState.ToLong(config["donationcd_request"]) - PlayerState.Now());
         }
 
         /// <summary>

@@ -11,15 +11,20 @@ public class EventDelegate
 	readonly Callback mCallback;
 	MonoBehaviour mTarget;
 	string mMethodName;
+	GameObject mParameter;
 
 	public EventDelegate(Callback call) { mCallback = call; }
 
 	/// <summary>The designer's delegate: the target's method of that name (a view's "PATH METHOD").</summary>
 	public EventDelegate(MonoBehaviour target, string methodName) { mTarget = target; mMethodName = methodName; }
 
+	/// <summary>The designer's delegate with its one parameter, an object of the view (a view's "PATH METHOD OBJECT").</summary>
+	public EventDelegate(MonoBehaviour target, string methodName, GameObject parameter) : this(target, methodName) { mParameter = parameter; }
+
 	public void Execute()
 	{
 		if (mCallback != null) mCallback();
+		else if (mTarget != null && mParameter != null) ((Action<GameObject>)Delegate.CreateDelegate(typeof(Action<GameObject>), mTarget, mMethodName))(mParameter);
 		else if (mTarget != null) ((Callback)Delegate.CreateDelegate(typeof(Callback), mTarget, mMethodName))();
 	}
 

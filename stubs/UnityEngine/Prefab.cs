@@ -18,7 +18,7 @@ namespace UnityEngine
     /// array or list (N blank elements, children named field0, field1 ...), a number, word, "text" or (x, y, z) for a plain field,
     /// or the PATH of an object in the file (its component of the field's type). A type is a class name, or its full name
     /// where two share one. A list of event delegates takes "PATH METHOD": the designer's delegate, the public METHOD of
-    /// the component at PATH that has one.
+    /// the component at PATH that has one; "PATH METHOD OBJECT" gives the delegate its one parameter, the object at that PATH.
     /// Then, as the designer bound them: on the game's own components, every object field left unset gets a blank child
     /// named after the field with a component of the field's type (filled the same way), a list or array left unset is
     /// empty, a string is "", an art asset is a blank placeholder.
@@ -114,18 +114,20 @@ namespace UnityEngine
                 }
                 return list;
             }
-            int space = value.LastIndexOf(' ');
-            if (element != null && space > 0 && element.GetConstructor(new[] { typeof(MonoBehaviour), typeof(string) }) != null)
+            string[] words = value.Split(' ');
+            if (element != null && (words.Length == 2 || words.Length == 3) && element.GetConstructor(new[] { typeof(MonoBehaviour), typeof(string) }) != null)
             {
-                string method = value.Substring(space + 1);
-                foreach (Component c in At(root, value.Substring(0, space), false).mComponents)
+                string method = words[1];
+                GameObject parameter = words.Length == 3 ? At(root, words[2], false) : null;
+                Type[] parameters = parameter != null ? new[] { typeof(GameObject) } : Type.EmptyTypes;
+                foreach (Component c in At(root, words[0], false).mComponents)
                 {
-                    if (!(c is MonoBehaviour) || c.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public, null, Type.EmptyTypes, null) == null) continue;
+                    if (!(c is MonoBehaviour) || c.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public, null, parameters, null) == null) continue;
                     IList list = (IList)Activator.CreateInstance(ft);
-                    list.Add(Activator.CreateInstance(element, c, method));
+                    list.Add(parameter != null ? Activator.CreateInstance(element, c, method, parameter) : Activator.CreateInstance(element, c, method));
                     return list;
                 }
-                throw new FormatException("no component of " + value.Substring(0, space) + " has a method " + method + "()");
+                throw new FormatException("no component of " + words[0] + " has a method " + method + (parameter != null ? "(GameObject)" : "()"));
             }
             if (ft == typeof(Vector3)) return Vector3Of(value);
             if (ft == typeof(string)) return value.Trim('"');

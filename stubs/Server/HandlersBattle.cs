@@ -10,7 +10,7 @@ namespace GameServerStandIn
     /// One battle at a time against the first of the state's "players" (login-shaped: info, leagueinfo, ships
     /// with lineup_battleships, lineup, spell_skill). The server keeps turns and the operation count, and
     /// tells what each shot hit (Operation's skill_chain). On the rival's turn the server pushes
-    /// (batp) the rival's own shot: its first ship's nSkill1 (else pSkill1) at a cell of the player's grid.
+    /// (batp) the rival's own shot: its first ship's nSkill1 (else pSkill1) at a cell of the player's grid not yet hit.
     /// qtob before the first shot drops the matched battle (and its pending mchp). The cells that each shot's skill
     /// covers count as hit on the other side's grid; the battle ends when every cell of one side's ships is hit (that
     /// side loses), or by surrender (the rival wins). A finished battle's table is kept for playback (btpb) in
@@ -201,7 +201,15 @@ namespace GameServerStandIn
                     skillId = PlayerState.ToInt(protype["nSkill1"]) > 0 ? PlayerState.ToInt(protype["nSkill1"]) : PlayerState.ToInt(protype["pSkill1"]);
                 }
             }
-            Hashtable pos = Data("x", random.Next(cols), "y", random.Next(rows));
+            var free = new ArrayList();
+            for (int i = 0; i < cols * rows; i++)
+            {
+                if (!mPlayerGridHits.Contains(i % cols + "," + i / cols))
+                {
+                    free.Add(Data("x", i % cols, "y", i / cols));
+                }
+            }
+            Hashtable pos = (Hashtable)free[random.Next(free.Count)];
             Hashtable shot = Operation(RivalUin, mState.Uin, skillId, shipId, string.Empty, pos);
             Hashtable battle = mBattle;
             if (Sunk((Hashtable)mBattle["src_player"], mPlayerGridHits) == Ships((Hashtable)mBattle["src_player"]).Count)
@@ -443,7 +451,7 @@ namespace GameServerStandIn
         /// league when the medals reach its promotion_line (its promotion chest then waits in league_promotion,
         /// league_promote_reward_flag 1); on a loss LoseMedals are taken (not below 0). The mineral stops at GlobalConfig's
         /// mineral limit (the HUD's capacity; if_mineral_exceed_limit 1 when it cut the gain). A friend battle rewards
-        /// nothing and counts no win or loss. The table as the battle
+        /// nothing and counts no win or loss. The rival's row gets its medals by the same rule. The table as the battle
         /// was sent is kept for playback with every operation (the last one as finished), and the battle log
         /// (fthm's list, newest first) gets the battle.
         /// </summary>
@@ -488,10 +496,8 @@ namespace GameServerStandIn
             {
                 bool mine = PlayerState.ToInt(turn["uin"]) == mState.Uin;
                 turn["star"] = Math.Min(3, mine ? Sunk(Rival, mRivalGridHits) : Sunk((Hashtable)mBattle["src_player"], mPlayerGridHits));
-                if (mine)
-                {
-                    turn["reward"] = reward;
-                }
+                turn["reward"] = mine ? reward
+                    : Data("medal", !online ? 0 : won ? -Math.Min(LoseMedals, PlayerState.ToInt(PlayerState.Table(Rival, "info")["medal"])) : WinMedals);
             }
             Hashtable changed = mState.UserInfoChanged();
             if (!promoted)
@@ -526,18 +532,19 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// bact (battle_id, content_id): accepted in a battle; the rival answers with the same line a second later
-        /// (the bctp push, content_uin the rival), as nothing else here would say a line.
+        /// bact (battle_id, content_id): accepted for the player's latest battle, going on or just ended (the settlement
+        /// has its quick chat); the rival answers with the same line a second later (the bctp push, content_uin the
+        /// rival) unless another battle has begun, as nothing else here would say a line.
         /// </summary>
         private Hashtable ChatInBattle(Request r)
         {
-            if (mBattle == null)
+            Hashtable battle = mBattleSent;
+            if (battle == null || (string)PlayerState.Table(battle, "battle_info")["battle_id"] != r.Str("battle_id"))
             {
                 return Error(NetonServerStatusCode.NOT_IN_BATTLE, "not in battle");
             }
-            Hashtable battle = mBattle;
-            r.AddPush(new NetonMsgChatInBattlePush(), Data("battle_id", BattleInfo["battle_id"], "content_id", r.Str("content_id"), "content_uin", RivalUin),
-                1000, () => mBattle == battle);
+            r.AddPush(new NetonMsgChatInBattlePush(), Data("battle_id", r.Str("battle_id"), "content_id", r.Str("content_id"),
+                "content_uin", PlayerState.ToInt(PlayerState.Table(PlayerState.Table(battle, "rival_player"), "info")["uin"])), 1000, () => mBattleSent == battle);
             return Ok(new Hashtable());
         }
 

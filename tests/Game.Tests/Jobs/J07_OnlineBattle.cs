@@ -95,6 +95,8 @@ namespace Game.Tests.Jobs
                 Assert.True(cp.battleFinished);
                 Assert.Equal(1, cp.battleResult);
                 Assert.Equal(30, cp.GetMyTurnData().reward.medal);
+                // The rival's row carries its loss by the same rule (its 260 medals less 20).
+                Assert.Equal(-20, cp.GetRivalTurnData().reward.medal);
                 // The player's 1000 mineral fill GlobalConfig's mineral limit: the league's victory mineral is cut to 0.
                 Assert.Equal(0, cp.GetMyTurnData().reward.mineral);
                 Assert.True(cp.GetMyTurnData().reward.mineralGainReachLimit);
@@ -132,6 +134,27 @@ namespace Game.Tests.Jobs
                 Assert.Equal(new[] { "0,0 EHit", "0,1 EMiss", "0,2 EHit" }, cp.skillChainList[0].hitTargetGridList.ConvertAll(
                     g => g.colIndexInChessboard + "," + g.rowIndexInChessboard + " " + g.status).ToArray());
                 Assert.Equal(1, cp.skillCastCenterRowIndex); // the client's centre: the cell sent plus half the height
+            });
+        }
+
+        [Fact]
+        public void TheRivalsShots_EachAimAtACellNotYetHit()
+        {
+            InMatchedBattle(server =>
+            {
+                // Nine misses, each answered by the rival's salvo (skill 101, height 3) pushed two seconds later (batp).
+                foreach (int[] cell in new[] { new[] { 7, 0 }, new[] { 7, 1 }, new[] { 7, 2 }, new[] { 7, 3 }, new[] { 7, 4 }, new[] { 7, 5 }, new[] { 7, 6 }, new[] { 7, 7 }, new[] { 6, 0 } })
+                {
+                    Shot(1, cell[0], cell[1]);
+                }
+                Assert.True(TestEngine.RunUntil(() => BattleProcess.Instance.PendingProcessCount == 9, 5), "the rival's shots pushed");
+                var hit = new System.Collections.Generic.HashSet<string>();
+                for (CastingParams cp = BattleProcess.Instance.DequeueProcess(); cp != null; cp = BattleProcess.Instance.DequeueProcess())
+                {
+                    // Each salvo covers cells not yet hit: the one it aims at, at least.
+                    Assert.NotEmpty(cp.skillChainList[0].hitTargetGridList);
+                    Assert.All(cp.skillChainList[0].hitTargetGridList, g => Assert.True(hit.Add(g.colIndexInChessboard + "," + g.rowIndexInChessboard)));
+                }
             });
         }
 

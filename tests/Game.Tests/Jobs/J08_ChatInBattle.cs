@@ -11,7 +11,7 @@ namespace Game.Tests.Jobs
 {
     /// <summary>
     /// J8: in-battle quick chat: the bctp push, parsed by UIUtils.ParseChatInBattleData and queued by
-    /// Commander.EnqueueChatDataMsg, as ServerPush does in battle.
+    /// Commander.EnqueueChatDataMsg, as ServerPush does in battle; bact for the battle just ended.
     /// </summary>
     public class J08_ChatInBattleTests
     {
@@ -41,6 +41,47 @@ namespace Game.Tests.Jobs
             Assert.Equal(150, BattleProcess.Instance.DequeueChatData().timeStamp);
             Assert.Equal("text_hurry_up", BattleProcess.Instance.DequeueChatData().TextKey);
             Assert.Null(BattleProcess.Instance.DequeueChatData());
+        }
+
+        [Fact]
+        public void ALineForTheBattleJustEnded_IsAnsweredByTheRival_OneForAnotherBattleIsRefused()
+        {
+            TestEngine.Init();
+            Hashtable line = null;
+            NetonClient.OnMessageDelegate onLine = message => line = ((NetonMsg)message).GetPayloadHashtable()["data"] as Hashtable;
+            using (var server = new TestServer())
+            {
+                TestSession.Login();
+                NetonClient.Instance.RegisterToNotification(typeof(NetonMsgChatInBattlePush), onLine);
+                try
+                {
+                    // The settlement's quick chat sends the battle_id of the battle that has just ended.
+                    string battleId = J22_BattleReplayTests.FinishBattle();
+                    Assert.Equal(0, SendLine(battleId));
+                    Assert.True(TestEngine.RunUntil(() => line != null, 5), "bctp pushed");
+                    Assert.Equal(battleId, line["battle_id"]);
+                    Assert.Equal(40004, Telnenex.SailCraft.Utils.Utils.LoadInt(line, "content_uin"));
+                    Assert.Equal(-115, SendLine("battle0"));
+                }
+                finally
+                {
+                    NetonClient.Instance.UnRegisterFromNotification(typeof(NetonMsgChatInBattlePush), onLine);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Sends bact with a line for that battle as UIChatInBattleMgr does and gives the answer's ret.
+        /// </summary>
+        static int SendLine(string battleId)
+        {
+            Hashtable payload = NetonUtils.CreatePayloadWithCommonParams();
+            payload.Add("battle_id", battleId);
+            payload.Add("content_id", "bt_msg_good_game");
+            int ret = 1;
+            NetonUtils.SendNetonMsg(new NetonMsgChatInBattle(payload), talk => ret = Telnenex.SailCraft.Utils.Utils.LoadInt(talk.GetResponseMsg().GetPayloadHashtable(), "ret"));
+            Assert.True(TestEngine.RunUntil(() => ret != 1), "bact answered");
+            return ret;
         }
 
         [Fact]

@@ -24,7 +24,7 @@ namespace Game.Tests.Jobs
         /// <summary>
         /// Plays a battle to its end on the server stand-in (mach, then surr) and gives its battle_id.
         /// </summary>
-        static string FinishBattle()
+        internal static string FinishBattle()
         {
             Hashtable payload = NetonUtils.CreatePayloadWithCommonParams();
             payload.Add("type", "online");
@@ -53,6 +53,12 @@ namespace Game.Tests.Jobs
                 // Each side has the spell skill in use that a replay from its side loads (skill_id of the first).
                 Assert.Equal(5101, Utils.LoadInt((Hashtable)Utils.LoadArrayList(Utils.LoadHashtable(data, "rival_player"), "spell_skill")[0], "skill_id"));
                 Assert.NotNull(Utils.LoadHashtable(data, "battle_status"));
+                // The last operation's rows give each side its medals, as the settlement of a replay from that side shows
+                // them: the player's surrender is the rival's win.
+                ArrayList process = Utils.LoadArrayList(data, "battleprocess");
+                ArrayList turns = Utils.LoadArrayList(Utils.LoadHashtable((Hashtable)process[process.Count - 1], "req_result"), "turn_data_by_player");
+                Assert.Equal(-20, Utils.LoadInt(Utils.LoadHashtable((Hashtable)turns[0], "reward"), "medal"));
+                Assert.Equal(30, Utils.LoadInt(Utils.LoadHashtable((Hashtable)turns[1], "reward"), "medal"));
             }
         }
 

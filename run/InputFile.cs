@@ -265,7 +265,7 @@ namespace GameHost
             input.Submit();
         }
 
-        /// <summary>Prints the UI root's widgets, then the ships and chessboard cells of the scene.</summary>
+        /// <summary>Prints the UI root's widgets, then the main camera's place and the point of the sea it looks at, then the ships and chessboard cells of the scene.</summary>
         static void ShowScreen()
         {
             Console.WriteLine("--- screen (frame {0}) ---", Time.frameCount);
@@ -279,6 +279,8 @@ namespace GameHost
                     if (shows != null) Console.WriteLine("  {0}  {1}", PathOf(go, root), shows);
                 }
             }
+            if (Camera.main != null) Console.WriteLine("  camera at {0}, looking at {1}", Camera.main.transform.position,
+                Telnenex.SailCraft.Utils.Utils.GetMainCameraLookAtPointOnSeaSurface());
             foreach (GameObject root in roots)
             {
                 if (root.GetComponent<UIRoot>() != null) continue;

@@ -1,8 +1,10 @@
 using System.Collections;
 using MELVITIA.Neton;
+using Telnenex.SailCraft.Game.Camera;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.Logic;
 using Telnenex.SailCraft.Game.UI;
+using UnityEngine;
 using Xunit;
 using Dots = Telnenex.SailCraft.Game.MessageDot.MessageDot;
 using static Game.Tests.TestData;
@@ -10,7 +12,7 @@ using static Game.Tests.TestData;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// J1: the home port's resources and red dots, from the login answer and the puic / pdot pushes.
+    /// J1: the home port's resources and red dots, from the login answer and the puic / pdot pushes; the town camera's drag.
     /// </summary>
     public class J01_HomePortTests
     {
@@ -84,6 +86,28 @@ namespace Game.Tests.Jobs
             Assert.Equal(1, dots.GetDotStatus("task.mission"));
             dots.EnableDotStatus("guild");
             Assert.Equal(0, dots.GetDotStatus("guild"));
+        }
+
+        [Fact]
+        public void DragFromShipToShip_MovesTheTownCameraByTheirDistanceOnTheSea()
+        {
+            TestEngine.Init();
+            // The town as HomeTown.Start takes it: the main camera given prefab_zion's preset, the ships at its dummies.
+            GameObject main = new GameObject("Main Camera");
+            main.tag = "MainCamera";
+            main.AddComponent<Camera>();
+            main.AddComponent<MainCamera>();
+            Transform town = AssetBundle.LoadFromFile(Application.streamingAssetsPath + "/AssetBundles/zion.assetbundle").LoadAsset<GameObject>("prefab_zion").transform;
+            UIUtils.CopyPresetCameraParams(Camera.main, town.Find("main_ship_position/Camera").GetComponent<Camera>());
+            Vector3 from = town.Find("main_ship_position/dummy_merchantship").position;
+            Vector3 to = town.Find("main_ship_position/dummy_energyship").position;
+            Vector3 lookAt = Telnenex.SailCraft.Utils.Utils.GetMainCameraLookAtPointOnSeaSurface();
+
+            // The sea point under the finger stays under it: the camera's look-at moves back by the ships' distance.
+            Commander.Instance.DragToStartMoveCamera(Camera.main.WorldToScreenPoint(from));
+            Commander.Instance.DraggingToMoveCamera(Camera.main.WorldToScreenPoint(to));
+            Vector3 moved = Telnenex.SailCraft.Utils.Utils.GetMainCameraLookAtPointOnSeaSurface() - lookAt;
+            Assert.True(moved.magnitude > 1f && Vector3.Distance(from - to, moved) < 0.01f);
         }
     }
 }

@@ -1,11 +1,13 @@
 using System.Collections;
 using MELVITIA.Neton;
 using Telnenex.SailCraft.Game.Battle;
+using Telnenex.SailCraft.Game.Camera;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.Logic;
 using Telnenex.SailCraft.Game.Ships;
 using Telnenex.SailCraft.Game.UI;
 using Telnenex.SailCraft.Skill;
+using UnityEngine;
 using Xunit;
 using static Game.Tests.TestData;
 
@@ -13,7 +15,7 @@ namespace Game.Tests.Jobs
 {
     /// <summary>
     /// J7: online PVP: mach and the mchp push that loads the battle, a battle won by shots on every rival ship
-    /// cell, and the battle rules (process queue, data version, round, cast lock, cell keys).
+    /// cell, and the battle rules (process queue, data version, round, cast lock, cell keys, the aim's cast onto the sea).
     /// </summary>
     public class J07_OnlineBattleTests
     {
@@ -195,6 +197,27 @@ namespace Game.Tests.Jobs
             status.AddHitGrid(new GridStatusInfo(3, 5, EGridStatus.EMiss));
             Assert.Equal(EGridStatus.EMiss, status.GetCellStatus(3, 5));
             Assert.Single(status.hitGridDict);
+        }
+
+        [Fact]
+        public void EachLevelsCamera_CastsARivalCellsScreenPointBackOntoTheCell()
+        {
+            TestEngine.Init();
+            GameObject main = new GameObject("Main Camera");
+            main.tag = "MainCamera";
+            main.AddComponent<Camera>();
+            main.AddComponent<MainCamera>();
+            AssetBundle bundle = AssetBundle.LoadFromFile(Application.streamingAssetsPath + "/AssetBundles/battledefault.assetbundle");
+            // Cell 1,3 of an 8x8 rival board, its centre at x = 4 + 0.75 (Playground.AdjustChessBoardSpawnPoints, ChessBoard.Init).
+            Vector3 cell = new Vector3(4.75f - 3.5f + 1f, 0f, -3.5f + 3f);
+            foreach (string level in new[] { "default", "ice", "desert", "ancient", "buddha", "lava" })
+            {
+                // The level's camera as Playground.LoadScene takes it; BattleState's drag phases cast the finger's point so.
+                UIUtils.LoadSceneCamera(Camera.main, bundle.LoadAsset<GameObject>("prefab_level_" + level), "Camera");
+                Vector3 sea;
+                Assert.True(Telnenex.SailCraft.Utils.Utils.ScreenPointRaycastToSeaSurface(Camera.main.WorldToScreenPoint(cell), out sea), level);
+                Assert.True(Vector3.Distance(cell, sea) < 0.01f, level);
+            }
         }
     }
 }

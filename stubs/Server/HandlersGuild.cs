@@ -198,9 +198,9 @@ namespace GameServerStandIn
                     }
                     PlayerState.List(mState.Root, "other_guilds").Remove(guild);
                     Hashtable member = OwnMember();
-                    member["member_type"] = 3;
+                    member["member_type"] = 4;
                     PlayerState.List(guild, "members").Add(member);
-                    PlayerState.Table(guild, "guild_info")["guild_member_type"] = 3;
+                    PlayerState.Table(guild, "guild_info")["guild_member_type"] = 4;
                     mState.Root["guild"] = guild;
                     PlayerState.List(mState.Root, "mails").Remove(mState.FindById(PlayerState.List(mState.Root, "mails"), "inviter", r.Int("opuin")));
                     return OkChanged(GuildDetails(guild));
@@ -222,7 +222,7 @@ namespace GameServerStandIn
                     if (op == 13)
                     {
                         PlayerState.List(Guild, "members").Add(Data("uin", application["uin"], "user_name", application["user_name"],
-                            "level", application["user_level"], "medal", application["medal"], "member_type", 3, "is_online", 0));
+                            "level", application["user_level"], "medal", application["medal"], "member_type", 4, "is_online", 0));
                     }
                     return Ok(new Hashtable());
                 case 11: // chat: each line is kept and pushed back (gchp); the first online member answers with the same lines a second later

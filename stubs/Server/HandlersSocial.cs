@@ -5,8 +5,9 @@ using MELVITIA.Neton;
 namespace GameServerStandIn
 {
     /// <summary>
-    /// State: "friends" and "friend_applications" [{info:{uin, user_name, level, medal, online}, leagueinfo,
-    /// guild_info, timestamp}]; "players" [other players' login-shaped data: {info, leagueinfo, ships, lineup}]
+    /// State: "friends" and "friend_applications" [{info:{uin, user_name, level, medal, online, and when offline
+    /// user_offline_time in time_flag's unit}, leagueinfo, guild_info, timestamp}], each one of "players" [other
+    /// players' login-shaped data: {info, leagueinfo, ships, lineup}]
     /// (also the rivals of mach); "mails" [Mail rows: id, feed_type, status, rewards, ...]; "notices".
     /// A friend battle (ifba) with a friend who is not online answers OPPONENT_IS_OFFLINE; an online friend answers two
     /// seconds later: one among "players" accepts (cfbp with the battle), any other refuses (pcbp). The invitations

@@ -1,4 +1,5 @@
 using System.Collections;
+using MELVITIA.Neton;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.Logic;
 using Telnenex.SailCraft.Game.ShipModels;
@@ -41,6 +42,38 @@ namespace Game.Tests.Jobs
                 Assert.Equal((int)GuildMemberType.SENIOR_MENBER, GuildUtils.GetGuildMembersPosition(guild, 20002));
                 Assert.Equal(0, GuildUtils.GetGuildMembersPosition(guild, 99999));
                 Assert.True(GuildUtils.CanPromoteAndDemote(guild, guild.GuildMembersList[1]));
+            }
+        }
+
+        [Fact]
+        public void AnApprovedApplicantAndAPlayerJoiningByInvitation_AreMembers()
+        {
+            TestEngine.Init();
+            using (var server = new TestServer())
+            {
+                TestSession.Login();
+                PlayerModel player = ShareData.Instance.LocalPlayer;
+                bool approved = false;
+                GuildUtils.AgreeEnterGuildToSever(30003, "g1", null, () => approved = true);
+                Assert.True(TestEngine.RunUntil(() => approved), "gild op 13 answered");
+                bool done = false;
+                GuildUtils.RequesetGuildInfo("g1", () => done = true);
+                Assert.True(TestEngine.RunUntil(() => done), "gild op 5 answered");
+                Assert.Equal((int)GuildMemberType.MEMBER, GuildUtils.GetGuildMembersPosition(player.MyGuild, 30003));
+
+                // In no guild, Corsair's invitation (g2) accepted: the player joins as a member.
+                server.Host.State.Root["guild"] = new Hashtable { { "guild_info", new Hashtable() } };
+                Hashtable payload = NetonUtils.CreatePayloadWithCommonParams();
+                payload.Add("op", (int)OperationGuilds.OP_GUILD_GET_INVITE);
+                payload.Add("opuin", 40004);
+                bool joined = false;
+                NetonUtils.SendNetonMsg(new NetonMsgGuild(payload), talk => joined = true);
+                Assert.True(TestEngine.RunUntil(() => joined), "gild op 8 answered");
+                done = false;
+                GuildUtils.RequesetGuildInfo("g2", () => done = true);
+                Assert.True(TestEngine.RunUntil(() => done), "gild op 5 answered");
+                Assert.Equal((int)GuildMemberType.MEMBER, player.MyGuild.guildPositionType);
+                Assert.Equal((int)GuildMemberType.MEMBER, GuildUtils.GetGuildMembersPosition(player.MyGuild, 10001));
             }
         }
 

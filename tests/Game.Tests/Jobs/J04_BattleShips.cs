@@ -47,6 +47,31 @@ namespace Game.Tests.Jobs
         }
 
         [Fact]
+        public void ExchangeShip_CostsTheLevel1RowsHonour_ShortOfItIsRefused()
+        {
+            TestEngine.Init();
+            using (TestServer server = new TestServer())
+            {
+                TestSession.Login();
+                PlayerModel player = ShareData.Instance.LocalPlayer;
+                // The violet Human Galleon (league 3) costs the violet level-1 row's 400 honour; the player holds 300.
+                player.LeagueLevel = 3;
+                EnumFaildType? result = null;
+                player.FleetModel.ExchangeShip("bs_human_02", r => result = r);
+                Assert.Equal(EnumFaildType.HonorNotEnough, result);
+
+                player.Honor = 500;
+                server.Host.State.Info["honor"] = 500;
+                result = null;
+                player.FleetModel.ExchangeShip("bs_human_02", r => result = r);
+                Assert.True(TestEngine.RunUntil(() => result.HasValue), "exsp answered");
+                Assert.Equal(EnumFaildType.None, result.Value);
+                Assert.Equal(100, server.Host.State.Get("honor"));
+                Assert.NotNull(player.FleetModel.GetBattleShipModel("bs_human_02"));
+            }
+        }
+
+        [Fact]
         public void IsCanUpgrade_ReportsTopLevelBeforeMissingCards()
         {
             TestEngine.Init();

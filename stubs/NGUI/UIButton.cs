@@ -1,4 +1,4 @@
-// Stand-in for NGUI: UIWidgetContainer, UIButtonColor, UIButton, UIEventTrigger and UIPlaySound (click delegates that fire on OnClick)
+// Stand-in for NGUI: UIWidgetContainer, UIButtonColor, UIButton, UIEventTrigger and UIPlaySound (click delegates that fire on OnClick; a trigger's press and release delegates on OnPress)
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -38,6 +38,14 @@ public class UIButton : UIButtonColor
 public class UIEventTrigger : MonoBehaviour
 {
 	public List<EventDelegate> onClick = new List<EventDelegate>();
+	public List<EventDelegate> onPress = new List<EventDelegate>();
+	public List<EventDelegate> onRelease = new List<EventDelegate>();
+
+	/// <summary>Sent by the UI when the object is pressed (onPress) and released (onRelease).</summary>
+	public virtual void OnPress(bool pressed)
+	{
+		if (enabled) EventDelegate.Execute(pressed ? onPress : onRelease);
+	}
 
 	/// <summary>Sent by the UI when the object is clicked.</summary>
 	public virtual void OnClick()

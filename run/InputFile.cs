@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Telnenex.SailCraft.Game;
@@ -97,7 +96,6 @@ namespace GameHost
                 IEnumerator tap = Tap(At(words[1]));
                 while (tap.MoveNext()) yield return null;
             }
-            else if (verb == "tap" && count == 3) Call(At(words[1]), words[2]);
             else if (verb == "touch" && count == 2)
             {
                 IEnumerator touch = Touch(At(words[1]));
@@ -115,7 +113,7 @@ namespace GameHost
                 TypeText(At(words[1]), text);
             }
             else if (verb == "screen" && count == 1) ShowScreen();
-            else Fail("not a command: wait N, wait-for PATH [FRAMES], tap PATH [METHOD], touch PATH, drag PATH PATH, type PATH TEXT, screen");
+            else Fail("not a command: wait N, wait-for PATH [FRAMES], tap PATH, touch PATH, drag PATH PATH, type PATH TEXT, screen");
         }
 
         /// <summary>NGUI's tap as UICamera sends it: OnPress(true); a frame later OnPress(false), UICamera.onClick, OnClick.</summary>
@@ -141,51 +139,6 @@ namespace GameHost
             Input.touches = new UnityEngine.Touch[] { new UnityEngine.Touch { phase = TouchPhase.Ended } };
             if (UICamera.onCustomInput != null) UICamera.onCustomInput();
             Input.touches = new UnityEngine.Touch[0];
-        }
-
-        /// <summary>The handler that a prefab's button calls: the named method of the object's first component that has
-        /// one taking nothing, or the object (or its component of the parameter's type).</summary>
-        static void Call(GameObject go, string name)
-        {
-            foreach (MonoBehaviour b in go.GetComponents<MonoBehaviour>())
-            {
-                MethodInfo m = Method(b.GetType(), name);
-                if (m == null) continue;
-                object[] args = null;
-                if (m.GetParameters().Length == 1)
-                {
-                    Type t = m.GetParameters()[0].ParameterType;
-                    object arg = t.IsAssignableFrom(typeof(GameObject)) ? go : (object)go.GetComponent(t);
-                    if (arg == null) Fail(go.name + " has no " + t.Name + " to give " + b.GetType().Name + "." + name);
-                    args = new object[] { arg };
-                }
-                UICamera.currentTouch = new UICamera.MouseOrTouch();
-                UICamera.currentCamera = UICamera.mainCamera;
-                try { m.Invoke(b, args); }
-                catch (TargetInvocationException e) { Debug.LogError(e.InnerException ?? e); }
-                UICamera.currentTouch = null;
-                TouchEnded();
-                return;
-            }
-            Fail("no component of " + go.name + " has a method " + name + "() or " + name + "(GameObject or component)");
-        }
-
-        static MethodInfo Method(Type type, string name)
-        {
-            MethodInfo withTarget = null;
-            for (Type t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-            {
-                foreach (MethodInfo m in t.GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                {
-                    if (m.Name != name || m.IsGenericMethodDefinition) continue;
-                    ParameterInfo[] p = m.GetParameters();
-                    if (p.Length == 0) return m;
-                    if (p.Length != 1 || withTarget != null) continue;
-                    Type t1 = p[0].ParameterType;
-                    if (t1.IsAssignableFrom(typeof(GameObject)) || typeof(Component).IsAssignableFrom(t1)) withTarget = m;
-                }
-            }
-            return withTarget;
         }
 
         /// <summary>A FingerGestures tap on the object: finger down; a frame later finger up and the tap.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for NGUI: UIWidgetContainer, UIButtonColor, UIButton, UIEventTrigger and UIPlaySound (click delegates that fire on OnClick; a trigger's press and release delegates on OnPress)
+// Stand-in for NGUI: UIWidgetContainer, UIButtonColor, UIButton, UIEventTrigger and UIPlaySound (click delegates that fire on OnClick; a trigger's press and release delegates on OnPress, its drag delegates on OnDrag)
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -40,6 +40,7 @@ public class UIEventTrigger : MonoBehaviour
 	public List<EventDelegate> onClick = new List<EventDelegate>();
 	public List<EventDelegate> onPress = new List<EventDelegate>();
 	public List<EventDelegate> onRelease = new List<EventDelegate>();
+	public List<EventDelegate> onDrag = new List<EventDelegate>();
 
 	/// <summary>Sent by the UI when the object is pressed (onPress) and released (onRelease).</summary>
 	public virtual void OnPress(bool pressed)
@@ -51,6 +52,12 @@ public class UIEventTrigger : MonoBehaviour
 	public virtual void OnClick()
 	{
 		if (enabled) EventDelegate.Execute(onClick);
+	}
+
+	/// <summary>Sent by the UI while the object is dragged (onDrag).</summary>
+	public virtual void OnDrag(Vector2 delta)
+	{
+		if (enabled) EventDelegate.Execute(onDrag);
 	}
 }
 

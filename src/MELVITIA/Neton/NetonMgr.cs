@@ -323,6 +323,7 @@ namespace MELVITIA.Neton
             // request chain all read ShareData.Instance.LocalPlayer.
             var playerModel = new PlayerModel(loginResponsedata);
             ShareData.Instance.InitLocalPlayer(playerModel);
+            SettingsData.Instance.LoadSettingsForPlayer(playerModel);
 
             //Init tuition state
             if (loginResponsedata.ContainsKey(Mstring.info))

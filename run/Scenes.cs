@@ -77,7 +77,9 @@ namespace GameHost
             uiMgr.sceneBlurPanel = Child(ui, "SceneBlur", typeof(UIPanel)).GetComponent<UIPanel>();
             uiMgr.sceneBlurTexture = Child(uiMgr.sceneBlurPanel.gameObject, "Texture", typeof(UITexture)).GetComponent<UITexture>();
             uiMgr.blurBackgroundPanel = Child(ui, "BlurBackground", typeof(UIPanel)).GetComponent<UIPanel>();
-            uiMgr.blurBackgroundTexture = Child(uiMgr.blurBackgroundPanel.gameObject, "Texture", typeof(UITexture)).GetComponent<UITexture>();
+            uiMgr.blurBackgroundTexture = Child(uiMgr.blurBackgroundPanel.gameObject, "Texture", typeof(UITexture), typeof(UIButton)).GetComponent<UITexture>();
+            // A tap on the blurred background calls UIMgr's OnBlurClick, as the designer bound it in the scene
+            uiMgr.blurBackgroundTexture.GetComponent<UIButton>().onClick.Add(new EventDelegate(uiMgr, "OnBlurClick"));
             return ui;
         }
 

@@ -12,15 +12,23 @@ namespace GameServerStandIn
     /// tells what each shot hit (Operation's skill_chain). On the rival's turn the server pushes
     /// (batp) the rival's own shot: its first ship's nSkill1 (else pSkill1) at a cell of the player's grid not yet hit.
     /// qtob before the first shot drops the matched battle (and its pending mchp). The cells that each shot's skill
-    /// covers count as hit on the other side's grid; the battle ends when every cell of one side's ships is hit (that
-    /// side loses), or by surrender (the rival wins). A finished battle's table is kept for playback (btpb) in
-    /// the state's "battles" {battle_id: table}.
+    /// covers count as hit on the other side's grid. The battle ends (battle_finish_type as BattleFinishType names them,
+    /// battle_finish_uin the side that went down or gave up):
+    /// - GameOverByFunction (2) when every cell of one side's ships is hit: that side loses;
+    /// - GameOverByForceOver (3) on the player's surrender: the rival wins;
+    /// - GameOverByRound (1) when both sides have had their round_count_limit turns (a turn that timed out counts):
+    ///   the side whose ships have more cells not hit wins, the rival on equal counts (the player, who moves first,
+    ///   has to do better).
+    /// A finished battle's table is kept for playback (btpb) in the state's "battles" {battle_id: table}.
     /// </summary>
     public partial class Handlers
     {
         private const int RoundTimeLimit = 30;
         private const int WinMedals = 30;
         private const int LoseMedals = 20;
+        private const int GameOverByRound = 1;
+        private const int GameOverByFunction = 2;
+        private const int GameOverByForceOver = 3;
         private Hashtable mBattle;
         private Hashtable mBattleSent;
         private readonly System.Collections.Generic.HashSet<string> mPlayerGridHits = new System.Collections.Generic.HashSet<string>();
@@ -148,14 +156,11 @@ namespace GameServerStandIn
             }
             Hashtable target = r.Payload["target"] as Hashtable ?? new Hashtable();
             Hashtable cast = Operation(mState.Uin, RivalUin, r.Int("skill_id"), r.Int("ship_id"), r.Str("setinstallation_name"), target["pos"] as Hashtable);
-            if (Sunk(Rival, mRivalGridHits) == Ships(Rival).Count)
+            if (Sunk(Rival, mRivalGridHits) == Ships(Rival).Count || RoundsOver())
             {
-                Hashtable finished = Finish(cast, mState.Uin);
-                // A promotion chest waits: its dot lights (pdot).
-                if (PlayerState.List(PlayerState.Table(mState.Root, "league_promotion"), "league_level_list").Count > 0)
-                {
-                    r.AddPush(new NetonMsgMessageDotPush(), Data("message_dot", MessageDot()), 0);
-                }
+                Hashtable finished = Sunk(Rival, mRivalGridHits) == Ships(Rival).Count ? Finish(cast, mState.Uin, GameOverByFunction)
+                    : Finish(cast, RoundWinner(), GameOverByRound);
+                PushPromotionDot(r, 0);
                 return Ok(finished);
             }
             QueueRivalShot(r);
@@ -163,7 +168,49 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// batm: the turn in time passes on (an invalid casting), then the rival shoots if it is its turn.
+        /// A won battle that leaves a promotion chest waiting lights its dot (pdot).
+        /// </summary>
+        private void PushPromotionDot(Request r, int delayMilliseconds)
+        {
+            if (PlayerState.List(PlayerState.Table(mState.Root, "league_promotion"), "league_level_list").Count > 0)
+            {
+                r.AddPush(new NetonMsgMessageDotPush(), Data("message_dot", MessageDot()), delayMilliseconds);
+            }
+        }
+
+        /// <summary>
+        /// Both sides have had round_count_limit turns (operations alternate, the player's first).
+        /// </summary>
+        private bool RoundsOver()
+        {
+            int limit = PlayerState.ToInt(BattleInfo["round_count_limit"]);
+            return limit > 0 && PlayerState.ToInt(BattleInfo["battle_operation_count"]) >= 2 * limit;
+        }
+
+        /// <summary>
+        /// The winner at the round limit: the side whose ships have more cells not hit; the rival on equal counts.
+        /// </summary>
+        private int RoundWinner()
+        {
+            return CellsNotHit((Hashtable)mBattle["src_player"], mPlayerGridHits) > CellsNotHit(Rival, mRivalGridHits) ? mState.Uin : RivalUin;
+        }
+
+        private static int CellsNotHit(Hashtable player, System.Collections.Generic.HashSet<string> hits)
+        {
+            int cells = 0;
+            foreach (Hashtable ship in Ships(player))
+            {
+                foreach (Hashtable cell in PlayerState.List(ship, "position_list"))
+                {
+                    cells += hits.Contains(PlayerState.ToInt(cell["x"]) + "," + PlayerState.ToInt(cell["y"])) ? 0 : 1;
+                }
+            }
+            return cells;
+        }
+
+        /// <summary>
+        /// batm: the turn in time passes on (an invalid casting), then the rival shoots if it is its turn; at the round
+        /// limit the battle ends.
         /// </summary>
         private Hashtable TurnTimeout(Request r)
         {
@@ -174,6 +221,12 @@ namespace GameServerStandIn
             int inTurn = PlayerState.ToInt(BattleInfo["whos_turn"]);
             Hashtable cast = Operation(inTurn, inTurn == mState.Uin ? RivalUin : mState.Uin, 0, 0, string.Empty, null);
             cast["valid_casting"] = false;
+            if (RoundsOver())
+            {
+                Hashtable finished = Finish(cast, RoundWinner(), GameOverByRound);
+                PushPromotionDot(r, 0);
+                return Ok(finished);
+            }
             if (inTurn == mState.Uin)
             {
                 QueueRivalShot(r);
@@ -214,7 +267,13 @@ namespace GameServerStandIn
             Hashtable battle = mBattle;
             if (Sunk((Hashtable)mBattle["src_player"], mPlayerGridHits) == Ships((Hashtable)mBattle["src_player"]).Count)
             {
-                r.AddPush(new NetonMsgBattlePush(), Finish(shot, RivalUin), 2000);
+                r.AddPush(new NetonMsgBattlePush(), Finish(shot, RivalUin, GameOverByFunction), 2000);
+                return;
+            }
+            if (RoundsOver())
+            {
+                r.AddPush(new NetonMsgBattlePush(), Finish(shot, RoundWinner(), GameOverByRound), 2000);
+                PushPromotionDot(r, 2000);
                 return;
             }
             r.AddPush(new NetonMsgBattlePush(), shot, 2000, () => mBattle == battle);
@@ -382,7 +441,7 @@ namespace GameServerStandIn
 
         /// <summary>
         /// Both players' turn data: round count (from 1, each player's own: one more for each of its turns
-        /// done; the player moves first and turns alternate), energy (the state's battle_energy, full each
+        /// done, up to round_count_limit: the last round is the limit; the player moves first and turns alternate), energy (the state's battle_energy, full each
         /// turn: the plainest value that lets the client cast), ship counts from the lineups less those whose
         /// cells are all hit, the fleet's hp (its ships' cells not hit), the cells its shots hit and missed with
         /// the hit rate (%) and the highest combo (1 once a shot hit: each shot ends the turn here).
@@ -395,6 +454,8 @@ namespace GameServerStandIn
             foreach (Hashtable player in new[] { (Hashtable)mBattle["src_player"], Rival })
             {
                 int rounds = 1 + (player == Rival ? operations / 2 : (operations + 1) / 2);
+                int limit = PlayerState.ToInt(BattleInfo["round_count_limit"]);
+                rounds = limit > 0 ? Math.Min(limit, rounds) : rounds;
                 int ships = Ships(player).Count;
                 System.Collections.Generic.HashSet<string> taken = player == Rival ? mRivalGridHits : mPlayerGridHits;
                 System.Collections.Generic.HashSet<string> shots = player == Rival ? mPlayerGridHits : mRivalGridHits;
@@ -446,7 +507,8 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// Ends the battle with the winner: each side's stars (one a sunk rival ship, at most 3); the player's
+        /// Ends the battle with the winner, the way it ended (battle_finish_type; battle_finish_uin the loser, the side
+        /// that went down, gave up or ran out of rounds behind): each side's stars (one a sunk rival ship, at most 3); the player's
         /// reward on a win: WinMedals and the league's pvp_victory_rewards gold and mineral, a rise to the next
         /// league when the medals reach its promotion_line (its promotion chest then waits in league_promotion,
         /// league_promote_reward_flag 1); on a loss LoseMedals are taken (not below 0). The mineral stops at GlobalConfig's
@@ -455,7 +517,7 @@ namespace GameServerStandIn
         /// was sent is kept for playback with every operation (the last one as finished), and the battle log
         /// (fthm's list, newest first) gets the battle.
         /// </summary>
-        private Hashtable Finish(Hashtable cast, int winner)
+        private Hashtable Finish(Hashtable cast, int winner, int finishType)
         {
             bool won = winner == mState.Uin;
             bool online = PlayerState.ToInt(BattleInfo["battle_type"]) == 1;
@@ -492,6 +554,7 @@ namespace GameServerStandIn
             cast["battle_finish"] = true;
             cast["battle_winner_uin"] = winner;
             cast["battle_finish_uin"] = won ? RivalUin : mState.Uin;
+            cast["battle_finish_type"] = finishType;
             foreach (Hashtable turn in PlayerState.List(cast, "turn_data_by_player"))
             {
                 bool mine = PlayerState.ToInt(turn["uin"]) == mState.Uin;
@@ -549,7 +612,7 @@ namespace GameServerStandIn
         }
 
         /// <summary>
-        /// surr: the battle ends, the rival winning (Finish).
+        /// surr: the battle ends, the rival winning (Finish, GameOverByForceOver, battle_finish_uin the player who gave up).
         /// </summary>
         private Hashtable Surrender(Request r)
         {
@@ -559,7 +622,7 @@ namespace GameServerStandIn
             }
             Hashtable cast = Operation(mState.Uin, RivalUin, 0, 0, string.Empty, null);
             cast["valid_casting"] = false;
-            return Ok(Finish(cast, RivalUin));
+            return Ok(Finish(cast, RivalUin, GameOverByForceOver));
         }
     }
 }

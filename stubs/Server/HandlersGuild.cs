@@ -211,8 +211,8 @@ namespace GameServerStandIn
                 case 7: // invite a player
                 case 12: // apply to join (the guild's officers decide; nobody does here)
                     return Ok(new Hashtable());
-                case 13: // approve an application
-                case 14: // reject an application
+                case 13: // approve an application (the applicant becomes a member), pushed to the guild (process_apply, then a notice)
+                case 14: // reject an application, pushed the same way
                     Hashtable application = mState.FindById(PlayerState.List(Guild, "applications"), "uin", r.Int("opuin"));
                     if (application == null)
                     {
@@ -224,6 +224,17 @@ namespace GameServerStandIn
                         PlayerState.List(Guild, "members").Add(Data("uin", application["uin"], "user_name", application["user_name"],
                             "level", application["user_level"], "medal", application["medal"], "member_type", 4, "is_online", 0));
                     }
+                    // The guild hears of it as of a new chat line (gchp): process_apply with the application's msgid takes
+                    // its row (and buttons) out of the chat; the notice "agree_apply" / "refuse_apply" says who decided.
+                    r.AddPush(new NetonMsgGuildChatPush(), Data("subtype", "process_apply", "msgid", application["msgid"],
+                        "prosscmd", op == 13 ? "agree" : "refuse", "applyuser", Data("uin", application["uin"], "user_name", application["user_name"]),
+                        "prossuser", Data("uin", mState.Uin, "user_name", mState.Info["user_name"]), "ts", (int)PlayerState.Now()), 0);
+                    Hashtable decided = Data("subtype", "notify", "notifytype", op == 13 ? "agree_apply" : "refuse_apply",
+                        "uin", application["uin"], "user_name", application["user_name"], "user_level", application["user_level"],
+                        "medal", application["medal"], "guild_member_type", op == 13 ? 4 : 0, "master_uin", mState.Uin,
+                        "master_user_name", mState.Info["user_name"], "ts", (int)PlayerState.Now());
+                    PlayerState.List(Guild, "chat").Add(decided);
+                    r.AddPush(new NetonMsgGuildChatPush(), (Hashtable)PlayerState.Copy(decided), 0);
                     return Ok(new Hashtable());
                 case 11: // chat: each line is kept and pushed back (gchp); the first online member answers with the same lines a second later
                     if (string.IsNullOrEmpty(GuildId))

@@ -3176,7 +3176,7 @@ namespace Telnenex.SailCraft.Game.UI
                 // get is win
                 int battleRoundCountRemain = BattleProcess.Instance.GetCurrentBattleRound();
                 int battleRoundCountLimit = BattleProcess.Instance.GetBattleRoundCountLimit();
-                if (battleRoundCountRemain >= battleRoundCountLimit)
+                if (cp.battleResult != (int)BattleResultSide.BattleResultWin)
                 {
                     battleFinishHintTextLed = UIBlackBoard.Instance.ShowFadeAnimationHintTextWithoutOverLap(MyLocalization.GetString("text_roundshasrunoutdefeat_des"), Vector3.zero, Color.white, false, 90, UILabel.Effect.Outline,
                                                                                                            ledFadeInAndMoveDuration, ledKeepingDuration, ledFadeOutDuration, 0);

@@ -508,7 +508,8 @@ namespace GameServerStandIn
 
         /// <summary>
         /// Ends the battle with the winner, the way it ended (battle_finish_type; battle_finish_uin the loser, the side
-        /// that went down, gave up or ran out of rounds behind): each side's stars (one a sunk rival ship, at most 3); the player's
+        /// that went down, gave up or ran out of rounds behind): each side's round_count the rounds it played (the
+        /// settlement's round number), each side's stars (one a sunk rival ship, at most 3); the player's
         /// reward on a win: WinMedals and the league's pvp_victory_rewards gold and mineral, a rise to the next
         /// league when the medals reach its promotion_line (its promotion chest then waits in league_promotion,
         /// league_promote_reward_flag 1); on a loss LoseMedals are taken (not below 0). The mineral stops at GlobalConfig's
@@ -558,6 +559,10 @@ namespace GameServerStandIn
             foreach (Hashtable turn in PlayerState.List(cast, "turn_data_by_player"))
             {
                 bool mine = PlayerState.ToInt(turn["uin"]) == mState.Uin;
+                int operations = PlayerState.ToInt(BattleInfo["battle_operation_count"]);
+                int limit = PlayerState.ToInt(BattleInfo["round_count_limit"]);
+                int played = mine ? (operations + 1) / 2 : operations / 2;
+                turn["round_count"] = Math.Max(1, limit > 0 ? Math.Min(limit, played) : played);
                 turn["star"] = Math.Min(3, mine ? Sunk(Rival, mRivalGridHits) : Sunk((Hashtable)mBattle["src_player"], mPlayerGridHits));
                 turn["reward"] = mine ? reward
                     : Data("medal", !online ? 0 : won ? -Math.Min(LoseMedals, PlayerState.ToInt(PlayerState.Table(Rival, "info")["medal"])) : WinMedals);

@@ -4,6 +4,7 @@ using Telnenex.SailCraft.Game.Battle;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.Logic;
 using Telnenex.SailCraft.Game.Mission;
+using Telnenex.SailCraft.Game.UI;
 using Telnenex.SailCraft.Structs;
 using Xunit;
 
@@ -62,6 +63,22 @@ namespace Game.Tests.Jobs
                 Assert.Equal(7777, ShareData.Instance.LocalPlayer.Gold);
                 Assert.Equal(2, MissionData.Instance.GetMissionList().Count);
             }
+        }
+
+        [Fact]
+        public void MessageBoxView_ATapOnTheLeftOrRightButtonRunsThatSidesCallback()
+        {
+            TestEngine.Init();
+            Game.Tests.StartPath.BootScene.UIRoot();
+            // The view as the game loads it, with the designer's bindings; Show swaps the two callbacks.
+            UIMessageBox box = UnityEngine.Object.Instantiate(UnityEngine.Resources.Load<UnityEngine.GameObject>("UIPrefabs/menu/UIMessageBox")).GetComponent<UIMessageBox>();
+            string tapped = null;
+            box.ShowWithTwoButtons("Alert", "Leave without saving?", "Leave", "Done", () => tapped = "Leave", () => tapped = "Done");
+            Assert.Equal("Leave", box.labelButtonLeft.text);
+            box.buttonLeftTrans.GetComponent<UIButton>().OnClick();
+            Assert.Equal("Leave", tapped);
+            box.buttonRightTrans.GetComponent<UIButton>().OnClick();
+            Assert.Equal("Done", tapped);
         }
     }
 }

@@ -101,6 +101,11 @@ namespace GameHost
                 IEnumerator touch = Touch(At(words[1]));
                 while (touch.MoveNext()) yield return null;
             }
+            else if (verb == "press" && count == 2)
+            {
+                IEnumerator press = Press(At(words[1]));
+                while (press.MoveNext()) yield return null;
+            }
             else if (verb == "drag" && count == 3)
             {
                 IEnumerator drag = Drag(At(words[1]), At(words[2]));
@@ -113,7 +118,7 @@ namespace GameHost
                 TypeText(At(words[1]), text);
             }
             else if (verb == "screen" && count == 1) ShowScreen();
-            else Fail("not a command: wait N, wait-for PATH [FRAMES], tap PATH, touch PATH, drag PATH PATH, type PATH TEXT, screen");
+            else Fail("not a command: wait N, wait-for PATH [FRAMES], tap PATH, touch PATH, press PATH, drag PATH PATH, type PATH TEXT, screen");
         }
 
         /// <summary>NGUI's tap as UICamera sends it: OnPress(true); a frame later OnPress(false), UICamera.onClick, OnClick.</summary>
@@ -150,6 +155,17 @@ namespace GameHost
             GameObject up = Under(go, place);
             Send("OnFingerUp", new FingerUpEvent { Selection = up }, up);
             Send("OnTap", new TapGesture { Position = ScreenPoint(go), Selection = go, StartSelection = go }, go);
+            TouchEnded();
+        }
+
+        /// <summary>A FingerGestures long press: finger down, a frame later the long press with that object as its selection,
+        /// finger up.</summary>
+        static IEnumerator Press(GameObject go)
+        {
+            Send("OnFingerDown", new FingerDownEvent { Selection = go }, go);
+            yield return null;
+            Send("OnLongPress", new LongPressGesture { Position = ScreenPoint(go), Selection = go, StartSelection = go }, go);
+            Send("OnFingerUp", new FingerUpEvent { Selection = go }, go);
             TouchEnded();
         }
 

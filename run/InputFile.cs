@@ -1,4 +1,4 @@
-// The host's part of the touch screen and the renderer: --input FILE, one command a line (wait, wait-for, tap, touch, drag, type, screen).
+// The host's part of the touch screen and the renderer: --input FILE, one command a line (wait, wait-for, tap, touch, press, drag, type, back, screen).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -55,7 +55,7 @@ namespace GameHost
 
         static bool Skipped(string line) { line = line.Trim(); return line.Length == 0 || line.StartsWith("#"); }
 
-        /// <summary>The file's commands in turn; a frame passes at each yield and after each tap, touch, drag or type.</summary>
+        /// <summary>The file's commands in turn; a frame passes at each yield and after each tap, touch, press, drag, type or back.</summary>
         static IEnumerator Script(string[] lines)
         {
             for (int i = 0; i < lines.Length; i++)
@@ -117,8 +117,14 @@ namespace GameHost
                 if (text.Length >= 2 && text.StartsWith("\"") && text.EndsWith("\"")) text = text.Substring(1, text.Length - 2);
                 TypeText(At(words[1]), text);
             }
+            else if (verb == "back" && count == 1)
+            {
+                Input.keyDown = KeyCode.Escape;
+                yield return null;
+                Input.keyDown = null;
+            }
             else if (verb == "screen" && count == 1) ShowScreen();
-            else Fail("not a command: wait N, wait-for PATH [FRAMES], tap PATH, touch PATH, press PATH, drag PATH PATH, type PATH TEXT, screen");
+            else Fail("not a command: wait N, wait-for PATH [FRAMES], tap PATH, touch PATH, press PATH, drag PATH PATH, type PATH TEXT, back, screen");
         }
 
         /// <summary>NGUI's tap as UICamera sends it: OnPress(true); a frame later OnPress(false), UICamera.onClick, OnClick.</summary>

@@ -13,7 +13,7 @@ namespace GameHost
             "  --assets DIR  the repository's Assets folder; default: found beside Game.sln above this program or the current folder\n" +
             "  --fast        don't wait for the wall clock between frames\n" +
             "  --input FILE  touches and screen prints, one command a line, carried out between frames: wait N,\n" +
-            "                wait-for PATH [FRAMES], tap PATH [METHOD], touch PATH, drag PATH PATH, type PATH TEXT, screen";
+            "                wait-for PATH [FRAMES], tap PATH, touch PATH, press PATH, drag PATH PATH, type PATH TEXT, back, screen";
 
         public static int Main(string[] args)
         {

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Input (no keys; the touch that the host's input file ends), Touch and the input enums
+// Stand-in for the Unity engine: Input (the back key and the touch that the host's input file gives), Touch and the input enums
 namespace UnityEngine
 {
     public enum TouchPhase { Ended = 3 }
@@ -19,6 +19,8 @@ namespace UnityEngine
             if (index < 0 || index >= touches.Length) throw new System.ArgumentException("Index out of bounds.");
             return touches[index];
         }
-        public static bool GetKeyDown(KeyCode key) { return false; }
+        /// <summary>Set by the host for the one frame in which its input file's key goes down, else null.</summary>
+        public static KeyCode? keyDown;
+        public static bool GetKeyDown(KeyCode key) { return keyDown == key; }
     }
 }

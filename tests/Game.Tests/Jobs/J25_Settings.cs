@@ -120,5 +120,20 @@ namespace Game.Tests.Jobs
             SettingsData.Instance.LoadCommonSetting();
             Assert.Equal("fr", MyLocalization.Language);
         }
-    }
+
+        [Fact]
+        public void BackKey_TheTopmostOpenScreenTakesIt_TheExitPromptCloses()
+        {
+            TestEngine.Init();
+            Game.Tests.StartPath.BootScene.UIRoot();
+            UIExit exit = UIExit.Instance;
+            exit.Show();
+            Assert.True(TestEngine.RunUntil(() => exit.cycle == UICycle.Openned), "the prompt opened");
+            // The device's back key, down for one frame.
+            Input.keyDown = KeyCode.Escape;
+            EngineLoop.Frame();
+            Input.keyDown = null;
+            Assert.True(TestEngine.RunUntil(() => !exit.gameObject.activeSelf), "the back key closed the prompt");
+        }
+}
 }

@@ -24,8 +24,14 @@ public class EventDelegate
 	public void Execute()
 	{
 		if (mCallback != null) mCallback();
-		else if (mTarget != null && mParameter != null) ((Action<GameObject>)Delegate.CreateDelegate(typeof(Action<GameObject>), mTarget, mMethodName))(mParameter);
-		else if (mTarget != null) ((Callback)Delegate.CreateDelegate(typeof(Callback), mTarget, mMethodName))();
+		else if (mTarget != null && mParameter != null) Bind<Action<GameObject>>()(mParameter);
+		else if (mTarget != null) Bind<Callback>()();
+	}
+
+	/// <summary>The target's method of that name: an instance method of the target, or a static method of its class.</summary>
+	T Bind<T>() where T : class
+	{
+		return (Delegate.CreateDelegate(typeof(T), mTarget, mMethodName, false, false) ?? Delegate.CreateDelegate(typeof(T), mTarget.GetType(), mMethodName)) as T;
 	}
 
 	/// <summary>Runs every delegate of the list in order; a callback may change the list while it runs.</summary>

@@ -122,7 +122,7 @@ namespace UnityEngine
                 Type[] parameters = parameter != null ? new[] { typeof(GameObject) } : Type.EmptyTypes;
                 foreach (Component c in At(root, words[0], false).mComponents)
                 {
-                    if (!(c is MonoBehaviour) || c.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public, null, parameters, null) == null) continue;
+                    if (!(c is MonoBehaviour) || c.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public, null, parameters, null) == null) continue;
                     IList list = (IList)Activator.CreateInstance(ft);
                     list.Add(parameter != null ? Activator.CreateInstance(element, c, method, parameter) : Activator.CreateInstance(element, c, method));
                     return list;

@@ -3,6 +3,7 @@ using MELVITIA.Neton;
 using Telnenex.SailCraft.Game.Common;
 using Telnenex.SailCraft.Game.GuildChat;
 using Telnenex.SailCraft.Game.ShipModels;
+using Telnenex.SailCraft.Game.UI;
 using Telnenex.SailCraft.Structs;
 using Telnenex.SailCraft.Utils;
 using Xunit;
@@ -129,5 +130,34 @@ namespace Game.Tests.Jobs
                 Assert.Equal(10, mgr.GetRequestShipDonationCount(EnumShipQuality.Legendary));
             }
         }
-    }
+
+        [Fact]
+        public void ChatLineView_ATapOnAMembersLineTogglesTheirPopMenu_OwnLineOpensNone()
+        {
+            TestEngine.Init();
+            using (var server = new TestServer())
+            {
+                TestSession.Login();
+                Game.Tests.StartPath.BootScene.UIRoot();
+                new UnityEngine.GameObject("SoundManager").AddComponent<Telnenex.SailCraft.Sound.SoundManager>();
+                // A line as the chat list copies it from the hall view's template, with the designer's binding.
+                UnityEngine.GameObject template = UnityEngine.Resources.Load<UnityEngine.GameObject>("UIPrefabs/menu/UIGuild").transform.Find("guildChatScrollview/itemPrefabs1").gameObject;
+                UnityEngine.GameObject line = UnityEngine.Object.Instantiate(template);
+                line.SetActive(true);
+                var content = new GuildChatContent();
+                content.Load(new Hashtable { { "uin", 20002 }, { "user_name", "Bosun" }, { "content", "Ahoy!" } });
+                line.GetComponent<UIGuildChatContentCtrl>().SetData(content);
+                line.GetComponent<UIButton>().OnClick();
+                Assert.True(UIPopMenu_Personal.Instance.IsOpen);
+                Assert.Equal(20002, UIPopMenu_Personal.Instance.Uin);
+                line.GetComponent<UIButton>().OnClick();
+                Assert.False(UIPopMenu_Personal.Instance.IsOpen);
+
+                content.Load(new Hashtable { { "uin", 10001 }, { "content", "Mine" } });
+                line.GetComponent<UIGuildChatContentCtrl>().SetData(content);
+                line.GetComponent<UIButton>().OnClick();
+                Assert.False(UIPopMenu_Personal.Instance.IsOpen);
+            }
+        }
+}
 }

@@ -155,10 +155,10 @@ namespace GameServerStandIn
 
         private void ReceiveLoop(Socket socket, Session session)
         {
-            Console.WriteLine("[game] client connected from {0}", socket.RemoteEndPoint);
             byte[] header = new byte[NetonProtocol.HEADER_BUFFER_SIZE];
             try
             {
+                Console.WriteLine("[game] client connected from {0}", socket.RemoteEndPoint);
                 while (mRunning && ReadFully(socket, header, header.Length))
                 {
                     var protocol = new NetonProtocol();

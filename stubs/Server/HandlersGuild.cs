@@ -13,6 +13,9 @@ namespace GameServerStandIn
     /// </summary>
     public partial class Handlers
     {
+        /// <summary>Chat histories (op 23) answered: a member's answer already in one is not pushed too.</summary>
+        private int mGuildChatHistories;
+
         private void RegisterGuild()
         {
             On<NetonMsgGuild>(GuildOp);
@@ -236,7 +239,7 @@ namespace GameServerStandIn
                     PlayerState.List(Guild, "chat").Add(decided);
                     r.AddPush(new NetonMsgGuildChatPush(), (Hashtable)PlayerState.Copy(decided), 0);
                     return Ok(new Hashtable());
-                case 11: // chat: each line is kept and pushed back (gchp); the first online member answers with the same lines a second later
+                case 11: // chat: each line is kept and pushed back (gchp); the first online member answers with the same lines a second later, kept as well
                     if (string.IsNullOrEmpty(GuildId))
                     {
                         return Error(NetonServerStatusCode.GUILD_NOT_INANY_GUILD, "not in a guild");
@@ -261,7 +264,17 @@ namespace GameServerStandIn
                             answer["user_level"] = online["level"];
                             answer["medal"] = online["medal"];
                             answer["guild_member_type"] = online["member_type"];
-                            r.AddPush(new NetonMsgGuildChatPush(), answer, 1000);
+                            answer["ts"] = PlayerState.ToInt(answer["ts"]) + 1;
+                            for (int i = 0; i < contents.Count; i++) // as the client times a push's lines: its ts + i
+                            {
+                                Hashtable line = (Hashtable)PlayerState.Copy(answer);
+                                line.Remove("content_list");
+                                line["content"] = System.Convert.ToString(contents[i]);
+                                line["ts"] = PlayerState.ToInt(answer["ts"]) + i;
+                                PlayerState.List(Guild, "chat").Add(line);
+                            }
+                            int histories = mGuildChatHistories;
+                            r.AddPush(new NetonMsgGuildChatPush(), answer, 1000, () => mGuildChatHistories == histories);
                             break;
                         }
                     }
@@ -288,12 +301,13 @@ namespace GameServerStandIn
                     r.AddPush(new NetonMsgGuildChatPush(), (Hashtable)PlayerState.Copy(notice), 0);
                     return Ok(new Hashtable());
                 case 23: // chat history
+                    mGuildChatHistories++;
                     return Ok(Data("chat_list", PlayerState.Copy(PlayerState.List(Guild, "chat")),
                         "apply_list", PlayerState.Copy(PlayerState.List(Guild, "applications")),
                         "donation_list", PlayerState.Copy(PlayerState.List(Guild, "donations")),
                         "donation_time_info", Data("donation_cd_remain_time", 0, "request_donation_remain_time", RequestDonationRemainTime(),
-                            "daily_donation_left_time", 0),
-                        "donation_limit_info", Data("remain_exp_per_day", Guild.ContainsKey("remain_exp_per_day") ? Guild["remain_exp_per_day"] : 1000)));
+                            "daily_donation_left_time", 86400 - PlayerState.Now() % 86400),
+                        "donation_limit_info", Data("remain_exp_per_day", RemainDonationExp())));
                 case 24: // request donation for one of the player's ships (the league's request_donate_size of its colour), pushed to the guild
                     Hashtable ship = mState.FindById(mState.BattleShips, "id", r.Int("ship_id"));
                     if (ship == null || string.IsNullOrEmpty(GuildId))
@@ -330,7 +344,7 @@ namespace GameServerStandIn
                     }
                     Hashtable league = OwnLeague();
                     int exp = PlayerState.ToInt(PlayerState.Table(league, "donate_card_exp")[ShipColor(card)]);
-                    int remainExp = Guild.ContainsKey("remain_exp_per_day") ? PlayerState.ToInt(Guild["remain_exp_per_day"]) : 1000;
+                    int remainExp = RemainDonationExp();
                     if (remainExp < exp)
                     {
                         return Error(NetonServerStatusCode.DONATION_REACHEXP_LIMIT, "daily donation exp reached");
@@ -338,7 +352,8 @@ namespace GameServerStandIn
                     card["card_number"] = PlayerState.ToInt(card["card_number"]) - 1;
                     mState.Add("gold", PlayerState.ToInt(PlayerState.Table(league, "donate_card_gold")[ShipColor(card)]));
                     GainExp(exp);
-                    Guild["remain_exp_per_day"] = remainExp - exp;
+                    mState.Root["remain_exp_per_day"] = remainExp - exp;
+                    mState.Root["donation_day"] = PlayerState.Now() / 86400;
                     Hashtable guildInfo = PlayerState.Table(Guild, "guild_info");
                     guildInfo["donation_gain_exp_total_count"] = PlayerState.ToInt(guildInfo["donation_gain_exp_total_count"]) + exp;
                     Hashtable mine = mState.FindById(PlayerState.List(request, "who_donation"), "uin", mState.Uin);
@@ -352,7 +367,7 @@ namespace GameServerStandIn
                     update["subtype"] = "update_donation";
                     update["donation_gain_exp_total_count"] = guildInfo["donation_gain_exp_total_count"];
                     r.AddPush(new NetonMsgGuildChatPush(), (Hashtable)PlayerState.Copy(update), 0);
-                    return OkChanged(Data("req_donation", update, "donation_limit_info", Data("remain_exp_per_day", Guild["remain_exp_per_day"]),
+                    return OkChanged(Data("req_donation", update, "donation_limit_info", Data("remain_exp_per_day", remainExp - exp),
                         "ship_battle", PlayerState.Copy(card)));
                 case 26: // donation notify list
                     return Ok(Data("notify_list", PlayerState.Copy(PlayerState.List(Guild, "donation_notify"))));
@@ -367,6 +382,16 @@ namespace GameServerStandIn
         private Hashtable OwnLeague()
         {
             return mStatic.Row("LeagueData", "id", PlayerState.Table(mState.Root, "leagueinfo")["current_league_level"]) ?? new Hashtable();
+        }
+
+        /// <summary>
+        /// The exp that the player's donations may still earn today (UTC): the state's remain_exp_per_day of its
+        /// donation_day, else the league's daily_donation_limit.
+        /// </summary>
+        private int RemainDonationExp()
+        {
+            return PlayerState.ToLong(mState.Root["donation_day"]) == PlayerState.Now() / 86400
+                ? PlayerState.ToInt(mState.Root["remain_exp_per_day"]) : PlayerState.ToInt(OwnLeague()["daily_donation_limit"]);
         }
 
         /// <summary>

@@ -43,12 +43,15 @@ namespace Game.Tests.Jobs
                 Assert.Equal(1500000100, first.timestamp);
                 GuildChatRequestJoin apply = Assert.IsType<GuildChatRequestJoin>(player.MyChat.GuildChatItemList[1]);
                 Assert.Equal(30003, apply.uin);
-                Assert.Equal(1000, player.MyGuild.donationRemainExpPerDay);
+                // League 2's daily_donation_limit, none donated today; the day's seconds left to its reset (UTC).
+                Assert.Equal(10, player.MyGuild.donationRemainExpPerDay);
+                Assert.InRange(player.MyGuild.EveryDayRestDonationTime, 1, 86400);
 
                 ArrayList serverChat = (ArrayList)((Hashtable)server.Host.State.Root["guild"])["chat"];
                 player.MyChat.SendGuildChat(new ArrayList { "hello crew" });
-                Assert.True(TestEngine.RunUntil(() => serverChat.Count == 2), "gild op 11 stored the line");
+                Assert.True(TestEngine.RunUntil(() => serverChat.Count == 3), "gild op 11 stored the line and Bosun's answer");
                 Assert.Equal("hello crew", ((Hashtable)serverChat[1])["content"]);
+                Assert.Equal("Bosun", ((Hashtable)serverChat[2])["user_name"]);
                 // The gchp echo of the player's own line adds nothing.
                 TestEngine.RunUntil(() => false, 0.5);
                 Assert.Equal(3, player.MyChat.GuildChatItemList.Count);

@@ -59,14 +59,14 @@ namespace GameServerStandIn
                     {
                         return Error(NetonServerStatusCode.REARRANGEMENT_FORMATION_FAILED, "lineup not legal");
                     }
-                    lineup["lineup_data"] = lineupData;
+                    lineup["lineup_data"] = SetFleetArea(lineupData);
                     return Ok(Data("lineup_info", PlayerState.Copy(mState.LineupInfo)));
                 case "random":
                     if (lineup == null)
                     {
                         return Error(NetonServerStatusCode.FAILURE, "no such lineup");
                     }
-                    lineup["lineup_data"] = PlaceShips(PlayerState.Table(lineup, "lineup_data"), r.Payload["list"] as ArrayList ?? new ArrayList());
+                    lineup["lineup_data"] = SetFleetArea(PlaceShips(PlayerState.Table(lineup, "lineup_data"), r.Payload["list"] as ArrayList ?? new ArrayList()));
                     return Ok((Hashtable)PlayerState.Copy(lineup));
                 default:
                     return Error(NetonServerStatusCode.FAILURE, "unknown fleet type " + type);
@@ -146,6 +146,46 @@ namespace GameServerStandIn
                 nextRow += height;
             }
             lineupData["ships"] = placed;
+            return lineupData;
+        }
+
+        /// <summary>
+        /// Sets grids.fleetarea as the client's UIChangeBattleShipCtrl.CalculateBattleShipSeaArea counts it for the
+        /// lineup's ships: GlobalConfig battle.default_sea_area + their seaarea + floor(that seaarea × the lab ship
+        /// level's sea_area / 100) + each areaextend nSkill's num (times the human ships or all ships, by its
+        /// condition, as Skill.GetIncreaseSeaArea).
+        /// </summary>
+        private Hashtable SetFleetArea(Hashtable lineupData)
+        {
+            ArrayList ships = PlayerState.List(lineupData, "ships");
+            var protypes = new ArrayList();
+            int seaArea = 0;
+            int humans = 0;
+            foreach (Hashtable item in ships)
+            {
+                Hashtable protype = mStatic.BattleShip(PlayerState.ToInt(item["protype_id"])) ?? new Hashtable();
+                protypes.Add(protype);
+                seaArea += PlayerState.ToInt(protype["seaarea"]);
+                humans += (protype["race"] as string) == "human" ? 1 : 0;
+            }
+            int increase = 0;
+            foreach (Hashtable protype in protypes)
+            {
+                foreach (string key in new[] { "nSkill1", "nSkill2" })
+                {
+                    Hashtable skill = mStatic.Row("SkillProtype", "id", protype[key]);
+                    Hashtable class1 = skill == null ? null : Telnenex.SailCraft.Utils.Utils.ConvertStringToHashtable(skill["class1"] as string);
+                    if (class1 != null && (class1["attr"] as string) == "areaextend")
+                    {
+                        string condition = class1["condition"] as string;
+                        increase += PlayerState.ToInt(class1["num"]) * (condition == "humanships" ? humans : condition == "ownships" ? ships.Count : 1);
+                    }
+                }
+            }
+            Hashtable lab = FunctionShipLevel("LabShip", PlayerState.ToInt(PlayerState.Table(mState.Ships, "ship_lab")["level"])) ?? new Hashtable();
+            Hashtable battle = PlayerState.Table(mStatic.Table("GlobalConfig") as Hashtable ?? new Hashtable(), "battle");
+            int defaultSeaArea = battle.ContainsKey("default_sea_area") ? PlayerState.ToInt(battle["default_sea_area"]) : 600;
+            PlayerState.Table(lineupData, "grids")["fleetarea"] = defaultSeaArea + seaArea + (int)Math.Floor(seaArea * (PlayerState.ToInt(lab["sea_area"]) / 100f)) + increase;
             return lineupData;
         }
 

@@ -452,6 +452,14 @@ namespace GameServerStandIn
             switch (subcmd)
             {
                 case "activate":
+                    // As the client's LockStatus: refused while the require_id ship is held and locked (a hired one
+                    // counts unlocked while its hire lasts); the client shows any refusal as its network error hint.
+                    Hashtable required = mState.FindById(PlayerState.List(mState.Ships, "ship_exploration"), "protype_id", protype["require_id"]);
+                    bool requiredHired = required != null && required["ishire"] is bool && (bool)required["ishire"];
+                    if (required != null && (requiredHired ? PlayerState.ToLong(required["lefthiretime"]) <= 0 : required["islock"] is bool && (bool)required["islock"]))
+                    {
+                        return Error(NetonServerStatusCode.FAILURE, "unlock the required ship first");
+                    }
                     if (!PayCost(protype["unlock_cost"] as Hashtable ?? new Hashtable()))
                     {
                         return Error(NetonServerStatusCode.NEED_MORE_GOLD_UPPER_LIMIT, "not enough resources");

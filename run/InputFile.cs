@@ -6,6 +6,7 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Telnenex.SailCraft.Game;
+using Telnenex.SailCraft.Game.Camera;
 using Telnenex.SailCraft.Game.Ships;
 using Telnenex.SailCraft.Game.View;
 
@@ -108,7 +109,8 @@ namespace GameHost
             }
             else if (verb == "drag" && count == 3)
             {
-                IEnumerator drag = Drag(At(words[1]), At(words[2]));
+                GameObject from = At(words[1]), to = At(words[2]);
+                IEnumerator drag = TakesUIDrag(from) ? UIDrag(from, to) : Drag(from, to);
                 while (drag.MoveNext()) yield return null;
             }
             else if (verb == "type" && count >= 3)
@@ -190,6 +192,45 @@ namespace GameHost
             return go;
         }
 
+        /// <summary>Whether NGUI takes a drag that starts on the object: it is under a UI root, or it passes NGUI's drags on
+        /// (the 3D preview's collider).</summary>
+        static bool TakesUIDrag(GameObject go)
+        {
+            return go.GetComponentInParent<UIRoot>() != null || go.GetComponent<View360EventCatch>() != null;
+        }
+
+        /// <summary>NGUI's drag as UICamera sends it to the object it starts on, the touch's dragged object: OnPress(true);
+        /// a frame later UICamera.onDragStart, OnDragStart; a frame later OnDrag with the move to the other object (the
+        /// other's place less the first's: the UI's units are the screen's pixels), the touch reaching the other's place;
+        /// a frame later OnDragEnd, OnPress(false).</summary>
+        static IEnumerator UIDrag(GameObject from, GameObject to)
+        {
+            UICamera.MouseOrTouch touch = new UICamera.MouseOrTouch { dragged = from };
+            UICamera.lastWorldPosition = from.transform.position;
+            UIEvent(touch, from, "OnPress", true);
+            yield return null;
+            UICamera.currentTouch = touch;
+            if (UICamera.onDragStart != null) UICamera.onDragStart(from);
+            UIEvent(touch, from, "OnDragStart", null);
+            yield return null;
+            touch.delta = to.transform.position - from.transform.position;
+            UICamera.lastWorldPosition = to.transform.position;
+            UIEvent(touch, from, "OnDrag", touch.delta);
+            yield return null;
+            UIEvent(touch, from, "OnDragEnd", null);
+            UIEvent(touch, from, "OnPress", false);
+            TouchEnded();
+        }
+
+        /// <summary>One of NGUI's messages to the object, with the touch current while it is handled.</summary>
+        static void UIEvent(UICamera.MouseOrTouch touch, GameObject go, string message, object value)
+        {
+            UICamera.currentTouch = touch;
+            UICamera.currentCamera = UICamera.mainCamera;
+            go.SendMessage(message, value, SendMessageOptions.DontRequireReceiver);
+            UICamera.currentTouch = null;
+        }
+
         /// <summary>A FingerGestures drag from one object to the other: finger down, the drag's Started, Updated and Ended
         /// phases a frame apart, finger up; the drag's messages also go to the object it started on.</summary>
         static IEnumerator Drag(GameObject from, GameObject to)
@@ -234,7 +275,7 @@ namespace GameHost
             input.Submit();
         }
 
-        /// <summary>Prints the UI root's widgets, then the main camera's place and the point of the sea it looks at, then the ships and chessboard cells of the scene.</summary>
+        /// <summary>Prints the UI root's widgets, then the main camera's place, angles and the point of the sea it looks at, then the 3D previews' cameras, the ships and chessboard cells of the scene.</summary>
         static void ShowScreen()
         {
             Console.WriteLine("--- screen (frame {0}) ---", Time.frameCount);
@@ -248,14 +289,15 @@ namespace GameHost
                     if (shows != null) Console.WriteLine("  {0}  {1}", PathOf(go, root), shows);
                 }
             }
-            if (Camera.main != null) Console.WriteLine("  camera at {0}, looking at {1}", Camera.main.transform.position,
-                Telnenex.SailCraft.Utils.Utils.GetMainCameraLookAtPointOnSeaSurface());
+            if (Camera.main != null) Console.WriteLine("  camera at {0}, turned {1}, looking at {2}", Camera.main.transform.position,
+                Camera.main.transform.eulerAngles, Telnenex.SailCraft.Utils.Utils.GetMainCameraLookAtPointOnSeaSurface());
             foreach (GameObject root in roots)
             {
                 if (root.GetComponent<UIRoot>() != null) continue;
                 Dictionary<Transform, List<GridUnit>> boards = new Dictionary<Transform, List<GridUnit>>();
                 foreach (GameObject go in Descendants(root))
                 {
+                    if (go.GetComponent<View360>() != null) Console.WriteLine("  preview camera {0} turned {1}", PathOf(go, null), go.transform.eulerAngles);
                     ShipComponent ship = go.GetComponent<ShipComponent>();
                     if (ship != null) Console.WriteLine("  ship {0}{1}", PathOf(go, null), ship.ShipModel != null ? " (id " + ship.ShipModel.Id + ")" : "");
                     GridUnit cell = go.GetComponent<GridUnit>();

@@ -26,6 +26,8 @@ public class UICamera : MonoBehaviour
 	/// <summary>Set only while an input event is being handled.</summary>
 	public static MouseOrTouch currentTouch;
 	public static Camera currentCamera;
+	/// <summary>Where the touch last reached the UI, in the world.</summary>
+	public static Vector3 lastWorldPosition;
 
 	/// <summary>The camera of the first enabled UICamera.</summary>
 	public static Camera mainCamera

@@ -1,4 +1,4 @@
-// Stand-in for NGUI: UIProgressBar, UISlider and UIScrollBar (a 0..1 value that raises onChange)
+// Stand-in for NGUI: UIProgressBar, UISlider and UIScrollBar (a 0..1 value that raises onChange; a slider takes the value of the place a drag reaches)
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -31,6 +31,15 @@ public class UIProgressBar : UIWidgetContainer
 
 public class UISlider : UIProgressBar
 {
+	/// <summary>Sent by the UI while the slider is dragged: the value is the place that the touch reaches along the
+	/// foreground widget, from its left edge (0) to its right edge (1).</summary>
+	void OnDrag(Vector2 delta)
+	{
+		if (foregroundWidget == null) return;
+		Vector3[] corners = foregroundWidget.localCorners;
+		float x = foregroundWidget.transform.InverseTransformPoint(UICamera.lastWorldPosition).x;
+		value = (x - corners[0].x) / (corners[2].x - corners[0].x);
+	}
 }
 
 public class UIScrollBar : UISlider

@@ -163,7 +163,7 @@ namespace GameServerStandIn
             int humans = 0;
             foreach (Hashtable item in ships)
             {
-                Hashtable protype = mStatic.BattleShip(PlayerState.ToInt(item["protype_id"])) ?? new Hashtable();
+                Hashtable protype = mStatic.BattleShip(PlayerState.ToInt(item["protype_id"]));
                 protypes.Add(protype);
                 seaArea += PlayerState.ToInt(protype["seaarea"]);
                 humans += (protype["race"] as string) == "human" ? 1 : 0;
@@ -182,10 +182,9 @@ namespace GameServerStandIn
                     }
                 }
             }
-            Hashtable lab = FunctionShipLevel("LabShip", PlayerState.ToInt(PlayerState.Table(mState.Ships, "ship_lab")["level"])) ?? new Hashtable();
+            Hashtable lab = FunctionShipLevel("LabShip", PlayerState.ToInt(PlayerState.Table(mState.Ships, "ship_lab")["level"]));
             Hashtable battle = PlayerState.Table(mStatic.Table("GlobalConfig") as Hashtable ?? new Hashtable(), "battle");
-            int defaultSeaArea = battle.ContainsKey("default_sea_area") ? PlayerState.ToInt(battle["default_sea_area"]) : 600;
-            PlayerState.Table(lineupData, "grids")["fleetarea"] = defaultSeaArea + seaArea + (int)Math.Floor(seaArea * (PlayerState.ToInt(lab["sea_area"]) / 100f)) + increase;
+            PlayerState.Table(lineupData, "grids")["fleetarea"] = PlayerState.ToInt(battle["default_sea_area"]) + seaArea + (int)Math.Floor(seaArea * (PlayerState.ToInt(lab["sea_area"]) / 100f)) + increase;
             return lineupData;
         }
 

@@ -162,5 +162,5 @@ namespace Game.Tests.Jobs
                 Assert.False(UIPopMenu_Personal.Instance.IsOpen);
             }
         }
-}
+    }
 }

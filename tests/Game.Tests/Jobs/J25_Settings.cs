@@ -135,5 +135,5 @@ namespace Game.Tests.Jobs
             Input.keyDown = null;
             Assert.True(TestEngine.RunUntil(() => !exit.gameObject.activeSelf), "the back key closed the prompt");
         }
-}
+    }
 }

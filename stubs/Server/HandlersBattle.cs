@@ -154,6 +154,10 @@ namespace GameServerStandIn
             {
                 return Error(NetonServerStatusCode.FAILURE, "not your turn");
             }
+            if (r.Int("battle_operation_count") != PlayerState.ToInt(BattleInfo["battle_operation_count"]))
+            {
+                return Error(NetonServerStatusCode.FAILURE, "stale operation count");
+            }
             Hashtable target = r.Payload["target"] as Hashtable ?? new Hashtable();
             Hashtable cast = Operation(mState.Uin, RivalUin, r.Int("skill_id"), r.Int("ship_id"), r.Str("setinstallation_name"), target["pos"] as Hashtable);
             if (Sunk(Rival, mRivalGridHits) == Ships(Rival).Count || RoundsOver())

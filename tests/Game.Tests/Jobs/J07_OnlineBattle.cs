@@ -33,6 +33,7 @@ namespace Game.Tests.Jobs
         static void InMatchedBattle(System.Action<TestServer> inBattle)
         {
             TestEngine.Init();
+            sOperationCount = 0;
             using (TestServer server = new TestServer())
             {
                 TestSession.Login();
@@ -107,11 +108,24 @@ namespace Game.Tests.Jobs
             });
         }
 
+        /// <summary>The battle's operation count as the client has it before its next shot.</summary>
+        static int sOperationCount;
+
         /// <summary>
         /// Sends a shot of the skill at the cell as Commander.CastSpellRequest sends it (the indicator's bottom-left)
-        /// and gives the casting params of batt's answer.
+        /// and gives the casting params of batt's answer; the rival's shot follows it, so the next shot's count is
+        /// one past the answer's.
         /// </summary>
         static CastingParams Shot(int skillId, int col, int row)
+        {
+            CastingParams cp = null;
+            NetonUtils.SendNetonMsg(new NetonMsgBattle(ShotPayload(skillId, col, row)), talk => cp = UIUtils.ConvertBattleMsgToCastingParams(talk.GetResponseMsg()));
+            Assert.True(TestEngine.RunUntil(() => cp != null), "batt answered");
+            sOperationCount = cp.battleOperationCount + 1;
+            return cp;
+        }
+
+        static Hashtable ShotPayload(int skillId, int col, int row)
         {
             Hashtable shot = NetonUtils.CreatePayloadWithCommonParams();
             shot.Add("src", BattleProcess.Instance.LocalPlayer.Uin);
@@ -120,10 +134,26 @@ namespace Game.Tests.Jobs
             shot.Add("ship_id", 0);
             shot.Add("battle_id", BattleProcess.Instance.GetBattleId());
             shot.Add("target", new Hashtable { { "type", 1 }, { "pos", new CellInChessBoardIndex(col, row).ToHashtable() } });
-            CastingParams cp = null;
-            NetonUtils.SendNetonMsg(new NetonMsgBattle(shot), talk => cp = UIUtils.ConvertBattleMsgToCastingParams(talk.GetResponseMsg()));
-            Assert.True(TestEngine.RunUntil(() => cp != null), "batt answered");
-            return cp;
+            shot.Add("battle_operation_count", sOperationCount);
+            return shot;
+        }
+
+        [Fact]
+        public void AShotSentAgainWithItsStaleOperationCount_IsRefused_TheBattleGoesOnFromTheServersCount()
+        {
+            InMatchedBattle(server =>
+            {
+                // The first shot as the client's timed-out transaction left it (count 0), taken once.
+                Hashtable stale = ShotPayload(1, 7, 0);
+                Assert.Equal(1, Shot(1, 7, 0).battleOperationCount);
+                // The player's turn again (the rival's shot was 2); the Timeout box's Retry sends the same payload.
+                NetonTalk retry = null;
+                NetonUtils.SendNetonMsg(new NetonMsgBattle(stale), talk => retry = talk);
+                Assert.True(TestEngine.RunUntil(() => retry != null), "batt answered");
+                Assert.Equal(-1, Telnenex.SailCraft.Utils.Utils.LoadInt(retry.GetResponseMsg().GetPayloadHashtable(), "ret"));
+                // The next shot with the battle's count is its third operation.
+                Assert.Equal(3, Shot(1, 7, 1).battleOperationCount);
+            });
         }
 
         [Fact]

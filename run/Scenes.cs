@@ -3,6 +3,7 @@ using System;
 using UnityEngine;
 using Telnenex.SailCraft.Game;
 using Telnenex.SailCraft.Game.UI;
+using Telnenex.SailCraft.Common;
 
 namespace GameHost
 {
@@ -26,6 +27,8 @@ namespace GameHost
         {
             GameObject camera = Root("Main Camera", typeof(Camera), typeof(Telnenex.SailCraft.Camera.MyCameraParams), typeof(Telnenex.SailCraft.Game.Camera.MainCamera));
             camera.tag = "MainCamera";
+            // The scene's camera renders the world, none of the UI's layers
+            camera.GetComponent<Camera>().cullingMask = ~(LayerUtils.LayerMaskUI | LayerUtils.LayerMaskUIToppest | LayerUtils.LayerMaskGuide | LayerUtils.LayerMaskExit);
 
             GameObject ui = BuildUIRoot();
 
@@ -70,9 +73,11 @@ namespace GameHost
             GameObject ui = Root("UI Root", typeof(UIRoot), typeof(UIPanel), typeof(UIMgr), typeof(Telnenex.SailCraft.Game.UI.Dialog.UIDialogManager), typeof(HUDFPS), typeof(Telnenex.SailCraft.Game.UI.Utils.UIEffectManager));
             UIMgr uiMgr = ui.GetComponent<UIMgr>();
             uiMgr.root = ui.transform;
-            Child(ui, "Camera", typeof(Camera), typeof(UICamera), typeof(Telnenex.SailCraft.UICommon.BaseAspect));
-            Child(ui, "CameraToppest", typeof(Camera), typeof(UICamera));
-            Child(ui, "CameraGuide", typeof(Camera), typeof(UICamera));
+            // The UI's cameras, each rendering its layers above the last: UI, then UIToppest, then Guide and Exit (UIExit
+            // takes the Exit layer to come out on top)
+            UICameraOn(Child(ui, "Camera", typeof(Camera), typeof(UICamera), typeof(Telnenex.SailCraft.UICommon.BaseAspect)), LayerUtils.LayerMaskUI, 1);
+            UICameraOn(Child(ui, "CameraToppest", typeof(Camera), typeof(UICamera)), LayerUtils.LayerMaskUIToppest, 2);
+            UICameraOn(Child(ui, "CameraGuide", typeof(Camera), typeof(UICamera)), LayerUtils.LayerMaskGuide | LayerUtils.LayerMaskExit, 3);
             uiMgr.eventMask = Child(ui, "EventMask");
             uiMgr.sceneBlurPanel = Child(ui, "SceneBlur", typeof(UIPanel)).GetComponent<UIPanel>();
             uiMgr.sceneBlurTexture = Child(uiMgr.sceneBlurPanel.gameObject, "Texture", typeof(UITexture)).GetComponent<UITexture>();
@@ -80,7 +85,15 @@ namespace GameHost
             uiMgr.blurBackgroundTexture = Child(uiMgr.blurBackgroundPanel.gameObject, "Texture", typeof(UITexture), typeof(UIButton)).GetComponent<UITexture>();
             // A tap on the blurred background calls UIMgr's OnBlurClick, as the designer bound it in the scene
             uiMgr.blurBackgroundTexture.GetComponent<UIButton>().onClick.Add(new EventDelegate(uiMgr, "OnBlurClick"));
+            NGUITools.SetLayer(ui, LayerUtils.LayerUI);
             return ui;
+        }
+
+        static void UICameraOn(GameObject go, int cullingMask, float depth)
+        {
+            Camera camera = go.GetComponent<Camera>();
+            camera.cullingMask = cullingMask;
+            camera.depth = depth;
         }
 
         /// <summary>A root object, inactive until Activate, with the given components.</summary>

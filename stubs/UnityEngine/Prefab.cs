@@ -15,13 +15,14 @@ namespace UnityEngine
     /// PATH localPosition = (x, y, z)   the object's placement as the designer left it (also localEulerAngles, localScale)
     /// </code>
     /// VALUE is "none" (stays null), "@RESOURCE" (the prefab asset at that Resources path, a template), a count N for an
-    /// array or list (N blank elements, children named field0, field1 ...), a number, word, "text" or (x, y, z) for a plain field,
+    /// array or list (N blank elements, children named field0, field1 ..., or of the object at PATH with "N PATH"), a number, word, "text" or (x, y, z) for a plain field,
     /// or the PATH of an object in the file (its component of the field's type). A type is a class name, or its full name
     /// where two share one. A list of event delegates takes "PATH METHOD": the designer's delegate, the public METHOD of
     /// the component at PATH that has one; "PATH METHOD OBJECT" gives the delegate its one parameter, the object at that PATH.
     /// Then, as the designer bound them: on the game's own components, every object field left unset gets a blank child
     /// named after the field with a component of the field's type (filled the same way), a list or array left unset is
-    /// empty, a string is "", an art asset is a blank placeholder.
+    /// empty, a string is "", an art asset is a blank placeholder. The objects of a view under UIPrefabs/ are on the UI
+    /// layer, where the designer lays the UI.
     /// </summary>
     internal static class Prefab
     {
@@ -36,6 +37,7 @@ namespace UnityEngine
             GameObject root;
             if (sCache.TryGetValue(file, out root) && Object.Alive(root)) return root;
             root = Build(Path.GetFileName(path), File.ReadAllLines(file), file);
+            if (path.StartsWith("UIPrefabs/")) OnLayer(root.transform, LayerMask.NameToLayer("UI"));
             sCache[file] = root;
             return root;
         }
@@ -104,12 +106,14 @@ namespace UnityEngine
             }
             Type element = ft.IsArray ? ft.GetElementType() : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
             int count;
-            if (element != null && int.TryParse(value, out count))
+            string[] countAt = value.Split(new[] { ' ' }, 2);
+            if (element != null && int.TryParse(countAt[0], out count))
             {
+                GameObject parent = countAt.Length > 1 ? At(root, countAt[1], false) : owner;
                 IList list = ft.IsArray ? (IList)Array.CreateInstance(element, count) : (IList)Activator.CreateInstance(ft);
                 for (int i = 0; i < count; i++)
                 {
-                    object item = Blank(owner, field.Name + i, element, new List<Type>());
+                    object item = Blank(parent, field.Name + i, element, new List<Type>());
                     if (ft.IsArray) list[i] = item; else list.Add(item);
                 }
                 return list;
@@ -167,6 +171,12 @@ namespace UnityEngine
                 t = next;
             }
             return t.gameObject;
+        }
+
+        static void OnLayer(Transform t, int layer)
+        {
+            t.gameObject.layer = layer;
+            foreach (Transform child in t.mChildren) OnLayer(child, layer);
         }
 
         static string Key(Component c, FieldInfo f) { return c.GetHashCode() + "." + f.DeclaringType.FullName + "." + f.Name; }

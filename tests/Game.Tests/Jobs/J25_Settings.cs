@@ -122,18 +122,22 @@ namespace Game.Tests.Jobs
         }
 
         [Fact]
-        public void BackKey_TheTopmostOpenScreenTakesIt_TheExitPromptCloses()
+        public void BackKey_TheTopmostOpenScreenTakesIt_TheExitPromptOverAMessageBoxCloses()
         {
             TestEngine.Init();
             Game.Tests.StartPath.BootScene.UIRoot();
+            // The exit prompt (on the Exit layer, above the UI's) and a message box that pops up after it.
             UIExit exit = UIExit.Instance;
             exit.Show();
-            Assert.True(TestEngine.RunUntil(() => exit.cycle == UICycle.Openned), "the prompt opened");
+            UIMessageBox box = UIMessageBox.Instance;
+            box.ShowOnlyOK("Alert", "Open", "OK");
+            Assert.True(TestEngine.RunUntil(() => exit.cycle == UICycle.Openned && box.cycle == UICycle.Openned), "both opened");
             // The device's back key, down for one frame.
             Input.keyDown = KeyCode.Escape;
             EngineLoop.Frame();
             Input.keyDown = null;
             Assert.True(TestEngine.RunUntil(() => !exit.gameObject.activeSelf), "the back key closed the prompt");
+            Assert.True(box.gameObject.activeSelf);
         }
     }
 }

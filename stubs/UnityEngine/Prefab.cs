@@ -15,8 +15,8 @@ namespace UnityEngine
     /// PATH localPosition = (x, y, z)   the object's placement as the designer left it (also localEulerAngles, localScale)
     /// </code>
     /// VALUE is "none" (stays null), "@RESOURCE" (the prefab asset at that Resources path, a template), a count N for an
-    /// array or list (N blank elements, children named field0, field1 ..., or of the object at PATH with "N PATH"), a number, word, "text" or (x, y, z) for a plain field,
-    /// or the PATH of an object in the file (its component of the field's type). A type is a class name, or its full name
+    /// array or list (N blank elements, children named field0, field1 ..., or of the object at PATH with "N PATH"), a
+    /// number, word, "text" or (x, y, z) for a plain field, or the PATH of an object in the file (its component of the field's type). A type is a class name, or its full name
     /// where two share one. A list of event delegates takes "PATH METHOD": the designer's delegate, the public METHOD of
     /// the component at PATH that has one; "PATH METHOD OBJECT" gives the delegate its one parameter, the object at that PATH.
     /// Then, as the designer bound them: on the game's own components, every object field left unset gets a blank child

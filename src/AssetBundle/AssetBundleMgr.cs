@@ -54,11 +54,11 @@ namespace Telnenex.SailCraft.AssetBundle
         }
 
         /// <summary>
-        /// Example: "AssetBundles/ios" becomes Application.dataPath + "!assets/AssetBundles/ios".
-        /// This is the shipped copy.
+        /// Example: on Android "AssetBundles/android" becomes Application.dataPath + "!assets/AssetBundles/android";
+        /// other platforms use Application.streamingAssetsPath. This is the shipped copy.
         /// </summary>
         public static string GetBundlePathForLoadFromFile(string relativePath) {
-            string dataPath = Application.dataPath + "!assets";
+            string dataPath = Application.platform == RuntimePlatform.Android ? Application.dataPath + "!assets" : Application.streamingAssetsPath;
             return System.IO.Path.Combine(dataPath, relativePath);
         }
 
@@ -265,7 +265,18 @@ namespace Telnenex.SailCraft.AssetBundle
                 }
                 UnityEngine.AssetBundle asset = asr.assetBundle;
                 // Stored even when the async load returned null.
-                mAssetBundleDict.Add(bundle, asset);
+                if (!mAssetBundleDict.ContainsKey(bundle))
+                {
+                    mAssetBundleDict.Add(bundle, asset);
+                }
+                else if (mAssetBundleDict[bundle] == null)
+                {
+                    mAssetBundleDict[bundle] = asset;
+                }
+                else if (asset != null && asset != mAssetBundleDict[bundle])
+                {
+                    asset.Unload(false);
+                }
                 mLoadingAssetList.Remove(bundle);
 
                 if (callBackAssetBundle != null)

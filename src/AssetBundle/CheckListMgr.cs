@@ -246,7 +246,7 @@ namespace Telnenex.SailCraft.AssetBundle
                     //当发生相同的文件（checklist.txt中记录的文件名相同）更新，要先删除persistentData目录下的文件，
                     if (persistentDataCheckListItemInfo != null && streamingAssetsCheckListItemInfo.datCreatedDateTime >= persistentDataCheckListItemInfo.datCreatedDateTime)
                     {
-                        string assetBundlePathInPersistent = GetPersistentDataFilePath(streamingAssetsCheckListFileName);
+                        string assetBundlePathInPersistent = GetPersistentDataFilePath(curFileName);
                         if (assetBundlePathInPersistent != null && File.Exists(assetBundlePathInPersistent))
                         {
                             try

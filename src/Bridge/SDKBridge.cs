@@ -1222,7 +1222,7 @@ namespace Telnenex.SailCraft.Bridge
         public void OnEventGuildJoin(string guildId)
         {
 #if SDKBRIDGE_EVENT_SENDER
-            SDKBridgeEventSenderUtils.OnGuildOperation("create", guildId);
+            SDKBridgeEventSenderUtils.OnGuildOperation("join", guildId);
 #endif
         }
         /// <summary>

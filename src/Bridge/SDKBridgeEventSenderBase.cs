@@ -220,7 +220,8 @@ namespace Telnenex.SailCraft.Bridge {
             var e = new SDKBridgeEvent("MotherShip");
             e.AddParameter("operation" , operation);
             e.AddParameter("level_after" , shipModel.Level);
-            e.AddParameter("cost", cost.ToJsonString());
+            if(cost != null)
+                e.AddParameter("cost", cost.ToJsonString());
             SendEvent(e);
             if(cost != null) {
                 if(cost.Gem > 0) {
@@ -238,7 +239,8 @@ namespace Telnenex.SailCraft.Bridge {
             var e = new SDKBridgeEvent("LabShip");
             e.AddParameter("operation" , operation);
             e.AddParameter("level_after" , shipModel.Level);
-            e.AddParameter("cost", cost.ToJsonString());
+            if(cost != null)
+                e.AddParameter("cost", cost.ToJsonString());
             SendEvent(e);
             if(cost != null) {
                 if(cost.Gem > 0) {
@@ -345,7 +347,8 @@ namespace Telnenex.SailCraft.Bridge {
             e.AddParameter("operation" , operation);
             e.AddParameter("level_after" , shipModel.Level);
             e.AddParameter("protype_id" , shipModel.ProtypeId);
-            e.AddParameter("cost", cost.ToJsonString());
+            if(cost != null)
+                e.AddParameter("cost", cost.ToJsonString());
             SendEvent(e);
             if(cost != null) {
                 if(cost.Gem > 0) {
@@ -418,7 +421,8 @@ namespace Telnenex.SailCraft.Bridge {
             var e = new SDKBridgeEvent("SpellSkill");
             e.AddParameter("operation" , operation);
             e.AddParameter("protype_id" , protype._id);
-            e.AddParameter("cost", cost.ToJsonString());
+            if(cost != null)
+                e.AddParameter("cost", cost.ToJsonString());
             SendEvent(e);
             if(cost != null && cost.Gem > 0) {
                 if(cost.Gem > 0) {

@@ -153,6 +153,7 @@ namespace Telnenex.SailCraft.Common
                 queryIpMethod.parameters.Clear();
 
                 var parameterNode = Utils.LoadHashtable(node, "params");
+                if (parameterNode != null)
                 foreach (System.Collections.DictionaryEntry item in parameterNode)
                 {
                     var key = item.Key as string;

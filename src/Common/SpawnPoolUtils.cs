@@ -172,8 +172,7 @@ namespace Telnenex.SailCraft.Common
                     }
                 }
 
-                // Starts the ship with no live instances; SpawnItem indexes this table and throws
-                // if the entry is missing.
+                // Starts the ship with no live instances; SpawnItem adds the entry if it is missing.
                 sShipPrefabSpawnedDic.Add(FixShipPrefabName(prefabName), new List<GameObject>());
 
             }
@@ -329,9 +328,14 @@ namespace Telnenex.SailCraft.Common
             if (poolName.Equals(ShipPoolName))
             {
                 
-                // The prefab must have come from PreLoadSpawnShipFromAssetBundle, or the lookup
-                // throws.
-                sShipPrefabSpawnedDic[FixShipPrefabName(prefab.name)].Add(t.gameObject);
+                // A prefab kept by the pool after ClearAllShipStuff gets a new entry here.
+                List<GameObject> spawnedList;
+                if (!sShipPrefabSpawnedDic.TryGetValue(FixShipPrefabName(prefab.name), out spawnedList))
+                {
+                    spawnedList = new List<GameObject>();
+                    sShipPrefabSpawnedDic.Add(FixShipPrefabName(prefab.name), spawnedList);
+                }
+                spawnedList.Add(t.gameObject);
                 CleanPrefabPool(ShipPrefabPoolLimit);
             }
             return t;
@@ -378,8 +382,11 @@ namespace Telnenex.SailCraft.Common
                     {
                         if (prefabPool.Value.spawned.Contains(spawnItemInstance))
                         {
-                            sShipPrefabSpawnedDic[FixShipPrefabName(prefabPool.Value.prefab.name)]
-                                .Remove(spawnItemInstance.gameObject);
+                            List<GameObject> spawnedList;
+                            if (sShipPrefabSpawnedDic.TryGetValue(FixShipPrefabName(prefabPool.Value.prefab.name), out spawnedList))
+                            {
+                                spawnedList.Remove(spawnItemInstance.gameObject);
+                            }
                             break;
                         }
                     }
@@ -453,9 +460,8 @@ namespace Telnenex.SailCraft.Common
                 {
                     foreach (var item in cSpawnPool.prefabPools)
                     {
-                        // Matches by substring, so every pool whose key contains the ship name is
-                        // destroyed.
-                        if (item.Key.Contains(tList[i]))
+                        // Matches pools whose key reduces to this ship name, as tracked on spawn.
+                        if (FixShipPrefabName(item.Key).Equals(tList[i]))
                         {
                             cSpawnPool.DestroyPrefabPool(item.Value);
                         }
@@ -464,11 +470,15 @@ namespace Telnenex.SailCraft.Common
 
                     // Uses the ship-prefab key, not the bundle prefab name, to find the texture
                     // entry.
-                    foreach (var tItem in sShipDestroyTextureDic[FixShipName(tList[i])])
+                    Dictionary<String, Texture2D> textureDic;
+                    if (sShipDestroyTextureDic.TryGetValue(FixShipName(tList[i]), out textureDic))
                     {
-                        // allowDestroyingAssets is true because these are loaded assets, not scene
-                        // objects.
-                        Texture2D.DestroyImmediate(tItem.Value,true);
+                        foreach (var tItem in textureDic)
+                        {
+                            // allowDestroyingAssets is true because these are loaded assets, not scene
+                            // objects.
+                            Texture2D.DestroyImmediate(tItem.Value,true);
+                        }
                     }
                     sShipDestroyTextureDic[FixShipName(tList[i])] = null;
                     sShipDestroyTextureDic.Remove(FixShipName(tList[i]));

@@ -58,12 +58,12 @@ public static class DotweenExtensions
 				float currentTime = totalTime * value;
 				if (currentTime < riseTime) {
 					float i = riseTime - currentTime;
-					currentPos.y = originalPos.y + maxHeight - 0.5f * gravity * i * i;
+					currentPos.y = curMax - 0.5f * gravity * i * i;
 				} else if (currentTime == riseTime) {
-					currentPos.y = originalPos.y + maxHeight;
+					currentPos.y = curMax;
 				} else {
 					float i = currentTime - riseTime;
-					currentPos.y = originalPos.y + maxHeight - 0.5f * gravity * i * i;
+					currentPos.y = curMax - 0.5f * gravity * i * i;
 				}
 				// Orientation follows the movement since the previous step.
 				Vector3 diffYii = currentPos - lastPos;

@@ -31,8 +31,8 @@ namespace Telnenex.SailCraft.Effect
 		/// Target is in screen pixels. The default is the top-right corner unless set in the
 		/// inspector or by code.
 		/// </summary>
-		public float fTargetPosX = Screen.width;
-		public float fTargetPosY = Screen.height;
+		public float fTargetPosX = float.NaN;
+		public float fTargetPosY = float.NaN;
 
 		public float fMoveTime = 1.0f;
 
@@ -46,6 +46,12 @@ namespace Telnenex.SailCraft.Effect
 		void Awake ()
 		{
             particleControls.Add(this);
+			if (float.IsNaN (fTargetPosX)) {
+				fTargetPosX = Screen.width;
+			}
+			if (float.IsNaN (fTargetPosY)) {
+				fTargetPosY = Screen.height;
+			}
 		}
 
 		/// <summary>
@@ -151,13 +157,15 @@ namespace Telnenex.SailCraft.Effect
 				// Velocity is recomputed every frame so the particle reaches the target as its
 				// lifetime runs out, even if the target moves. For example, 2 units away with 0.5
 				// s left gives 4 units/s.
-				if (mMovingParticles.ContainsKey (targetParticles [i].GetHashCode ())) {
+				int particleKey = (int)targetParticles [i].randomSeed;
+				if (mMovingParticles.ContainsKey (particleKey)) {
 					Vector3 destination = mTargetPos - targetParticles [i].position;
 					targetParticles [i].velocity = destination / targetParticles [i].remainingLifetime;
+					mMovingParticles [particleKey] = targetParticles [i];
 				} else if (targetParticles [i].remainingLifetime <= fMoveTime) {
 					Vector3 destination = mTargetPos - targetParticles [i].position;
 					targetParticles [i].velocity = destination / targetParticles [i].remainingLifetime;
-					mMovingParticles.Add (targetParticles [i].GetHashCode (), targetParticles [i]);
+					mMovingParticles.Add (particleKey, targetParticles [i]);
 				}
 			}
 			// Edits were made on a copy and take effect only when written back.

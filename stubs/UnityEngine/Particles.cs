@@ -30,6 +30,7 @@ namespace UnityEngine
             public Vector3 position { get; set; }
             public Vector3 velocity { get; set; }
             public float remainingLifetime { get; set; }
+            public uint randomSeed { get; set; }
         }
 
         public struct Burst

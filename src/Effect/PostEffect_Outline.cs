@@ -194,6 +194,7 @@ namespace Telnenex.SailCraft.Effect
             for (int i = 0; i < _listOutlines.Count; i++)
             {
                 GameObject obj = _listOutlines[i];
+                if (obj == null) continue;
                 SetLayer(obj, outlineLayer);
             }
             
@@ -205,6 +206,7 @@ namespace Telnenex.SailCraft.Effect
             for (int i = 0; i < _listOutlines.Count; i++)
             {
                 GameObject obj = _listOutlines[i];
+                if (obj == null) continue;
                 SetLayer(obj, _listLayers[i]);
             }
         }

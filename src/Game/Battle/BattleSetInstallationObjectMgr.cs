@@ -105,8 +105,11 @@ namespace Telnenex.SailCraft.Game.Battle
                     }
                 }
 
-                // This runs even when the stored object is null, so a key registered with a null
-                // object fails here rather than being skipped.
+                // A key registered with a null or destroyed object is skipped here.
+                if (go == null)
+                {
+                    return;
+                }
                 SetInstallationComponent setInstallationComponent = go.GetComponent<SetInstallationComponent>();
                 // Transparency is turned off only when asked to show a destroyed object.
                 if (setInstallationComponent != null && showWhenObjectDead)

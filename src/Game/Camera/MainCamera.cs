@@ -320,9 +320,9 @@ namespace Telnenex.SailCraft.Game.Camera {
                 if (spring) {
                     this.SpringZoom(this.CameraParams._distance.z, minDistance, 0.5f, Ease.OutCubic);
                 } else {
-                    // Zoom subtracts delta × 0.05, so this delta is not divided by ZOOM_FACTOR the
+                    // Zoom subtracts delta × 0.05, so this delta is divided by ZOOM_FACTOR the
                     // way AutoAjustCameraDistance does.
-                    this.Zoom(minDistance - this.CameraParams._distance.z);
+                    this.Zoom((this.CameraParams._distance.z - minDistance) / ZOOM_FACTOR);
                 }
             }
         }
@@ -399,7 +399,7 @@ namespace Telnenex.SailCraft.Game.Camera {
                 this.SpringZoom((this.CameraParams._distance.z - distance) / ZOOM_FACTOR, duration, onEndCallback, ease);
             } else {
 
-                this.Zoom(distance - this.CameraParams._distance.z);
+                this.Zoom((this.CameraParams._distance.z - distance) / ZOOM_FACTOR);
             }
         }
 
@@ -532,16 +532,16 @@ namespace Telnenex.SailCraft.Game.Camera {
                 // must pass a status that matches the angle's sign.
                 if (angle >= Rotate_Angle_Max && mMainCameraRotateStatus == MainCameraRotateStatus.Clockwise)
                 {
-                    // The callback is called without a null check here, although
+                    // The callback is checked for null here, since
                     // MainCameraRotateAroundPoint allows a null cb.
-                    cameraCompleteCallBack();
+                    if (cameraCompleteCallBack != null) cameraCompleteCallBack();
                     mMainCameraRotateStatus = MainCameraRotateStatus.None;
                     return;
                 }
 
                 if (angle <= Rotate_Angle_Min && mMainCameraRotateStatus == MainCameraRotateStatus.Counterclockwise)
                 {
-                    cameraCompleteCallBack();
+                    if (cameraCompleteCallBack != null) cameraCompleteCallBack();
                     mMainCameraRotateStatus = MainCameraRotateStatus.None;
                     return;
                 }

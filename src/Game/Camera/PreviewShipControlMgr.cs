@@ -17,6 +17,7 @@ namespace Telnenex.SailCraft.Game.Camera {
 
         private static PreviewShipControlMgr mInstance;
         private Dictionary<string, Transform> mPreview3DShipDict = new Dictionary<string, Transform>();
+        private int mPreviewCreatedCount = 0;
 
         public const string DEFAULT_PREVIEW_SHIP_3D = "Preview3D";
 
@@ -39,10 +40,10 @@ namespace Telnenex.SailCraft.Game.Camera {
                 preview3DShipTransform = go.transform;
 
                 mPreview3DShipDict.Add(preview3DKey, preview3DShipTransform);
-                // Offset uses the dictionary count after adding, so the first preview keeps its
-                // prefab position; after a removal, a new preview can land on an existing one's
-                // offset.
-                preview3DShipTransform.localPosition = new Vector3(preview3DShipTransform.localPosition.x + (mPreview3DShipDict.Count - 1) * SHIFT_AT_X_PER_PREVIEW, preview3DShipTransform.localPosition.y, preview3DShipTransform.localPosition.z);
+                // Offset uses the number of previews created so far, so the first preview keeps its
+                // prefab position and each later one gets its own offset, even after removals.
+                preview3DShipTransform.localPosition = new Vector3(preview3DShipTransform.localPosition.x + mPreviewCreatedCount * SHIFT_AT_X_PER_PREVIEW, preview3DShipTransform.localPosition.y, preview3DShipTransform.localPosition.z);
+                mPreviewCreatedCount++;
                 // Created inactive; callers activate it when they show something.
                 go.SetActive(false);
                 Object.DontDestroyOnLoad(go);

@@ -83,8 +83,9 @@ namespace Telnenex.SailCraft.Game.Camera
             mEnableDragToRatate = enableDragToRotate;
             mEnableTapToViewDetails = enableTapToViewDetails;
 
-            // If the new ship uses the same body model as the shown one, nothing is respawned or
-            // reset, but the rotation and input flags above have already been updated.
+            // If the new ship uses the same body model under the same parent, nothing is respawned;
+            // only the protype and ship code are taken over, and the rotation and input flags above
+            // have already been updated.
             if (mPreviewedShipBaseProtype != null)
             {
                 ShipAppearance curAppearance = DataBase.Instance.GetShipAppearance(mPreviewedShipBaseProtype.Appearance);
@@ -92,8 +93,13 @@ namespace Telnenex.SailCraft.Game.Camera
 
                 ShipAppearance prevAppearance = DataBase.Instance.GetShipAppearance(shipBaseProtype.Appearance);
                 string prevBody = prevAppearance.GetBody(shipBaseProtype.Level);
-                if (prevBody.Equals(curBody))
+                if (prevBody.Equals(curBody) && preview3DTransform == mPreview3DTransform)
                 {
+                    mPreviewedShipBaseProtype = shipBaseProtype;
+                    if (shipBaseProtype is BattleShipProtype)
+                    {
+                        mPreviewedShipView.ShipComponent.ShipCode = (shipBaseProtype as BattleShipProtype).ShipCode;
+                    }
                     return;
                 }
             }

@@ -303,6 +303,15 @@ namespace Telnenex.SailCraft.Game.Common
                 return;
             }
 
+            if (UIUtils.CheckResponseSucc(talk) < 0)
+            {
+                if (mRequestGuildCallback != null)
+                {
+                    mRequestGuildCallback(null);
+                }
+                return;
+            }
+
             // The base info is read from dataTable itself; guildInfo is pulled out but never used.
             NetonMsgGuild netMsgGuild = talk.GetResponseMsg() as NetonMsgGuild;
             Hashtable payload = netMsgGuild.GetPayloadHashtable();
@@ -398,8 +407,7 @@ namespace Telnenex.SailCraft.Game.Common
         }
 
         /// <summary>
-        /// Accepts an invitation from playerUin. The callback runs on every handled outcome except
-        /// an unhandled negative code.
+        /// Accepts an invitation from playerUin. The callback runs on every outcome.
         /// </summary>
         private static Action mCallBackRequestJoinGuild;
         public static void RequestJoinGuild(int playerUin, Action callBack)
@@ -414,8 +422,7 @@ namespace Telnenex.SailCraft.Game.Common
 
         /// <summary>
         /// Each known error shows its own hint or dialog, then still calls the callback so the
-        /// caller can close its UI. A negative code not listed here falls through to the success
-        /// parsing below.
+        /// caller can close its UI. A negative code not listed here only calls the callback.
         /// </summary>
         private static void ResponseJoinGuild(NetonTalk talk)
         {
@@ -490,6 +497,15 @@ namespace Telnenex.SailCraft.Game.Common
             {
                 string retString = MyLocalization.GetString("text_guild_no_exit");
                 UIMessageBox.Instance.Show(UIMessageBox.Title_Alert, retString, UIMessageBox.Btn_Sure, null, null, null);
+                if (mCallBackRequestJoinGuild != null)
+                {
+                    mCallBackRequestJoinGuild();
+                }
+                return;
+            }
+
+            if (serverResult < 0)
+            {
                 if (mCallBackRequestJoinGuild != null)
                 {
                     mCallBackRequestJoinGuild();

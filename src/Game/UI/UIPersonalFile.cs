@@ -744,6 +744,10 @@ namespace Telnenex.SailCraft.Game.UI
 
         private void OnRequestGuildResponse(Game.Logic.Guild guildData)
         {
+            if (guildData == null)
+            {
+                return;
+            }
             // The guild info dialog opens only after this dialog has finished closing, by way of
             // the close callback.
             UIDialogManager.Instance.CloseDialog(dialogName, false, () => UIDialogManager.Instance.OpenDialog("UIPersonGuildInfo", true, null, guildData));

@@ -36,6 +36,7 @@ namespace Telnenex.SailCraft.Game.Common {
         public UILabel labelLeagueTitle;
 
         private GameObject mEffect;
+        private Texture2D mBlurTexture;
 
         private int mLeagueLevel;
         private string mChestId;
@@ -115,6 +116,11 @@ namespace Telnenex.SailCraft.Game.Common {
             texture2D.ReadPixels(new Rect(0, 0, renderTexture.width, renderTexture.height), 0, 0);
             texture2D.Apply();
 
+            if (mBlurTexture != null)
+            {
+                Destroy(mBlurTexture);
+            }
+            mBlurTexture = texture2D;
             textureBlur.mainTexture = texture2D;
 
             // After capture both blur textures are dimmed to 80/255, about 31% brightness, to push

@@ -39,8 +39,8 @@ namespace Telnenex.SailCraft.Game.Common
         private int mDownskillDescriptY = 100;
 
         /// <summary>
-        /// Places the description from whichever widgets were left active, so it reflects the
-        /// previous Show call, not the one about to happen.
+        /// Places the description from whichever widgets are active; Show calls it again after
+        /// toggling them for the current skill.
         /// </summary>
         public void OnEnable()
         {
@@ -98,6 +98,8 @@ namespace Telnenex.SailCraft.Game.Common
             
             // Set after the branch; it reads the stored field, which equals the passed skill.
             labelSkillDescription.text = MyLocalization.GetString(mSkillProtype._desc_id, true);
+
+            OnEnable();
         }
     }
 }

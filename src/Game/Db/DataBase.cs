@@ -1064,12 +1064,12 @@ namespace Telnenex.SailCraft.Game.Db{
 		}
 
 		/// <summary>
-		/// labShipLevel maps to index labShipLevel - 1. Because of the i &gt; 0 check, level 1
-		/// (index 0) returns null, and so does anything past the list.
+		/// labShipLevel maps to index labShipLevel - 1. Levels below 1 return null, and so does
+		/// anything past the list.
 		/// </summary>
 		public ShipUnlockingProtype GetShipUnlockingProtype(int labShipLevel){
 			int i = labShipLevel - 1;
-			if(i>0 && i < _shipUnlockingProtypeList.Count){
+			if(i>=0 && i < _shipUnlockingProtypeList.Count){
 				return _shipUnlockingProtypeList[i];
 			}
 			return null;

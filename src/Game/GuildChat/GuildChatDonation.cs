@@ -120,8 +120,8 @@ namespace Telnenex.SailCraft.Game.GuildChat
 				donatorName=Utils.Utils.LoadString(tb, "donator_name");
 				donationShipNum = Utils.Utils.LoadInt(tb, "donator_ship_count");
 				// donationBattleShip is null when the local player lacks this ship, so a
-				// "ship_battle" payload then needs the ship to be owned.
-				if(tb.ContainsKey("ship_battle")){
+				// "ship_battle" payload is applied only when the ship is owned.
+				if(tb.ContainsKey("ship_battle") && this.donationBattleShip!=null){
 					Hashtable share_battle_shipTable=Utils.Utils.LoadHashtable(tb, "ship_battle");
 					this.donationBattleShip.UpdateShipModelData(share_battle_shipTable);
 				}

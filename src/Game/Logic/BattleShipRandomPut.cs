@@ -143,6 +143,7 @@ namespace Telnenex.SailCraft.Game.Logic
 							_newBattleFormation.DumpFrom (_originBattleFormation);
 							if (number < maxRandomTime) {
 								number++;
+								isPutShipLegal = true;
 							} else {
 								isPutShipLegal = false;
 							}

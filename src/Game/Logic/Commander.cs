@@ -1507,7 +1507,7 @@ namespace Telnenex.SailCraft.Game.Logic {
             UIBattleHud battleHud = UIBattleHud.Instance;
             StShipSkill skill = battleHud.GetCastSkill();
             // Leaving the turn while dragging dismisses the indicator.
-            if (skill != null && !battleHud.IsInTurn) {
+            if (skill == null || !battleHud.IsInTurn) {
                 IndicatorMgr.Instance.DismissIndicator();
                 return;
             }

@@ -50,7 +50,7 @@ namespace Telnenex.SailCraft.Game.Logic
                 GameObject seaSurface = SeaSurfaceManager.Instance.GetSeaSurface("prefab_fleet");
                 // The fleet camera is found only once, then kept hidden. Its parameters are read
                 // through FleetCameraPreset, which stays null until this getter has run.
-                if (mFleetCamera == null)
+                if (mFleetCamera == null && seaSurface != null)
                 {
                     // find camera.
                     Transform cameTransform = seaSurface.transform.Find("Camera_fleet");

@@ -86,8 +86,12 @@ namespace Telnenex.SailCraft.Game.Logic {
 
         public void Clear() {
             // The scale goes back to 1 here because ShowGirlForUI sets it to 1.2.
-            _girlTf.transform.localScale = new Vector3(1f, 1f, 1f);
-            GameObject.Destroy(this._showCharacter);
+            if (_girlTf != null) {
+                _girlTf.transform.localScale = new Vector3(1f, 1f, 1f);
+            }
+            if (this._showCharacter != null) {
+                GameObject.Destroy(this._showCharacter);
+            }
             this._showCharacter = null;
         }
 

@@ -45,6 +45,11 @@ namespace Telnenex.SailCraft.Game.Logic
 
         private void Awake()
         {
+            if (mInstance != null && mInstance != this)
+            {
+                Destroy(gameObject);
+                return;
+            }
             mInstance = this;
             // Keeps the tracked players and their fleet objects alive when scenes change.
             DontDestroyOnLoad(this);

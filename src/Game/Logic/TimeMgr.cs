@@ -32,6 +32,8 @@ namespace Telnenex.SailCraft.Game.Logic
 		
 		static TimeMgr mInstance = null;
 		
+		bool mTicking;
+		
 		float mExecutedTime;
 		
 		public DateTime Now{
@@ -98,7 +100,14 @@ namespace Telnenex.SailCraft.Game.Logic
 			if(mTickSet.Contains(timeCallback))
 			{
 				mTickSet.Remove(timeCallback);
-				mTickList.Remove(timeCallback);
+				if(mTicking)
+				{
+					mTickList[mTickList.IndexOf(timeCallback)] = null;
+				}
+				else
+				{
+					mTickList.Remove(timeCallback);
+				}
 			}
 		}
 	
@@ -109,6 +118,7 @@ namespace Telnenex.SailCraft.Game.Logic
 		{
 			// Count is read each pass, so a callback that adds a timer also gets it called in this
 			// same tick.
+			mTicking = true;
 			for (int i = 0; i < mTickList.Count; i++) {
 				var tickDele = mTickList[i];
 				if(tickDele != null)
@@ -116,6 +126,8 @@ namespace Telnenex.SailCraft.Game.Logic
 					tickDele();
 				}
 			}
+			mTicking = false;
+			mTickList.RemoveAll(a => a == null);
 		}
 		
 		/**

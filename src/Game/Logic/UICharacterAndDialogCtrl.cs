@@ -228,7 +228,7 @@ namespace Telnenex.SailCraft.Game.Logic {
             if (mCallBack != null) {
                 // Taps are ignored while the character is still tweening, so the callback cannot
                 // fire mid-entrance.
-                if (DOTween.IsTweening(mCharacter._girlTf.transform)) {
+                if (mCharacter != null && DOTween.IsTweening(mCharacter._girlTf.transform)) {
                     return;
                 }
 				mCallBack();
@@ -241,8 +241,10 @@ namespace Telnenex.SailCraft.Game.Logic {
             InitUI();
             mTypeWriterEffectFinished = false;
             gameObject.SetActive(false);
-            // Expects mCharacter to be set, so this needs a ShowCharacterAndDialog call first.
-            mCharacter.Clear();
+            // mCharacter is only set once ShowCharacterAndDialog has run.
+            if (mCharacter != null) {
+                mCharacter.Clear();
+            }
         }
 
         public void DisableBackground() {

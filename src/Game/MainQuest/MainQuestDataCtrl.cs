@@ -63,10 +63,9 @@ namespace Telnenex.SailCraft.Game.MainQuest
             else
             {
                 this.CurrentQuest = null;
-                // The hint text is read from the request payload's "msg" key, not from the
-                // response.
-                Hashtable requestTable = talk.GetRequestMsg().GetPayloadHashtable();
-                string errMsg = Utils.Utils.LoadString(requestTable, "msg");
+                // The hint text is read from the response payload's "msg" key.
+                Hashtable responseTable = talk.GetResponseMsg().GetPayloadHashtable();
+                string errMsg = Utils.Utils.LoadString(responseTable, "msg");
                 UIBlackBoard.Instance.ShowFadeAnimationHintTextWithoutOverLap(errMsg, UnityEngine.Vector3.zero, Telnenex.SailCraft.Common.ColorUtils.red, true, 50, UILabel.Effect.Shadow, 0.5f, 3f, 1, 300, true);
             }
 

@@ -175,14 +175,17 @@ namespace Telnenex.SailCraft.Game.SeaSurface
             {
                 // Sceneries requested again were already taken out of this dict by
                 // EnableSeaSurface, so they are never hidden and shown again.
-                itActiveDict.Current.Value.gameObject.SetActive(false);
+                if (itActiveDict.Current.Value.gameObject != null)
+                {
+                    itActiveDict.Current.Value.gameObject.SetActive(false);
+                }
             }
             mActiveSeaSurfaceDict.Clear();
 
             var itNextDict = mTempActiveSeaSurfaceDict.GetEnumerator();
             while (itNextDict.MoveNext())
             {
-                if(!itNextDict.Current.Value.gameObject.activeSelf)
+                if(itNextDict.Current.Value.gameObject != null && !itNextDict.Current.Value.gameObject.activeSelf)
                 {
                     itNextDict.Current.Value.gameObject.SetActive(true);
                 }

@@ -185,6 +185,7 @@ namespace Telnenex.SailCraft.Game.Ships
             if(mLockStatus != shouldBeGrey)
             {
                 mLockStatus = shouldBeGrey;
+                UpdateLockStatus();
             }
             
             if(mWorkingStatus != ExplorationShipModel.WorkingStatus)

@@ -35,9 +35,10 @@ namespace Telnenex.SailCraft.Game.Ships
 					for (int i = 0; i < FleetModel.Player.CurrentBattleFormation.ShipFormationList.Count; i++) {
 						ShipFormationItem item = FleetModel.Player.CurrentBattleFormation.ShipFormationList [i];
 						// GetBattleShipView creates a view when none exists, and returns null when
-						// the model is unknown, so this list can hold null entries.
+						// the model is unknown; such ids are skipped.
 						ShipView view = GetBattleShipView (item.shipId);
-						battleShipViewList.Add (view);
+						if (view != null)
+							battleShipViewList.Add (view);
 					}
 				} else {
 					for (int i = 0; i < FleetModel.BattleShipModelList.Count; i++) {

@@ -116,10 +116,11 @@ namespace Telnenex.SailCraft.Game.Ships
 		public void HandleStatusChanged ()
 		{
 			GuildShipModel guildShipModel = ShipModel as GuildShipModel;
-			// The lock flag is only kept in step with the model here; the icon refresh runs on
-			// every tick no matter what.
+			// The lock flag and the ship's lock look are kept in step with the model here; the
+			// icon refresh runs on every tick no matter what.
 			if (mLockStatus != guildShipModel.IsLock) {
 				mLockStatus = guildShipModel.IsLock;
+				UpdateLockStatus ();
 			}
 			UpdateShipStatusIcon ();
 		}

@@ -25,9 +25,8 @@ namespace Telnenex.SailCraft.Game.Ships
         /// </summary>
         private Dictionary<Renderer, Material[]> mMaterialsBackup = new Dictionary<Renderer, Material[]>();
         /// <summary>
-        /// Meant to map an original material to its transparent copy so the same copy can be
-        /// reused, but the shown code only reads it and never adds to it, so a new copy is made for
-        /// each material on every call.
+        /// Maps an original material to its transparent copy so the same copy is reused on later
+        /// calls.
         /// </summary>
         private Dictionary<Material, Material> mTransparentMaterialBackup = new Dictionary<Material, Material>();
         public string animatorStateName;
@@ -477,6 +476,7 @@ namespace Telnenex.SailCraft.Game.Ships
                                 materials[i] = Instantiate(mat) as Material;
                                 materials[i].shader = transparentShader;
                                 materials[i].SetColor("_TintColor", transparentColor);
+                                mTransparentMaterialBackup.Add(mat, materials[i]);
                             }
                         }
                         else

@@ -304,6 +304,11 @@ namespace Telnenex.SailCraft.Game.Ships
         {
             PlayShipSelectedSFX();
 
+            if (ShipModel == null)
+            {
+                return;
+            }
+
             // Only battle ships and the energy, lab and mother function ships open a dialog; other
             // types only play the sound.
             if (ShipModel.ShipType == EnumShipType.BattleShip)

@@ -75,11 +75,14 @@ namespace Telnenex.SailCraft.Game.Tuition
         /// </summary>
         public sealed override bool Begin(TuitionDoneCallback onTuitionDoneCallback)
         {
-            // A finished tutorial also clears IsInTuition so a stale flag cannot block the next
-            // one.
+            // A finished tutorial that is still the running one also clears IsInTuition so a stale
+            // flag cannot block the next one.
             if (IsDone)
             {
-                TuitionMgr.Instance.IsInTuition = false;
+                if (TuitionMgr.Instance.CurrentTuition == this)
+                {
+                    TuitionMgr.Instance.IsInTuition = false;
+                }
                 return false;
             }
 
@@ -139,8 +142,12 @@ namespace Telnenex.SailCraft.Game.Tuition
 
             SDKBridge.Instance.OnEventTuitionDone(key, cost);
 
-            TuitionMgr.Instance.IsInTuition = false;
-            TuitionMgr.Instance.ResetCurrentTuition();
+            // Only the running tutorial releases the flag; IsDone can call Done on another one.
+            if (TuitionMgr.Instance.CurrentTuition == this)
+            {
+                TuitionMgr.Instance.IsInTuition = false;
+                TuitionMgr.Instance.ResetCurrentTuition();
+            }
             TuitionMgr.Instance.SyncTuitionStateToServer(key);
 
             if (TuitionMgr.Instance.IsAllTuitionDone())

@@ -118,8 +118,11 @@ namespace Telnenex.SailCraft.Game.Tuition
 
         public override void Done()
         {
-            TuitionMgr.Instance.IsInTuition = false;
-            TuitionMgr.Instance.ResetCurrentTuition();
+            if (TuitionMgr.Instance.CurrentTuition == this)
+            {
+                TuitionMgr.Instance.IsInTuition = false;
+                TuitionMgr.Instance.ResetCurrentTuition();
+            }
             TuitionMgr.Instance.SyncTuitionStateToServer(key);
         }
 

@@ -471,7 +471,7 @@ namespace Telnenex.SailCraft.Game.Tuition
             // The victory check runs after this step's turn action, so the step that sinks the
             // last rival ship ends the battle here.
             int rivalPlayerLeftShipsCount = GetRivalPlayerLeftShipsCount();
-            if (rivalPlayerLeftShipsCount == 0)
+            if (rivalPlayerLeftShipsCount == 0 && mCurrentTuitionStep < TUITION_STEP_BATTLE_END)
             {
                 End();
             }

@@ -65,7 +65,7 @@ namespace Telnenex.SailCraft.Game.UI
         /// </summary>
         public void CreateShipView()
         {
-            if (ShipViewList == null)
+            if (ShipViewList == null || ShipViewList.Count == 0)
             {
                 ShipViewList = new List<OpenChestShipView>();
                 for (int i = 0; i < MAX_SHIP_VIEW_COUNT; i++)

@@ -232,7 +232,7 @@ namespace Telnenex.SailCraft.Game.UI
                     HighlightActiveSkillControl = null;
                 }
             }
-            else
+            else if (highlight)
             {
                 HighlightActiveSkillControl = this;
             }

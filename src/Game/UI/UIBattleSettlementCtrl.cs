@@ -1068,6 +1068,8 @@ namespace Telnenex.SailCraft.Game.UI
         {
 			if (leagueRewardAnimationEnds == false)
 				return;
+            // Cleared at once so a second tap during the transition is ignored.
+            leagueRewardAnimationEnds = false;
             if (GameStateMachine.Instance.InGuide && TuitionMgr.Instance.CurrentTuition != null)
             {
                 if (TuitionMgr.Instance.CurrentTuition is TuitionSplashBattle)
@@ -1303,7 +1305,12 @@ namespace Telnenex.SailCraft.Game.UI
 					OnTapToExitBattleInGuideState();
 				}
 				else
+				{
+					// Cleared so a second tap during the transition is ignored; the guide hook above
+					// leaves the screen only on the tap after it, so that path keeps the flag.
+					leagueUpOrDownAnimationEnds = false;
 					BackToHometowm();
+				}
             }
 
         }
@@ -1361,8 +1368,11 @@ namespace Telnenex.SailCraft.Game.UI
 
         public void OnLeagueRewardChestBgClick()
         {
-            // The server is asked for the promotion reward of the league just reached. A repeated
-            // tap sends another request, and the response handles "already claimed".
+            // The server is asked for the promotion reward of the league just reached. The chest
+            // collider is turned off on the first tap, so a repeated tap sends no second request.
+            if (boxColliderLeagueChest.enabled == false)
+                return;
+            boxColliderLeagueChest.enabled = false;
             Hashtable payload = NetonUtils.CreatePayloadWithCommonParams();
             payload.Add("league_level", mLocalPlayerTurnData.LeagueLevelChange);
             NetonMsgReceiveLeaguePromotionReward msg = new NetonMsgReceiveLeaguePromotionReward(payload);

@@ -27,6 +27,7 @@ namespace Telnenex.SailCraft.Game.UI {
 		public Transform transformButtonContinue;
 		private string mNameStr = string.Empty;
 		private int mChangeNamePrice;
+		private bool mRenameSent;
 
 		/// <summary>
 		/// Lazily loads the prefab under the UI root on the topmost UI layer; returns null if the
@@ -60,6 +61,7 @@ namespace Telnenex.SailCraft.Game.UI {
 		public void OnOpenNode() {
 			// Removing before adding keeps the handler registered once even if the node is opened
 			// twice.
+			mRenameSent = false;
 			LocalPlayer.OnUserInfoChanged -= OnPlayerInfoChanged;
 			LocalPlayer.OnUserInfoChanged += OnPlayerInfoChanged;
 		}
@@ -69,8 +71,10 @@ namespace Telnenex.SailCraft.Game.UI {
 		}
 
 		private void OnPlayerInfoChanged() {
-			// Any user info change writes the last submitted name back to the local player;
-			// mNameStr is empty until a submit happens.
+			// Once a rename has been sent, user info changes write that name back to the local player.
+			if (!mRenameSent || string.IsNullOrEmpty(mNameStr)) {
+				return;
+			}
 			LocalPlayer.Name = mNameStr;
 		}
 
@@ -243,6 +247,7 @@ namespace Telnenex.SailCraft.Game.UI {
 			paylod.Add("new_name", mNameStr);
 			NetonMsgUserInfoAction netonMsgUserInfoAction = new NetonMsgUserInfoAction(paylod);
 
+			mRenameSent = true;
 			NetonUtils.SendNetonMsg(netonMsgUserInfoAction, SendChangeNameResponse);
 		}
 
@@ -261,6 +266,7 @@ namespace Telnenex.SailCraft.Game.UI {
 							3f, 1f, 300, true);
 						break;
 				}
+				mRenameSent = false;
 				return;
 			}
 			NetonMsgUserInfoAction netonMsgUserInfoAction = talk.GetResponseMsg() as NetonMsgUserInfoAction;

@@ -41,8 +41,8 @@ namespace Telnenex.SailCraft.Game.UI
 		private string mGuildNameStr = string.Empty;
 
 		/// <summary>
-		/// The form resets each time it is shown. The type label is set to 1 here, but
-		/// currentGuildType keeps its last value.
+		/// The form resets each time it is shown. The type label and currentGuildType are
+		/// both set to 1 here.
 		/// </summary>
 		private void OnEnable()
 		{
@@ -60,7 +60,8 @@ namespace Telnenex.SailCraft.Game.UI
             labelCostMoney.text = ConfigData.ConfigData.Instance.creatGuildCostCoin.ToString();
 
 			SetGuildSymbol (GuildSymbol.DefaultSymbol);
-			labelLimitType.text = GuildUtils.GetGuildLimitTypeStr (1);
+			currentGuildType = 1;
+			labelLimitType.text = GuildUtils.GetGuildLimitTypeStr (currentGuildType);
 			currentGuildJoinCondition = 0;
 			labelLimitTrophyNum.text = currentGuildJoinCondition.ToString ();
 			RefreshInfo();

@@ -134,7 +134,7 @@ namespace Telnenex.SailCraft.Game.UI
 
             // Per-second refresh only runs while a hire or exploration is counting down.
             // OnDialogClose removes it again.
-            if (Model.RestHireTime > 0 || Model.RestTime > 0)
+            if (Model != null && (Model.RestHireTime > 0 || Model.RestTime > 0))
             {
                 TimeMgr.Instance.AddTimer(RefreshUIInterval);
             }
@@ -179,6 +179,10 @@ namespace Telnenex.SailCraft.Game.UI
         {
             // Removing before adding keeps the handler subscribed once even if the dialog opens
             // again while still subscribed.
+            if (PlayerModel == null)
+            {
+                return;
+            }
             PlayerModel.OnUserInfoChanged -= OnPlayerUserInfoChagned;
             PlayerModel.OnUserInfoChanged += OnPlayerUserInfoChagned;
         }
@@ -190,6 +194,10 @@ namespace Telnenex.SailCraft.Game.UI
 
         private void UnRegisterPlayerUserInfoChangedEvent()
         {
+            if (PlayerModel == null)
+            {
+                return;
+            }
             PlayerModel.OnUserInfoChanged -= OnPlayerUserInfoChagned;
         }
 

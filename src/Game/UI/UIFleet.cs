@@ -728,7 +728,7 @@ namespace Telnenex.SailCraft.Game.UI {
         }
         #endregion
         private void OnChangeBattleShipInForamtionResponse (NetonTalk talk) {
-            if (UIUtils.CheckResponseSucc (talk) < 0) {
+            if (UIUtils.CheckResponseSucc (talk) != 0) {
                 return;
             }
             NetonMsg respMsg = talk.GetResponseMsg ();

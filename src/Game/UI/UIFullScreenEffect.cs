@@ -107,7 +107,7 @@ namespace Telnenex.SailCraft.Game.UI
             // tweens back to Once.
             if (mBloodEffectLooping == false)
             {
-                while (playTimes > 0)
+                while (playTimes > 0 && mBloodEffectLooping == false)
                 {
                     mBloodEffectGroup.gameObject.SetActive(true);
 

@@ -161,11 +161,28 @@ namespace Telnenex.SailCraft.Game.UI
 					clonedObject = null;
 				}
 
-				// The camera is shared, so this hides it even when other CloneData entries are
-				// still showing 3D clones.
-				if (mTargetCamera != null) {
+				// The camera is shared, so it is hidden only when no other CloneData entry is
+				// still showing a 3D clone.
+				if (mTargetCamera != null && !Any3DCloneShown()) {
 					mTargetCamera.gameObject.SetActive(false);
 				}
+			}
+
+			private static bool Any3DCloneShown() {
+				var mask = mInstance;
+				if (mask == null) {
+					return false;
+				}
+				if (mask.mHighLightObject.clonedObject != null && !mask.mHighLightObject.mIs2D) {
+					return true;
+				}
+				for (var i = 0; i < mask.mOtherHightLightObjects.Count; ++i) {
+					var data = mask.mOtherHightLightObjects[i];
+					if (data.clonedObject != null && !data.mIs2D) {
+						return true;
+					}
+				}
+				return false;
 			}
 		}
 
@@ -238,6 +255,7 @@ namespace Telnenex.SailCraft.Game.UI
 				}
 			}
 
+			mHighLightObject.DestroyCurrent();
 			for (var i = 0; i < otherHightLightObjects.Length; ++i)
 				mOtherHightLightObjects[i].CloneObject(otherHightLightObjects[i]);
 
@@ -269,7 +287,7 @@ namespace Telnenex.SailCraft.Game.UI
 						parentTransScale = ClonedObject.transform.parent.lossyScale;
 					}
 					mHighLightObject.clonedObject.transform.localScale = new Vector3(targetScale.x / parentTransScale.x, targetScale.y / parentTransScale.y, targetScale.z / parentTransScale.z);
-					var widget = target.GetComponent<UIRect>();
+					var widget = target.GetComponentInChildren<UIRect>(true);
 					var corners = widget.localCorners;
 					// Corners 0 and 2 are opposite, so their midpoint is the widget's centre,
 					// whatever its pivot.
@@ -321,7 +339,7 @@ namespace Telnenex.SailCraft.Game.UI
 		void FollowPosition() {
 			if (mHighLightObject.clonedObject != null) {
 				if (mHighLightObject.Is2D) {
-					var widget = mHighLightObject.clonedObject.GetComponent<UIRect>();
+					var widget = mHighLightObject.clonedObject.GetComponentInChildren<UIRect>(true);
 
 					var corners = widget.localCorners;
 					var localCenter = Vector3.Lerp(corners[0], corners[2], 0.5f);

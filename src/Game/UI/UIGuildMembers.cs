@@ -154,7 +154,10 @@ namespace Telnenex.SailCraft.Game.UI
                             if (mLocalPlayerGuild.GuildMembersList[j].uin == guildChatNotification.powerPlayerUin)
                             {
                                 mLocalPlayerGuild.GuildMembersList[j].GuildTypeChange(2);
-                                mLocalPlayerGuild.guildPositionType = 2;
+                                if (mLocalPlayerGuild.GuildMembersList[j].uin == mLocalPlayer.Uin)
+                                {
+                                    mLocalPlayerGuild.guildPositionType = 2;
+                                }
 
                                 if (superScrollviewImplMyGuild.GetItem(j) != null)
                                 {

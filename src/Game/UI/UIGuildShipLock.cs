@@ -178,7 +178,7 @@ namespace Telnenex.SailCraft.Game.UI
             {
                 UIGemExchangeToResource.Show(new CostStruct() { Gold = mLockNeedCoin - ShareData.Instance.LocalPlayer.Gold }, delegate()
                 {
-                    guildShipModel.UpgradeShip(delegate(EnumFaildType enumType)
+                    ShareData.Instance.LocalPlayer.FleetModel.GuildShipModel.ActiveShip(delegate(EnumFaildType enumType)
                     {
                         if (enumType == EnumFaildType.None)
                         {

@@ -207,7 +207,7 @@ namespace Telnenex.SailCraft.Game.UI
                 // Fill ratio of the previous league's band. For example, 2300 medals with
                 // RangeFrom 2000 and PromotionLine 2400 gives 300 / 400 = 0.75. Values outside the
                 // band give a result below 0 or above 1.
-                float value = (float)(LocalPlayer.MedalNum - lastLeague.Protype.RangeFrom) / (float)(lastLeague.Protype.PromotionLine - lastLeague.Protype.RangeFrom);
+                float value = (float)(LocalPlayer.LastLeagueMedal - lastLeague.Protype.RangeFrom) / (float)(lastLeague.Protype.PromotionLine - lastLeague.Protype.RangeFrom);
                 labelLeagueLevel.text = lastLeague.LeagueName;
                 labelLeagueMedalNum.text = LocalPlayer.LastLeagueMedal.ToString();
                 spriteLeaugeIcon.mainTexture = Resources.Load<Texture2D>("UITextures/LeagueLevelIcon/" + lastLeague.Protype.Icon);

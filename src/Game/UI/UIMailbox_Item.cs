@@ -112,6 +112,8 @@ namespace Telnenex.SailCraft.Game.UI
             // With no guild name the guild icon is reduced to its plain background and the shade
             // and pattern layers are hidden; the else branch has to turn them back on because a
             // recycled item may have hidden them.
+            rivalGuildName.gameObject.SetActive(true);
+            rivalGuildIconBackground.gameObject.SetActive(true);
             if (string.IsNullOrEmpty(info.rivalGuild_name))
             {
                 rivalGuildName.text = MyLocalization.GetString("text_no_guild"); 
@@ -261,6 +263,8 @@ namespace Telnenex.SailCraft.Game.UI
             {
                 rivalGuildName.gameObject.SetActive(true);
                 rivalGuildIconBackground.gameObject.SetActive(true);
+                rivalGuildIconShade.gameObject.SetActive(true);
+                rivalGuildIconPattern.gameObject.SetActive(true);
                 rivalGuildName.text = info.rivalGuild_name;
                 rivalGuildIconBackground.spriteName = info.rivalGuildsymbol.background;
                 rivalGuildIconShade.spriteName = info.rivalGuildsymbol.shade;

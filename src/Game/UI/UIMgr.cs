@@ -678,8 +678,10 @@ namespace Telnenex.SailCraft.Game.UI
 				}
 				else
 				{
-					// Closing an inactive node also skips the callback.
+					// Closing an inactive node still calls the callback.
 					LoggerSingleton<AppLogger>.Info("\"{0}\" is already not visible.", uiName);
+					if(onExitAnimationFinished != null)
+						onExitAnimationFinished();
 				}
 			}
 			else

@@ -114,11 +114,16 @@ namespace Telnenex.SailCraft.Game.UI
         public override void OnCloseNode()
         {
             UIMgr.Instance.DismissBlur();
+            TimeMgr.Instance.RemoveTimer(RefreshLabelCountDown);
             base.OnCloseNode();
         }
 
         void OnDestroy()
         {
+            if (TimeMgr.Instance != null)
+            {
+                TimeMgr.Instance.RemoveTimer(RefreshLabelCountDown);
+            }
             mInstance = null;
         }
 
@@ -578,6 +583,7 @@ namespace Telnenex.SailCraft.Game.UI
 
         private void OnRequestGoodsListSuccess()
         {
+            waitting.SetActive(false);
             RefreshScrollView();
             // The chest dot shows while any restricted chest can still be bought, the battleship
             // dot while its refresh is unseen.
@@ -590,6 +596,7 @@ namespace Telnenex.SailCraft.Game.UI
         /// </summary>
         private void OnRequestGoodsListFailed()
         {
+            waitting.SetActive(false);
             coinObject.SetActive(false);
             gemObject.SetActive(false);
             treasureChestObject.SetActive(false);

@@ -95,13 +95,15 @@ namespace Telnenex.SailCraft.Game.UI
                 UIPanel bp = b.GetComponent<UIPanel>();
                 if (ap != null && bp != null)
                 {
-                    // The indexer throws if a panel's layer has no entry, which happens when the
-                    // layer is not UI, UIToppest or Exit, or when no camera renders it.
-                    if (layer2Depth[ap.gameObject.layer]>layer2Depth[bp.gameObject.layer])
+                    // A panel's layer has no entry when the layer is not UI, UIToppest or Exit, or
+                    // when no camera renders it; such a panel sorts below every rendered layer.
+                    float ad = GetLayerDepth(ap.gameObject.layer);
+                    float bd = GetLayerDepth(bp.gameObject.layer);
+                    if (ad>bd)
                     {
                         return 1;
                     }
-                    if (layer2Depth[ap.gameObject.layer]<layer2Depth[bp.gameObject.layer])
+                    if (ad<bd)
                     {
                         return -1;
                     }
@@ -185,6 +187,12 @@ namespace Telnenex.SailCraft.Game.UI
                     }
                 }
             }
+        }
+
+        private static float GetLayerDepth(int layer)
+        {
+            float depth;
+            return layer2Depth.TryGetValue(layer, out depth) ? depth : float.MinValue;
         }
 
         static int mLastEscapeFrame = 0;

@@ -19,6 +19,7 @@ namespace Telnenex.SailCraft.Game.UI
 
 		protected bool mIsOpen;
 		protected UISimpleButton mBlurBackgroundSimpleButton;
+		private Texture2D mBlurCopy;
 
 		protected virtual void TweenOnOpen()
 		{
@@ -123,7 +124,12 @@ namespace Telnenex.SailCraft.Game.UI
 			RenderTexture blurredTexture = XMobileBlur.BlurTexture (UIMgr.Instance.MainUICamera);
 			// The blur is copied to a Texture2D because the RenderTexture may be reused. This
 			// leaves RenderTexture.active pointing at the blurred texture.
+			if (mBlurCopy != null)
+			{
+				Destroy(mBlurCopy);
+			}
 			Texture2D copy2D = new Texture2D(blurredTexture.width, blurredTexture.height, TextureFormat.ARGB32, blurredTexture.useMipMap);
+			mBlurCopy = copy2D;
 			RenderTexture.active = blurredTexture;
 			copy2D.ReadPixels(new Rect(0, 0, blurredTexture.width, blurredTexture.height), 0, 0);
 			copy2D.Apply();

@@ -44,5 +44,7 @@ namespace UnityEngine
                 if (value) Engine.Activate(b); else Engine.Deactivate(b);
             }
         }
+
+        public bool isActiveAndEnabled { get { return mEnabled && gameObject.activeInHierarchy; } }
     }
 }

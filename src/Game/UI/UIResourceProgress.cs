@@ -118,9 +118,19 @@ namespace Telnenex.SailCraft.Game.UI
 
             set
             {
-                // If this counter is enabled, assigning a new player here does not move the
-                // OnUserInfoChanged subscription, which stays on the old player.
+                // If this counter is enabled, assigning a new player here moves the
+                // OnUserInfoChanged subscription from the old player to the new one.
+                if (isActiveAndEnabled && ResourcePlayer != null)
+                {
+                    ResourcePlayer.OnUserInfoChanged -= RefreshData;
+                }
+
                 mResourcePlayer = value;
+
+                if (isActiveAndEnabled && ResourcePlayer != null)
+                {
+                    ResourcePlayer.OnUserInfoChanged += RefreshData;
+                }
 
                 Refresh();
             }
@@ -264,7 +274,7 @@ namespace Telnenex.SailCraft.Game.UI
             {
                 case ResourceProgressType.Gold:
                     spriteResourceIcon.spriteName = ICONNAME_GOLD;
-                    if (progressForground != null && !progressForground.gameObject.activeSelf)
+                    if (progressForground != null && progressForground.gameObject.activeSelf)
                     {
                         progressForground.gameObject.SetActive(false);
                     }
@@ -282,7 +292,7 @@ namespace Telnenex.SailCraft.Game.UI
                     spriteResourceIcon.spriteName = ICONNAME_MINERAL;
                     if (progressForground != null && !progressForground.gameObject.activeSelf)
                     {
-                        progressForground.gameObject.SetActive(false);
+                        progressForground.gameObject.SetActive(true);
                     }
                     break;
 
@@ -382,13 +392,17 @@ namespace Telnenex.SailCraft.Game.UI
             int between = mLastTargetCount - mCurrentCount;
             int originalCount = mCurrentCount;
 
-            DOTween.To(value =>
+            mSmoothingTweener = DOTween.To(value =>
                 {
                     // CeilToInt rounds each step upward. For example, going from 100 to 105 at
                     // value 0.5 shows 103.
                     int num = originalCount + Mathf.CeilToInt(between * value);
 
+                    // The running tween is set aside so that SetCurrentValue does not kill it.
+                    Tweener running = mSmoothingTweener;
+                    mSmoothingTweener = null;
                     SetCurrentValue(num);
+                    mSmoothingTweener = running;
                 }, 0, 1, duration)
                 .OnComplete(() =>
                 {

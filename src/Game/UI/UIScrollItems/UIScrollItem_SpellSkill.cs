@@ -109,6 +109,8 @@ namespace Telnenex.SailCraft.Game.UI.UIScrollItems
 
         private UIWidget effectPositionWidget;
 
+        private bool unlockTouchDisabled;
+
         /// <summary>
         /// Locked skills draw their icon at about 39% grey: 100/255 on each channel.
         /// </summary>
@@ -339,6 +341,7 @@ namespace Telnenex.SailCraft.Game.UI.UIScrollItems
         /// </summary>
         private void RefreshUpgradeInfo(SpellSkillUpgradeProtype upgradeProtype)
         {
+            textureSkillIcon.color = unLockSpellSkillIconColor;
             spriteLockIcon.gameObject.SetActive(false);
 
             if (upgradeProtype == null)
@@ -685,11 +688,12 @@ namespace Telnenex.SailCraft.Game.UI.UIScrollItems
 
         /// <summary>
         /// Touch stays disabled for the 1 s effect so the entry cannot be used while it plays.
-        /// OnDisable stops this coroutine, and then touch is not re-enabled here.
+        /// OnDisable stops this coroutine and then re-enables touch itself.
         /// </summary>
         IEnumerator UnLockSpellSkillEffect()
         {
             UIMgr.Instance.DisableTouch();
+            unlockTouchDisabled = true;
             spriteLockIcon.gameObject.SetActive(false);
             if (effectUnlock != null)
             {
@@ -706,6 +710,7 @@ namespace Telnenex.SailCraft.Game.UI.UIScrollItems
             yield return new WaitForSeconds(1);
 
             textureSkillIcon.color = unLockSpellSkillIconColor;
+            unlockTouchDisabled = false;
             UIMgr.Instance.EnableTouch();
         }
 
@@ -730,6 +735,11 @@ namespace Telnenex.SailCraft.Game.UI.UIScrollItems
                 GameObject.Destroy(effectUnlock);
             }
             StopAllCoroutines();
+            if (unlockTouchDisabled)
+            {
+                unlockTouchDisabled = false;
+                UIMgr.Instance.EnableTouch();
+            }
         }
     }
 }

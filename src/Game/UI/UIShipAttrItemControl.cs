@@ -414,7 +414,7 @@ namespace Telnenex.SailCraft.Game.UI
             // The previous loop is stopped before a new one starts, because each Refresh with a
             // bonus creates another infinite tween on the same label.
             tweener.Kill();
-            if (mData.HaveAnimation && mData.AttrAddNum != null && mData.AttrAddNum != string.Empty)
+            if (labelAddAttrValue != null && mData.HaveAnimation && mData.AttrAddNum != null && mData.AttrAddNum != string.Empty)
             {
                 labelAddAttrValue.gameObject.SetActive(true);
                 // The label shows "+" followed by AttrAddNum; that string may already carry NGUI

@@ -49,6 +49,10 @@ namespace Telnenex.SailCraft.Game.UI
                 .LoadAsset<GameObject>("SkillIconAtlas").GetComponent<UIAtlas>();
             SkillIcon.spriteName = mSkillItem.shipSkill._icon;
             skillIconWidget = SkillIcon.GetComponent<UIWidget>();
+            saturationSkillTransformTweener.Kill();
+            skillParticleLoop.gameObject.SetActive(false);
+            skillParticleLoop.Stop(true);
+            skillParticleLoop.Clear();
             // Full colour is the default. A skill that unlocks above the holding ship's level
             // returns early and keeps this state with no particle.
             skillIconWidget.saturation = 1;

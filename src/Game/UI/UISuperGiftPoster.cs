@@ -77,9 +77,10 @@ namespace Telnenex.SailCraft.Game.UI {
         private void OnSuperGiftItemInit(GameObject go, int finalIndex) {
             if (PackageData.Instance.SuperIAPGifts.Count > 0)
             {
-                // Abs keeps negative virtual indices valid. For example, with 3 gifts, finalIndex
-                // -4 maps to 4 % 3 = 1.
-                int index = Mathf.Abs(finalIndex) % PackageData.Instance.SuperIAPGifts.Count;
+                // Negative virtual indices wrap around the list. For example, with 3 gifts, finalIndex
+                // -4 maps to ((-4 % 3) + 3) % 3 = 2.
+                int count = PackageData.Instance.SuperIAPGifts.Count;
+                int index = ((finalIndex % count) + count) % count;
                 UISuperGiftPosterItemControl itemScript = go.GetComponent<UISuperGiftPosterItemControl>();
                 itemScript.SetData(PackageData.Instance.SuperIAPGifts[index]);
             }

@@ -34,11 +34,11 @@ namespace Telnenex.SailCraft.Game.UI {
 
         #region UNITY_CALLBACK
         /// <summary>
-        /// Nothing here starts WaitForShow, so the cycle only runs when that coroutine is started
-        /// from elsewhere.
+        /// Hides the bubble and starts the cycle from the hold step with WaitForShow.
         /// </summary>
         private void OnEnable() {
             taskAlertBubble.gameObject.SetActive(false);
+            mCurrentCoroutine = StartCoroutine(WaitForShow());
         }
 
         IEnumerator WaitForShow() {

@@ -680,6 +680,11 @@ namespace Telnenex.SailCraft.Game.UI {
 			
 			TimeMgr.Instance.RemoveTimer(RefreshGiftsPackageStatusTimer);
 			TimeMgr.Instance.RemoveTimer(UpdateShipUpgradeStatus);
+			TimeMgr.Instance.RemoveTimer(RefreshMainQuestPrimaryCondition);
+			if (mQueryCoolDownQuestClock != null) {
+				TimeMgr.Instance.RemoveClock (mQueryCoolDownQuestClock.ClockId);
+				mQueryCoolDownQuestClock = null;
+			}
 			HideAllShipUpgradeArrow();
 			
 			SeaSurfaceManager.Instance.ClearMainCameraAdjustPositionInUIMark(transform);

@@ -52,6 +52,7 @@ namespace Telnenex.SailCraft.Game.UI
 				return;
 			}
 			this.mBoxItem = boxItem;
+			Refresh();
 		}
 
 		/// <summary>

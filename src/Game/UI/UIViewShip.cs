@@ -39,6 +39,8 @@ namespace Telnenex.SailCraft.Game.UI
         Transform mCameraPreviewDummyPoint;
         Transform mPointPreviewDummyPoint;
 
+        bool mShipSpawned;
+
         bool mEnableMoveCamera, 
             mEnableRotCamera, 
             mEnableZoomCamera;
@@ -79,6 +81,10 @@ namespace Telnenex.SailCraft.Game.UI
             InitUI();
             LoadSeaSurface();
             SpawnShip();
+            if (!mShipSpawned)
+            {
+                return;
+            }
             // BackupCamera must run after SpawnShip, because it reads the preview point found on
             // the spawned ship.
             BackupCamera();
@@ -142,6 +148,7 @@ namespace Telnenex.SailCraft.Game.UI
         void SpawnShip()
         {
             GameObject shipTmp = mViewedShipView.SpawnShipGameObjectWithProtype(mShipBaseProtype);
+            mShipSpawned = shipTmp != null;
             if (shipTmp != null)
             {
                 mCameraPreviewDummyPoint = shipTmp.transform.Find("show_camera_preview");

@@ -288,11 +288,12 @@ namespace Telnenex.SailCraft.Game
         }
 
         /// <summary>
-        /// No-op handlers swallow every event before it reaches the game state. onDoubleTap is not
+        /// No-op handlers swallow every event before it reaches the game state. onDoubleTap is
         /// included here.
         /// </summary>
         public void DisableAllUserInput()
         {
+            onDoubleTap = NonResponse;
             onDrag = NonResponse;
             onFingerDown = NonResponse;
             onFingerUp = NonResponse;
@@ -308,6 +309,7 @@ namespace Telnenex.SailCraft.Game
         /// </summary>
         public void EnableAllUserInput()
         {
+            onDoubleTap = null;
             onDrag = null;
             onFingerDown = null;
             onFingerUp = null;

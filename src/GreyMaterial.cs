@@ -79,7 +79,10 @@ public class GreyMaterial : MonoBehaviour
                     continue;
                 }
 				
-                if (mNormal2GreyMaterial.ContainsKey(material)) {
+                if (mGrey2NormalMaterial.ContainsKey(material)) {
+                    materials.Add (material);
+                }
+                else if (mNormal2GreyMaterial.ContainsKey(material)) {
                     materials.Add (mNormal2GreyMaterial [material]);
                 }
                 else {

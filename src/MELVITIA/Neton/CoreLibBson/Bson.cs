@@ -147,6 +147,11 @@ public class Bson
 
         if (typeof(System.Collections.IDictionary).IsAssignableFrom(type))
         {
+            System.Type valueType = type.IsGenericType ? type.GetGenericArguments()[1] : null;
+            foreach (KeyValuePair<string, object> entry in dict)
+            {
+                ((IDictionary)item).Add(entry.Key, ParseProperty(valueType, entry.Value));
+            }
         }
         else
         {
@@ -208,13 +213,17 @@ public class Bson
 			{
                 return ConvertUnixTimestampToDateTime((long)obj);
 			}
+			else if(obj.GetType() == typeof(double) && type == typeof(float))
+			{
+				return (float)(double)obj;
+			}
 		}
 		return obj;
 	}
 
 	/// <summary>
-	/// Only generic lists give an element type. Array elements are parsed with a null subtype, so
-	/// nested dictionaries inside them stay dictionaries.
+	/// Generic lists and arrays give an element type, so nested dictionaries inside them become
+	/// typed elements.
 	/// </summary>
 	private object ParseListToList(System.Type type, List<object> list)
 	{
@@ -242,6 +251,10 @@ public class Bson
 		if(type.IsGenericType)
 		{
 			subType = type.GetGenericArguments()[0];
+		}
+		else if(type.IsArray)
+		{
+			subType = type.GetElementType();
 		}
 
 		for(int i = 0; i < list.Count; i++)
@@ -280,6 +293,10 @@ public class Bson
 		if(type != null && type.IsGenericType)
 		{
 			subType = type.GetGenericArguments()[0];
+		}
+		else if(type != null && type.IsArray)
+		{
+			subType = type.GetElementType();
 		}
 
 		byte ignore = 0;
@@ -335,9 +352,8 @@ public class Bson
 		case TYPE_INT32:
 			return DeserializeInt32(reader);
 		case TYPE_DOUBLE:
-			// A null requiredType also gives a float. Anonymous dictionaries therefore hold
-			// doubles as floats.
-			if(requiredType == null || requiredType == typeof(float))
+			// Only a float requiredType gives a float. Untyped values are kept as doubles.
+			if(requiredType == typeof(float))
 			{
 				return DeserializeFloat(reader);
 			}

@@ -135,7 +135,7 @@ using Telnenex.SailCraft.Common;
         public void ResendPendingTalksAfterReconnect() {
             NetonTalkTimeoutActionPair mypendingTalkActionPair;
             // Each talk is sent again through Send, which applies the same offline check.
-            while(mPendingToSendAfterReconnectTalkActionPairQueue.Dequeue(out mypendingTalkActionPair)) {
+            while(NetonClient.Instance.IsConnected && mPendingToSendAfterReconnectTalkActionPairQueue.Dequeue(out mypendingTalkActionPair)) {
                 // Note we need create a new talk here, system will assert that the talk timeoutthread is not null if we try to resend it 
                 NetonTalk retryTalk = new NetonTalk(mypendingTalkActionPair.timeoutTalk);
                 LoggerSingleton<NetonLogger>.Info("Resend talk with transaction: {0}, \n {1}: {2}", retryTalk.Transaction, retryTalk.GetRequestMsg().GetType(), retryTalk.GetRequestMsg().ToString());

@@ -52,6 +52,8 @@ namespace Game.Tests.Jobs
                 server.Host.State.Info["gold"] = 7777;
                 TestEngine.RunUntil(() => false, 0.3);
                 Assert.False(listed);
+                // A reconnect answer handled after the link dropped again: the resend returns and the requests stay queued.
+                Assert.True(System.Threading.Tasks.Task.Run(() => MELVITIA.Neton.Neton.Instance.ResendPendingTalksAfterReconnect()).Wait(5000), "the resend returned");
 
                 // What NetonMgr.OnNetonReconnect does once the link is back for a logged-in player (ManualReconnect first
                 // shows UIReconnecting, whose prefab the engine stand-in doesn't load).

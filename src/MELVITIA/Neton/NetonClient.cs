@@ -73,8 +73,8 @@ namespace MELVITIA.Neton
         private NetonClient.ClientState state;
         private NetonConnection connection;
         /// <summary>
-        /// Only polled while state is Authorizing; a new request replaces the previous one without
-        /// cancelling it.
+        /// Only polled while state is Authorizing or Unauthorizing; a new request replaces the
+        /// previous one without cancelling it.
         /// </summary>
         private WWW accountRequest;
         /// <summary>
@@ -251,7 +251,7 @@ namespace MELVITIA.Neton
             LoggerSingleton<NetonLogger>.Info("SendAccountMessage " + requestType);
             string request_uri = null;
             // Set before the switch so any request type enters the polling path in Update; Logout
-            // then changes it to Unauthorizing, which Update does not poll.
+            // then changes it to Unauthorizing, which Update also polls.
             state = ClientState.Authorizing;
             switch (requestType)
             {
@@ -312,6 +312,7 @@ namespace MELVITIA.Neton
                 // transition made during this call.
                 switch (stateNow)
                 {
+                    case ClientState.Unauthorizing:
                     case ClientState.Authorizing:
                         {
                             if (accountRequest.isDone)
@@ -339,7 +340,9 @@ namespace MELVITIA.Neton
                 if (connection != null)
                 {
                     // Once a connection exists, its state overrides the client state each frame,
-                    // including any account state set earlier in the same call.
+                    // including any account state set earlier in the same call, except while an
+                    // account request is pending.
+                    if (state != ClientState.Authorizing && state != ClientState.Unauthorizing)
                     switch (connection.State)
                     {
                         case NetonConnection.ConnectionState.Connected:

@@ -211,6 +211,7 @@ namespace MELVITIA.Neton
             this.host = host;
             this.port = port;
 
+            exitEvent.Reset();
             SynchronizationSocketConnect();
         }
 

@@ -656,6 +656,8 @@ namespace MELVITIA.Neton
         void OnDestroy()
         {
             LoggerSingleton<NetonLogger>.Debug("NetonMgr.OnDestroy");
+            if (mInstance != this)
+                return;
 
             // Disconnects without checking IsConnected, unlike the public Disconnect below.
             NetonClient.Instance.Disconnect();

@@ -187,19 +187,19 @@ namespace Telnenex.SailCraft.PluginForU3D.Bridge
 
         public bool FirstParam_ReadFromStringUni(string str)
         {
-            // This writes UTF-32, while the matching reader expects UTF-16.
-            Byte[] bytes = System.Text.Encoding.UTF32.GetBytes(str);
+            // This writes UTF-16, which the matching reader expects.
+            Byte[] bytes = System.Text.Encoding.Unicode.GetBytes(str + "\0");
 
             return FirstParam_ReadFromBytes(0, bytes);
         }
 
         /// <summary>
-        /// The source offset is applied to bytes, and the terminator is written at ofs plus the
+        /// The data is written at ofs in the buffer, and the terminator is written at ofs plus the
         /// length.
         /// </summary>
         public bool FirstParam_ReadFromBytes(int ofs, Byte[] bytes)
         {
-            Marshal.Copy(bytes, ofs, firstParam, bytes.Length);
+            Marshal.Copy(bytes, 0, (IntPtr)((Int64)firstParam + ofs), bytes.Length);
             Marshal.WriteByte(firstParam, ofs + bytes.Length, 0);
             return true;
         }
@@ -262,8 +262,8 @@ namespace Telnenex.SailCraft.PluginForU3D.Bridge
         public Byte[] FirstParam_WriteToBytes(int ofs, int len)
         {
             Byte[] bytes = new Byte[len];
-            // The offset applies to the destination array, not to the buffer.
-            Marshal.Copy(firstParam, bytes, ofs, len);
+            // The offset applies to the buffer, not to the destination array.
+            Marshal.Copy((IntPtr)((Int64)firstParam + ofs), bytes, 0, len);
             return bytes;
         }
 
@@ -329,14 +329,14 @@ namespace Telnenex.SailCraft.PluginForU3D.Bridge
 
         public bool SecondParam_ReadFromStringUni(string str)
         {
-            Byte[] bytes = System.Text.Encoding.UTF32.GetBytes(str);
+            Byte[] bytes = System.Text.Encoding.Unicode.GetBytes(str + "\0");
 
             return SecondParam_ReadFromBytes(0, bytes);
         }
 
         public bool SecondParam_ReadFromBytes(int ofs, Byte[] bytes)
         {
-            Marshal.Copy(bytes, ofs, secondParam, bytes.Length);
+            Marshal.Copy(bytes, 0, (IntPtr)((Int64)secondParam + ofs), bytes.Length);
             Marshal.WriteByte(secondParam, ofs + bytes.Length, 0);
             return true;
         }
@@ -396,7 +396,7 @@ namespace Telnenex.SailCraft.PluginForU3D.Bridge
         public Byte[] SecondParam_WriteToBytes(int ofs, int len)
         {
             Byte[] bytes = new Byte[len];
-            Marshal.Copy(secondParam, bytes, ofs, len);
+            Marshal.Copy((IntPtr)((Int64)secondParam + ofs), bytes, 0, len);
             return bytes;
         }
 

@@ -44,7 +44,7 @@ namespace Telnenex.SailCraft.PluginForU3D.Bridge
         {
             LoggerSingleton<AppLogger>.Info("start register bridge");
             funOnMessageFromPlugin = new FunOnMessageFromPlugin(OnMessageFromPlugin);
-            SetOnMessageFromPlugin((FunOnMessageFromPlugin)OnMessageFromPlugin);
+            SetOnMessageFromPlugin(funOnMessageFromPlugin);
 
             BridgeMemory bm = BridgeMemory.GetInstance();
         }

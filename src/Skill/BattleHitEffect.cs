@@ -833,12 +833,14 @@ namespace Telnenex.SailCraft.Skill
                 int colIndexInChessboard = grid.colIndexInChessboard;
                 int rowIndexInChessboard = grid.rowIndexInChessboard;
 
-                Telnenex.SailCraft.Game.Battle.BattleStatus relatedPlayerBattleStatus = null;
+                Telnenex.SailCraft.Game.Battle.BattleStatus relatedPlayerBattleStatus = skillChainInfo.casterPlayerUin == LocalPlayer.Uin
+                    ? Telnenex.SailCraft.Game.Battle.BattleProcess.Instance.LocalPlayerBattleStatus
+                    : Telnenex.SailCraft.Game.Battle.BattleProcess.Instance.RivalPlayerBattleStatus;
 
                 int installationOwnPlayerUin = skillChainInfo.casterPlayerUin;
 
-                // The owner's battle status is resolved only for cast-to-self skills; for any
-                // other skill it stays null, and the cell marking below dereferences it.
+                // The owner's battle status is resolved for every skill; cast-to-self skills also
+                // set the object's visibility here.
                 if (Skill.CastToSelf(skillChainInfo.skillId))
                 {
                     if (installationOwnPlayerUin == LocalPlayer.Uin)   // 己方逻辑

@@ -218,12 +218,15 @@ namespace Telnenex.SailCraft.Skill.Indicator
         }
 
         /// <summary>
-        /// The effect is used without a null check, so a skill whose attribute has no registered
-        /// factory fails here.
+        /// A skill whose attribute has no registered factory yields no indicator.
         /// </summary>
         public SkillIndicator LoadSkillIndicator(int castToTargetPlayer, int skillId)
         {
             IndicatorEffect indicatorEffect = GetIndicatorEffect(skillId);
+            if (indicatorEffect == null)
+            {
+                return null;
+            }
             return indicatorEffect.LoadSkillIndicator(castToTargetPlayer, skillId);
 
         }
@@ -231,7 +234,10 @@ namespace Telnenex.SailCraft.Skill.Indicator
         public void AdjustIndicatorPosition(IndicatorParams iParams)
         {
             IndicatorEffect indicatorEffect = GetIndicatorEffect(iParams.skillId);
-            indicatorEffect.AdjustIndicatorPosition(iParams);
+            if (indicatorEffect != null)
+            {
+                indicatorEffect.AdjustIndicatorPosition(iParams);
+            }
         }
 
         /// <summary>

@@ -449,9 +449,17 @@ namespace Telnenex.SailCraft.Skill.Indicator
 
             // A square odd grid with a main shape hides its middle sub cell under the main shape.
             // Example: 3x3 gives index 4.
-            if (string.IsNullOrEmpty(skillIndicatorProtype.sub) == false && string.IsNullOrEmpty(skillIndicatorProtype.main) == false && colSize % 2 == 1 && colSize == rowSize)
+            if (string.IsNullOrEmpty(skillIndicatorProtype.sub) == false && string.IsNullOrEmpty(skillIndicatorProtype.main) == false && colSize % 2 == 1 && colSize == rowSize && subIndicatorScaleType != EnumScale.None)
             {
                 int index = ((colSize * rowSize) - 1) / 2;
+                if (subIndicatorScaleType == EnumScale.LRTB || subIndicatorScaleType == EnumScale.X)
+                {
+                    index = colSize / 2;
+                }
+                else if (subIndicatorScaleType == EnumScale.Right)
+                {
+                    index = (rowSize / 2) * colSize;
+                }
                 Transform centerTrans = mSub.transform.GetChild(index);
                 centerTrans.gameObject.SetActive(false);
             }

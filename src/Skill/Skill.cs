@@ -367,15 +367,15 @@ namespace Telnenex.SailCraft.Skill
 				}
 				return -1;
 			}
-			// Any value other than 1, including 0, stores the rival as winner when a rival exists;
-			// 0 is stored only when there is no rival.
+			// Any value other than 1 or 0 stores the rival as winner when a rival exists;
+			// 0 is stored for a value of 0 or when there is no rival.
 			set
 			{
 				if(value == 1)
 				{
 					battleWinnerUin = BattleProcess.Instance.LocalPlayer.Uin;
 				}
-				else if(BattleProcess.Instance.RivalPlayer != null)
+				else if(value != 0 && BattleProcess.Instance.RivalPlayer != null)
 				{
 					battleWinnerUin = BattleProcess.Instance.RivalPlayer.Uin;
 				}

@@ -516,8 +516,8 @@ namespace Telnenex.SailCraft.Sound
         }
 
         /// <summary>
-        /// Volume depends on horizontal distance from the main camera. It is 1 up to 15 units,
-        /// drops 0.1 per unit after that, and never goes below 0.3. For example, 20 units gives 0.5
+        /// Volume is the sound volume setting scaled by horizontal distance from the main camera.
+        /// The scale is 1 up to 15 units, drops 0.1 per unit after that, and never goes below 0.3. For example, 20 units gives 0.5
         /// and 30 units gives 0.3. The y axis is ignored.
         /// </summary>
         public AudioSource PlaySoundEffect(string name, Vector3 pos)
@@ -546,7 +546,7 @@ namespace Telnenex.SailCraft.Sound
                 }
             }
 
-            return PlaySoundEffect(name, false, volume);
+            return PlaySoundEffect(name, false, volume * SoundVolume);
         }
         public AudioSource PlaySoundEffect(string name)
         {
@@ -592,7 +592,7 @@ namespace Telnenex.SailCraft.Sound
             AudioSource result = null;
 
             // A unique sound only restarts a channel that already holds its clip, matched by name.
-            // If no channel holds it, nothing plays and the result is null.
+            // If no channel holds it, a channel is chosen as for any other sound.
             if (EnableSound && soundClip.Clip)
             {
 
@@ -618,7 +618,7 @@ namespace Telnenex.SailCraft.Sound
                         }
                     }
                 }
-                else
+                if (result == null)
                 {
                     bool found = false;
 

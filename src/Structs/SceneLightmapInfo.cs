@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
 using System;
+using System.Globalization;
 using Telnenex.SailCraft.Utils;
 
 namespace Telnenex.SailCraft.Structs
@@ -321,12 +322,12 @@ namespace Telnenex.SailCraft.Structs
         }
 
         /// <summary>
-        /// Example: (1, 1, 0, 0.5) gives "1#1#0#0.5". Numbers are formatted with the current
+        /// Example: (1, 1, 0, 0.5) gives "1#1#0#0.5". Numbers are formatted with the invariant
         /// culture, and StringToVector4 parses with the same culture.
         /// </summary>
         public static string Vector4ToString(Vector4 val)
         {
-            return string.Format("{0}#{1}#{2}#{3}", val.x, val.y, val.z, val.w);
+            return string.Format(CultureInfo.InvariantCulture, "{0}#{1}#{2}#{3}", val.x, val.y, val.z, val.w);
         }
 
         /// <summary>
@@ -342,19 +343,19 @@ namespace Telnenex.SailCraft.Structs
                 string[] split = str.Split('#');
                 if (split.Length > 0)
                 {
-                    vec.x = float.Parse(split[0]);
+                    vec.x = float.Parse(split[0], CultureInfo.InvariantCulture);
                 }
                 if (split.Length > 1)
                 {
-                    vec.y = float.Parse(split[1]);
+                    vec.y = float.Parse(split[1], CultureInfo.InvariantCulture);
                 }
                 if (split.Length > 2)
                 {
-                    vec.z = float.Parse(split[2]);
+                    vec.z = float.Parse(split[2], CultureInfo.InvariantCulture);
                 }
                 if (split.Length > 3)
                 {
-                    vec.w = float.Parse(split[3]);
+                    vec.w = float.Parse(split[3], CultureInfo.InvariantCulture);
                 }
             }
            

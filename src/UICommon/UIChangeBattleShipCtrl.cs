@@ -499,7 +499,8 @@ namespace Telnenex.SailCraft.UICommon
             mBattleShipsInFormation.Remove(battleShip);
 
             // Make sure this battleShip is in hp status
-            if (mEnumBattleShipHp == 0 || battleShip.Protype.Hp == (int)mEnumBattleShipHp)
+            if (mEnumBattleShipHp == 0 || battleShip.Protype.Hp == (int)mEnumBattleShipHp ||
+                (mEnumBattleShipHp == EnumBattleShipHp.BattleShipHpFivePlus && battleShip.Protype.Hp >= 5))
             {
                 mBattleShipsNotInFormation.Add(battleShip);
             }

@@ -163,7 +163,13 @@ namespace Telnenex.SailCraft.UICommon
 				{
 					// The count is read again on every pass, so this relies on NGUITools.Destroy
 					// detaching the child at once. If it did not, the loop would never end.
-					NGUITools.Destroy (gridDonationShip.GetChild (0).gameObject);
+					UnityEngine.Transform child = gridDonationShip.GetChild (0);
+					if ( transformPopMessage.IsChildOf (child) )
+					{
+						transformPopMessage.parent = transform;
+						transformPopMessage.gameObject.SetActive (false);
+					}
+					NGUITools.Destroy (child.gameObject);
 				}
 			}
 

@@ -19,6 +19,7 @@ namespace UnityEngine
         public Transform root { get { Transform t = this; while (t.mParent != null) t = t.mParent; return t; } }
         public int childCount { get { return mChildren.Count; } }
         public Transform GetChild(int index) { return mChildren[index]; }
+        public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.mParent) if (ReferenceEquals(t, p)) return true; return false; }
         public IEnumerator GetEnumerator() { return mChildren.ToArray().GetEnumerator(); }
 
         /// <summary>Moves this object under p (null: to the scene root), keeping its world placement if asked.</summary>

@@ -50,6 +50,8 @@ namespace Telnenex.SailCraft.UQPayUtils
                 if (resultCode != 0)
                 {
                     LoggerSingleton<AppLogger>.Info("AttachCurrentThread Failed ! ");
+                    NotificationCenter.GetInstance().PostNotification("OnUQPayInit", false);
+                    return;
                 }
                 else
                 {
@@ -119,9 +121,9 @@ namespace Telnenex.SailCraft.UQPayUtils
             }
             catch (Exception ex)
             {
-                // On an exception a failure is posted, but execution goes on to the success post
-                // below, so listeners get both notifications in turn.
+                // On an exception a failure is posted and the success post below is skipped.
                 NotificationCenter.GetInstance().PostNotification("OnUQPayInit", false, ex.Message);
+                return;
             }
             NotificationCenter.GetInstance().PostNotification("OnUQPayInit",true);
         }
@@ -230,10 +232,9 @@ namespace Telnenex.SailCraft.UQPayUtils
 
         public override int GetDefaultCurrency()
         {
-            // The Java signature is declared as returning void "()V" while the result is read with
-            // CallIntMethod on the class pointer.
-            IntPtr getCurrencyID = AndroidJNI.GetMethodID(mUQPayActivityClsPtr, "getDefaultCurrency", "()V");
-            return AndroidJNI.CallIntMethod(mUQPayActivityClsPtr, getCurrencyID, new jvalue[0]);
+            // The Java method returns an int "()I", read with CallIntMethod on the Activity object.
+            IntPtr getCurrencyID = AndroidJNI.GetMethodID(mUQPayActivityClsPtr, "getDefaultCurrency", "()I");
+            return AndroidJNI.CallIntMethod(mUQPayActivityObjPtr, getCurrencyID, new jvalue[0]);
         }
         
         public override void AntiAddiction(string userId)

@@ -90,9 +90,9 @@ namespace Telnenex.SailCraft.Utils
                     }
 
                     // Returning false tells UnityWebRequest to stop receiving; reaching the
-                    // expected size ends the transfer, and with a size of zero or less it stops
-                    // after the first chunk.
-                    if (mReceivedDataLength >= mAssetBundleFileSize)
+                    // expected size ends the transfer, and with a size of zero or less it runs
+                    // until the server ends it.
+                    if (mAssetBundleFileSize > 0 && mReceivedDataLength >= mAssetBundleFileSize)
                     {
                         return false;
                     }

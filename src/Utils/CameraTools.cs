@@ -210,8 +210,8 @@ namespace Telnenex.SailCraft.Utils
 				minZ_Y_Y = localPoints [zmin_Y].z;
 			} else {
 				var tanVHalf = Mathf.Tan (hFovHalf);
-				var degreeTop = Mathf.PI * 0.5 - Mathf.Atan ((1f - 2f * viewPort.y) * tanVHalf);
-				var degreeBottom = Mathf.PI * 0.5 + Mathf.Atan ((2f * (viewPort.y + viewPort.height) - 1f) * tanVHalf);
+				var degreeTop = Mathf.PI * 0.5 - Mathf.Atan ((2f * (viewPort.y + viewPort.height) - 1f) * tanVHalf);
+				var degreeBottom = Mathf.PI * 0.5 + Mathf.Atan ((1f - 2f * viewPort.y) * tanVHalf);
 				var tanTop = Mathf.Tan ((float)degreeTop);
 				var tanBottom = Mathf.Tan ((float)degreeBottom);
 				minZ_Y = (localPoints [ymax].y * tanTop - localPoints [ymin].y * tanBottom + localPoints [ymin].z - localPoints [ymax].z) / (tanTop - tanBottom);
@@ -282,10 +282,9 @@ namespace Telnenex.SailCraft.Utils
 		/// <param name="plane">平面.</param>
 		public static bool PointIsInPlane (Vector3 point, Vector4 plane)
 		{
-			// Both vectors are normalized first: the point as a 3-vector, the plane including w.
+			// The plane is scaled first so that its normal (x, y, z) has unit length.
 			// The test band is [-Epsilon, Epsilon).
-			point.Normalize ();
-			plane.Normalize ();
+			plane /= new Vector3 (plane.x, plane.y, plane.z).magnitude;
 			float value = plane.x * point.x + plane.y * point.y + plane.z * point.z + plane.w;
 			if (value >= -float.Epsilon &&
 			   value < float.Epsilon) {

@@ -72,8 +72,11 @@ namespace Telnenex.SailCraft.Utils
 		/// <value>The current client config.</value>
 		public ClientConfig CurrentClientConfig {
 			get {
-                // Always returns the Android settings, whatever the platform; iosClientConfig is
-                // decoded and encoded but never chosen here.
+                // Returns the iOS settings on an iOS device and the Android settings otherwise.
+                if (Application.platform == RuntimePlatform.IPhonePlayer)
+                {
+                    return iosClientConfig;
+                }
                 return androidClientConfig;
 			}
 		}
@@ -288,11 +291,10 @@ namespace Telnenex.SailCraft.Utils
 		public static bool IsDev8889
 		{
 			get{
-                // Reads mInstance directly rather than Instance, so if Instance has never been
-                // read, mInstance is still null and this throws. The same holds for every static
-                // Is* check below.
-                if (mInstance.ServerEnvironment == EnumServerEnviroment.Development 
-				    && mInstance.developmentServerConfig.gateWayPort == 8889)
+                // Reads through Instance, so the configuration is created on first use. The same
+                // holds for every static Is* check below.
+                if (Instance.ServerEnvironment == EnumServerEnviroment.Development 
+				    && Instance.developmentServerConfig.gateWayPort == 8889)
 				{
 					return true;
 				}
@@ -307,8 +309,8 @@ namespace Telnenex.SailCraft.Utils
 		public static bool IsDev8885
 		{
 			get{
-                if (mInstance.ServerEnvironment == EnumServerEnviroment.Development 
-				    && mInstance.developmentServerConfig.gateWayPort == 8885)
+                if (Instance.ServerEnvironment == EnumServerEnviroment.Development 
+				    && Instance.developmentServerConfig.gateWayPort == 8885)
 				{
 					return true;
 				}
@@ -322,8 +324,8 @@ namespace Telnenex.SailCraft.Utils
 		/// <value><c>true</c> if this instance is dev8881; otherwise, <c>false</c>.</value>
         public static bool IsDev8881 {
 			get{
-                if (mInstance.ServerEnvironment == EnumServerEnviroment.Development 
-				    && mInstance.developmentServerConfig.gateWayPort == 8881)
+                if (Instance.ServerEnvironment == EnumServerEnviroment.Development 
+				    && Instance.developmentServerConfig.gateWayPort == 8881)
 				{
 					return true;
 				}
@@ -339,7 +341,7 @@ namespace Telnenex.SailCraft.Utils
 			get{
                 // Also true when the file was missing or its env key unknown, since both leave or
                 // set Development.
-                return (mInstance.ServerEnvironment == EnumServerEnviroment.Development);
+                return (Instance.ServerEnvironment == EnumServerEnviroment.Development);
 			}
 		}
 
@@ -350,7 +352,7 @@ namespace Telnenex.SailCraft.Utils
 		public static bool IsRelease
 		{
 			get{
-                if (mInstance.ServerEnvironment == EnumServerEnviroment.Release)
+                if (Instance.ServerEnvironment == EnumServerEnviroment.Release)
 				{
 					return true;
 				}
@@ -365,7 +367,7 @@ namespace Telnenex.SailCraft.Utils
 		public static bool IsStage
 		{
 			get{
-                if (mInstance.ServerEnvironment == EnumServerEnviroment.Stage)
+                if (Instance.ServerEnvironment == EnumServerEnviroment.Stage)
 				{
 					return true;
 				}

@@ -165,6 +165,8 @@ namespace Telnenex.SailCraft.Utils
 				// parsing the response.
 				xmlDoc.XmlResolver = null;
 				string text = reader.ReadToEnd ();
+				reader.Close ();
+				response.Close ();
 				xmlDoc.LoadXml (text);
 				LoggerSingleton<AppLogger>.Debug ("MSTranslate response data:" + text);
 				// The response is a single XML string element, so its inner text is the

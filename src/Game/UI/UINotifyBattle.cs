@@ -32,6 +32,8 @@ namespace Telnenex.SailCraft.Game.UI
 
 		public UITexture blurTexture;
 
+		private Texture2D mBlurCopy;
+
 		private string mInviterPlayerName;
 
 		private int mInviterPlayerUin;
@@ -154,7 +156,12 @@ namespace Telnenex.SailCraft.Game.UI
 				this.blurTexture.color = Color.white;
 			}
 			RenderTexture renderTexture = XMobileBlur.BlurTexture(UIMgr.Instance.MainUICamera);
+			if (this.mBlurCopy != null)
+			{
+				Object.Destroy(this.mBlurCopy);
+			}
 			Texture2D texture2D = new Texture2D(renderTexture.width, renderTexture.height, TextureFormat.ARGB32, renderTexture.useMipMap);
+			this.mBlurCopy = texture2D;
 			RenderTexture.active = renderTexture;
 			texture2D.ReadPixels(new Rect(0f, 0f, (float)renderTexture.width, (float)renderTexture.height), 0, 0);
 			texture2D.Apply();

@@ -38,20 +38,26 @@ namespace Telnenex.SailCraft.Game.UI.Utils
 		}
 
 		/// <summary>
-		/// The last instance to wake becomes Instance and is kept across scene loads; an earlier
-		/// one is not destroyed here.
+		/// The first instance to wake becomes Instance and is kept across scene loads; a later
+		/// one destroys its own GameObject.
 		/// </summary>
 		void Awake(){
+			if(mInstance != null && mInstance != this){
+				Destroy(gameObject);
+				return;
+			}
 			mInstance = this;
 			DontDestroyOnLoad(mInstance);
 		}
 
 		/// <summary>
-		/// Clears Instance even if this was not the current one, so a duplicate's destruction
-		/// leaves Instance null.
+		/// Clears Instance only when this is the current one, so a duplicate's destruction
+		/// leaves Instance set.
 		/// </summary>
 		void OnDestroy(){
-			mInstance = null;
+			if(mInstance == this){
+				mInstance = null;
+			}
 		}
 	}
 

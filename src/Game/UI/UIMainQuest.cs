@@ -323,8 +323,8 @@ namespace Telnenex.SailCraft.Game.UI
             }
             else
             {
-                // The message is read from the request payload, not the response.
-                string msg = talk.GetRequestMsg().GetPayloadHashtable().LoadString("msg");
+                // The message is read from the response payload.
+                string msg = talk.GetResponseMsg().GetPayloadHashtable().LoadString("msg");
                 UIBlackBoard.Instance.ShowFadeAnimationHintTextWithoutOverLap(msg, Vector3.zero, ColorUtils.red);
                 return;
             }

@@ -33,6 +33,10 @@ namespace Telnenex.SailCraft.Skill.Indicator
             // Each effect loads into the one shared SkillIndicator, so showing a new skill's
             // indicator replaces the previous one.
             SkillIndicator skillIndicatorContainer = IndicatorEffectFactory.Instance.LoadSkillIndicator(skillCastToTargetPlayerUin, skillId);
+            if (skillIndicatorContainer == null)
+            {
+                return null;
+            }
             GameObject go = skillIndicatorContainer.gameObject;
             go.name = string.Format("SkillIndicator_{0}", skillId);
             go.SetActive(true);

@@ -1,4 +1,4 @@
-// Stand-in for DOTween: the shortcut tweens on Transform, Camera and Material
+// Stand-in for DOTween: the shortcut tweens on Transform, Camera and Material, and killing or completing a component's tweens
 using System;
 using UnityEngine;
 
@@ -148,12 +148,12 @@ namespace DG.Tweening
             return Value(target, () => target.GetColor(property), c => target.SetColor(property, c), endValue, duration, Lerp.Colour, Lerp.AddColour);
         }
 
-        public static void DOKill(this Transform target, bool complete = false)
+        public static void DOKill(this Component target, bool complete = false)
         {
             DOTween.Kill(target, complete);
         }
 
-        public static void DOComplete(this Transform target)
+        public static void DOComplete(this Component target)
         {
             DOTween.Complete(target);
         }

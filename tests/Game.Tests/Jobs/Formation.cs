@@ -11,10 +11,10 @@ using static Game.Tests.TestData;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// J5: fleet formations (flet info) and the formation rules: Parse / ToHashtable, editing, random placing.
+    /// Fleet formations (flet info) and the formation rules: Parse / ToHashtable, editing, random placing.
     /// Static data: 10101 is 2x1 (rows x columns), 10201 3x1, 10301 2x2, all Hp 100; 10202 has Hp 200.
     /// </summary>
-    public class J05_FormationTests
+    public class FormationTests
     {
         static Hashtable Cell(int col, int row)
         {

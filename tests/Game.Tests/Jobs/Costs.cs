@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests.Jobs
 {
-    public class J16_CostsTests
+    public class CostsTests
     {
         [Fact]
         public void PerformActionCostCoin_RunsTheActionWhenTheServersGoldCoversIt_GetResourceLackedReportsEveryShortfall()

@@ -9,9 +9,9 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// J9: the settlement screen's app-review prompt: btmp and the TipTime postponement.
+    /// The settlement screen's app-review prompt: btmp and the TipTime postponement.
     /// </summary>
-    public class J09_BattleSettlementTests
+    public class BattleSettlementTests
     {
         static UIBattleSettlementCtrl Settlement()
         {

@@ -10,10 +10,10 @@ using static Game.Tests.TestData;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// J8: in-battle quick chat: the bctp push, parsed by UIUtils.ParseChatInBattleData and queued by
+    /// In-battle quick chat: the bctp push, parsed by UIUtils.ParseChatInBattleData and queued by
     /// Commander.EnqueueChatDataMsg, as ServerPush does in battle; bact for the battle just ended.
     /// </summary>
-    public class J08_ChatInBattleTests
+    public class ChatInBattleTests
     {
         static NetonMsgChatInBattlePush Push(string contentId, long timestamp)
         {
@@ -56,7 +56,7 @@ namespace Game.Tests.Jobs
                 try
                 {
                     // The settlement's quick chat sends the battle_id of the battle that has just ended.
-                    string battleId = J22_BattleReplayTests.FinishBattle();
+                    string battleId = BattleReplayTests.FinishBattle();
                     Assert.Equal(0, SendLine(battleId));
                     Assert.True(TestEngine.RunUntil(() => line != null, 5), "bctp pushed");
                     Assert.Equal(battleId, line["battle_id"]);

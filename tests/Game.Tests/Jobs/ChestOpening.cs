@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Game.Tests.Jobs
 {
-    public class J15_ChestOpeningTests
+    public class ChestOpeningTests
     {
         [Fact]
         public void RequestBuyChest_PaysTheChest_GivesItsResult_AndCountsDownTheLimitedChest()

@@ -20,7 +20,7 @@ namespace Game.Tests.Jobs
         }
     }
 
-    public class J20_MainQuestTests
+    public class MainQuestTests
     {
         [Fact]
         public void RequestCurrentQuest_FillsTheQuest_MainQuestPushReplacesItAndNotifies()

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Game.Tests.Jobs
 {
-    public class J27_NetworkRecoveryTests
+    public class NetworkRecoveryTests
     {
         [Fact]
         public void Login_LoadsTheLastOngoingBattle_ResetClearsIt()

@@ -8,10 +8,10 @@ using static Game.Tests.TestData;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// J6: spell skills (esul upgrade) and the skill item rules. Static data: chain 5101 -> 5102, chain
+    /// Spell skills (esul upgrade) and the skill item rules. Static data: chain 5101 -> 5102, chain
     /// 5201 -> 5202. The stand-in's player has skill 1 (5101, in use) and skill 2 (5201, locked).
     /// </summary>
-    public class J06_SpellSkillsTests
+    public class SpellSkillsTests
     {
         [Fact]
         public void RequestSpellSkillUpgrade_SendsEsulAndLoadsTheUpgradedList()

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Game.Tests.Jobs
 {
-    public class J12_GuildChatTests
+    public class GuildChatTests
     {
         static GuildChatDonation LoadDonation(string shipCode, int myCount)
         {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests.Jobs
 {
-    public class J11_GuildMembershipTests
+    public class GuildMembershipTests
     {
         static Hashtable Member(int uin, int medal, int level, int memberType)
         {

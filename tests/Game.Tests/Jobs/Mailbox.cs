@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Game.Tests.Jobs
 {
-    public class J21_MailboxTests
+    public class MailboxTests
     {
         static Hashtable Log(string battleId, long timestamp)
         {

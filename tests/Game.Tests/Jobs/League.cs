@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Game.Tests.Jobs
 {
-    public class J17_LeagueTests
+    public class LeagueTests
     {
         [Fact]
         public void Login_LoadsTheLeagueInfo_AndTheCurrentLeagueModelHoldsOnlyLeagueDependentChests()

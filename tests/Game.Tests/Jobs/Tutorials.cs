@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Game.Tests.Jobs
 {
-    public class J26_TutorialsTests
+    public class TutorialsTests
     {
         [Fact]
         public void SyncTuitionStateToServer_SetsLowerBitsAndSendsOnlyWhenItsOwnBitIsNew()

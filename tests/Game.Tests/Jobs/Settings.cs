@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Game.Tests.Jobs
 {
-    public class J25_SettingsTests
+    public class SettingsTests
     {
         [Fact]
         public void RequestBindThirdParty_ServerKeepsTheBinding_LocalPlayerCountsAsBound()

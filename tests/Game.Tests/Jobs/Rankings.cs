@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests.Jobs
 {
-    public class J18_RankingsTests
+    public class RankingsTests
     {
         static Hashtable RankedPlayer(int rank, int uin, int medal)
         {

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Game.Tests.Jobs
 {
-    public class J23_ProfileTests
+    public class ProfileTests
     {
         [Fact]
         public void RequestPlayerInfo_BuildsTheVisitedPlayerAndRegistersIt_UnknownUinFails()

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Game.Tests.Jobs
 {
-    public class J22_BattleReplayTests
+    public class BattleReplayTests
     {
         static Hashtable RequestPlayback(string battleId)
         {

@@ -12,9 +12,9 @@ using static Game.Tests.TestData;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// J1: the home port's resources and red dots, from the login answer and the puic / pdot pushes; the town camera's drag.
+    /// The home port's resources and red dots, from the login answer and the puic / pdot pushes; the town camera's drag.
     /// </summary>
-    public class J01_HomePortTests
+    public class HomePortTests
     {
         [Fact]
         public void LoginAndPushes_FillResourcesAndRedDots()

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests.Jobs
 {
-    public class J10_FriendsTests
+    public class FriendsTests
     {
         static Hashtable FriendRow(int uin, string name, int online, int medal, int level)
         {

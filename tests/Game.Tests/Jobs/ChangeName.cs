@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests.Jobs
 {
-    public class J24_ChangeNameTests
+    public class ChangeNameTests
     {
         /// <summary>
         /// The rename dialog as its prefab would give it: an input field, the gem/notice parts and the continue button.

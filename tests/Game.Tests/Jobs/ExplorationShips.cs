@@ -9,10 +9,10 @@ using static Game.Tests.TestData;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// J3: exploration ships (fsip explorate / quicken / hire) and their timer, hire and lock rules.
+    /// Exploration ships (fsip explorate / quicken / hire) and their timer, hire and lock rules.
     /// Static data: 1701 explores 3600 s for a priate_chest, hires for 10 honour (first hire discount 0.8).
     /// </summary>
-    public class J03_ExplorationShipsTests
+    public class ExplorationShipsTests
     {
         static ExplorationShipModel Ship(params object[] keysAndValues)
         {

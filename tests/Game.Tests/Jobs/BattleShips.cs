@@ -10,11 +10,11 @@ using static Game.Tests.TestData;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// J4: battleships (bsup upgrade) and the fleet's ship rules. Static data: 10101 / 10301 white (Common),
+    /// Battleships (bsup upgrade) and the fleet's ship rules. Static data: 10101 / 10301 white (Common),
     /// 10201 blue (Rare), all Hp 100 at level 1; level 2 (x02) is the top and needs 2 cards and 100 gold.
     /// The stand-in's player owns ships 11 (10101, 3 cards), 12 (10201, 1 card), 13 (10301), all in lineup 1.
     /// </summary>
-    public class J04_BattleShipsTests
+    public class BattleShipsTests
     {
         static BattleShipModel Ship(int id, int protypeId, int level, int cards)
         {

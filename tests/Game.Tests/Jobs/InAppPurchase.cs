@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests.Jobs
 {
-    public class J14_InAppPurchaseTests
+    public class InAppPurchaseTests
     {
         static IAPShopItem LoadShopAndGetGems(string productId)
         {

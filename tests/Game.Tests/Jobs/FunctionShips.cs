@@ -8,11 +8,11 @@ using static Game.Tests.TestData;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// J2: function ships (fsip upgrade / activate / gather) and their upgrade and gold rules.
+    /// Function ships (fsip upgrade / activate / gather) and their upgrade and gold rules.
     /// Static data: merchant level 1 (1501) output 10 gold an hour, capacity 1000, collect time 60 s;
     /// level 2 (1502) needs player level 2 and 500 gold.
     /// </summary>
-    public class J02_FunctionShipsTests
+    public class FunctionShipsTests
     {
         static MerchantShipModel Merchant(int level, bool locked, long workSeconds)
         {

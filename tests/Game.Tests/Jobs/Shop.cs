@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests.Jobs
 {
-    public class J13_ShopTests
+    public class ShopTests
     {
         static BattleShipShopItem Offer(int protypeId)
         {
@@ -109,7 +109,7 @@ namespace Game.Tests.Jobs
             BattleShipShopItem otherCommon = Offer(10301);
             var list = new System.Collections.Generic.List<BattleShipShopItem> { common, null, otherCommon, rare };
             list.Sort(BattleShipShopItem.BattleShipSortByQuality);
-            // The comparer answers 1 for (item, null): a null sorts ahead of every item (jobs.md says "nulls last").
+            // The comparer answers 1 for (item, null): a null sorts ahead of every item.
             Assert.Equal(new BattleShipShopItem[] { null, rare, otherCommon, common }, list.ToArray());
         }
 

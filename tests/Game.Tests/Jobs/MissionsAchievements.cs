@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests.Jobs
 {
-    public class J19_MissionsAchievementsTests
+    public class MissionsAchievementsTests
     {
         /// <summary>
         /// Runs one of MissionData's private steps (LoadData / LoadMissionDataChanged) on a table as the server sends it.

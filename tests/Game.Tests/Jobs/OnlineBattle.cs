@@ -14,10 +14,10 @@ using static Game.Tests.TestData;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// J7: online PVP: mach and the mchp push that loads the battle, a battle won by shots on every rival ship
+    /// Online PVP: mach and the mchp push that loads the battle, a battle won by shots on every rival ship
     /// cell, and the battle rules (process queue, data version, round, cast lock, cell keys, the aim's cast onto the sea).
     /// </summary>
-    public class J07_OnlineBattleTests
+    public class OnlineBattleTests
     {
         static CastingParams Cast(int operationCount, long timestamp)
         {

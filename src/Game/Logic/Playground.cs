@@ -136,11 +136,11 @@ namespace Telnenex.SailCraft.Game.Logic
         /// </summary>
         private void AdjustChessBoardSpawnPoints(int selfFleetColumns, int rivalFleetColumns)
         {
-            float num = this.ChessboardEdgeGapToPlaygroundCenter;
+            float edgeGap = this.ChessboardEdgeGapToPlaygroundCenter;
             float num2 = ((float) selfFleetColumns) / 2f;
-            this.chessBoardSpawnPoints[0].x = -(num2 + num);
+            this.chessBoardSpawnPoints[0].x = -(num2 + edgeGap);
             float num3 = ((float) rivalFleetColumns) / 2f;
-            this.chessBoardSpawnPoints[1].x = num3 + num;
+            this.chessBoardSpawnPoints[1].x = num3 + edgeGap;
         }
 
         /// <summary>
@@ -150,34 +150,34 @@ namespace Telnenex.SailCraft.Game.Logic
         /// </summary>
         private void AdjustIsland(int row)
         {
-            float num = (((float) (row + 2)) / 2f) + 0.5f;
+            float islandOffsetZ = (((float) (row + 2)) / 2f) + 0.5f;
             // Both island children are dereferenced without null checks, so every battle sea
             // surface must contain them under these exact names.
-            Transform child = this.mBattleSeaSurface.transform.Find("prefab_bf_island01");
-            Transform transform2 = this.mBattleSeaSurface.transform.Find("prefab_bf_island02");
-            GraphicQualityManager.GetInstance().EnableEffect(GraphicQualityManager.GraphicQuality.Medium, child);
-            GraphicQualityManager.GetInstance().EnableEffect(GraphicQualityManager.GraphicQuality.Medium, transform2);
-            NGUITools.SetLayer(child.gameObject, LayerUtils.LayerTransparentFX);
-            NGUITools.SetLayer(transform2.gameObject, LayerUtils.LayerTransparentFX);
-            Vector3 zero = Vector3.zero;
-            Vector3 vector2 = Vector3.zero;
-            zero.z += num;
-            vector2.z -= num;
-            child.position = zero;
-            transform2.position = vector2;
-            splineMove componentInChildren = child.GetComponentInChildren<splineMove>();
-            if (componentInChildren != null)
+            Transform island01 = this.mBattleSeaSurface.transform.Find("prefab_bf_island01");
+            Transform island02 = this.mBattleSeaSurface.transform.Find("prefab_bf_island02");
+            GraphicQualityManager.GetInstance().EnableEffect(GraphicQualityManager.GraphicQuality.Medium, island01);
+            GraphicQualityManager.GetInstance().EnableEffect(GraphicQualityManager.GraphicQuality.Medium, island02);
+            NGUITools.SetLayer(island01.gameObject, LayerUtils.LayerTransparentFX);
+            NGUITools.SetLayer(island02.gameObject, LayerUtils.LayerTransparentFX);
+            Vector3 island01Position = Vector3.zero;
+            Vector3 island02Position = Vector3.zero;
+            island01Position.z += islandOffsetZ;
+            island02Position.z -= islandOffsetZ;
+            island01.position = island01Position;
+            island02.position = island02Position;
+            splineMove island01Move = island01.GetComponentInChildren<splineMove>();
+            if (island01Move != null)
             {
                 // The spline movers are reset before they start, so each battle begins their path
                 // from the first waypoint.
-                componentInChildren.ResetToStart();
-                componentInChildren.StartMove();
+                island01Move.ResetToStart();
+                island01Move.StartMove();
             }
-            splineMove move2 = transform2.GetComponentInChildren<splineMove>();
-            if (move2 != null)
+            splineMove island02Move = island02.GetComponentInChildren<splineMove>();
+            if (island02Move != null)
             {
-                move2.ResetToStart();
-                move2.StartMove();
+                island02Move.ResetToStart();
+                island02Move.StartMove();
             }
         }
 

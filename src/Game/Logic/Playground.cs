@@ -471,45 +471,45 @@ namespace Telnenex.SailCraft.Game.Logic
         public void DoLocalPlayerShipMoving(float duration, TweenCallback onCompleted)
         {
             LoggerSingleton<AppLogger>.Info("DoLocalPlayerShipMoving", new object[0]);
-            List<Transform> list = new List<Transform>();
-            Transform transform = this.mBattleSeaSurface.transform.Find("my_fleet");
+            List<Transform> anchors = new List<Transform>();
+            Transform fleetRoot = this.mBattleSeaSurface.transform.Find("my_fleet");
             // Anchors are looked up by number from dummy_01 up to the child count. Missing numbers
             // are skipped, so the list can be shorter than the number of children.
-            for (int i = 1; i <= transform.childCount; i++)
+            for (int i = 1; i <= fleetRoot.childCount; i++)
             {
-                Transform item = transform.Find(string.Format("dummy_{0:D2}", i));
-                if (item != null)
+                Transform anchor = fleetRoot.Find(string.Format("dummy_{0:D2}", i));
+                if (anchor != null)
                 {
-                    list.Add(item);
+                    anchors.Add(anchor);
                 }
             }
             // If the scene has no "my_fleet_target" node, the default board offset of -3.6 on x is
             // used as the destination.
-            Vector3 a = new Vector3(-3.6f, 0f, 0f);
-            Transform transform3 = this.mBattleSeaSurface.transform.Find("my_fleet_target");
-            if (transform3)
+            Vector3 targetPos = new Vector3(-3.6f, 0f, 0f);
+            Transform targetNode = this.mBattleSeaSurface.transform.Find("my_fleet_target");
+            if (targetNode)
             {
-                a = transform3.position;
+                targetPos = targetNode.position;
             }
             // A single x offset is applied to every anchor, so the fleet keeps its shape while it
             // moves. For example, a target at -3.6 with the group at -12 moves each ship by 8.4.
-            float num = a.x - transform.position.x;
+            float offsetX = targetPos.x - fleetRoot.position.x;
             Sequence s = DOTween.Sequence();
-            PlayerModel model2 = BattleProcess.Instance.GetPlayer(this.LocalPlayer.Uin);
-            List<ShipView> list3 = RoomMgr.Instance.GetFleetView(model2).InFormationBattleShipViewList;
-            for (int j = 0; j < list3.Count; j++)
+            PlayerModel player = BattleProcess.Instance.GetPlayer(this.LocalPlayer.Uin);
+            List<ShipView> shipViews = RoomMgr.Instance.GetFleetView(player).InFormationBattleShipViewList;
+            for (int j = 0; j < shipViews.Count; j++)
             {
-                ShipView view = list3[j];
+                ShipView view = shipViews[j];
                 view.ShipGameObject.SetActive(true);
                 // When there are more ships than anchors, the extra ships all share the last
                 // anchor. With no anchors at all, this index is -1 and the list lookup throws.
-                int index = Mathf.Min(j, list.Count - 1);
-                Transform transform4 = list[index];
-                view.ShipGameObject.transform.position = transform4.position;
-                view.ShipGameObject.transform.rotation = transform4.rotation;
+                int index = Mathf.Min(j, anchors.Count - 1);
+                Transform shipAnchor = anchors[index];
+                view.ShipGameObject.transform.position = shipAnchor.position;
+                view.ShipGameObject.transform.rotation = shipAnchor.rotation;
                 view.ShipComponent.SpawnWaveFX();
                 view.ShipComponent.PlayAnimation(ShipAnimatorState.Move, false);
-                Vector3 dstPos = this.GetShipMoveInDestination(transform4, num);
+                Vector3 dstPos = this.GetShipMoveInDestination(shipAnchor, offsetX);
                 // Each ship removes its own wave effect when its move finishes. onCompleted runs
                 // after all the joined moves are done.
                 s.Join(view.ShipGameObject.transform.DOMove(dstPos, duration, false).OnComplete<Tweener>(delegate
@@ -527,37 +527,37 @@ namespace Telnenex.SailCraft.Game.Logic
         public void DoRivalPlayerShipMoving(float duration, TweenCallback onCompleted)
         {
             LoggerSingleton<AppLogger>.Info("DoRivalPlayerShipMoving", new object[0]);
-            List<Transform> list = new List<Transform>();
-            Transform transform = this.mBattleSeaSurface.transform.Find("enemy_fleet");
-            for (int i = 1; i <= transform.childCount; i++)
+            List<Transform> anchors = new List<Transform>();
+            Transform fleetRoot = this.mBattleSeaSurface.transform.Find("enemy_fleet");
+            for (int i = 1; i <= fleetRoot.childCount; i++)
             {
-                Transform item = transform.Find(string.Format("dummy_{0:D2}", i));
-                if (item != null)
+                Transform anchor = fleetRoot.Find(string.Format("dummy_{0:D2}", i));
+                if (anchor != null)
                 {
-                    list.Add(item);
+                    anchors.Add(anchor);
                 }
             }
-            Vector3 a = new Vector3(3.6f, 0f, 0f);
-            Transform transform3 = this.mBattleSeaSurface.transform.Find("enemy_fleet_target");
-            if (transform3)
+            Vector3 targetPos = new Vector3(3.6f, 0f, 0f);
+            Transform targetNode = this.mBattleSeaSurface.transform.Find("enemy_fleet_target");
+            if (targetNode)
             {
-                a = transform3.position;
+                targetPos = targetNode.position;
             }
-            float num = a.x - transform.position.x;
+            float offsetX = targetPos.x - fleetRoot.position.x;
             Sequence s = DOTween.Sequence();
-            PlayerModel model2 = BattleProcess.Instance.GetPlayer(this.RivalPlayer.Uin);
-            List<ShipView> list3 = RoomMgr.Instance.GetFleetView(model2).InFormationBattleShipViewList;
-            for (int j = 0; j < list3.Count; j++)
+            PlayerModel player = BattleProcess.Instance.GetPlayer(this.RivalPlayer.Uin);
+            List<ShipView> shipViews = RoomMgr.Instance.GetFleetView(player).InFormationBattleShipViewList;
+            for (int j = 0; j < shipViews.Count; j++)
             {
-                ShipView view = list3[j];
+                ShipView view = shipViews[j];
                 view.ShipGameObject.SetActive(true);
-                int index = Mathf.Min(j, list.Count - 1);
-                Transform transform4 = list[index];
-                view.ShipGameObject.transform.position = transform4.position;
-                view.ShipGameObject.transform.rotation = transform4.rotation;
+                int index = Mathf.Min(j, anchors.Count - 1);
+                Transform shipAnchor = anchors[index];
+                view.ShipGameObject.transform.position = shipAnchor.position;
+                view.ShipGameObject.transform.rotation = shipAnchor.rotation;
                 view.ShipComponent.SpawnWaveFX();
                 view.ShipComponent.PlayAnimation(ShipAnimatorState.Move, false);
-                Vector3 dstPos = this.GetShipMoveInDestination(transform4, num);
+                Vector3 dstPos = this.GetShipMoveInDestination(shipAnchor, offsetX);
                 s.Join(view.ShipGameObject.transform.DOMove(dstPos, duration, false).OnComplete<Tweener>(delegate
                 {
                     view.ShipComponent.DespawnWaveFX();
@@ -1140,38 +1140,38 @@ namespace Telnenex.SailCraft.Game.Logic
         public void PlaceLocalPlayerShipsAtDstPosition()
         {
             LoggerSingleton<AppLogger>.Info("PlaceLocalPlayerShipsAtDstPosition", new object[0]);
-            List<Transform> list = new List<Transform>();
-            Transform transform = this.mBattleSeaSurface.transform.Find("my_fleet");
-            for (int i = 1; i <= transform.childCount; i++)
+            List<Transform> anchors = new List<Transform>();
+            Transform fleetRoot = this.mBattleSeaSurface.transform.Find("my_fleet");
+            for (int i = 1; i <= fleetRoot.childCount; i++)
             {
-                Transform item = transform.Find(string.Format("dummy_{0:D2}", i));
-                if (item != null)
+                Transform anchor = fleetRoot.Find(string.Format("dummy_{0:D2}", i));
+                if (anchor != null)
                 {
-                    list.Add(item);
+                    anchors.Add(anchor);
                 }
             }
-            Vector3 a = new Vector3(-3.6f, 0f, 0f);
-            Transform transform3 = this.mBattleSeaSurface.transform.Find("my_fleet_target");
-            if (transform3)
+            Vector3 targetPos = new Vector3(-3.6f, 0f, 0f);
+            Transform targetNode = this.mBattleSeaSurface.transform.Find("my_fleet_target");
+            if (targetNode)
             {
-                a = transform3.position;
+                targetPos = targetNode.position;
             }
-            float num = a.x - transform.position.x;
+            float offsetX = targetPos.x - fleetRoot.position.x;
             Sequence sequence = DOTween.Sequence();
-            PlayerModel model2 = BattleProcess.Instance.GetPlayer(this.LocalPlayer.Uin);
-            List<ShipView> list3 = RoomMgr.Instance.GetFleetView(model2).InFormationBattleShipViewList;
-            for (int j = 0; j < list3.Count; j++)
+            PlayerModel player = BattleProcess.Instance.GetPlayer(this.LocalPlayer.Uin);
+            List<ShipView> shipViews = RoomMgr.Instance.GetFleetView(player).InFormationBattleShipViewList;
+            for (int j = 0; j < shipViews.Count; j++)
             {
-                ShipView view = list3[j];
+                ShipView view = shipViews[j];
                 view.ShipGameObject.SetActive(true);
-                int index = Mathf.Min(j, list.Count - 1);
-                Transform transform4 = list[index];
-                view.ShipGameObject.transform.position = transform4.position;
-                view.ShipGameObject.transform.rotation = transform4.rotation;
+                int index = Mathf.Min(j, anchors.Count - 1);
+                Transform shipAnchor = anchors[index];
+                view.ShipGameObject.transform.position = shipAnchor.position;
+                view.ShipGameObject.transform.rotation = shipAnchor.rotation;
                 view.ShipComponent.SpawnWaveFX();
                 view.ShipComponent.PlayAnimation(ShipAnimatorState.Move, false);
-                Vector3 vector3 = this.GetShipMoveInDestination(transform4, num);
-                view.ShipGameObject.transform.position = vector3;
+                Vector3 dstPos = this.GetShipMoveInDestination(shipAnchor, offsetX);
+                view.ShipGameObject.transform.position = dstPos;
             }
         }
 
@@ -1218,38 +1218,38 @@ namespace Telnenex.SailCraft.Game.Logic
         public void PlaceRivalPlayerShipsAtDstPosition()
         {
             LoggerSingleton<AppLogger>.Info("PlaceRivalPlayerShipsAtDstPosition", new object[0]);
-            List<Transform> list = new List<Transform>();
-            Transform transform = this.mBattleSeaSurface.transform.Find("enemy_fleet");
-            for (int i = 1; i <= transform.childCount; i++)
+            List<Transform> anchors = new List<Transform>();
+            Transform fleetRoot = this.mBattleSeaSurface.transform.Find("enemy_fleet");
+            for (int i = 1; i <= fleetRoot.childCount; i++)
             {
-                Transform item = transform.Find(string.Format("dummy_{0:D2}", i));
-                if (item != null)
+                Transform anchor = fleetRoot.Find(string.Format("dummy_{0:D2}", i));
+                if (anchor != null)
                 {
-                    list.Add(item);
+                    anchors.Add(anchor);
                 }
             }
-            Vector3 a = new Vector3(3.6f, 0f, 0f);
-            Transform transform3 = this.mBattleSeaSurface.transform.Find("enemy_fleet_target");
-            if (transform3)
+            Vector3 targetPos = new Vector3(3.6f, 0f, 0f);
+            Transform targetNode = this.mBattleSeaSurface.transform.Find("enemy_fleet_target");
+            if (targetNode)
             {
-                a = transform3.position;
+                targetPos = targetNode.position;
             }
-            float num = a.x - transform.position.x;
+            float offsetX = targetPos.x - fleetRoot.position.x;
             Sequence sequence = DOTween.Sequence();
-            PlayerModel model2 = BattleProcess.Instance.GetPlayer(this.RivalPlayer.Uin);
-            List<ShipView> list3 = RoomMgr.Instance.GetFleetView(model2).InFormationBattleShipViewList;
-            for (int j = 0; j < list3.Count; j++)
+            PlayerModel player = BattleProcess.Instance.GetPlayer(this.RivalPlayer.Uin);
+            List<ShipView> shipViews = RoomMgr.Instance.GetFleetView(player).InFormationBattleShipViewList;
+            for (int j = 0; j < shipViews.Count; j++)
             {
-                ShipView view = list3[j];
+                ShipView view = shipViews[j];
                 view.ShipGameObject.SetActive(true);
-                int index = Mathf.Min(j, list.Count - 1);
-                Transform transform4 = list[index];
-                view.ShipGameObject.transform.position = transform4.position;
-                view.ShipGameObject.transform.rotation = transform4.rotation;
+                int index = Mathf.Min(j, anchors.Count - 1);
+                Transform shipAnchor = anchors[index];
+                view.ShipGameObject.transform.position = shipAnchor.position;
+                view.ShipGameObject.transform.rotation = shipAnchor.rotation;
                 view.ShipComponent.SpawnWaveFX();
                 view.ShipComponent.PlayAnimation(ShipAnimatorState.Move, false);
-                Vector3 vector3 = this.GetShipMoveInDestination(transform4, num);
-                view.ShipGameObject.transform.position = vector3;
+                Vector3 dstPos = this.GetShipMoveInDestination(shipAnchor, offsetX);
+                view.ShipGameObject.transform.position = dstPos;
             }
         }
 

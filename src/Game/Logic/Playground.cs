@@ -433,10 +433,10 @@ namespace Telnenex.SailCraft.Game.Logic
                 s.Join(t);
             }
             s.AppendCallback(onCompleted);
-            foreach (ShipFormationItem item2 in player.CurrentBattleFormation.ShipFormationList)
+            foreach (ShipFormationItem item in player.CurrentBattleFormation.ShipFormationList)
             {
-                ShipView view3 = RoomMgr.Instance.GetFleetView(player).GetBattleShipView(item2.shipId);
-                view3.gameObject.SetActive(true);
+                ShipView battleShipView = RoomMgr.Instance.GetFleetView(player).GetBattleShipView(item.shipId);
+                battleShipView.gameObject.SetActive(true);
             }
         }
 
@@ -453,11 +453,11 @@ namespace Telnenex.SailCraft.Game.Logic
                 ShipView battleShipView = RoomMgr.Instance.GetFleetView(player).GetBattleShipView(item.shipId);
                 Tween t = battleShipView.ShipComponent.ShipMaterial.StartFadeOut(item.BattleShipProtype.Quality, duration, true, null);
                 s.Join(t);
-                ParticleSystem[] componentsInChildren = battleShipView.ShipGameObject.GetComponentsInChildren<ParticleSystem>();
-                for (int i = 0; i < componentsInChildren.Length; i++)
+                ParticleSystem[] particleSystems = battleShipView.ShipGameObject.GetComponentsInChildren<ParticleSystem>();
+                for (int i = 0; i < particleSystems.Length; i++)
                 {
-                    componentsInChildren[i].Clear();
-                    componentsInChildren[i].Stop();
+                    particleSystems[i].Clear();
+                    particleSystems[i].Stop();
                 }
             }
             s.AppendCallback(onCompleted);
@@ -603,16 +603,16 @@ namespace Telnenex.SailCraft.Game.Logic
                     battleShipView.DespawnShipGameObject();
                 }
             }
-            BattleFormation formation2 = this.RivalPlayer.CurrentBattleFormation;
-            foreach (ShipFormationItem item2 in formation2.ShipFormationList)
+            BattleFormation rivalFormation = this.RivalPlayer.CurrentBattleFormation;
+            foreach (ShipFormationItem rivalItem in rivalFormation.ShipFormationList)
             {
-                ShipView view2 = RoomMgr.Instance.GetFleetView(this.RivalPlayer).GetBattleShipView(item2.shipId);
-                if ((view2 != null) && (view2.ShipGameObject != null))
+                ShipView rivalShipView = RoomMgr.Instance.GetFleetView(this.RivalPlayer).GetBattleShipView(rivalItem.shipId);
+                if ((rivalShipView != null) && (rivalShipView.ShipGameObject != null))
                 {
                     // Rival ships are activated before they are despawned, since some of them may
                     // still be hidden at game over.
-                    view2.ShipGameObject.SetActive(true);
-                    view2.DespawnShipGameObject();
+                    rivalShipView.ShipGameObject.SetActive(true);
+                    rivalShipView.DespawnShipGameObject();
                 }
             }
         }
@@ -624,24 +624,24 @@ namespace Telnenex.SailCraft.Game.Logic
         public System.Collections.ArrayList GetPlayersChessboardCrc32Hashtable()
         {
             ArrayList list = new ArrayList();
-            Hashtable value = new Hashtable();
-            value.Add("uin", this.LocalPlayer.Uin);
-            ChessBoard chessboard = this.GetChessboard(this.LocalPlayer.Uin);
-            value.Add("code", chessboard.GetCRC32());
+            Hashtable localEntry = new Hashtable();
+            localEntry.Add("uin", this.LocalPlayer.Uin);
+            ChessBoard localBoard = this.GetChessboard(this.LocalPlayer.Uin);
+            localEntry.Add("code", localBoard.GetCRC32());
             if (LocalConfiguration.Instance.ServerEnvironment != LocalConfiguration.EnumServerEnviroment.Release)
             {
-                value.Add("crc32", chessboard.GetCRC32String());
+                localEntry.Add("crc32", localBoard.GetCRC32String());
             }
-            list.Add(value);
-            Hashtable hashtable2 = new Hashtable();
-            hashtable2.Add("uin", this.RivalPlayer.Uin);
-            ChessBoard board2 = this.GetChessboard(this.RivalPlayer.Uin);
-            hashtable2.Add("code", board2.GetCRC32());
+            list.Add(localEntry);
+            Hashtable rivalEntry = new Hashtable();
+            rivalEntry.Add("uin", this.RivalPlayer.Uin);
+            ChessBoard rivalBoard = this.GetChessboard(this.RivalPlayer.Uin);
+            rivalEntry.Add("code", rivalBoard.GetCRC32());
             if (LocalConfiguration.Instance.ServerEnvironment != LocalConfiguration.EnumServerEnviroment.Release)
             {
-                hashtable2.Add("crc32", board2.GetCRC32String());
+                rivalEntry.Add("crc32", rivalBoard.GetCRC32String());
             }
-            list.Add(hashtable2);
+            list.Add(rivalEntry);
             return list;
         }
 

@@ -877,27 +877,27 @@ namespace Telnenex.SailCraft.Game.Logic
                 }
                 this.mCellMaterialsDict.Add(MATERIAL_CELL_SELF_TAKEN, this.mSelfCellTakenMaterial);
                 this.mPrefabTorpedo = assetBundle.LoadAsset("prefab_torpedo") as GameObject;
-                GameObject setInstallationPrefab = assetBundle.LoadAsset("prefab_mortartower") as GameObject;
-                GameObject obj3 = assetBundle.LoadAsset("prefab_salvotower") as GameObject;
-                GameObject obj4 = assetBundle.LoadAsset("prefab_lifeboat") as GameObject;
-                GameObject obj5 = assetBundle.LoadAsset("prefab_countermine") as GameObject;
-                GameObject obj6 = assetBundle.LoadAsset("prefab_magnetmine") as GameObject;
-                GameObject obj7 = assetBundle.LoadAsset("prefab_ew2aasa_decoy") as GameObject;
-                GameObject obj8 = assetBundle.LoadAsset("prefab_eg3aasa_decoy") as GameObject;
-                GameObject obj9 = assetBundle.LoadAsset("prefab_ev4aasa_decoy") as GameObject;
-                GameObject obj10 = assetBundle.LoadAsset("prefab_burst_marker") as GameObject;
+                GameObject mortarTowerPrefab = assetBundle.LoadAsset("prefab_mortartower") as GameObject;
+                GameObject salvoTowerPrefab = assetBundle.LoadAsset("prefab_salvotower") as GameObject;
+                GameObject lifeboatPrefab = assetBundle.LoadAsset("prefab_lifeboat") as GameObject;
+                GameObject counterminePrefab = assetBundle.LoadAsset("prefab_countermine") as GameObject;
+                GameObject magnetminePrefab = assetBundle.LoadAsset("prefab_magnetmine") as GameObject;
+                GameObject ew2aasaDecoyPrefab = assetBundle.LoadAsset("prefab_ew2aasa_decoy") as GameObject;
+                GameObject eg3aasaDecoyPrefab = assetBundle.LoadAsset("prefab_eg3aasa_decoy") as GameObject;
+                GameObject ev4aasaDecoyPrefab = assetBundle.LoadAsset("prefab_ev4aasa_decoy") as GameObject;
+                GameObject burstMarkerPrefab = assetBundle.LoadAsset("prefab_burst_marker") as GameObject;
                 // Prefabs are registered under their full asset names.
                 // SpawnSetInstallationGameObject also accepts the name without the "prefab_"
                 // prefix.
-                this.AddSetInstallationObjectPrefab("prefab_mortartower", setInstallationPrefab);
-                this.AddSetInstallationObjectPrefab("prefab_salvotower", obj3);
-                this.AddSetInstallationObjectPrefab("prefab_lifeboat", obj4);
-                this.AddSetInstallationObjectPrefab("prefab_countermine", obj5);
-                this.AddSetInstallationObjectPrefab("prefab_magnetmine", obj6);
-                this.AddSetInstallationObjectPrefab("prefab_eg3aasa_decoy", obj8);
-                this.AddSetInstallationObjectPrefab("prefab_ev4aasa_decoy", obj9);
-                this.AddSetInstallationObjectPrefab("prefab_ew2aasa_decoy", obj7);
-                this.AddSetInstallationObjectPrefab("prefab_burst_marker", obj10);
+                this.AddSetInstallationObjectPrefab("prefab_mortartower", mortarTowerPrefab);
+                this.AddSetInstallationObjectPrefab("prefab_salvotower", salvoTowerPrefab);
+                this.AddSetInstallationObjectPrefab("prefab_lifeboat", lifeboatPrefab);
+                this.AddSetInstallationObjectPrefab("prefab_countermine", counterminePrefab);
+                this.AddSetInstallationObjectPrefab("prefab_magnetmine", magnetminePrefab);
+                this.AddSetInstallationObjectPrefab("prefab_eg3aasa_decoy", eg3aasaDecoyPrefab);
+                this.AddSetInstallationObjectPrefab("prefab_ev4aasa_decoy", ev4aasaDecoyPrefab);
+                this.AddSetInstallationObjectPrefab("prefab_ew2aasa_decoy", ew2aasaDecoyPrefab);
+                this.AddSetInstallationObjectPrefab("prefab_burst_marker", burstMarkerPrefab);
             }
         }
 

@@ -799,11 +799,11 @@ namespace Telnenex.SailCraft.Game.Logic
         {
             int col;
             int row;
-            int num3;
-            ChessBoard localPlayerActiveSkillCastTargetChessBoard = this.GetLocalPlayerActiveSkillCastTargetChessBoard(skillId, out num3);
+            int chessboardOwnerPlayerUin;
+            ChessBoard localPlayerActiveSkillCastTargetChessBoard = this.GetLocalPlayerActiveSkillCastTargetChessBoard(skillId, out chessboardOwnerPlayerUin);
             if (localPlayerActiveSkillCastTargetChessBoard != null)
             {
-                SkillIndicator indicator = IndicatorMgr.Instance.GetIndicator(num3, skillId);
+                SkillIndicator indicator = IndicatorMgr.Instance.GetIndicator(chessboardOwnerPlayerUin, skillId);
                 localPlayerActiveSkillCastTargetChessBoard.InitSkillIndicatorSightBeadPosition(indicator, skillId, out col, out row);
             }
         }
@@ -931,8 +931,8 @@ namespace Telnenex.SailCraft.Game.Logic
                             List<CellInChessBoardIndex> positionList = item.positionList;
                             for (int k = 0; k < positionList.Count; k++)
                             {
-                                CellInChessBoardIndex index2 = positionList[k];
-                                if ((index2.col == pos.colIndexInChessboard) && (index2.row == pos.rowIndexInChessboard))
+                                CellInChessBoardIndex shipCell = positionList[k];
+                                if ((shipCell.col == pos.colIndexInChessboard) && (shipCell.row == pos.rowIndexInChessboard))
                                 {
                                     battleShipView.ShipComponent.PlayAnimation(ShipAnimatorState.Hit, false);
                                     set.Add(battleShipView);
@@ -1191,9 +1191,9 @@ namespace Telnenex.SailCraft.Game.Logic
         /// </summary>
         private void PlacePlayerCellsAndShips(PlayerModel player)
         {
-            bool flag = player.Uin == this.LocalPlayer.Uin;
+            bool isLocalPlayer = player.Uin == this.LocalPlayer.Uin;
             ChessBoard chessboard = this.GetChessboard(player.Uin);
-            if (flag)
+            if (isLocalPlayer)
             {
                 chessboard.PlaceAllCells(this.mSelfCellDefaultMaterial);
             }
@@ -1202,7 +1202,7 @@ namespace Telnenex.SailCraft.Game.Logic
                 chessboard.PlaceAllCells(this.mRivalCellDefaultMaterial);
             }
             BattleFormation currentBattleFormation = player.CurrentBattleFormation;
-            this.PlaceBattleFormactionShip(player, flag);
+            this.PlaceBattleFormactionShip(player, isLocalPlayer);
             chessboard.HideAllFillersCell(currentBattleFormation.FillerList);
         }
 
@@ -1476,17 +1476,17 @@ namespace Telnenex.SailCraft.Game.Logic
         /// </summary>
         public UnityEngine.Transform PlayTorpedoFX(int uin, int torpedoHitStartCellColIndex, int torpedoHitStartCellRowIndex, int torpedoHitEndCellColIndex, int torpedoHitEndCellRowIndex, List<CellInChessBoardIndex> hitCellsHasObject, int hit, SkillChainInfo skillChainInfo, CastingParams castingParams)
         {
-            GameObject obj2 = UnityEngine.Object.Instantiate<GameObject>(this.mPrefabTorpedo);
+            GameObject torpedo = UnityEngine.Object.Instantiate<GameObject>(this.mPrefabTorpedo);
             ChessBoard chessboard = this.mChessBoardDict[uin];
             if (chessboard != null)
             {
                 Vector3 eulerAngles = chessboard.RootTransform.eulerAngles;
-                obj2.transform.eulerAngles = new Vector3(eulerAngles.x, eulerAngles.y - 90f, eulerAngles.z);
-                chessboard.PlayTorpedoFXAnimation(obj2, torpedoHitStartCellColIndex, torpedoHitStartCellRowIndex, torpedoHitEndCellColIndex, torpedoHitEndCellRowIndex, hitCellsHasObject, hit, skillChainInfo, castingParams);
+                torpedo.transform.eulerAngles = new Vector3(eulerAngles.x, eulerAngles.y - 90f, eulerAngles.z);
+                chessboard.PlayTorpedoFXAnimation(torpedo, torpedoHitStartCellColIndex, torpedoHitStartCellRowIndex, torpedoHitEndCellColIndex, torpedoHitEndCellRowIndex, hitCellsHasObject, hit, skillChainInfo, castingParams);
             }
             // The torpedo transform is returned even when no board exists for the uin. In that
             // case it is left unplaced at its prefab position.
-            return obj2.transform;
+            return torpedo.transform;
         }
 
         /// <summary>
@@ -1572,14 +1572,14 @@ namespace Telnenex.SailCraft.Game.Logic
                             // centre.
                             if (((player.Uin == localPlayer.Uin) && (cell != null)) && ((cell.takenBy != null) && (cell.cellGO != null)))
                             {
-                                ShipComponent component2 = cell.takenBy.GetComponent<ShipComponent>();
-                                if (component2 != null)
+                                ShipComponent shipComponent = cell.takenBy.GetComponent<ShipComponent>();
+                                if (shipComponent != null)
                                 {
-                                    Transform nearestHitDummyPoint = component2.GetNearestHitDummyPoint(cell.cellGO.transform.position);
+                                    Transform nearestHitDummyPoint = shipComponent.GetNearestHitDummyPoint(cell.cellGO.transform.position);
                                     if (nearestHitDummyPoint != null)
                                     {
                                         fxTransform.transform.position = nearestHitDummyPoint.position;
-                                        LoggerSingleton<AppLogger>.Debug("Apply Ship Burning FX to ShipModel: {0} Hit Dummy Point: {1}", new object[] { component2.gameObject.name, nearestHitDummyPoint.name });
+                                        LoggerSingleton<AppLogger>.Debug("Apply Ship Burning FX to ShipModel: {0} Hit Dummy Point: {1}", new object[] { shipComponent.gameObject.name, nearestHitDummyPoint.name });
                                     }
                                 }
                             }
@@ -1621,9 +1621,9 @@ namespace Telnenex.SailCraft.Game.Logic
             if (chessboard != null)
             {
                 SkillIndicator indicator = IndicatorMgr.Instance.GetIndicator(targetChessboardOwnerPlayerUin, skillId);
-                int num;
-                int num2;
-                chessboard.InitSkillIndicatorSightBeadPosition(indicator, skillId, out num, out num2);
+                int initCol;
+                int initRow;
+                chessboard.InitSkillIndicatorSightBeadPosition(indicator, skillId, out initCol, out initRow);
                 chessboard.UpdateSkillIndicatorSightBeadPosition(indicator, skillId, col, row);
                 indicator.gameObject.SetActive(true);
             }
@@ -1672,13 +1672,13 @@ namespace Telnenex.SailCraft.Game.Logic
                 }
             }
             this.mGreenCellDict.Clear();
-            foreach (KeyValuePair<ChessboardCell, Transform> pair2 in this.mRedForbidDict)
+            foreach (KeyValuePair<ChessboardCell, Transform> pair in this.mRedForbidDict)
             {
-                ChessboardCell cell2 = pair2.Key;
-                if (cell2 != null)
+                ChessboardCell key = pair.Key;
+                if (key != null)
                 {
-                    Transform transform2 = pair2.Value;
-                    VO<ChessboardSpawnPool>.It.Despawn(transform2);
+                    Transform instance = pair.Value;
+                    VO<ChessboardSpawnPool>.It.Despawn(instance);
                 }
             }
             this.mRedForbidDict.Clear();
@@ -1703,8 +1703,8 @@ namespace Telnenex.SailCraft.Game.Logic
                     }
                     if (this.mRedForbidDict.ContainsKey(key))
                     {
-                        Transform transform2 = this.mRedForbidDict[key];
-                        VO<ChessboardSpawnPool>.It.Despawn(transform2);
+                        Transform instance = this.mRedForbidDict[key];
+                        VO<ChessboardSpawnPool>.It.Despawn(instance);
                         this.mRedForbidDict.Remove(key);
                     }
                 }
@@ -1724,11 +1724,11 @@ namespace Telnenex.SailCraft.Game.Logic
         /// </summary>
         public void UpdateLocalPlayerActiveSkillIndicatorSightBeadPositionByCellIndex(int col, int row, int skillId)
         {
-            int num;
-            ChessBoard localPlayerActiveSkillCastTargetChessBoard = this.GetLocalPlayerActiveSkillCastTargetChessBoard(skillId, out num);
+            int chessboardOwnerPlayerUin;
+            ChessBoard localPlayerActiveSkillCastTargetChessBoard = this.GetLocalPlayerActiveSkillCastTargetChessBoard(skillId, out chessboardOwnerPlayerUin);
             if (localPlayerActiveSkillCastTargetChessBoard != null)
             {
-                SkillIndicator indicator = IndicatorMgr.Instance.GetIndicator(num, skillId);
+                SkillIndicator indicator = IndicatorMgr.Instance.GetIndicator(chessboardOwnerPlayerUin, skillId);
                 if (indicator == null)
                 {
                     LoggerSingleton<AppLogger>.Info(string.Format("Skill: {0} has no indicator.", skillId), new object[0]);
@@ -1746,7 +1746,7 @@ namespace Telnenex.SailCraft.Game.Logic
         /// </summary>
         public bool UpdateLocalPlayerActiveSkillIndicatorSightBeadPositionByPos(Vector3 pos, int skillId)
         {
-            bool flag = false;
+            bool isInBoard = false;
             int chessboardOwnerPlayerUin = 0;
             int cellIndexX = 0;
             int cellIndexZ = 0;
@@ -1755,8 +1755,8 @@ namespace Telnenex.SailCraft.Game.Logic
             {
                 SkillIndicator indicator = IndicatorMgr.Instance.GetIndicator(chessboardOwnerPlayerUin, skillId);
                 Vector3 localPos = localPlayerActiveSkillCastTargetChessBoard.WorldSpace2LocalPos(pos);
-                flag = localPlayerActiveSkillCastTargetChessBoard.Pos2CellIndex(localPos, out cellIndexX, out cellIndexZ);
-                if (flag)
+                isInBoard = localPlayerActiveSkillCastTargetChessBoard.Pos2CellIndex(localPos, out cellIndexX, out cellIndexZ);
+                if (isInBoard)
                 {
                     // Torpedo skills always aim from the last column, so only the row follows the
                     // pointer. On a 10-column board the column is always 9.
@@ -1777,7 +1777,7 @@ namespace Telnenex.SailCraft.Game.Logic
                     IndicatorMgr.Instance.DismissIndicator();
                 }
             }
-            return flag;
+            return isInBoard;
         }
 
         private ChessboardCell GetChessboardCell(int uin, int col, int row)

@@ -1900,13 +1900,13 @@ namespace Telnenex.SailCraft.Game.Logic
         /// </summary>
         public void RefreshBattleShipsStatus(int uin)
         {
-            Telnenex.SailCraft.Game.Battle.BattleStatus localPlayerBattleStatus = Telnenex.SailCraft.Game.Battle.BattleProcess.Instance.LocalPlayerBattleStatus;
+            Telnenex.SailCraft.Game.Battle.BattleStatus battleStatus = Telnenex.SailCraft.Game.Battle.BattleProcess.Instance.LocalPlayerBattleStatus;
             if (uin == this.RivalPlayer.Uin)
             {
-                localPlayerBattleStatus = Telnenex.SailCraft.Game.Battle.BattleProcess.Instance.RivalPlayerBattleStatus;
+                battleStatus = Telnenex.SailCraft.Game.Battle.BattleProcess.Instance.RivalPlayerBattleStatus;
             }
             PlayerModel player = Telnenex.SailCraft.Game.Battle.BattleProcess.Instance.GetPlayer(uin);
-            foreach (KeyValuePair<int, Telnenex.SailCraft.Game.Battle.ShipStatus> pair in localPlayerBattleStatus.shipStatusDict)
+            foreach (KeyValuePair<int, Telnenex.SailCraft.Game.Battle.ShipStatus> pair in battleStatus.shipStatusDict)
             {
                 Telnenex.SailCraft.Game.Battle.ShipStatus status = pair.Value;
                 if (status.dead)
@@ -1939,14 +1939,14 @@ namespace Telnenex.SailCraft.Game.Logic
         {
             // Starts from the local player's status and switches to the rival's only when the uin
             // matches the rival. Any other uin silently reads the local player's data.
-            Telnenex.SailCraft.Game.Battle.BattleStatus localPlayerBattleStatus = Telnenex.SailCraft.Game.Battle.BattleProcess.Instance.LocalPlayerBattleStatus;
+            Telnenex.SailCraft.Game.Battle.BattleStatus battleStatus = Telnenex.SailCraft.Game.Battle.BattleProcess.Instance.LocalPlayerBattleStatus;
             if (uin == this.RivalPlayer.Uin)
             {
-                localPlayerBattleStatus = Telnenex.SailCraft.Game.Battle.BattleProcess.Instance.RivalPlayerBattleStatus;
+                battleStatus = Telnenex.SailCraft.Game.Battle.BattleProcess.Instance.RivalPlayerBattleStatus;
             }
             PlayerModel player = Telnenex.SailCraft.Game.Battle.BattleProcess.Instance.GetPlayer(uin);
             ChessBoard chessboard = Instance.GetChessboard(uin);
-            foreach (KeyValuePair<string, Telnenex.SailCraft.Game.Battle.GridStatusInfo> pair in localPlayerBattleStatus.hitGridDict)
+            foreach (KeyValuePair<string, Telnenex.SailCraft.Game.Battle.GridStatusInfo> pair in battleStatus.hitGridDict)
             {
                 Telnenex.SailCraft.Game.Battle.GridStatusInfo gridStatusInfo = pair.Value;
                 LoggerSingleton<AppLogger>.Info(string.Format("Mark Player: {0} Grid: ({1}, {2}) Status: {3} in SyncChessboardCellStatus", new object[] { uin, gridStatusInfo.col, gridStatusInfo.row, gridStatusInfo.status }), new object[0]);

@@ -64,7 +64,7 @@ namespace Telnenex.SailCraft.Game.Logic
         /// Default board positions. AdjustChessBoardSpawnPoints overwrites the x values with ones
         /// based on each formation's width before any board is loaded.
         /// </summary>
-        private Vector3[] chessBoardSpawnPoints = new Vector3[] { new Vector3(-3.6f, 0f, 0f), new Vector3(3.6f, 0f, 0f) };
+        private Vector3[] chessBoardSpawnPoints = new Vector3[] { new Vector3(-DEFAULT_CHESSBOARD_CENTER, 0f, 0f), new Vector3(DEFAULT_CHESSBOARD_CENTER, 0f, 0f) };
         private const int LocalPlayerFleetSpawnPositionIndex = 0;
         private const int RivalPlayerFleetSpawnPositionIndex = 1;
         private Dictionary<string, Material> mCellMaterialsDict = new Dictionary<string, Material>();
@@ -485,7 +485,7 @@ namespace Telnenex.SailCraft.Game.Logic
             }
             // If the scene has no "my_fleet_target" node, the default board offset of -3.6 on x is
             // used as the destination.
-            Vector3 targetPos = new Vector3(-3.6f, 0f, 0f);
+            Vector3 targetPos = new Vector3(-DEFAULT_CHESSBOARD_CENTER, 0f, 0f);
             Transform targetNode = this.mBattleSeaSurface.transform.Find("my_fleet_target");
             if (targetNode)
             {
@@ -537,7 +537,7 @@ namespace Telnenex.SailCraft.Game.Logic
                     anchors.Add(anchor);
                 }
             }
-            Vector3 targetPos = new Vector3(3.6f, 0f, 0f);
+            Vector3 targetPos = new Vector3(DEFAULT_CHESSBOARD_CENTER, 0f, 0f);
             Transform targetNode = this.mBattleSeaSurface.transform.Find("enemy_fleet_target");
             if (targetNode)
             {
@@ -1150,7 +1150,7 @@ namespace Telnenex.SailCraft.Game.Logic
                     anchors.Add(anchor);
                 }
             }
-            Vector3 targetPos = new Vector3(-3.6f, 0f, 0f);
+            Vector3 targetPos = new Vector3(-DEFAULT_CHESSBOARD_CENTER, 0f, 0f);
             Transform targetNode = this.mBattleSeaSurface.transform.Find("my_fleet_target");
             if (targetNode)
             {
@@ -1228,7 +1228,7 @@ namespace Telnenex.SailCraft.Game.Logic
                     anchors.Add(anchor);
                 }
             }
-            Vector3 targetPos = new Vector3(3.6f, 0f, 0f);
+            Vector3 targetPos = new Vector3(DEFAULT_CHESSBOARD_CENTER, 0f, 0f);
             Transform targetNode = this.mBattleSeaSurface.transform.Find("enemy_fleet_target");
             if (targetNode)
             {

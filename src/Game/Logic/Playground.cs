@@ -823,7 +823,7 @@ namespace Telnenex.SailCraft.Game.Logic
                     // The cell materials get consecutive render queues from 0xbaf (2991) up to
                     // 0xbb7 (2999), in the order they are loaded here. That keeps all cell layers
                     // ordered just below the transparent queue at 3000.
-                    this.mRivalCellDefaultMaterial.renderQueue = 0xbaf;
+                    this.mRivalCellDefaultMaterial.renderQueue = BasicCellRenderQ;
                 }
                 // Add throws on a duplicate key, so calling InitPrefabs twice on the same instance
                 // fails at this line.

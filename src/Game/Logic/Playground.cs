@@ -1560,12 +1560,12 @@ namespace Telnenex.SailCraft.Game.Logic
                     this.ChangeCellMaterial(player.Uin, grid.colIndexInChessboard, grid.rowIndexInChessboard, this.GetMaterialByGridStatus(player.Uin, grid.status));
                     // The burning loop is keyed by cell and effect name. Repeated hits on the same
                     // cell reuse the existing effect rather than stacking copies.
-                    if (!BattleFXMgr.Instance.HasFXAtCell(player.Uin, grid.colIndexInChessboard, grid.rowIndexInChessboard, "ship_burning_01_loop"))
+                    if (!BattleFXMgr.Instance.HasFXAtCell(player.Uin, grid.colIndexInChessboard, grid.rowIndexInChessboard, CELL_BURNING_LOOP_FX))
                     {
-                        UnityEngine.Transform fxTransform = this.PlaySkillFX(skillChainInfo, grid, "ship_burning_01_loop");
+                        UnityEngine.Transform fxTransform = this.PlaySkillFX(skillChainInfo, grid, CELL_BURNING_LOOP_FX);
                         if (fxTransform != null)
                         {
-                            FXItem fx = FXItem.CreateFXItem(fxTransform, FXType.ShipHit, "ship_burning_01_loop");
+                            FXItem fx = FXItem.CreateFXItem(fxTransform, FXType.ShipHit, CELL_BURNING_LOOP_FX);
                             BattleFXMgr.Instance.AddCellFX(player.Uin, grid.colIndexInChessboard, grid.rowIndexInChessboard, fx);
                             // Only on the local board is the burning effect moved onto the ship
                             // model's nearest hit point. On the rival board it stays at the cell
@@ -1586,12 +1586,12 @@ namespace Telnenex.SailCraft.Game.Logic
                         }
                         else
                         {
-                            LoggerSingleton<AppLogger>.Debug("Player: {0} PlaySkillFX {1} at cell ({2}, {3}) failed", new object[] { player.Uin, "ship_burning_01_loop", grid.colIndexInChessboard, grid.rowIndexInChessboard });
+                            LoggerSingleton<AppLogger>.Debug("Player: {0} PlaySkillFX {1} at cell ({2}, {3}) failed", new object[] { player.Uin, CELL_BURNING_LOOP_FX, grid.colIndexInChessboard, grid.rowIndexInChessboard });
                         }
                     }
                     else
                     {
-                        LoggerSingleton<AppLogger>.Debug("Player: {0} cell: ({1}, {2}) has fx: {3} already, skip it.", new object[] { player.Uin, grid.colIndexInChessboard, grid.rowIndexInChessboard, "ship_burning_01_loop" });
+                        LoggerSingleton<AppLogger>.Debug("Player: {0} cell: ({1}, {2}) has fx: {3} already, skip it.", new object[] { player.Uin, grid.colIndexInChessboard, grid.rowIndexInChessboard, CELL_BURNING_LOOP_FX });
                     }
                 }
             }
@@ -2043,12 +2043,12 @@ namespace Telnenex.SailCraft.Game.Logic
                 this.ChangeCellMaterial(chessboardOwnerPlayerUin, gridStatusInfo.col, gridStatusInfo.row, this.GetMaterialByGridStatus(chessboardOwnerPlayerUin, gridStatusInfo.status));
                 // The fixed effect name doubles as the per-cell key, so a cell that is hit again
                 // never gets a second burning loop.
-                if (!BattleFXMgr.Instance.HasFXAtCell(chessboardOwnerPlayerUin, gridStatusInfo.col, gridStatusInfo.row, "ship_burning_01_loop"))
+                if (!BattleFXMgr.Instance.HasFXAtCell(chessboardOwnerPlayerUin, gridStatusInfo.col, gridStatusInfo.row, CELL_BURNING_LOOP_FX))
                 {
-                    UnityEngine.Transform fxTransform = this.PlaySkillFX(chessboardOwnerPlayerUin, gridStatusInfo.col, gridStatusInfo.row, "ship_burning_01_loop");
+                    UnityEngine.Transform fxTransform = this.PlaySkillFX(chessboardOwnerPlayerUin, gridStatusInfo.col, gridStatusInfo.row, CELL_BURNING_LOOP_FX);
                     if (fxTransform != null)
                     {
-                        FXItem fx = FXItem.CreateFXItem(fxTransform, FXType.ShipHit, "ship_burning_01_loop");
+                        FXItem fx = FXItem.CreateFXItem(fxTransform, FXType.ShipHit, CELL_BURNING_LOOP_FX);
                         BattleFXMgr.Instance.AddCellFX(chessboardOwnerPlayerUin, gridStatusInfo.col, gridStatusInfo.row, fx);
                     }
                 }

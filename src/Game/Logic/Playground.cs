@@ -137,9 +137,9 @@ namespace Telnenex.SailCraft.Game.Logic
         private void AdjustChessBoardSpawnPoints(int selfFleetColumns, int rivalFleetColumns)
         {
             float edgeGap = this.ChessboardEdgeGapToPlaygroundCenter;
-            float num2 = ((float) selfFleetColumns) / 2f;
+            float num2 = selfFleetColumns / 2f;
             this.chessBoardSpawnPoints[0].x = -(num2 + edgeGap);
-            float num3 = ((float) rivalFleetColumns) / 2f;
+            float num3 = rivalFleetColumns / 2f;
             this.chessBoardSpawnPoints[1].x = num3 + edgeGap;
         }
 
@@ -150,7 +150,7 @@ namespace Telnenex.SailCraft.Game.Logic
         /// </summary>
         private void AdjustIsland(int row)
         {
-            float islandOffsetZ = (((float) (row + 2)) / 2f) + 0.5f;
+            float islandOffsetZ = ((row + 2) / 2f) + 0.5f;
             // Both island children are dereferenced without null checks, so every battle sea
             // surface must contain them under these exact names.
             Transform island01 = this.mBattleSeaSurface.transform.Find("prefab_bf_island01");

@@ -137,10 +137,8 @@ namespace Telnenex.SailCraft.Game.Logic
         private void AdjustChessBoardSpawnPoints(int selfFleetColumns, int rivalFleetColumns)
         {
             float edgeGap = this.ChessboardEdgeGapToPlaygroundCenter;
-            float num2 = selfFleetColumns / 2f;
-            this.chessBoardSpawnPoints[0].x = -(num2 + edgeGap);
-            float num3 = rivalFleetColumns / 2f;
-            this.chessBoardSpawnPoints[1].x = num3 + edgeGap;
+            this.chessBoardSpawnPoints[0].x = -((selfFleetColumns / 2f) + edgeGap);
+            this.chessBoardSpawnPoints[1].x = (rivalFleetColumns / 2f) + edgeGap;
         }
 
         /// <summary>
@@ -1098,7 +1096,7 @@ namespace Telnenex.SailCraft.Game.Logic
         {
             if (this.mChessBoardDict.ContainsKey(playerUin) && (cell.Length > 0))
             {
-                IList list = this.CreateCellStateEffectMaterialsOnChessBoardCell(playerUin, isForbiden, cell);
+                this.CreateCellStateEffectMaterialsOnChessBoardCell(playerUin, isForbiden, cell);
             }
         }
 
@@ -1106,7 +1104,7 @@ namespace Telnenex.SailCraft.Game.Logic
         {
             if (this.mChessBoardDict.ContainsKey(playerUin) && (cell.Length > 0))
             {
-                IList list = this.CreateCellStateEffectMaterialsOnChessBoardCell(playerUin, isForbiden, cell);
+                this.CreateCellStateEffectMaterialsOnChessBoardCell(playerUin, isForbiden, cell);
             }
         }
 

@@ -187,7 +187,7 @@ namespace Telnenex.SailCraft.Game.Logic
         {
             if (mInstance != null)
             {
-                LoggerSingleton<AppLogger>.Warn("Playground: Another Playground has already been created previously. " + base.gameObject.name + " is goning to be destroyed.", new object[0]);
+                LoggerSingleton<AppLogger>.Warn("Playground: Another Playground has already been created previously. " + base.gameObject.name + " is goning to be destroyed.");
                 UnityEngine.Object.Destroy(base.gameObject);
             }
             else
@@ -468,7 +468,7 @@ namespace Telnenex.SailCraft.Game.Logic
         /// </summary>
         public void DoLocalPlayerShipMoving(float duration, TweenCallback onCompleted)
         {
-            LoggerSingleton<AppLogger>.Info("DoLocalPlayerShipMoving", new object[0]);
+            LoggerSingleton<AppLogger>.Info("DoLocalPlayerShipMoving");
             List<Transform> anchors = new List<Transform>();
             Transform fleetRoot = this.mBattleSeaSurface.transform.Find("my_fleet");
             // Anchors are looked up by number from dummy_01 up to the child count. Missing numbers
@@ -524,7 +524,7 @@ namespace Telnenex.SailCraft.Game.Logic
         /// </summary>
         public void DoRivalPlayerShipMoving(float duration, TweenCallback onCompleted)
         {
-            LoggerSingleton<AppLogger>.Info("DoRivalPlayerShipMoving", new object[0]);
+            LoggerSingleton<AppLogger>.Info("DoRivalPlayerShipMoving");
             List<Transform> anchors = new List<Transform>();
             Transform fleetRoot = this.mBattleSeaSurface.transform.Find("enemy_fleet");
             for (int i = 1; i <= fleetRoot.childCount; i++)
@@ -1137,7 +1137,7 @@ namespace Telnenex.SailCraft.Game.Logic
         /// </summary>
         public void PlaceLocalPlayerShipsAtDstPosition()
         {
-            LoggerSingleton<AppLogger>.Info("PlaceLocalPlayerShipsAtDstPosition", new object[0]);
+            LoggerSingleton<AppLogger>.Info("PlaceLocalPlayerShipsAtDstPosition");
             List<Transform> anchors = new List<Transform>();
             Transform fleetRoot = this.mBattleSeaSurface.transform.Find("my_fleet");
             for (int i = 1; i <= fleetRoot.childCount; i++)
@@ -1215,7 +1215,7 @@ namespace Telnenex.SailCraft.Game.Logic
         /// </summary>
         public void PlaceRivalPlayerShipsAtDstPosition()
         {
-            LoggerSingleton<AppLogger>.Info("PlaceRivalPlayerShipsAtDstPosition", new object[0]);
+            LoggerSingleton<AppLogger>.Info("PlaceRivalPlayerShipsAtDstPosition");
             List<Transform> anchors = new List<Transform>();
             Transform fleetRoot = this.mBattleSeaSurface.transform.Find("enemy_fleet");
             for (int i = 1; i <= fleetRoot.childCount; i++)
@@ -1333,7 +1333,7 @@ namespace Telnenex.SailCraft.Game.Logic
                     UnityEngine.Transform fxTransform = VO<BattleFXSpawnPool>.It.SpawnFXToPoint(buffFX.fxPrefabName, point, point);
                     if (fxTransform == null)
                     {
-                        LoggerSingleton<AppLogger>.Warn(string.Format("PlaySkillBuffEffect: {0} with key {1} is missing.", buffFX.fxPrefabName, skillBuffFXKey), new object[0]);
+                        LoggerSingleton<AppLogger>.Warn(string.Format("PlaySkillBuffEffect: {0} with key {1} is missing.", buffFX.fxPrefabName, skillBuffFXKey));
                     }
                     else
                     {
@@ -1388,7 +1388,7 @@ namespace Telnenex.SailCraft.Game.Logic
                     }
                     else
                     {
-                        LoggerSingleton<AppLogger>.Warn(string.Format("PlaySkillFieldEffect: {0} with key: {1} is missing.", fieldFX.fxPrefabName, setInstallationObjectKey), new object[0]);
+                        LoggerSingleton<AppLogger>.Warn(string.Format("PlaySkillFieldEffect: {0} with key: {1} is missing.", fieldFX.fxPrefabName, setInstallationObjectKey));
                     }
                 }
             }
@@ -1729,7 +1729,7 @@ namespace Telnenex.SailCraft.Game.Logic
                 SkillIndicator indicator = IndicatorMgr.Instance.GetIndicator(chessboardOwnerPlayerUin, skillId);
                 if (indicator == null)
                 {
-                    LoggerSingleton<AppLogger>.Info(string.Format("Skill: {0} has no indicator.", skillId), new object[0]);
+                    LoggerSingleton<AppLogger>.Info(string.Format("Skill: {0} has no indicator.", skillId));
                 }
                 else
                 {
@@ -1947,7 +1947,7 @@ namespace Telnenex.SailCraft.Game.Logic
             foreach (KeyValuePair<string, Telnenex.SailCraft.Game.Battle.GridStatusInfo> pair in battleStatus.hitGridDict)
             {
                 Telnenex.SailCraft.Game.Battle.GridStatusInfo gridStatusInfo = pair.Value;
-                LoggerSingleton<AppLogger>.Info(string.Format("Mark Player: {0} Grid: ({1}, {2}) Status: {3} in SyncChessboardCellStatus", new object[] { uin, gridStatusInfo.col, gridStatusInfo.row, gridStatusInfo.status }), new object[0]);
+                LoggerSingleton<AppLogger>.Info(string.Format("Mark Player: {0} Grid: ({1}, {2}) Status: {3} in SyncChessboardCellStatus", new object[] { uin, gridStatusInfo.col, gridStatusInfo.row, gridStatusInfo.status }));
                 this.RefreshPlayerChessboardCellStatus(uin, gridStatusInfo);
             }
         }

@@ -78,31 +78,31 @@ namespace Telnenex.SailCraft.Game.UI
 		protected override void OnEnable()
 		{
 			UIMgr.Instance.SetLayerDepth(base.gameObject);
-			GameObject[] array = GameObject.FindGameObjectsWithTag("UIOverflowPreview3D");
-			int num = 0;
-			if (array != null && array.Length > 0)
+			GameObject[] previewObjects = GameObject.FindGameObjectsWithTag("UIOverflowPreview3D");
+			int maxDepth = 0;
+			if (previewObjects != null && previewObjects.Length > 0)
 			{
-				for (int i = 0; i < array.Length; i++)
+				for (int i = 0; i < previewObjects.Length; i++)
 				{
-					GameObject gameObject = array[i];
-					if (gameObject.activeSelf)
+					GameObject preview = previewObjects[i];
+					if (preview.activeSelf)
 					{
-						UIPanel[] componentsInChildren = gameObject.GetComponentsInChildren<UIPanel>();
-						UIPanel[] array2 = componentsInChildren;
+						UIPanel[] panels = preview.GetComponentsInChildren<UIPanel>();
+						UIPanel[] array2 = panels;
 						for (int j = 0; j < array2.Length; j++)
 						{
-							UIPanel uIPanel = array2[j];
-							if (uIPanel.depth > num)
+							UIPanel childPanel = array2[j];
+							if (childPanel.depth > maxDepth)
 							{
-								num = uIPanel.depth;
+								maxDepth = childPanel.depth;
 							}
 						}
 					}
 				}
-				UIPanel component = base.GetComponent<UIPanel>();
-				if (component != null && component.depth < num + 10)
+				UIPanel panel = base.GetComponent<UIPanel>();
+				if (panel != null && panel.depth < maxDepth + 10)
 				{
-					component.depth = num + 10;
+					panel.depth = maxDepth + 10;
 				}
 			}
 			base.OnEnable();

@@ -89,10 +89,10 @@ namespace Telnenex.SailCraft.Game.UI
         {
             if (this.widgetInFrontOfMe != null && this.widgetInFrontOfMe.drawCall != null)
             {
-                int num = this.widgetInFrontOfMe.drawCall.renderQueue + 1;
+                int renderQueue = this.widgetInFrontOfMe.drawCall.renderQueue + 1;
                 if (!this.AddQueue)
                 {
-                    num -= 2;
+                    renderQueue -= 2;
                 }
                 Renderer[] array = this.mRendereres;
                 for (int i = 0; i < array.Length; i++)
@@ -108,9 +108,9 @@ namespace Telnenex.SailCraft.Game.UI
                             Material material = sharedMaterials[j];
                             // Writes only when the queue differs, avoiding repeated assignments on
                             // every update.
-                            if (material != null && material.renderQueue != num)
+                            if (material != null && material.renderQueue != renderQueue)
                             {
-                                material.renderQueue = num;
+                                material.renderQueue = renderQueue;
                             }
                         }
                     }
@@ -119,10 +119,10 @@ namespace Telnenex.SailCraft.Game.UI
                         Material[] materials = renderer.materials;
                         for (int k = 0; k < materials.Length; k++)
                         {
-                            Material material2 = materials[k];
-                            if (material2 != null && material2.renderQueue != num)
+                            Material material = materials[k];
+                            if (material != null && material.renderQueue != renderQueue)
                             {
-                                material2.renderQueue = num;
+                                material.renderQueue = renderQueue;
                             }
                         }
                     }

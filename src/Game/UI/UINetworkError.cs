@@ -129,11 +129,11 @@ namespace Telnenex.SailCraft.Game.UI
 		{
 			if (UINetworkError.mInstance == null)
 			{
-				GameObject gameObject = Resources.Load<GameObject>("UIPrefabs/menu/UINetworkError");
-				if (gameObject != null)
+				GameObject prefab = Resources.Load<GameObject>("UIPrefabs/menu/UINetworkError");
+				if (prefab != null)
 				{
-					GameObject gameObject2 = NGUITools.AddChild(UIMgr.Instance.root.gameObject, gameObject);
-					UINetworkError.mInstance = (UINetworkError)gameObject2.GetComponent(typeof(UINetworkError));
+					GameObject instance = NGUITools.AddChild(UIMgr.Instance.root.gameObject, prefab);
+					UINetworkError.mInstance = (UINetworkError)instance.GetComponent(typeof(UINetworkError));
 				}
 			}
 			// If the prefab failed to load, mInstance stays null and this line throws.

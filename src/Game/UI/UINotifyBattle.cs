@@ -88,10 +88,9 @@ namespace Telnenex.SailCraft.Game.UI
 					if (preview.activeSelf)
 					{
 						UIPanel[] panels = preview.GetComponentsInChildren<UIPanel>();
-						UIPanel[] array2 = panels;
-						for (int j = 0; j < array2.Length; j++)
+						for (int j = 0; j < panels.Length; j++)
 						{
-							UIPanel childPanel = array2[j];
+							UIPanel childPanel = panels[j];
 							if (childPanel.depth > maxDepth)
 							{
 								maxDepth = childPanel.depth;
@@ -171,8 +170,7 @@ namespace Telnenex.SailCraft.Game.UI
 				UIMgr.Instance.DismissBlurScene();
 			}
 			// Tint of 80 of 255 per channel, about 0.31, dims the blurred backdrop.
-			float num = 80f;
-			float r = num / 255f;
+			float r = 80f / 255f;
 			if (UIMgr.Instance.blurBackgroundTexture.gameObject.activeSelf)
 			{
 				UIMgr.Instance.blurBackgroundTexture.color = new Color(r, r, r, 1f);

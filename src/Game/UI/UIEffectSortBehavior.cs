@@ -94,10 +94,9 @@ namespace Telnenex.SailCraft.Game.UI
                 {
                     renderQueue -= 2;
                 }
-                Renderer[] array = this.mRendereres;
-                for (int i = 0; i < array.Length; i++)
+                for (int i = 0; i < this.mRendereres.Length; i++)
                 {
-                    Renderer renderer = array[i];
+                    Renderer renderer = this.mRendereres[i];
                     // sharedMaterials changes the material asset, which affects every renderer
                     // using it. materials gives per-renderer copies instead.
                     if (this.IsSharedMaterial)

@@ -267,19 +267,18 @@ namespace Telnenex.SailCraft.Game.UI
 			int tmp_type = guildData.guildType;
 
 			// Direct entry needs no current guild, guild type 1, enough medals to meet the limit,
-			// an unlocked guild ship, and a guild that is not full. Against its name,
-			// tmp_isNotFull is true when the guild is full, which is why it is negated.
-			bool tmp_typeOpen = string.IsNullOrEmpty (tmp_myGuildId) ? true : false;
-			bool tmp_guildClose = tmp_type == 1 ? true : false;
+			// an unlocked guild ship, and a guild that is not full.
+			bool tmp_hasNoGuild = string.IsNullOrEmpty (tmp_myGuildId) ? true : false;
+			bool tmp_isAutoJoin = tmp_type == 1 ? true : false;
 
-			bool tmp_limitTrupthy = tmp_medalLimit <= tmp_medalNum ? true : false;
-			bool tmp_shipLock = tmp_player.FleetModel.GuildShipModel.IsLock ? false : true;
+			bool tmp_medalEnough = tmp_medalLimit <= tmp_medalNum ? true : false;
+			bool tmp_shipUnlocked = tmp_player.FleetModel.GuildShipModel.IsLock ? false : true;
 			// Reads mViewedGuild instead of the guildData parameter, so the two must be the same
 			// guild.
-			bool tmp_isNotFull = mViewedGuild.GetGuildMemberCount () >= mViewedGuild.maxMemebersCount ? true : false;
+			bool tmp_isFull = mViewedGuild.GetGuildMemberCount () >= mViewedGuild.maxMemebersCount ? true : false;
 
 			//check guildType  is type limit is over and check is me in other guild and check if player have guild ship or is lock
-			if (tmp_typeOpen && tmp_guildClose && tmp_limitTrupthy && tmp_shipLock && !tmp_isNotFull)
+			if (tmp_hasNoGuild && tmp_isAutoJoin && tmp_medalEnough && tmp_shipUnlocked && !tmp_isFull)
 				return true;
 			return false;
 		}

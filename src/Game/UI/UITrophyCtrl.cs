@@ -22,12 +22,12 @@ namespace Telnenex.SailCraft.Game.UI
         {
 			//根据grade寻找
 			LeagueData leagueData=DataBase.Instance.GetLeagueData (leagueLevel);
-			int MaxGettDestoryedShip=(int)SailCraftGlobalConfig.Instance.settlementLeagueMedal;
+			int settlementLeagueMedal=(int)SailCraftGlobalConfig.Instance.settlementLeagueMedal;
             spriteLeagueIcon.spriteName = leagueData.IconSmall;
 
             labelTrophyAmount.text = trophyAmount.ToString();
             labelLeagueLevel.transform.localPosition = new UnityEngine.Vector3(0, -2);
-			if (trophyAmount >= MaxGettDestoryedShip) {
+			if (trophyAmount >= settlementLeagueMedal) {
                 labelLeagueLevel.gameObject.SetActive(false);
                 spriteTrophy.spriteName = "img_league_medal";
             }else{
@@ -41,7 +41,7 @@ namespace Telnenex.SailCraft.Game.UI
                 labelLeagueLevel.text = leagueData.LeagueDisplayGrade.ToString();
                 spriteTrophy.spriteName = "img_medal";
             }
-			if (!showProgress || trophyAmount>=MaxGettDestoryedShip) {
+			if (!showProgress || trophyAmount>=settlementLeagueMedal) {
                 sliderProgress.value = 0;
             } else {
 				// Fraction of the way from RangeFrom to PromotionLine, e.g. 150 trophies in

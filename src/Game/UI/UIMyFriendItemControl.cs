@@ -14,10 +14,9 @@ namespace Telnenex.SailCraft.Game.UI
     public class UIMyFriendItemControl : MonoBehaviour
     {
         /// <summary>
-        /// Despite its name, this is a count of 7 in the time unit given by timeType, not seconds.
-        /// It caps the "last online" text.
+        /// The cap, in days, on the "last online" text.
         /// </summary>
-        private const int SEVEN_DAYS_SECOND_TIME = 7; 
+        private const int MAX_OFFLINE_DAYS = 7; 
         public UILabel friendName;
         public UILabel friendLevel;
         public UILabel onLineTime;
@@ -54,7 +53,7 @@ namespace Telnenex.SailCraft.Game.UI
                 if (myFriendData.timeType > (int)TimeUtils.EnumTimeType.Day)
                 {
                     outLineTime.text = MyLocalization.GetString("text_zuijinshangxian_des") +
-                        TimeUtils.GetTimeBeforeString(SEVEN_DAYS_SECOND_TIME, TimeUtils.EnumTimeType.Day);
+                        TimeUtils.GetTimeBeforeString(MAX_OFFLINE_DAYS, TimeUtils.EnumTimeType.Day);
                 }
                 else if (myFriendData.timeType < (int)TimeUtils.EnumTimeType.Day)
                 {
@@ -63,10 +62,10 @@ namespace Telnenex.SailCraft.Game.UI
                 }
                 else
                 {
-                    if (myFriendData.user_offline_time > SEVEN_DAYS_SECOND_TIME)
+                    if (myFriendData.user_offline_time > MAX_OFFLINE_DAYS)
                     {
                         outLineTime.text = MyLocalization.GetString("text_zuijinshangxian_des") +
-                            TimeUtils.GetTimeBeforeString(SEVEN_DAYS_SECOND_TIME, (TimeUtils.EnumTimeType)myFriendData.timeType);
+                            TimeUtils.GetTimeBeforeString(MAX_OFFLINE_DAYS, (TimeUtils.EnumTimeType)myFriendData.timeType);
                     }
                     else
                     {

@@ -413,16 +413,14 @@ namespace Telnenex.SailCraft.Game.UI {
 
 		public override	bool	OnInit(params object[] param)
 		{
-			// Exactly three parameters mean the screen was opened after a battle with gold,
-			// mineral and honor awards in that order. Any other count clears the pending awards.
+			// Exactly three parameters mean the screen was opened after a battle with mineral,
+			// honor and gold awards in that order. Any other count clears the pending awards.
 			if (param != null && param.Length == 3) {
-				int gold = Convert.ToInt32 (param [0]);
-				int mineral = Convert.ToInt32 (param [1]);
-				int honor = Convert.ToInt32 (param [2]);
+				int mineral = Convert.ToInt32 (param [0]);
+				int honor = Convert.ToInt32 (param [1]);
+				int gold = Convert.ToInt32 (param [2]);
 
-				// The call passes honor, gold, mineral into the gold, mineral, honor parameters,
-				// so each value lands in the slot shown by the parameter names.
-				InitBattleAwardAnimation (honor, gold, mineral);
+				InitBattleAwardAnimation (gold, mineral, honor);
 			} else {
 				mMineralAward = 0;
 				mGoldAward = 0;

@@ -430,11 +430,11 @@ namespace Telnenex.SailCraft.Game.Ships
             List<CellInChessBoardIndex> returnlist = new List<CellInChessBoardIndex>();
             // Anchor rows in the shape count up from the bottom, so they are converted to the
             // shape's top-down row index.
-            int MaxRow = (int)ShipShape.row - 1;
+            int MaxRow = ShipShape.row - 1;
             int MaxCol = 0;
 
-            int archoRow = MaxRow - (int)archoPoint.y;
-            int archoCol = MaxCol + (int)archoPoint.x;
+            int archoRow = MaxRow - archoPoint.y;
+            int archoCol = MaxCol + archoPoint.x;
             CellInChessBoardIndex archor = this.anchorPoint;
 
             switch (head)
@@ -442,40 +442,40 @@ namespace Telnenex.SailCraft.Game.Ships
                 case EnumShipHead.HeadNorth:
                     foreach (ShipShapeTakedCell cell in ShipShape.shapeTakedCells)
                     {
-                        int colLocationDValue = (int)cell.columnIndex - archoCol;
-                        int rowLocationDValue = (int)cell.rowIndex - archoRow;
-                        int Col = (int)archor.col + colLocationDValue;
-                        int Row = (int)archor.row - rowLocationDValue;
+                        int colLocationDValue = cell.columnIndex - archoCol;
+                        int rowLocationDValue = cell.rowIndex - archoRow;
+                        int Col = archor.col + colLocationDValue;
+                        int Row = archor.row - rowLocationDValue;
                         returnlist.Add(new CellInChessBoardIndex(Col, Row));
                     }
                     break;
                 case EnumShipHead.HeadEast:
                     foreach (ShipShapeTakedCell cell in ShipShape.shapeTakedCells)
                     {
-                        int colLocationDValue = (int)cell.columnIndex - archoCol;
-                        int rowLocationDValue = (int)cell.rowIndex - archoRow;
-                        int Col = (int)archor.col - rowLocationDValue;
-                        int Row = (int)archor.row - colLocationDValue;
+                        int colLocationDValue = cell.columnIndex - archoCol;
+                        int rowLocationDValue = cell.rowIndex - archoRow;
+                        int Col = archor.col - rowLocationDValue;
+                        int Row = archor.row - colLocationDValue;
                         returnlist.Add(new CellInChessBoardIndex(Col, Row));
                     }
                     break;
                 case EnumShipHead.HeadSouth:
                     foreach (ShipShapeTakedCell cell in ShipShape.shapeTakedCells)
                     {
-                        int colLocationDValue = (int)cell.columnIndex - archoCol;
-                        int rowLocationDValue = (int)cell.rowIndex - archoRow;
-                        int Col = (int)archor.col - colLocationDValue;
-                        int Row = (int)archor.row + rowLocationDValue;
+                        int colLocationDValue = cell.columnIndex - archoCol;
+                        int rowLocationDValue = cell.rowIndex - archoRow;
+                        int Col = archor.col - colLocationDValue;
+                        int Row = archor.row + rowLocationDValue;
                         returnlist.Add(new CellInChessBoardIndex(Col, Row));
                     }
                     break;
                 case EnumShipHead.HeadWest:
                     foreach (ShipShapeTakedCell cell in ShipShape.shapeTakedCells)
                     {
-                        int colLocationDValue = (int)cell.columnIndex - archoCol;
-                        int rowLocationDValue = (int)cell.rowIndex - archoRow;
-                        int Col = (int)archor.col + rowLocationDValue;
-                        int Row = (int)archor.row + colLocationDValue;
+                        int colLocationDValue = cell.columnIndex - archoCol;
+                        int rowLocationDValue = cell.rowIndex - archoRow;
+                        int Col = archor.col + rowLocationDValue;
+                        int Row = archor.row + colLocationDValue;
                         returnlist.Add(new CellInChessBoardIndex(Col, Row));
                     }
                     break;

@@ -87,11 +87,11 @@ namespace Telnenex.SailCraft.Game.UI
 
             // The trophy is only refreshed when the league level has a table entry; otherwise the
             // trophy keeps whatever a previously bound row set, since list items are reused.
-            LeagueData leagueData = DataBase.Instance.GetLeagueData((int)this.mPlayerInfo.rankPlayerInfo.leagueLevel);
+            LeagueData leagueData = DataBase.Instance.GetLeagueData(this.mPlayerInfo.rankPlayerInfo.leagueLevel);
             if (leagueData != null)
             {
                 //刷新玩家奖杯
-                this.trophyCtrl.SetData((int) this.mPlayerInfo.rankPlayerInfo.leagueLevel, this.mPlayerInfo.rankPlayerInfo.playerMedal, false);
+                this.trophyCtrl.SetData(this.mPlayerInfo.rankPlayerInfo.leagueLevel, this.mPlayerInfo.rankPlayerInfo.playerMedal, false);
             }
 
             // An empty or null guild id means no guild, whatever the guild name or icon fields
@@ -252,11 +252,11 @@ namespace Telnenex.SailCraft.Game.UI
             this.playerUin = this.mPlayerInfo.rankPlayerInfo.playerUin;
 
             // Without a league table entry the trophy is left as the recycled item last showed it.
-            LeagueData leagueData = DataBase.Instance.GetLeagueData((int)this.mPlayerInfo.rankPlayerInfo.leagueLevel);
+            LeagueData leagueData = DataBase.Instance.GetLeagueData(this.mPlayerInfo.rankPlayerInfo.leagueLevel);
             if (leagueData != null)
             {
                 //刷新玩家奖杯
-                this.trophyCtrl.SetData((int) this.mPlayerInfo.rankPlayerInfo.leagueLevel, this.mPlayerInfo.rankPlayerInfo.playerMedal, false);
+                this.trophyCtrl.SetData(this.mPlayerInfo.rankPlayerInfo.leagueLevel, this.mPlayerInfo.rankPlayerInfo.playerMedal, false);
             }
             //刷新公会图标
             if (!string.IsNullOrEmpty(this.mPlayerInfo.rankPlayerInfo.guildId))

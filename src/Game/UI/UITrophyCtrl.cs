@@ -22,7 +22,7 @@ namespace Telnenex.SailCraft.Game.UI
         {
 			//根据grade寻找
 			LeagueData leagueData=DataBase.Instance.GetLeagueData (leagueLevel);
-			int settlementLeagueMedal=(int)SailCraftGlobalConfig.Instance.settlementLeagueMedal;
+			int settlementLeagueMedal=SailCraftGlobalConfig.Instance.settlementLeagueMedal;
             spriteLeagueIcon.spriteName = leagueData.IconSmall;
 
             labelTrophyAmount.text = trophyAmount.ToString();

@@ -41,7 +41,7 @@ namespace Telnenex.SailCraft.PluginForU3D
                 // The boxed int is marshalled as 4 bytes at the start of the first buffer.
                 bridgeMemory.FirstParam_ReadFromObject(i);
 
-                IntPtr res = PluginDelegate.SendMessageToPlugin((uint)501, bridgeMemory.firstParam, bridgeMemory.secondParam);
+                IntPtr res = PluginDelegate.SendMessageToPlugin(501, bridgeMemory.firstParam, bridgeMemory.secondParam);
 
                 // This assumes the plugin returns a readable pointer to an int for message 501.
                 Int32 resIn = Marshal.ReadInt32(res);

@@ -140,7 +140,7 @@ namespace Telnenex.SailCraft.Game.UI
                     data.GuildTypeChange(guildChatNotification.guildPositionType);
                     if (superScrollviewImplMyGuild.GetItem(i) != null)
                     {
-                        UIGuildMemberItemControl member = superScrollviewImplMyGuild.GetItem(i).gameObject.GetComponent <UIGuildMemberItemControl>() as UIGuildMemberItemControl;
+                        UIGuildMemberItemControl member = superScrollviewImplMyGuild.GetItem(i).gameObject.GetComponent <UIGuildMemberItemControl>();
                         if (member != null)
                         {
                             member.Refresh(data);
@@ -161,7 +161,7 @@ namespace Telnenex.SailCraft.Game.UI
 
                                 if (superScrollviewImplMyGuild.GetItem(j) != null)
                                 {
-                                    UIGuildMemberItemControl member = superScrollviewImplMyGuild.GetItem(j).gameObject.GetComponent<UIGuildMemberItemControl>() as UIGuildMemberItemControl;
+                                    UIGuildMemberItemControl member = superScrollviewImplMyGuild.GetItem(j).gameObject.GetComponent<UIGuildMemberItemControl>();
                                     if (member != null)
                                     {
                                         member.Refresh(mLocalPlayerGuild.GuildMembersList[j]);
@@ -241,7 +241,7 @@ namespace Telnenex.SailCraft.Game.UI
             }
 
             GuildMemberData member = mLocalPlayerGuild.GuildMembersList[finalIndex];
-            UIGuildMemberItemControl myGuildMemberCtrl = go.GetComponent<UIGuildMemberItemControl>() as UIGuildMemberItemControl;
+            UIGuildMemberItemControl myGuildMemberCtrl = go.GetComponent<UIGuildMemberItemControl>();
             if (myGuildMemberCtrl != null)
             {
                 myGuildMemberCtrl.Refresh(member);

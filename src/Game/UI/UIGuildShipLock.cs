@@ -60,7 +60,7 @@ namespace Telnenex.SailCraft.Game.UI
             mInstance = this;
             if (effectUnLock.GetComponent<UIEffectSortBehavior>() == null)
             {
-                UIEffectSortBehavior uieffectSortBehavior = effectUnLock.AddComponent<UIEffectSortBehavior>() as UIEffectSortBehavior;
+                UIEffectSortBehavior uieffectSortBehavior = effectUnLock.AddComponent<UIEffectSortBehavior>();
                 uieffectSortBehavior.widgetInFrontOfMe = widgetEffectObj;
             }
             else

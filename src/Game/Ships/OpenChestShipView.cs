@@ -115,7 +115,7 @@ namespace Telnenex.SailCraft.Game.Ships
 
             BattleShipProtype = DataBase.Instance.GetBattleShipProtype(protypeId);
 
-            ShipBaseProtype = BattleShipProtype as ShipBaseProtype;
+            ShipBaseProtype = BattleShipProtype;
 
             CardCount = count;
 
@@ -140,7 +140,7 @@ namespace Telnenex.SailCraft.Game.Ships
         {
             if (Type == ShipViewType.NormalShip)
             {
-                ShipBaseProtype baseProtype = BattleShipProtype as ShipBaseProtype;
+                ShipBaseProtype baseProtype = BattleShipProtype;
 
                 return SpawnShipGameObjectWithProtype(baseProtype);
             }

@@ -449,7 +449,7 @@ namespace Telnenex.SailCraft.Game.Logic
 				// takes that branch, and apply is checked first.
 				if (subType.Contains("apply"))
 				{
-					string guildApplyOKText = string.Format(MyLocalization.GetString("text_mailbox_guildjoin_ok"), (object)ShareData.Instance.LocalPlayer.MyGuild.guildName);
+					string guildApplyOKText = string.Format(MyLocalization.GetString("text_mailbox_guildjoin_ok"), ShareData.Instance.LocalPlayer.MyGuild.guildName);
 					UIBlackBoard.Instance.ShowFadeAnimationHintTextWithoutOverLap(guildApplyOKText, Vector3.zero, Color.white, true, 50, UILabel.Effect.Shadow, 0.5f, 3, 1, 300f, true);
 				}
 				else if (subType.Contains("remove"))

@@ -157,7 +157,7 @@ public class Bson
         {
             if (dict != null)
             {
-                System.Collections.IDictionaryEnumerator iter = (System.Collections.IDictionaryEnumerator)dict.GetEnumerator();
+                System.Collections.IDictionaryEnumerator iter = dict.GetEnumerator();
                 // The loop runs Count times, so MoveNext is never called past the last entry. Keys
                 // with no matching public property are skipped.
                 for (var i = 0; i < dict.Count; i++)
@@ -236,7 +236,7 @@ public class Bson
 		
 		if (type.IsArray)
 		{
-			item = (IList)new ArrayList();
+			item = new ArrayList();
 		}
 		else if (typeof(IList).IsAssignableFrom(type))
 		{
@@ -278,7 +278,7 @@ public class Bson
 
 		if(type != null && type.IsArray)
 		{
-			item = (IList)new ArrayList();
+			item = new ArrayList();
 		}
 		else if(type != null && typeof(IList).IsAssignableFrom(type))
 		{
@@ -723,7 +723,7 @@ public class Bson
 	{
         // The result is local time. Reading back a value written from a UTC DateTime gives the
         // same instant with Kind Local.
-        return GetUnixTimestampDateTime().AddMilliseconds((double)timestamp).ToLocalTime();
+        return GetUnixTimestampDateTime().AddMilliseconds(timestamp).ToLocalTime();
 	}
 
 	public static DateTime GetUnixTimestampDateTime()

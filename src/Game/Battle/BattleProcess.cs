@@ -135,7 +135,7 @@ namespace Telnenex.SailCraft.Game.Battle
 					}
 					else
 					{
-						cp.type = 2;
+						cp.type = CastingParams.TypeTimeoutPush;
 					}
 					
 					EnqueueProcess(cp);
@@ -568,7 +568,7 @@ namespace Telnenex.SailCraft.Game.Battle
 		/// </summary>
 		private void HandleResetRountTimeOnReceiveCastingParams(CastingParams cp)
 		{
-			if(cp.type == 3)
+			if(cp.type == CastingParams.TypeSyncBattleStatus)
 			{
 				Hashtable responseMsgData = cp.syncBattleStatusTalk.GetResponseMsg().GetPayloadHashtable();
 				Hashtable data = Utils.Utils.LoadHashtable(responseMsgData, "data");

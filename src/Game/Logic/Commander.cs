@@ -1035,7 +1035,7 @@ namespace Telnenex.SailCraft.Game.Logic {
         /// for a sync. BattleProcess handles each kind by this tag.
         /// </summary>
         public void EnqueueBattleMsg(CastingParams cp) {
-            cp.type = 1;
+            cp.type = CastingParams.TypeNormalPush;
             BattleProcess.Instance.EnqueueProcess(cp);
         }
 
@@ -1044,12 +1044,12 @@ namespace Telnenex.SailCraft.Game.Logic {
         }
 
         public void EnqueueBattleTimeoutMsg(CastingParams cp) {
-            cp.type = 2;
+            cp.type = CastingParams.TypeTimeoutPush;
             BattleProcess.Instance.EnqueueProcess(cp);
         }
 
         public void EnqueueSyncBattleStatusMsg(CastingParams cp) {
-            cp.type = 3;
+            cp.type = CastingParams.TypeSyncBattleStatus;
             BattleProcess.Instance.EnqueueProcess(cp);
         }
 

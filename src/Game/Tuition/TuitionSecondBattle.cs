@@ -374,7 +374,7 @@ namespace Telnenex.SailCraft.Game.Tuition
             castingParams.skillId = 1;
             castingParams.skillReleaseByShipId = 0;
             castingParams.battleOperationCount = TuitionBattleDataMgr.Instance.PlayersBattleOperationCount;
-            castingParams.type = 1;
+            castingParams.type = CastingParams.TypeNormalPush;
             castingParams.battleId = TuitionBattleDataMgr.Instance.CurrentBattleId;
             return castingParams;
         }
@@ -637,7 +637,7 @@ namespace Telnenex.SailCraft.Game.Tuition
             castingParams.skillId = 1;
             castingParams.skillReleaseByShipId = 0;
             castingParams.battleOperationCount = TuitionBattleDataMgr.Instance.PlayersBattleOperationCount;
-            castingParams.type = 1;
+            castingParams.type = CastingParams.TypeNormalPush;
             // The centre and bottom-left corner are the same cell, so the skill is aimed at that
             // single cell.
             castingParams.skillCastCenterColIndex = hitCellCol;

@@ -687,15 +687,15 @@ namespace Telnenex.SailCraft.Game.UI
                     {
                         // Types: 1 is a normal casting result, 2 is a turn timeout, 3 is a full
                         // status sync.
-                        if (cp.type == 1)
+                        if (cp.type == CastingParams.TypeNormalPush)
                         {
                             HandleBattleProcess(cp);
                         }
-                        else if (cp.type == 2)
+                        else if (cp.type == CastingParams.TypeTimeoutPush)
                         {
                             HandleBattleTimeoutProcess(cp);
                         }
-                        else if (cp.type == 3)
+                        else if (cp.type == CastingParams.TypeSyncBattleStatus)
                         {
                             HandleSyncBattleStatusProcess(cp);
                         }

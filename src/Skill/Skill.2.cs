@@ -600,7 +600,7 @@ namespace Telnenex.SailCraft.Skill
         /// </summary>
         public static SkillAttr GetSkillAttr(int skillId)
         {
-            if (skillId == 1)
+            if (skillId == DEFAULT_SKILL_ID)
             {
                 return SkillAttr.NormalBomb;
             }

@@ -150,7 +150,7 @@ namespace Telnenex.SailCraft.Game.Logic {
 
 
             StShipSkill sshipSkill = new StShipSkill();
-            sshipSkill.skillId = 1;
+            sshipSkill.skillId = Skill.Skill.DEFAULT_SKILL_ID;
 
             CastSkill(gridUnit, sshipSkill);
         }

@@ -371,7 +371,7 @@ namespace Telnenex.SailCraft.Game.Tuition
             castingParams.targetPlayerUin = BattleProcess.Instance.RivalPlayer.Uin;
             // The next in-turn uin is set to the rival, both here and in RivalPlayerCastSkill.
             castingParams.playerUinInTurnNext = BattleProcess.Instance.RivalPlayer.Uin;
-            castingParams.skillId = 1;
+            castingParams.skillId = Skill.Skill.DEFAULT_SKILL_ID;
             castingParams.skillReleaseByShipId = 0;
             castingParams.battleOperationCount = TuitionBattleDataMgr.Instance.PlayersBattleOperationCount;
             castingParams.type = CastingParams.TypeNormalPush;
@@ -634,7 +634,7 @@ namespace Telnenex.SailCraft.Game.Tuition
             castingParams.casterPlayerUin = BattleProcess.Instance.RivalPlayer.Uin;
             castingParams.targetPlayerUin = BattleProcess.Instance.LocalPlayer.Uin;
             castingParams.playerUinInTurnNext = BattleProcess.Instance.RivalPlayer.Uin;
-            castingParams.skillId = 1;
+            castingParams.skillId = Skill.Skill.DEFAULT_SKILL_ID;
             castingParams.skillReleaseByShipId = 0;
             castingParams.battleOperationCount = TuitionBattleDataMgr.Instance.PlayersBattleOperationCount;
             castingParams.type = CastingParams.TypeNormalPush;

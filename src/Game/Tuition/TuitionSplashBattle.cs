@@ -608,7 +608,7 @@ namespace Telnenex.SailCraft.Game.Tuition
             castingParams.playerUinInTurnNext = BattleProcess.Instance.RivalPlayer.Uin;   // next
             // Skill id 1 with ship id 0 is the default single-cell attack; the center and
             // bottom-left corner are the same cell.
-            castingParams.skillId = 1;             // Default Skill
+            castingParams.skillId = Skill.Skill.DEFAULT_SKILL_ID;             // Default Skill
             castingParams.skillReleaseByShipId = 0;
             castingParams.battleOperationCount = TuitionBattleDataMgr.Instance.PlayersBattleOperationCount;
             castingParams.type = CastingParams.TypeNormalPush;
@@ -993,7 +993,7 @@ namespace Telnenex.SailCraft.Game.Tuition
             castingParams.casterPlayerUin = BattleProcess.Instance.RivalPlayer.Uin;
             castingParams.targetPlayerUin = BattleProcess.Instance.LocalPlayer.Uin;
             castingParams.playerUinInTurnNext = BattleProcess.Instance.RivalPlayer.Uin;   // next
-            castingParams.skillId = 1;             // Default Skill
+            castingParams.skillId = Skill.Skill.DEFAULT_SKILL_ID;             // Default Skill
             castingParams.skillReleaseByShipId = 0;
             castingParams.battleOperationCount = TuitionBattleDataMgr.Instance.PlayersBattleOperationCount;
             castingParams.type = CastingParams.TypeNormalPush;
@@ -1031,7 +1031,7 @@ namespace Telnenex.SailCraft.Game.Tuition
             castingParams.casterPlayerUin = BattleProcess.Instance.RivalPlayer.Uin;
             castingParams.targetPlayerUin = BattleProcess.Instance.LocalPlayer.Uin;
             castingParams.playerUinInTurnNext = BattleProcess.Instance.RivalPlayer.Uin;   // next
-            castingParams.skillId = 1;             // Default Skill
+            castingParams.skillId = Skill.Skill.DEFAULT_SKILL_ID;             // Default Skill
             castingParams.skillReleaseByShipId = 0;
             castingParams.battleOperationCount = TuitionBattleDataMgr.Instance.PlayersBattleOperationCount;
             castingParams.type = CastingParams.TypeNormalPush;
@@ -1069,7 +1069,7 @@ namespace Telnenex.SailCraft.Game.Tuition
             castingParams.casterPlayerUin = BattleProcess.Instance.RivalPlayer.Uin;
             castingParams.targetPlayerUin = BattleProcess.Instance.LocalPlayer.Uin;
             castingParams.playerUinInTurnNext = BattleProcess.Instance.RivalPlayer.Uin;   // next
-            castingParams.skillId = 1;             // Default Skill
+            castingParams.skillId = Skill.Skill.DEFAULT_SKILL_ID;             // Default Skill
             castingParams.skillReleaseByShipId = 0;
             castingParams.battleOperationCount = TuitionBattleDataMgr.Instance.PlayersBattleOperationCount;
             castingParams.type = CastingParams.TypeNormalPush;
@@ -1110,7 +1110,7 @@ namespace Telnenex.SailCraft.Game.Tuition
             castingParams.casterPlayerUin = BattleProcess.Instance.RivalPlayer.Uin;
             castingParams.targetPlayerUin = BattleProcess.Instance.LocalPlayer.Uin;
             castingParams.playerUinInTurnNext = BattleProcess.Instance.RivalPlayer.Uin;   // next
-            castingParams.skillId = 1;             // Default Skill
+            castingParams.skillId = Skill.Skill.DEFAULT_SKILL_ID;             // Default Skill
             castingParams.skillReleaseByShipId = 0;
             castingParams.battleOperationCount = TuitionBattleDataMgr.Instance.PlayersBattleOperationCount;
             castingParams.type = CastingParams.TypeNormalPush;
@@ -1885,7 +1885,7 @@ namespace Telnenex.SailCraft.Game.Tuition
             resultParams.casterPlayerUin = BattleProcess.Instance.LocalPlayer.Uin;
             resultParams.targetPlayerUin = BattleProcess.Instance.RivalPlayer.Uin;
             resultParams.playerUinInTurnNext = BattleProcess.Instance.RivalPlayer.Uin;   // next
-            resultParams.skillId = 1;             // Default Skill
+            resultParams.skillId = Skill.Skill.DEFAULT_SKILL_ID;             // Default Skill
             resultParams.skillReleaseByShipId = 0;
             resultParams.battleOperationCount = TuitionBattleDataMgr.Instance.PlayersBattleOperationCount;
             resultParams.type = CastingParams.TypeNormalPush;

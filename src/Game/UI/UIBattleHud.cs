@@ -257,7 +257,7 @@ namespace Telnenex.SailCraft.Game.UI
                 if(mNormalAttackSkill == null)
                 {
                     mNormalAttackSkill = new StShipSkill();
-                    mNormalAttackSkill.skillId = 1;
+                    mNormalAttackSkill.skillId = Skill.DEFAULT_SKILL_ID;
                 }
                 return mNormalAttackSkill;
             }

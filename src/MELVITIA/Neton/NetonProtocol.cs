@@ -51,7 +51,7 @@ namespace MELVITIA.Neton
                     {
                         // Leaves room for the 4-byte header, which is filled in once the body
                         // length is known.
-                        bw.Seek(0x00000004, SeekOrigin.Begin);
+                        bw.Seek(HEADER_BUFFER_SIZE, SeekOrigin.Begin);
 
                         // Code and flag use BinaryWriter's little-endian order, unlike the
                         // big-endian header.

@@ -154,7 +154,7 @@ namespace Telnenex.SailCraft.Game.Tuition
 
             // The battle layout comes from a bundled JSON resource. If that resource is missing,
             // textAsset is null and the next line throws.
-            TextAsset textAsset = UnityEngine.Resources.Load<TextAsset>("Conf/splash_battle") as TextAsset;
+            TextAsset textAsset = UnityEngine.Resources.Load<TextAsset>("Conf/splash_battle");
             Hashtable baseLineData = UtilsJson.JsonDecode(textAsset.text) as Hashtable;
 
             // Player names must be set after Parse, because Parse builds the player models that
@@ -1423,7 +1423,7 @@ namespace Telnenex.SailCraft.Game.Tuition
             // This looks one step ahead of the current step. Returning false only when the next
             // step is the miss-to-change-turn hint makes the caller hold the normal turn change so
             // that hint can pause the flow.
-            TuitionStep nextStep = (TuitionStep)(mCurrentStep + 1);
+            TuitionStep nextStep = mCurrentStep + 1;
             if (nextStep == TuitionStep.ShowLocalPlayerMissToChangeTurnHint)
             {
                 return false;

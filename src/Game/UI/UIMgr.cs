@@ -888,7 +888,7 @@ namespace Telnenex.SailCraft.Game.UI
 		}
 
 		/// <summary>
-		/// BUG#1694_背景UI模糊处理过度，代码优化，模糊——背景UI文字模糊
+		/// 背景UI模糊处理过度，代码优化，模糊——背景UI文字模糊
 		/// 功能： 拍下当前UI画面，模糊后作为背景显示
 		/// </summary>
 		void BlurUI(Texture textureOnCamera = null)
@@ -922,7 +922,7 @@ namespace Telnenex.SailCraft.Game.UI
 			}
 		}
 		/// <summary>
-		/// BUG#1694_背景UI模糊处理过度，代码优化，模糊——背景场景模糊
+		/// 背景UI模糊处理过度，代码优化，模糊——背景场景模糊
 		/// 功能： 拍下当前场景画面，模糊后显示
 		/// </summary>
 		public void BlurScene()
@@ -940,7 +940,7 @@ namespace Telnenex.SailCraft.Game.UI
 		}
 
 		/// <summary>
-		/// BUG#1694_背景UI模糊处理过度，代码优化：让代码更有逻辑.
+		/// 背景UI模糊处理过度，代码优化：让代码更有逻辑.
 		/// 增加系统函数。DismissBlurUI,DismissBlurScene
 		/// </summary>
 		void DismissBlurUI()
@@ -950,7 +950,7 @@ namespace Telnenex.SailCraft.Game.UI
 			blurBackgroundPanel.Refresh();
 		}
 		/// <summary>
-		/// BUG#1694_背景UI模糊处理过度，代码优化：让代码更有逻辑.
+		/// 背景UI模糊处理过度，代码优化：让代码更有逻辑.
 		/// 增加系统函数。DismissBlurUI,DismissBlurScene
 		/// </summary>
 		public void DismissBlurScene()
@@ -1146,7 +1146,7 @@ namespace Telnenex.SailCraft.Game.UI
 				{
 					//再检查这个根节点上是否有(Component Count&&UIPanel)&&((isUINode||UIDialog||isUIPopBox)
 					//此处修改，从Dialog中过滤掉UI模块。UINode.
-					//修复bug：Bug#525,Bug#548关门的时候，出现强制拉入登陆框
+					//修复bug：关门的时候，出现强制拉入登陆框
 					var coms = child.GetComponents<MonoBehaviour>();
 					// Requires more than one MonoBehaviour and a UIPanel on the same root child. A
 					// panel alone does not count.

@@ -310,10 +310,9 @@ namespace Telnenex.SailCraft.Game.GameState
 
 		void OnDestroy()
 		{
-			mActionQueue.Clear();
-			
 			if (mInstance == this)
 			{
+				mActionQueue.Clear();
 				mInstance = null;
 			}
 		}

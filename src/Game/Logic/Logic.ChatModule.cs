@@ -464,8 +464,8 @@ namespace Telnenex.SailCraft.Game.Logic {
                 if (item is GuildChatDonation) {
                     GuildChatDonation donationChat = item as GuildChatDonation;
                     if (item.uin == chatBase.uin) {
+                        donationChat.UpdateDonationShipData(chatBase as GuildChatDonation);
                         if (UIGuild.IsActive()) {
-                            donationChat.UpdateDonationShipData(chatBase as GuildChatDonation);
                             UIGuild.Instance.UpdateGuildChatItem(i, chatBase);
                         }
                         return;

@@ -135,6 +135,26 @@ namespace Game.Tests.Jobs
         }
 
         [Fact]
+        public void DonationUpdatePush_WithTheGuildClosed_UpdatesTheStoredRequest()
+        {
+            TestEngine.Init();
+            using (var server = new TestServer())
+            {
+                TestSession.Login();
+                PlayerModel player = ShareData.Instance.LocalPlayer;
+                GuildChatDonation stored = LoadDonation("bs_human_01", 1);
+                player.MyChat.GuildChatItemList.Add(stored);
+                player.MyChat.GuildChatPushCallback(new NetonMsgGuildChatPush(new Hashtable { { "ret", 0 }, { "data", new Hashtable
+                {
+                    { "subtype", "update_donation" }, { "uin", 20002 }, { "ts", 1500000400 }, { "ship_code", "bs_human_01" },
+                    { "request_cardnum", 10 }, { "who_donation", new ArrayList { new Hashtable { { "uin", 10001 }, { "count", 2 } } } },
+                } } }));
+                Assert.False(UIGuild.IsActive());
+                Assert.Equal(2, stored.myDonationShipCount);
+            }
+        }
+
+        [Fact]
         public void ChatLineView_ATapOnAMembersLineTogglesTheirPopMenu_OwnLineOpensNone()
         {
             TestEngine.Init();

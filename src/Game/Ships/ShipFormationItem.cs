@@ -199,16 +199,14 @@ namespace Telnenex.SailCraft.Game.Ships
             // for east and west because the shape is turned a quarter.
             switch (shipHead)
             {
-                case (int)EnumShipHead.HeadNorth:
+                case (int)EnumShipHead.HeadSouth:
                     {
                         anchorPoint.col = rectRightTop.col - ShipShape.archorPoint.x;
                         anchorPoint.row = rectRightTop.row - ShipShape.archorPoint.y;
-                        // North placement takes its cells from the South local list and South from
-                        // the North list; the anchor arithmetic above follows the same pairing.
                         positionList = GeneratePosList(EnumShipHead.HeadSouth, rectLeftBottom);
                         break;
                     }
-                case (int)EnumShipHead.HeadSouth:
+                case (int)EnumShipHead.HeadNorth:
                     {
                         anchorPoint.col = rectLeftBottom.col + ShipShape.archorPoint.x;
                         anchorPoint.row = rectLeftBottom.row + ShipShape.archorPoint.y;

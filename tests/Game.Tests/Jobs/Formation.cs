@@ -164,7 +164,7 @@ namespace Game.Tests.Jobs
         }
 
         [Fact]
-        public void RandomPut_GivesLongShipsCellsInsideTheirRectangle()
+        public void RandomPut_GivesLongShipsCellsInsideTheirRectangle_AndTheAnchorOfTheirHeading()
         {
             TestEngine.Init();
             using (TestServer server = new TestServer())
@@ -182,6 +182,8 @@ namespace Game.Tests.Jobs
                             Assert.InRange(cell.col, ship.rectLeftBottom.col, ship.rectRightTop.col);
                             Assert.InRange(cell.row, ship.rectLeftBottom.row, ship.rectRightTop.row);
                         }
+                        // The heading that the fleet screen reads back from the cells and the anchor, as after a drag.
+                        Assert.Equal((BattleFormation.EnumShipHead)ship.shipHead, ship.GetShipHead());
                     }
                 }
             }

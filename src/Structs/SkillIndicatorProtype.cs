@@ -17,15 +17,13 @@ namespace Telnenex.SailCraft.Structs
         public string scale;
         public string moveable;
 
-        /// <summary>
-        /// The "hit" key is not read, so the hit field keeps its default.
-        /// </summary>
         public override void Load(Hashtable tb)
         {
             id = Utils.Utils.LoadInt(tb, "id");
             name = Utils.Utils.LoadString(tb, "name");
             main = Utils.Utils.LoadString(tb, "main");
             sub = Utils.Utils.LoadString(tb, "sub");
+            hit = Utils.Utils.LoadString(tb, "hit");
             scale = Utils.Utils.LoadString(tb, "scale");
             moveable = Utils.Utils.LoadString(tb, "moveable");
         }

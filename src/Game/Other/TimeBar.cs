@@ -48,8 +48,7 @@ namespace Telnenex.SailCraft.Game.Other
         private static Dictionary<string, TimeBar> mTimeBarDict = new Dictionary<string, TimeBar>();
 
         /// <summary>
-        /// The timer is registered in Awake but removed in OnDisable, so an object disabled and
-        /// enabled again stops getting updates.
+        /// The timer is registered in Awake and again in OnEnable, as OnDisable removes it.
         /// </summary>
         void Awake()
         {
@@ -65,6 +64,7 @@ namespace Telnenex.SailCraft.Game.Other
 
         void OnEnable()
         {
+            TimeMgr.Instance.AddTimer(UpdateDisplay);
             if (this.mCurrentTimedObject == null)
                 return;
         }

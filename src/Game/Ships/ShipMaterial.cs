@@ -210,6 +210,7 @@ namespace Telnenex.SailCraft.Game.Ships
                         if (!lastTexName.Equals(renderer.materials[i].mainTexture.name))
                         {
                             lastTexName = renderer.materials[i].mainTexture.name;
+                            brokenTex = null;
                             var fixedPrefabName = SpawnPoolUtils.FixShipPrefabName(lastTexName);
                             // By naming rule the damaged texture is the base texture name plus
                             // "_destroyed".
@@ -220,8 +221,7 @@ namespace Telnenex.SailCraft.Game.Ships
                                 brokenTex = SpawnPoolUtils.ShipDestroyTextureDic[fixedPrefabName][targetBrokenTexName];
                             }
                         }
-                        // When no match is found, an earlier renderer's broken texture can still
-                        // be applied.
+                        // A texture with no damaged variant is left as it is.
                         if (brokenTex != null)
                         {
                             iter.Key.materials[i].mainTexture = brokenTex;
@@ -387,11 +387,15 @@ namespace Telnenex.SailCraft.Game.Ships
         }
 
         /// <summary>
-        /// A running fade tween is not killed here; it keeps going on materials that ResetShade has
-        /// just destroyed.
+        /// A running fade tween is killed before ResetShade destroys the materials it fades.
         /// </summary>
         public void StopFade()
         {
+            if (mFadeTween != null && !mFadeTween.IsComplete())
+            {
+                mFadeTween.Kill();
+                mFadeTween = null;
+            }
             ResetShade();
         }
     }

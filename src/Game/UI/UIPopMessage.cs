@@ -492,8 +492,9 @@ namespace Telnenex.SailCraft.Game.UI
                 mInstance.mNextClickClose = true;
                 // The callback moves to a separate field so that a new ShowPopMessage storing its
                 // own callback before the close animation ends does not replace the one for this
-                // close.
-                mInstance.mOnTweenCloseCallback = mInstance.mOnCloseCallback;
+                // close. A second Close before the animation ends keeps the moved callback.
+                if (mInstance.mOnCloseCallback != null)
+                    mInstance.mOnTweenCloseCallback = mInstance.mOnCloseCallback;
                 mInstance.mOnCloseCallback = null;
                 if (mInstance.haveAnimation)
                 {

@@ -177,14 +177,14 @@ using Telnenex.SailCraft.Common;
             NetonTalkTimeoutActionPair myTimedoutTalkActionPair = null;
             
             while(mTimedoutTalkActionPairQueue.Dequeue(out myTimedoutTalkActionPair)) {
-                // A null entry, or a heartbeat, reconnect or login talk, ends the drain. That
-                // entry is discarded, and the entries behind it stay in the timed-out queue.
+                // A null entry ends the drain, and the entries behind it stay in the timed-out
+                // queue. A heartbeat, reconnect or login talk is discarded and the drain goes on.
                 if(myTimedoutTalkActionPair == null || myTimedoutTalkActionPair.timeoutTalk == null )
                     return;
 
                 var msgType = myTimedoutTalkActionPair.timeoutTalk.GetRequestMsg().GetType();
                 if( msgType == typeof(NetonMsgHeartBeat) || msgType == typeof(NetonMsgReconnect) || msgType == typeof(NetonMsgLogin) || msgType == typeof(NetonMsgLoginByUSDK) ) {
-                    return;
+                    continue;
                 }
 
                 LoggerSingleton<NetonLogger>.Debug("Dump msg: {0} with transaction: {1} to pending queue", msgType, myTimedoutTalkActionPair.timeoutTalk.Transaction);

@@ -50,6 +50,14 @@ namespace Game.Tests.Jobs
                 server.Host.State.Root["battles"] = new Hashtable { { "b7", new Hashtable() } };
                 Commander.Instance.RequestPlaybackData("b7", talk => resent = talk, null);
                 server.Host.State.Info["gold"] = 7777;
+                // A request that timed out behind a timed-out login: the dump before a reconnect drops only the login.
+                NetonTalk listedAgain = null;
+                NetonTalk timedOut = new NetonTalk(new NetonMsgMissionList(NetonUtils.CreatePayloadWithCommonParams()));
+                timedOut.Timeout = 10f;
+                timedOut._onResponseDelegate = talk => listedAgain = talk;
+                MELVITIA.Neton.Neton.Instance.EnqueueTalkToTimedoutQueue(new NetonTalkTimeoutActionPair(new NetonTalk(new NetonMsgLogin(new Hashtable())), null, null));
+                MELVITIA.Neton.Neton.Instance.EnqueueTalkToTimedoutQueue(new NetonTalkTimeoutActionPair(timedOut, null, null));
+                MELVITIA.Neton.Neton.Instance.DumpTimedoutTalkQueueToPendingQueue();
                 TestEngine.RunUntil(() => false, 0.3);
                 Assert.False(listed);
                 // A reconnect answer handled after the link dropped again: the resend returns and the requests stay queued.
@@ -58,7 +66,7 @@ namespace Game.Tests.Jobs
                 // What NetonMgr.OnNetonReconnect does once the link is back for a logged-in player (ManualReconnect first
                 // shows UIReconnecting, whose prefab the engine stand-in doesn't load).
                 NetonMgr.Instance.Connect(connected => { if (connected) NetonUtils.SendReconnectRequest(); });
-                Assert.True(TestEngine.RunUntil(() => listed && resent != null, 15), "rcon answered and the queued dtls and btpb resent");
+                Assert.True(TestEngine.RunUntil(() => listed && resent != null && listedAgain != null, 15), "rcon answered and the queued dtls, btpb and timed-out mission list resent");
                 Assert.Equal(NetonConfig.CurrentSessionId, resent.GetRequestMsg().GetPayloadHashtable()["sessionid"]);
                 Assert.NotEqual(oldSession, NetonConfig.CurrentSessionId);
                 Assert.False(string.IsNullOrEmpty(NetonConfig.CurrentSessionId));

@@ -195,10 +195,14 @@ namespace Telnenex.SailCraft.PluginForU3D.Bridge
 
         /// <summary>
         /// The data is written at ofs in the buffer, and the terminator is written at ofs plus the
-        /// length.
+        /// length; the buffer doubles until both fit.
         /// </summary>
         public bool FirstParam_ReadFromBytes(int ofs, Byte[] bytes)
         {
+            while ((ofs + bytes.Length + 1) > memSize)
+            {
+                memSize = memSize * 2;
+            }
             Marshal.Copy(bytes, 0, (IntPtr)((Int64)firstParam + ofs), bytes.Length);
             Marshal.WriteByte(firstParam, ofs + bytes.Length, 0);
             return true;
@@ -336,6 +340,10 @@ namespace Telnenex.SailCraft.PluginForU3D.Bridge
 
         public bool SecondParam_ReadFromBytes(int ofs, Byte[] bytes)
         {
+            while ((ofs + bytes.Length + 1) > memSize)
+            {
+                memSize = memSize * 2;
+            }
             Marshal.Copy(bytes, 0, (IntPtr)((Int64)secondParam + ofs), bytes.Length);
             Marshal.WriteByte(secondParam, ofs + bytes.Length, 0);
             return true;

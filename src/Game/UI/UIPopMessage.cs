@@ -494,7 +494,9 @@ namespace Telnenex.SailCraft.Game.UI
                 // own callback before the close animation ends does not replace the one for this
                 // close. A second Close before the animation ends keeps the moved callback.
                 if (mInstance.mOnCloseCallback != null)
+                {
                     mInstance.mOnTweenCloseCallback = mInstance.mOnCloseCallback;
+                }
                 mInstance.mOnCloseCallback = null;
                 if (mInstance.haveAnimation)
                 {

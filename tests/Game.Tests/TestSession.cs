@@ -57,12 +57,14 @@ namespace Game.Tests
 
         /// <summary>
         /// The last test's connection may still hold its connect result or its disconnect: they are handed out here, to
-        /// no listener, so that they start no reconnect and show no dialog in this test.
+        /// no listener, so that they start no reconnect and show no dialog in this test. Its talks still waiting for an
+        /// answer are dropped too: their timeouts would open the timeout dialog in this test.
         /// </summary>
         public static void DropLastConnection()
         {
             NetonClient.Instance.OnConnected = null;
             NetonClient.Instance.OnDisconnected = null;
+            ((System.Collections.IDictionary)typeof(NetonClient).GetField("waitingTimeouts", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(NetonClient.Instance)).Clear();
             NetonClient.Instance.Disconnect();
             NetonClient.Instance.Think();
         }

@@ -29,6 +29,7 @@ namespace Game.Tests.Neton
         public void ServerDisconnect_ReconnectsUntilMoreThanThreeTriesThenShowsTheNetworkError(int triesBefore, bool reconnects)
         {
             TestEngine.Init();
+            TestSession.DropLastConnection();
             BootScene.UIRoot();
             new GameObject("SDKBridge").AddComponent<Telnenex.SailCraft.Bridge.SDKBridge>();
             new GameObject("GameStateMachine").AddComponent<Telnenex.SailCraft.Game.GameState.GameStateMachine>();

@@ -1,3 +1,5 @@
+using System.Collections;
+using System.Reflection;
 using MELVITIA.Neton;
 using Telnenex.SailCraft.AssetBundle;
 using Telnenex.SailCraft.Bridge;
@@ -64,7 +66,8 @@ namespace Game.Tests
         {
             NetonClient.Instance.OnConnected = null;
             NetonClient.Instance.OnDisconnected = null;
-            ((System.Collections.IDictionary)typeof(NetonClient).GetField("waitingTimeouts", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(NetonClient.Instance)).Clear();
+            FieldInfo waiting = typeof(NetonClient).GetField("waitingTimeouts", BindingFlags.NonPublic | BindingFlags.Instance);
+            ((IDictionary)waiting.GetValue(NetonClient.Instance)).Clear();
             NetonClient.Instance.Disconnect();
             NetonClient.Instance.Think();
         }
